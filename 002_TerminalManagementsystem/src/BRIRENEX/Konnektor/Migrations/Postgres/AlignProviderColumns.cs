@@ -1,0 +1,2329 @@
+using System;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using TerminalManagementsystem.Data;
+
+#nullable disable
+
+namespace BRIRENEX.Konnektor.Migrations.Postgres
+{
+    /// <summary>
+    /// The DbContext attribute ties this migration to PostgresTMSContext, so EF lists and applies
+    /// it only for that context. The numeric prefix of the Migration id sets its place in the order
+    /// EF applies migrations. EF stores the full id in __EFMigrationsHistory, so a changed id makes
+    /// EF treat the migration as not yet applied.
+    /// </summary>
+    [DbContext(typeof(PostgresTMSContext))]
+    [Migration("20261016082208_AlignProviderColumns")]
+    public class AlignProviderColumns : Migration
+    {
+        /// <summary>
+        /// EF applies Up once per database and then records the migration id as applied. Editing Up
+        /// later changes nothing in a database that has already run it. Only databases that have
+        /// not yet reached this migration see the new statements.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            // Up makes udpIp NOT NULL and gives the column an empty-string default. PostgreSQL
+            // accepts SET NOT NULL only if no row in ProxyKartenterminal holds NULL in this column
+            // when the statement runs. Once Up has run, an address never reads as null. An empty
+            // string is the only "no address" value a row can hold.
+            migrationBuilder.AlterColumn<string>(
+                name: "udpIp",
+                table: "ProxyKartenterminal",
+                type: "text",
+                nullable: false,
+                defaultValue: "",
+                oldClrType: typeof(string),
+                oldType: "text",
+                oldNullable: true);
+
+            // This is the same change for tcpIp. The two AlterColumn calls touch separate columns,
+            // so their order does not matter. EF runs a migration in one transaction, and
+            // PostgreSQL rolls back DDL with it, so if either call fails neither column stays
+            // altered.
+            migrationBuilder.AlterColumn<string>(
+                name: "tcpIp",
+                table: "ProxyKartenterminal",
+                type: "text",
+                nullable: false,
+                defaultValue: "",
+                oldClrType: typeof(string),
+                oldType: "text",
+                oldNullable: true);
+        }
+
+        /// <summary>
+        /// Down runs when the database is moved back past this migration. It undoes only the
+        /// nullability of the two columns. It covers both columns, so a completed step never leaves
+        /// one address nullable and the other not.
+        /// </summary>
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // Down makes udpIp nullable again but changes no data. Rows that got an empty string
+            // while Up was in effect keep it, and nothing turns them back into NULL. After Down,
+            // code reading the column has to treat both NULL and the empty string as "no address".
+            migrationBuilder.AlterColumn<string>(
+                name: "udpIp",
+                table: "ProxyKartenterminal",
+                type: "text",
+                nullable: true,
+                oldClrType: typeof(string),
+                oldType: "text");
+
+            // This is the same reversal for tcpIp. Any empty strings already in the column stay as
+            // they are.
+            migrationBuilder.AlterColumn<string>(
+                name: "tcpIp",
+                table: "ProxyKartenterminal",
+                type: "text",
+                nullable: true,
+                oldClrType: typeof(string),
+                oldType: "text");
+        }
+
+        /// <summary>
+        /// This method describes the whole model as it stands after Up has run, not just the two
+        /// changed columns. Entity types are named by string rather than by CLR type. The
+        /// description therefore stays fixed and keeps compiling when the model classes change
+        /// later.
+        /// </summary>
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+#pragma warning disable 612, 618
+            // 63 is PostgreSQL's identifier length limit. PostgreSQL truncates longer names, so
+            // two long index or key names could end up identical. This annotation makes EF keep
+            // the names it generates within that length.
+            modelBuilder
+                .HasAnnotation("ProductVersion", "9.0.8")
+                .HasAnnotation("Relational:MaxIdentifierLength", 63);
+
+            // Every generated int key in this model becomes a PostgreSQL GENERATED BY DEFAULT AS
+            // IDENTITY column. Unlike ALWAYS, BY DEFAULT lets an insert supply its own key. Such
+            // an insert does not move the identity sequence forward. For example, after rows 1 to
+            // 5 are inserted with explicit ids, the next generated id is still 1, and that insert
+            // fails with a primary-key violation.
+            NpgsqlModelBuilderExtensions.UseIdentityByDefaultColumns(modelBuilder);
+
+            // KarteVerwaltet takes part in no relationship. None of its columns is checked against
+            // another table, and deletes elsewhere never remove its rows.
+            modelBuilder.Entity("TMS.Konnektor.Models.KarteVerwaltet", b =>
+                {
+                    // ValueGeneratedOnAdd on an int key means EF leaves the key out of the INSERT
+                    // while the property holds 0, and the identity supplies the value. Any
+                    // non-zero value is sent as an explicit key and falls under the identity rule
+                    // above. Keys end at the int range, 2,147,483,647.
+                    b.Property<int>("KarteGesammeltId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KarteGesammeltId"));
+
+                    b.Property<string>("ATRVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("COSVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("CardHolderName")
+                        .HasColumnType("text");
+
+                    b.Property<string>("CardPTPersVersion")
+                        .HasColumnType("text");
+
+                    // With nullable reference types disabled, the string property type says
+                    // nothing about nullability. IsRequired alone decides it. Strings with
+                    // IsRequired become NOT NULL, and all others are nullable.
+                    b.Property<string>("CardType")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    // A timestamp without time zone stores no offset, and Npgsql reads it back
+                    // with DateTimeKind.Unspecified. Every writer has to use the same clock.
+                    // Otherwise rows compare wrongly: a local time written at UTC+2 sorts two
+                    // hours after a UTC value for the same instant.
+                    b.Property<DateTime>("CertificateExpirationDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("DataStructureVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("GDOVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ICCSN")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("KVNR")
+                        .HasColumnType("text");
+
+                    b.Property<string>("KartenPin")
+                        .HasColumnType("text");
+
+                    b.Property<string>("KeyInfoVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("LoggingVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ObjectSystemVersion")
+                        .HasColumnType("text");
+
+                    b.HasKey("KarteGesammeltId");
+
+                    // A null schema places the table in the schema PostgreSQL resolves through the
+                    // connection's search_path. It does not pin the table to a named schema.
+                    b.ToTable("KarteVerwaltet", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.Konnektor", b =>
+                {
+                    b.Property<int>("KonnektorId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorId"));
+
+                    b.Property<string>("Benutzer")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Beschreibung")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Bezeichnung")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("ClientAutMandatory")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("ClientAutModus")
+                        .HasColumnType("text");
+
+                    b.Property<string>("HttpSDS")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("IPAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("KonnektorCert")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Konnektorname")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("LANStatus")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime>("LANTimestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Passwort")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("SISStatus")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime>("SISTimestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<bool>("TIStatus")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime>("TITimestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<bool>("TLSMandatory")
+                        .HasColumnType("boolean");
+
+                    b.Property<int?>("WireguardConfigurationId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("KonnektorId");
+
+                    // PostgreSQL does not index referencing columns on its own. Without an index
+                    // like this one, a delete on the referenced table or a join through this key
+                    // has to scan the whole table. Each foreign key in this model gets such an
+                    // index.
+                    b.HasIndex("WireguardConfigurationId");
+
+                    b.ToTable("Konnektor", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorAdditionalInfo", b =>
+                {
+                    b.Property<int>("ZusatzinfoId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("ZusatzinfoId"));
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("content")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("subject")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("ZusatzinfoId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorAdditionalInfo", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorBetriebsstatus", b =>
+                {
+                    b.Property<int>("KonnektorBetriebsstatusId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorBetriebsstatusId"));
+
+                    b.Property<string>("Beschreibung")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ErrorCondition")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ErrorType")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Severity")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("ValidFrom")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.HasKey("KonnektorBetriebsstatusId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorBetriebsstatus", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorClientConnection", b =>
+                {
+                    b.Property<int>("KonnektorClientConnectionId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorClientConnectionId"));
+
+                    b.Property<string>("ClientCert")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ClientPasswort")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ClientSystemId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ClientUser")
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("KonnektorClientConnectionId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorClientConnection", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKarte", b =>
+                {
+                    b.Property<int>("KonnektorKarteId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorKarteId"));
+
+                    b.Property<string>("ATRVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("COSVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("CardHandle")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("CardHolderName")
+                        .HasColumnType("text");
+
+                    b.Property<string>("CardPTPersVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("CardType")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("CertificateExpirationDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("CtId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("DataStructureVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("GDOVersion")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime?>("GetCardTimeStamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    // EF leaves this column out of the INSERT while the property still holds
+                    // DateTime's CLR default, DateTime.MinValue. The database then stores the
+                    // default value given below. Any other value is written as given. The default
+                    // uses DateTimeKind.Unspecified, which fits the timestamp without time zone
+                    // column.
+                    b.Property<DateTime>("GetPin2StatusTimestamp")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("timestamp without time zone")
+                        .HasDefaultValue(new DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified));
+
+                    b.Property<DateTime>("GetPinStatusTimestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("ICCSN")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("InsertTime")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("KVNR")
+                        .HasColumnType("text");
+
+                    b.Property<string>("KeyInfoVersion")
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorKontextId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("LoggingVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ObjectSystemVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Pin2Status")
+                        .HasColumnType("text");
+
+                    b.Property<string>("PinStatus")
+                        .HasColumnType("text");
+
+                    b.Property<string>("SlotId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorKarteId");
+
+                    b.HasIndex("KonnektorKontextId");
+
+                    b.ToTable("KonnektorKarte", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKartenterminal", b =>
+                {
+                    b.Property<int>("KonnektorKartenterminalId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorKartenterminalId"));
+
+                    b.Property<string>("CardTerminalName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("Connected")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("CtId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("GetTerminalTimeStamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("IPAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("IS_PHYSICAL")
+                        .HasColumnType("boolean");
+
+                    b.Property<int>("KonnektorKontextId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("MACAddress")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Slots")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorKartenterminalId");
+
+                    b.HasIndex("KonnektorKontextId");
+
+                    b.ToTable("KonnektorKartenterminal", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKartenterminalProduktInfo", b =>
+                {
+                    b.Property<int>("KonnektorKartenterminalProduktInfoId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorKartenterminalProduktInfoId"));
+
+                    b.Property<DateTime>("InformationDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("KonnektorKartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("ProductCode")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductName")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductType")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductTypeVersion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductVendorID")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductVendorName")
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductVersion")
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorKartenterminalProduktInfoId");
+
+                    b.HasIndex("KonnektorKartenterminalId");
+
+                    b.ToTable("KonnektorKartenterminalProduktInfo", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKontext", b =>
+                {
+                    b.Property<int>("KonnektorKontextId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorKontextId"));
+
+                    b.Property<string>("ClientSystemId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ClientSystemInternalId")
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    // MandantId in KonnektorKontext is text and has no relationship declared. It
+                    // is not checked against the integer Mandant key, and deleting a Mandant does
+                    // not touch it.
+                    b.Property<string>("MandantId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("MandantInternalId")
+                        .HasColumnType("text");
+
+                    b.Property<string>("WorkplaceId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("WorkplaceInternalId")
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorKontextId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorKontext", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorProduktInfo", b =>
+                {
+                    b.Property<int>("KonnektorProduktInfoId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorProduktInfoId"));
+
+                    b.Property<DateTime>("InformationDate")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("ProductCode")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductType")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductTypeVersion")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductVendorID")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductVendorName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("ProductVersion")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorProduktInfoId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorProduktInfo", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorServiceInfo", b =>
+                {
+                    b.Property<int>("KonnektorServiceInfoId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorServiceInfoId"));
+
+                    b.Property<string>("Abstract")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("ServiceName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorServiceInfoId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorServiceInfo", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorServiceVersion", b =>
+                {
+                    b.Property<int>("KonnektorServiceVersionId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorServiceVersionId"));
+
+                    b.Property<string>("Abstract")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Endpoint")
+                        .HasColumnType("text");
+
+                    b.Property<string>("EndpointTLS")
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorServiceInfoId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("TargetNamespace")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Version")
+                        .HasColumnType("text");
+
+                    b.Property<string>("WSDL")
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorServiceVersionId");
+
+                    b.HasIndex("KonnektorServiceInfoId");
+
+                    b.ToTable("KonnektorServiceVersion", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorWorkplace", b =>
+                {
+                    b.Property<int>("KonnektorWorkplaceId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorWorkplaceId"));
+
+                    b.Property<int>("KonnektorKartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("WorkplaceId")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorWorkplaceId");
+
+                    b.HasIndex("KonnektorKartenterminalId");
+
+                    b.ToTable("KonnektorWorkplace", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.WireGuardKartenterminal", b =>
+                {
+                    b.Property<int>("WireGuardKartenterminalId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("WireGuardKartenterminalId"));
+
+                    // A varchar(n) column counts characters, not bytes. PostgreSQL rejects a
+                    // longer value with an error instead of truncating it, so a 201-character Name
+                    // fails the insert.
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("character varying(200)");
+
+                    b.Property<string>("RawConfigContent")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    // False is both the CLR default and the store default. Leaving Taken unset and
+                    // setting it to false therefore both store false. True is always written as
+                    // given. The same holds for Active in WireguardConfiguration and Totp in
+                    // Benutzer.
+                    b.Property<bool>("Taken")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("boolean")
+                        .HasDefaultValue(false);
+
+                    b.Property<int>("WireguardConfigurationId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("WireGuardKartenterminalId");
+
+                    b.HasIndex("WireguardConfigurationId");
+
+                    b.ToTable("WireGuardKartenterminal", (string)null);
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.WireguardConfiguration", b =>
+                {
+                    b.Property<int>("WireguardConfigurationId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("WireguardConfigurationId"));
+
+                    b.Property<DateTime?>("ActivStatusSince")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<bool>("Active")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("boolean")
+                        .HasDefaultValue(false);
+
+                    b.Property<DateTime?>("CreationTime")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(200)
+                        .HasColumnType("character varying(200)");
+
+                    b.Property<string>("RawConfigContent")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    // Target is nullable, but when set it may not exceed 50 characters.
+                    b.Property<string>("Target")
+                        .HasMaxLength(50)
+                        .HasColumnType("character varying(50)");
+
+                    b.HasKey("WireguardConfigurationId");
+
+                    b.ToTable("WireguardConfiguration", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.AdditionalInfo", b =>
+                {
+                    b.Property<int>("ZusatzinfoId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("ZusatzinfoId"));
+
+                    b.Property<int>("KartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("content")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("subject")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("ZusatzinfoId");
+
+                    b.HasIndex("KartenterminalId");
+
+                    b.ToTable("AdditionalInfo", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Benutzer", b =>
+                {
+                    b.Property<int>("BenutzerId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("BenutzerId"));
+
+                    b.Property<bool>("Aktiv")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("Benachrichtigung")
+                        .HasColumnType("boolean");
+
+                    // Benutzername is limited to 32 characters. A longer value makes the insert or
+                    // update fail with an error.
+                    b.Property<string>("Benutzername")
+                        .IsRequired()
+                        .HasMaxLength(32)
+                        .HasColumnType("character varying(32)");
+
+                    b.Property<string>("EMail")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("FirstLogin")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime>("Gueltigkeit")
+                        .HasColumnType("timestamp without time zone");
+
+                    // HashPw is limited to 64 characters. Any value written here must fit that
+                    // length, or the write fails.
+                    b.Property<string>("HashPw")
+                        .IsRequired()
+                        .HasMaxLength(64)
+                        .HasColumnType("character varying(64)");
+
+                    b.Property<int>("MandantId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("RolleId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Salt")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("SecondFA")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("Token")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("Totp")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("boolean")
+                        .HasDefaultValue(false);
+
+                    b.HasKey("BenutzerId");
+
+                    b.HasIndex("MandantId");
+
+                    b.HasIndex("RolleId");
+
+                    b.ToTable("Benutzer", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Benutzerhistorie", b =>
+                {
+                    b.Property<int>("BenutzerhistorieId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("BenutzerhistorieId"));
+
+                    b.Property<string>("Aktion")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("BenutzerId")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("DatumZeit")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Fehler")
+                        .HasColumnType("text");
+
+                    b.HasKey("BenutzerhistorieId");
+
+                    b.HasIndex("BenutzerId");
+
+                    b.ToTable("Benutzerhistorie", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Berechtigung", b =>
+                {
+                    b.Property<int>("BerechtigungId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("BerechtigungId"));
+
+                    b.Property<string>("Funktion")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Funktionsname")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("BerechtigungId");
+
+                    b.ToTable("Berechtigung", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Boarding", b =>
+                {
+                    b.Property<int>("BoardingId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("BoardingId"));
+
+                    b.Property<string>("ActiveInterface")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("AlreadyImported")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("Benutzer")
+                        .HasColumnType("text");
+
+                    b.Property<bool>("BoardedByUdp")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime>("FirstConnected")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime>("FirstNotConnected")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime>("FirstNotOnline")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime>("FirstOnline")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Hersteller")
+                        .HasColumnType("text");
+
+                    b.Property<string>("IpAdresse")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Konnektor")
+                        .HasColumnType("text");
+
+                    b.Property<string>("MacAdresse")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("NetworkMacAdresse")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Passwort")
+                        .HasColumnType("text");
+
+                    b.Property<string>("SICCTName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("SerialNumber")
+                        .HasColumnType("text");
+
+                    b.Property<int>("SubnetId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Version")
+                        .HasColumnType("text");
+
+                    b.Property<int?>("WireguardKartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<bool>("licensed")
+                        .HasColumnType("boolean");
+
+                    b.HasKey("BoardingId");
+
+                    b.HasIndex("SubnetId");
+
+                    b.HasIndex("WireguardKartenterminalId");
+
+                    b.ToTable("Boarding", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.BoardingStatistik", b =>
+                {
+                    b.Property<int>("BoardingStatistikId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("BoardingStatistikId"));
+
+                    b.Property<int>("AnzKtsGef")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzKtsGel")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzKtsNGef")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzKtsNeu")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzNetzAdressen")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzPings")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzUdps")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("BoardingDurationInMs")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("BoardingTimestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("SubnetId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("BoardingStatistikId");
+
+                    b.HasIndex("SubnetId");
+
+                    b.ToTable("BoardingStatistik", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.DashboardOrder", b =>
+                {
+                    b.Property<int>("DashboardOrderId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("DashboardOrderId"));
+
+                    // Benutzer here is a text column, not a key to the Benutzer table. Deleting a
+                    // user leaves these rows in place. The same holds for every other text column
+                    // named Benutzer in this model.
+                    b.Property<string>("Benutzer")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Order")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("DashboardOrderId");
+
+                    b.ToTable("DashboardOrder", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignis", b =>
+                {
+                    b.Property<int>("EreignisId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("EreignisId"));
+
+                    b.Property<string>("Beschreibung")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Ereignisname")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Typ")
+                        .HasColumnType("text");
+
+                    b.HasKey("EreignisId");
+
+                    b.ToTable("Ereignis", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignisaktion", b =>
+                {
+                    b.Property<int>("EreignisaktionId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("EreignisaktionId"));
+
+                    b.Property<string>("Aktionsname")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("Aktiv")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("DaysOfWeek")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Emails")
+                        .HasColumnType("text");
+
+                    b.Property<int>("EreignisId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("ExecutionPeriodInMin")
+                        .HasColumnType("integer");
+
+                    b.Property<bool?>("ForceExecution")
+                        .HasColumnType("boolean");
+
+                    b.Property<int>("GruppeId")
+                        .HasColumnType("integer");
+
+                    b.Property<bool>("InExecution")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("LastExecution")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int?>("LastExecutionDuration")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime?>("LastExecutionErrorTime")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("LastWarning")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("MandantId")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("NextExecution")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("NextWarning")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Parameterwert")
+                        .HasColumnType("text");
+
+                    b.Property<int>("WarningPeriodInMin")
+                        .HasColumnType("integer");
+
+                    // interval holds a duration, not a time of day. Nothing here keeps
+                    // WindowOfDayStart below WindowOfDayEnd or within 24 hours.
+                    b.Property<TimeSpan>("WindowOfDayEnd")
+                        .HasColumnType("interval");
+
+                    b.Property<TimeSpan>("WindowOfDayStart")
+                        .HasColumnType("interval");
+
+                    b.HasKey("EreignisaktionId");
+
+                    b.HasIndex("EreignisId");
+
+                    b.HasIndex("GruppeId");
+
+                    b.HasIndex("MandantId");
+
+                    b.ToTable("Ereignisaktion", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignisgesamtbericht", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("Id"));
+
+                    b.Property<int>("AnzahlAktionen")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("AnzahlAktionenNOK")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("EreignisaktionRefId")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("ZeitBis")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime>("ZeitVon")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("EreignisaktionRefId");
+
+                    b.ToTable("Ereignisgesamtbericht", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignishistorie", b =>
+                {
+                    b.Property<int>("EreignishistorieId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("EreignishistorieId"));
+
+                    b.Property<int>("EreignisaktionId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("EreignisergebnisInJson")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Fehlerstatus")
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("Timestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.HasKey("EreignishistorieId");
+
+                    b.HasIndex("EreignisaktionId");
+
+                    b.ToTable("Ereignishistorie", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignisparameter", b =>
+                {
+                    b.Property<int>("EreignisparameterId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("EreignisparameterId"));
+
+                    b.Property<string>("Beschreibung")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("EreignisId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("KurzeBeschreibung")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Parameterdefault")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Parametername")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Parametertyp")
+                        .HasColumnType("text");
+
+                    b.HasKey("EreignisparameterId");
+
+                    b.HasIndex("EreignisId");
+
+                    b.ToTable("Ereignisparameter", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Gruppe", b =>
+                {
+                    b.Property<int>("GruppeId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("GruppeId"));
+
+                    b.Property<string>("Beschreibung")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Gruppenname")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Gruppentyp")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("GruppeId");
+
+                    b.ToTable("Gruppe", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Kartenterminal", b =>
+                {
+                    b.Property<int>("KartenterminalId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KartenterminalId"));
+
+                    b.Property<string>("ActiveInterface")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Benutzer")
+                        .HasColumnType("text");
+
+                    // BoardingId on Kartenterminal has no relationship declared. The database does
+                    // not check it against Boarding, and deleting a Boarding leaves this value
+                    // unchanged.
+                    b.Property<int>("BoardingId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("Erreichbar")
+                        .HasColumnType("integer");
+
+                    b.Property<DateTime>("ErreichbarkeitStartzeit")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("Hersteller")
+                        .HasColumnType("text");
+
+                    b.Property<string>("IpAdresse")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("MacAdresse")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("MandantId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("NichtErreichbar")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Passwort")
+                        .HasColumnType("text");
+
+                    b.Property<string>("SICCTName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("SerialNumber")
+                        .HasColumnType("text");
+
+                    b.Property<string>("SmcbPin")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Version")
+                        .HasColumnType("text");
+
+                    b.HasKey("KartenterminalId");
+
+                    b.HasIndex("MandantId");
+
+                    b.ToTable("Kartenterminal", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KartenterminalGruppe", b =>
+                {
+                    b.Property<int>("KartenterminalGruppeId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KartenterminalGruppeId"));
+
+                    b.Property<int>("GruppeId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("KartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("KartenterminalGruppeId");
+
+                    b.HasIndex("KartenterminalId");
+
+                    // The unique pair lets a terminal sit in a given group only once. A second row
+                    // with the same GruppeId and KartenterminalId fails with a unique violation.
+                    // GruppeId leads, so this index also serves lookups by group, and the separate
+                    // KartenterminalId index serves lookups by terminal alone.
+                    b.HasIndex("GruppeId", "KartenterminalId")
+                        .IsUnique();
+
+                    b.ToTable("KartenterminalGruppe", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KartenterminalMark", b =>
+                {
+                    b.Property<int>("CardterminalMarkId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("CardterminalMarkId"));
+
+                    b.Property<string>("Benutzer")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("KartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("MarkName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("CardterminalMarkId");
+
+                    b.HasIndex("KartenterminalId");
+
+                    b.ToTable("KartenterminalMark", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Kartenterminalhistorie", b =>
+                {
+                    b.Property<int>("KThistorieId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KThistorieId"));
+
+                    b.Property<string>("Aktion")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Benutzer")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("DatumZeit")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("KartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("KThistorieId");
+
+                    b.HasIndex("KartenterminalId");
+
+                    b.ToTable("Kartenterminalhistorie", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Konfiguration", b =>
+                {
+                    b.Property<int>("KonfigurationId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonfigurationId"));
+
+                    b.Property<string>("Benutzer")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int?>("GruppeId")
+                        .HasColumnType("integer");
+
+                    b.Property<bool>("InExecution")
+                        .HasColumnType("boolean");
+
+                    b.Property<DateTime?>("LastExecution")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<DateTime?>("NextExecution")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<string>("ScriptRequest")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Scriptname")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonfigurationId");
+
+                    b.HasIndex("GruppeId");
+
+                    b.ToTable("Konfiguration", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KonfigurationReport", b =>
+                {
+                    b.Property<int>("KonfigurationReportId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonfigurationReportId"));
+
+                    b.Property<DateTime>("EndExecution")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.Property<int>("KartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("KonfigurationId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("ScriptResponse")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("StartExecution")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.HasKey("KonfigurationReportId");
+
+                    b.HasIndex("KartenterminalId");
+
+                    b.HasIndex("KonfigurationId");
+
+                    b.ToTable("KonfigurationReport", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KonnektorGruppe", b =>
+                {
+                    b.Property<int>("KonnektorGruppeId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorGruppeId"));
+
+                    b.Property<int>("GruppeId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("KonnektorGruppeId");
+
+                    b.HasIndex("KonnektorId");
+
+                    // The unique pair lets a Konnektor sit in a given group only once. The index
+                    // leads with GruppeId, so lookups by KonnektorId alone use the single-column
+                    // index.
+                    b.HasIndex("GruppeId", "KonnektorId")
+                        .IsUnique();
+
+                    b.ToTable("KonnektorGruppe", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KonnektorMark", b =>
+                {
+                    b.Property<int>("KonnektorMarkId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("KonnektorMarkId"));
+
+                    b.Property<string>("Benutzer")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("MarkName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("KonnektorMarkId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("KonnektorMark", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Mandant", b =>
+                {
+                    b.Property<int>("MandantId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("MandantId"));
+
+                    b.Property<string>("Kontakt")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Kundenname")
+                        .HasColumnType("text");
+
+                    // Mandantenname is limited to 32 characters. Longer names are rejected by the
+                    // database.
+                    b.Property<string>("Mandantenname")
+                        .IsRequired()
+                        .HasMaxLength(32)
+                        .HasColumnType("character varying(32)");
+
+                    // ParentMandantId has no relationship declared. The database does not check
+                    // that it names an existing Mandant, and deleting a parent Mandant leaves its
+                    // children untouched. The column is NOT NULL, so a Mandant without a parent
+                    // still stores an int, 0 if the property is left unset.
+                    b.Property<int>("ParentMandantId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("MandantId");
+
+                    b.ToTable("Mandant", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.PageColumnVisibility", b =>
+                {
+                    b.Property<int>("PageColumnOrderId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("PageColumnOrderId"));
+
+                    b.Property<string>("Benutzer")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("SeitenName")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<bool>("Sichtbar")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("Spaltenbezeichnung")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.HasKey("PageColumnOrderId");
+
+                    b.ToTable("PageColumnVisibility", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Parameter", b =>
+                {
+                    b.Property<int>("ParameterId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("ParameterId"));
+
+                    b.Property<string>("ParameterDefault")
+                        .HasColumnType("text");
+
+                    b.Property<string>("Parameterbeschreibung")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Parametername")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<string>("Parameterwert")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    // ParentParameterId has no relationship declared. The database checks neither
+                    // that it names an existing Parameter nor that the chain of parents ends.
+                    b.Property<int?>("ParentParameterId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("ParameterId");
+
+                    b.ToTable("Parameter", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.ProxyKartenterminal", b =>
+                {
+                    b.Property<int>("ProxyKartenterminalId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("ProxyKartenterminalId"));
+
+                    b.Property<int>("BoardingId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("KonnektorId")
+                        .HasColumnType("integer");
+
+                    b.Property<bool>("activated")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("connected")
+                        .HasColumnType("boolean");
+
+                    // IsRequired here matches the NOT NULL that Up sets. This model declares no
+                    // default for tcpIp, so EF sends the entity's value on every insert. A null
+                    // string from code is then rejected by the NOT NULL constraint. It is not
+                    // replaced by the empty-string column default, which only fills inserts that
+                    // leave the column out.
+                    b.Property<string>("tcpIp")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    // tcpPort has no default and is not generated, so an unset port is written as
+                    // 0. Nothing here limits the value to a port range.
+                    b.Property<int>("tcpPort")
+                        .HasColumnType("integer");
+
+                    // IsRequired matches the NOT NULL that Up sets on udpIp. With no default
+                    // declared in the model, a null value from code fails the insert.
+                    b.Property<string>("udpIp")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    // An unset udpPort is likewise stored as 0, and the column takes any int.
+                    b.Property<int>("udpPort")
+                        .HasColumnType("integer");
+
+                    b.HasKey("ProxyKartenterminalId");
+
+                    b.HasIndex("BoardingId");
+
+                    b.HasIndex("KonnektorId");
+
+                    b.ToTable("ProxyKartenterminal", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.ProxyKartenterminalLog", b =>
+                {
+                    b.Property<int>("ProxyKartenterminalLogId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("ProxyKartenterminalLogId"));
+
+                    b.Property<string>("Log")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("ProxyKartenterminalId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Severity")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<DateTime>("Timestamp")
+                        .HasColumnType("timestamp without time zone");
+
+                    b.HasKey("ProxyKartenterminalLogId");
+
+                    b.HasIndex("ProxyKartenterminalId");
+
+                    // This index on Timestamp alone serves time-range reads across all proxy
+                    // terminals. The composite index below serves reads scoped to one terminal.
+                    b.HasIndex("Timestamp");
+
+                    // The flags in IsDescending map by position onto the listed columns:
+                    // ProxyKartenterminalId ascending and Timestamp descending. Reading one
+                    // terminal's log newest first follows this index in order without a separate
+                    // sort.
+                    b.HasIndex("ProxyKartenterminalId", "Timestamp")
+                        .IsDescending(false, true);
+
+                    b.ToTable("ProxyKartenterminalLog", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Rolle", b =>
+                {
+                    b.Property<int>("RolleId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("RolleId"));
+
+                    // Rollenname is limited to 64 characters. Longer names are rejected by the
+                    // database.
+                    b.Property<string>("Rollenname")
+                        .IsRequired()
+                        .HasMaxLength(64)
+                        .HasColumnType("character varying(64)");
+
+                    b.HasKey("RolleId");
+
+                    b.ToTable("Rolle", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.RollenBerechtigung", b =>
+                {
+                    b.Property<int>("RollenBerechtigungId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("RollenBerechtigungId"));
+
+                    b.Property<int>("BerechtigungId")
+                        .HasColumnType("integer");
+
+                    b.Property<int>("RolleId")
+                        .HasColumnType("integer");
+
+                    b.HasKey("RollenBerechtigungId");
+
+                    b.HasIndex("BerechtigungId");
+
+                    b.HasIndex("RolleId");
+
+                    b.ToTable("RollenBerechtigung", (string)null);
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Subnet", b =>
+                {
+                    b.Property<int>("SubnetId")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("SubnetId"));
+
+                    // EF leaves a column with a store default out of the INSERT when the property
+                    // holds its CLR default. For a bool that default is false. So a new Subnet
+                    // inserted with Active = false is stored with Active = true, and only true is
+                    // ever written as given.
+                    b.Property<bool>("Active")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("boolean")
+                        .HasDefaultValue(true);
+
+                    b.Property<string>("CIDR")
+                        .IsRequired()
+                        .HasColumnType("text");
+
+                    b.Property<int>("MandantId")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("OwnIpAddress")
+                        .HasColumnType("text");
+
+                    b.Property<string>("StandardAdminPin")
+                        .HasColumnType("text");
+
+                    b.HasKey("SubnetId");
+
+                    b.HasIndex("MandantId");
+
+                    b.ToTable("Subnet", (string)null);
+                });
+
+            // Each second Entity call with the same name extends the entity configured above.
+            // Relationships come only after every entity has its properties and key, so each
+            // HasOne names a type already in the model.
+            modelBuilder.Entity("TMS.Konnektor.Models.Konnektor", b =>
+                {
+                    // This link is optional and has no OnDelete, so EF uses ClientSetNull. The
+                    // database constraint neither cascades nor sets null. Deleting a
+                    // WireguardConfiguration that a Konnektor still references fails in the
+                    // database unless EF has that Konnektor loaded and sets its
+                    // WireguardConfigurationId to null in the same save. WithMany() has no
+                    // argument, so WireguardConfiguration has no collection of Konnektor rows.
+                    b.HasOne("TMS.Konnektor.Models.WireguardConfiguration", "WireguardConfiguration")
+                        .WithMany()
+                        .HasForeignKey("WireguardConfigurationId");
+
+                    b.Navigation("WireguardConfiguration");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorAdditionalInfo", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorBetriebsstatus", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorClientConnection", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKarte", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.KonnektorKontext", "KonnektorKontext")
+                        .WithMany()
+                        .HasForeignKey("KonnektorKontextId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("KonnektorKontext");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKartenterminal", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.KonnektorKontext", "KonnektorKontext")
+                        .WithMany()
+                        .HasForeignKey("KonnektorKontextId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("KonnektorKontext");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKartenterminalProduktInfo", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.KonnektorKartenterminal", "KonnektorKartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KonnektorKartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("KonnektorKartenterminal");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorKontext", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorProduktInfo", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorServiceInfo", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorServiceVersion", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.KonnektorServiceInfo", "KonnektorServiceInfo")
+                        .WithMany()
+                        .HasForeignKey("KonnektorServiceInfoId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("KonnektorServiceInfo");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.KonnektorWorkplace", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.KonnektorKartenterminal", "KonnektorKartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KonnektorKartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("KonnektorKartenterminal");
+                });
+
+            modelBuilder.Entity("TMS.Konnektor.Models.WireGuardKartenterminal", b =>
+                {
+                    // Deleting a WireguardConfiguration cascades to its WireGuardKartenterminal
+                    // rows. A Boarding that still points at one of them holds only an optional,
+                    // non-cascading reference. The database then refuses the whole delete unless
+                    // EF nulls that Boarding's WireguardKartenterminalId in the same save.
+                    b.HasOne("TMS.Konnektor.Models.WireguardConfiguration", "WireguardConfiguration")
+                        .WithMany()
+                        .HasForeignKey("WireguardConfigurationId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("WireguardConfiguration");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.AdditionalInfo", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Kartenterminal", "Kartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Kartenterminal");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Benutzer", b =>
+                {
+                    // Benutzer rows cascade from both Mandant and Rolle. Deleting a Rolle deletes
+                    // every Benutzer holding it. Through the cascade on Benutzerhistorie, it also
+                    // deletes those users' history rows.
+                    b.HasOne("TerminalManagementsystem.Models.Mandant", "Mandant")
+                        .WithMany()
+                        .HasForeignKey("MandantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TerminalManagementsystem.Models.Rolle", "Rolle")
+                        .WithMany()
+                        .HasForeignKey("RolleId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Mandant");
+
+                    b.Navigation("Rolle");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Benutzerhistorie", b =>
+                {
+                    // History rows cascade from their Benutzer, so they do not outlive the user
+                    // they describe.
+                    b.HasOne("TerminalManagementsystem.Models.Benutzer", "Benutzer")
+                        .WithMany()
+                        .HasForeignKey("BenutzerId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Benutzer");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Boarding", b =>
+                {
+                    // Deleting a Subnet cascades to its Boarding and BoardingStatistik rows. It
+                    // goes on from each Boarding to the ProxyKartenterminal rows bound to it, and
+                    // then to their ProxyKartenterminalLog rows. One Subnet delete can therefore
+                    // clear four tables.
+                    b.HasOne("TerminalManagementsystem.Models.Subnet", "Subnet")
+                        .WithMany()
+                        .HasForeignKey("SubnetId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    // The link from Boarding to WireGuardKartenterminal is optional and uses
+                    // ClientSetNull. A Boarding may have no WireGuardKartenterminal. A
+                    // WireGuardKartenterminal that a Boarding still references cannot be deleted
+                    // at database level alone.
+                    b.HasOne("TMS.Konnektor.Models.WireGuardKartenterminal", "WireGuardKartenterminal")
+                        .WithMany()
+                        .HasForeignKey("WireguardKartenterminalId");
+
+                    b.Navigation("Subnet");
+
+                    b.Navigation("WireGuardKartenterminal");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.BoardingStatistik", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Subnet", "Subnet")
+                        .WithMany()
+                        .HasForeignKey("SubnetId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Subnet");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignisaktion", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Ereignis", "Ereignis")
+                        .WithMany()
+                        .HasForeignKey("EreignisId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TerminalManagementsystem.Models.Gruppe", "Gruppe")
+                        .WithMany()
+                        .HasForeignKey("GruppeId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TerminalManagementsystem.Models.Mandant", "Mandant")
+                        .WithMany()
+                        .HasForeignKey("MandantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Ereignis");
+
+                    b.Navigation("Gruppe");
+
+                    b.Navigation("Mandant");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignisgesamtbericht", b =>
+                {
+                    // The foreign key column is EreignisaktionRefId, not EreignisaktionId. Reports
+                    // are deleted together with the Ereignisaktion they point at.
+                    b.HasOne("TerminalManagementsystem.Models.Ereignisaktion", "Ereignisaktion")
+                        .WithMany()
+                        .HasForeignKey("EreignisaktionRefId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Ereignisaktion");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignishistorie", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Ereignisaktion", "Ereignisaktion")
+                        .WithMany()
+                        .HasForeignKey("EreignisaktionId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Ereignisaktion");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Ereignisparameter", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Ereignis", "Ereignis")
+                        .WithMany()
+                        .HasForeignKey("EreignisId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Ereignis");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Kartenterminal", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Mandant", "Mandant")
+                        .WithMany()
+                        .HasForeignKey("MandantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Mandant");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KartenterminalGruppe", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Gruppe", "Gruppe")
+                        .WithMany()
+                        .HasForeignKey("GruppeId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TerminalManagementsystem.Models.Kartenterminal", "Kartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Gruppe");
+
+                    b.Navigation("Kartenterminal");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KartenterminalMark", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Kartenterminal", "Kartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Kartenterminal");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Kartenterminalhistorie", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Kartenterminal", "Kartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Kartenterminal");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Konfiguration", b =>
+                {
+                    // GruppeId is nullable here and has no OnDelete, so a Konfiguration blocks
+                    // deletion of its Gruppe at database level. By contrast, Ereignisaktion,
+                    // KartenterminalGruppe and KonnektorGruppe cascade from Gruppe and disappear
+                    // with it.
+                    b.HasOne("TerminalManagementsystem.Models.Gruppe", "Gruppe")
+                        .WithMany()
+                        .HasForeignKey("GruppeId");
+
+                    b.Navigation("Gruppe");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KonfigurationReport", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Kartenterminal", "Kartenterminal")
+                        .WithMany()
+                        .HasForeignKey("KartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TerminalManagementsystem.Models.Konfiguration", "Konfiguration")
+                        .WithMany()
+                        .HasForeignKey("KonfigurationId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Kartenterminal");
+
+                    b.Navigation("Konfiguration");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KonnektorGruppe", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Gruppe", "Gruppe")
+                        .WithMany()
+                        .HasForeignKey("GruppeId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    // KonnektorGruppe rows cascade from both sides. Deleting either the Gruppe or
+                    // the Konnektor removes the membership.
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Gruppe");
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.KonnektorMark", b =>
+                {
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.ProxyKartenterminal", b =>
+                {
+                    // A ProxyKartenterminal row cascades from both Boarding and Konnektor, so
+                    // deleting either one removes the proxy row and its log rows. PostgreSQL
+                    // allows a row to be reached by several cascade paths, so both links can
+                    // cascade.
+                    b.HasOne("TerminalManagementsystem.Models.Boarding", "Boarding")
+                        .WithMany()
+                        .HasForeignKey("BoardingId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TMS.Konnektor.Models.Konnektor", "Konnektor")
+                        .WithMany()
+                        .HasForeignKey("KonnektorId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Boarding");
+
+                    b.Navigation("Konnektor");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.ProxyKartenterminalLog", b =>
+                {
+                    // Log rows cascade from their ProxyKartenterminal and go with it whenever the
+                    // Boarding or Konnektor above it is deleted.
+                    b.HasOne("TerminalManagementsystem.Models.ProxyKartenterminal", "ProxyKartenterminal")
+                        .WithMany()
+                        .HasForeignKey("ProxyKartenterminalId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("ProxyKartenterminal");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.RollenBerechtigung", b =>
+                {
+                    b.HasOne("TerminalManagementsystem.Models.Berechtigung", "Berechtigung")
+                        .WithMany()
+                        .HasForeignKey("BerechtigungId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("TerminalManagementsystem.Models.Rolle", "Rolle")
+                        .WithMany()
+                        .HasForeignKey("RolleId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Berechtigung");
+
+                    b.Navigation("Rolle");
+                });
+
+            modelBuilder.Entity("TerminalManagementsystem.Models.Subnet", b =>
+                {
+                    // Mandant is the widest cascade root in this model. Deleting one Mandant
+                    // removes its Benutzer, Kartenterminal, Subnet and Ereignisaktion rows
+                    // directly. Every table that cascades from those goes with them, for example
+                    // Subnet to Boarding to ProxyKartenterminal to ProxyKartenterminalLog, and
+                    // Kartenterminal to its marks, history, groups and configuration reports.
+                    b.HasOne("TerminalManagementsystem.Models.Mandant", "Mandant")
+                        .WithMany()
+                        .HasForeignKey("MandantId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Mandant");
+                });
+#pragma warning restore 612, 618
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Mvc;
+
+namespace TerminalManagementsystem.Controllers
+{
+    public partial class MonitoringController: Controller
+    {
+    }
+}

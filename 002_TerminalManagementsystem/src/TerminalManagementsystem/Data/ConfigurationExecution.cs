@@ -1,0 +1,6 @@
+namespace TerminalManagementsystem.Data
+{
+    public partial class ConfigurationExecution
+    {
+    }
+}
