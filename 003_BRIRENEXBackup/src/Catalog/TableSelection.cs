@@ -11,8 +11,11 @@ public enum DependencyMode {
     All
 }
 
+// Kept out of the build: the record RequestedTable in BackupRequest.cs is the one used.
+#if false
 internal sealed class RequestedTable(string name, DependencyMode mode, IReadOnlyList<string> dependencies) {
     public string Name { get; } = name;
     public DependencyMode Mode { get; } = mode;
     public IReadOnlyList<string> Dependencies { get; } = dependencies;
 }
+#endif
