@@ -14,7 +14,6 @@ namespace AspNetCoreGeneratedDocument
 
 #nullable restore
 #line 1 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Extensions.Identity;
 
 #line default
 #line hidden
@@ -22,7 +21,6 @@ using BRIRENEX.Konnektor.Extensions.Identity;
 
 #nullable restore
 #line 2 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Extensions.Identity.HttpContextExtensions;
 
 #line default
 #line hidden
@@ -38,7 +36,6 @@ using BRIRENEX.Konnektor.Data;
 
 #nullable restore
 #line 4 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Extensions;
 
 #line default
 #line hidden
@@ -46,7 +43,6 @@ using BRIRENEX.Konnektor.Extensions;
 
 #nullable restore
 #line 5 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.LicenseValidation.Validation;
 
 #line default
 #line hidden
@@ -54,7 +50,6 @@ using BRIRENEX.LicenseValidation.Validation;
 
 #nullable restore
 #line 6 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.LicenseValidation.Data.Models;
 
 #line default
 #line hidden
@@ -62,7 +57,6 @@ using BRIRENEX.LicenseValidation.Data.Models;
 
 #nullable restore
 #line 7 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.LicenseValidation.Data.Enums;
 
 #line default
 #line hidden
@@ -70,7 +64,6 @@ using BRIRENEX.LicenseValidation.Data.Enums;
 
 #nullable restore
 #line 8 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Models.Account;
 
 #line default
 #line hidden
@@ -78,7 +71,6 @@ using BRIRENEX.Konnektor.Models.Account;
 
 #nullable restore
 #line 9 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Security.Authorization;
 
 #line default
 #line hidden
@@ -86,7 +78,6 @@ using BRIRENEX.Konnektor.Security.Authorization;
 
 #nullable restore
 #line 10 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Models.Administration;
 
 #line default
 #line hidden
@@ -94,7 +85,6 @@ using BRIRENEX.Konnektor.Models.Administration;
 
 #nullable restore
 #line 11 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.ViewModels.Administration;
 
 #line default
 #line hidden
@@ -118,7 +108,7 @@ using BRIRENEX.Konnektor.Branding;
 
 #nullable restore
 #line 14 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-using BRIRENEX.Konnektor.Services;
+// using BRIRENEX.Konnektor.Services; // joins with part: connectors
 
 #line default
 #line hidden

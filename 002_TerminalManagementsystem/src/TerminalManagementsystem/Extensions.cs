@@ -1,15 +1,8 @@
-using DocumentFormat.OpenXml.EMMA;
-using FluentValidation;
-using iText.IO.Font.Otf;
-using iText.Layout;
-using iText.Layout.Borders;
-using iText.Layout.Element;
 using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Text.Json;
 using System.Threading;
-using TerminalManagementsystem.Methods;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace TerminalManagementsystem

@@ -216,10 +216,10 @@ namespace TerminalManagementsystem.Controllers
                     var ktgruppen = kgruppen.OrderBy(g => g.Gruppenname).ToList();
 
                     var query = from terminal in _context.Kartenterminal
-                                join boarding in _context.Boarding
-                                on terminal.BoardingId equals boarding.BoardingId
+                                join board in _context.Boarding
+                                on terminal.BoardingId equals board.BoardingId
                                 where mandantIds.Contains(terminal.MandantId)
-                                select new { terminal.KartenterminalId, terminal.MandantId, isOnline = DateTime.Compare(boarding.FirstOnline, boarding.FirstNotOnline) > 0 };
+                                select new { terminal.KartenterminalId, terminal.MandantId, isOnline = DateTime.Compare(board.FirstOnline, board.FirstNotOnline) > 0 };
 
                     dash.AnzVerbundenerKTs = query.Count(row => row.isOnline);
                     dash.AnzNichtVerbundenerKTs = query.Count(row => !row.isOnline);

@@ -13,7 +13,6 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Auth.OAuth2.Flows;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Services;
-using Google.Apis.Gmail.v1;
 using Serilog;
 using Newtonsoft.Json;
 using BRIRENEX.Konnektor.Data;

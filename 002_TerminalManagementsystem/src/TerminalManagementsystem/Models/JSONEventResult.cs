@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
-using TerminalManagementsystem.Helper;
 
 namespace TerminalManagementsystem.Models
 {

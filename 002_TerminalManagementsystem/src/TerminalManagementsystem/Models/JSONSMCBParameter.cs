@@ -1,4 +1,3 @@
-using ExternalServices;
 using System.ComponentModel.DataAnnotations;
 
 namespace TerminalManagementsystem.Models

@@ -8,10 +8,11 @@ using Serilog;
 using System.Threading.RateLimiting;
 using TerminalManagementsystem.Controllers;
 using TerminalManagementsystem.Data;
-using BRIRENEX.Controllers;
+// using BRIRENEX.Controllers; // joins with part: monitoring
 using BRIRENEX.Konnektor.Branding;
 using BRIRENEX.Konnektor.Data;
-using BRIRENEX.Konnektor.Services.KonnektorRouting;
+using TerminalManagementsystem.Models;
+// using BRIRENEX.Konnektor.Services.KonnektorRouting; // joins with part: connectors
 
 namespace BRIRENEX.Konnektor.Application
 {
@@ -156,27 +157,27 @@ namespace BRIRENEX.Konnektor.Application
             Log.Information("OemBranding => Partner {Partner}", oemBranding.Partner);
 
             //Adding BackgroundServices
-            builder.Services.AddHostedService<BoardingBackgroundController>();
-            builder.Services.AddHostedService<KonnektorBackgroundController>();
-            builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>();
-            builder.Services.AddHostedService<MonitoringServiceController>();
-            builder.Services.AddHostedService<KonfigurationBackgroundController>();
-            builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
-            builder.Services.AddHostedService<KartenterminalProxyServiceController>();
-            builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>();
-            builder.Services.AddHostedService<BackupBackgroundController>();
+            // builder.Services.AddHostedService<BoardingBackgroundController>(); // joins with part: terminals
+            // builder.Services.AddHostedService<KonnektorBackgroundController>(); // joins with part: connector-screens
+            // builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>(); // joins with part: connector-screens
+            // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
+            // builder.Services.AddHostedService<KonfigurationBackgroundController>(); // joins with part: scripts
+            // builder.Services.AddHostedService<KartenterminalhistorieServiceController>(); // joins with part: terminals
+            // builder.Services.AddHostedService<KartenterminalProxyServiceController>(); // joins with part: terminals
+            // builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>(); // joins with part: terminals
+            // builder.Services.AddHostedService<BackupBackgroundController>(); // joins with part: admin
 
-            builder.Services.AddScoped<PdfEreignisbericht>();
+            // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
 
             // Konnektor Routing-Tabellen + Vendor-spezifische Snapshot-Reader.
-            builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>();
-            builder.Services.AddScoped<IKonnektorRoutingApiResolver, KonnektorRoutingApiResolver>();
+            // builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>(); // joins with part: connectors
+            // builder.Services.AddScoped<IKonnektorRoutingApiResolver, KonnektorRoutingApiResolver>(); // joins with part: connectors
             // Resolving IEnumerable<IKonnektorRoutingApi> yields all four implementations in this
             // order. Resolving a single instance returns the last one registered.
-            builder.Services.AddScoped<IKonnektorRoutingApi, SecunetKonnektorRoutingApi>();
-            builder.Services.AddScoped<IKonnektorRoutingApi, RiseKonnektorRoutingApi>();
-            builder.Services.AddScoped<IKonnektorRoutingApi, KoCoKonnektorRoutingApi>();
-            builder.Services.AddScoped<IKonnektorRoutingApi, EHexKonnektorRoutingApi>();
+            // builder.Services.AddScoped<IKonnektorRoutingApi, SecunetKonnektorRoutingApi>(); // joins with part: connectors
+            // builder.Services.AddScoped<IKonnektorRoutingApi, RiseKonnektorRoutingApi>(); // joins with part: connectors
+            // builder.Services.AddScoped<IKonnektorRoutingApi, KoCoKonnektorRoutingApi>(); // joins with part: connectors
+            // builder.Services.AddScoped<IKonnektorRoutingApi, EHexKonnektorRoutingApi>(); // joins with part: connectors
 
             // Registrierung des benötigten Cookie- und Login-Schemas
             builder.Services.AddAuthentication("CookieAuthentication").AddCookie("CookieAuthentication", config =>
