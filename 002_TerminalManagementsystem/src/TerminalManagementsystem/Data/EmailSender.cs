@@ -50,7 +50,7 @@ namespace TerminalManagementsystem.Data
         /// The same key encrypts the secrets written to the settings file and decrypts them on
         /// every start. Changing it leaves the stored values unreadable.
         /// </summary>
-        byte[] EncryptionKey = System.Text.Encoding.UTF8.GetBytes(
+        byte[] EncryptionKey => System.Text.Encoding.UTF8.GetBytes(
             StringObfuscator.Deobfuscate("<obfuscated-encryption-key>", "<obfuscation-passphrase>")
         );
 
