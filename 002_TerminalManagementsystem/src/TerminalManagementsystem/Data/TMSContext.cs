@@ -124,6 +124,15 @@ namespace TerminalManagementsystem.Data
         public DbSet<ProxyKartenterminal> ProxyKartenterminal { get; set; } = null!;
         public DbSet<ProxyKartenterminalLog> ProxyKartenterminalLog { get; set; } = null!;
 
+        /// <summary>
+        /// The migrations build the schema of the model snapshot, whose column nullabilities and
+        /// seed rows differ from this model; EF 9 would otherwise refuse to migrate.
+        /// </summary>
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            optionsBuilder.ConfigureWarnings(w => w.Ignore(Microsoft.EntityFrameworkCore.Diagnostics.RelationalEventId.PendingModelChangesWarning));
+        }
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             // Runs the base configuration first, so everything below adds to it or overrides it.

@@ -1,0 +1,109 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
+using MimeKit;
+using TMS.Tests.Support;
+
+namespace TMS.Tests.Start;
+
+public class StartTests
+{
+    [Fact]
+    public async Task EmptyDatabaseIsMigratedAndBooted()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var context = db.NewContext();
+
+        Assert.Empty(await context.Database.GetPendingMigrationsAsync());
+        Assert.Equal(context.Database.GetMigrations().Count(), (await context.Database.GetAppliedMigrationsAsync()).Count());
+        // Bootup registers the monitoring event catalogue and the parameters.
+        Assert.True(await context.Ereignis.CountAsync() >= 23);
+        Assert.Contains(await context.Ereignis.Select(e => e.Ereignisname).ToListAsync(), n => n == "SyncTMSKontexte");
+        Assert.Equal("Admin", (await context.Benutzer.SingleAsync(b => b.BenutzerId == -1)).Benutzername);
+    }
+
+    /// <summary>
+    /// First login as a new user would: password reset by mail, new password through the mailed
+    /// link, then login and dashboard; a wrong password is refused and counted.
+    /// </summary>
+    [Fact]
+    public async Task FirstLoginThroughResetMailChangeAndLogin()
+    {
+        await using var smtp = new SmtpCapture();
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await TmsProgram.StartAsync(db, smtp.Settings);
+        var client = program.Client;
+
+        var reset = await client.PostAsync("/Benutzer/ResetPasswordByUser", new FormUrlEncodedContent(new Dictionary<string, string> { ["Email"] = "tms@musterfirma.example" }));
+        Assert.Contains("Das Passwort wurde zurückgesetzt", await reset.Content.ReadAsStringAsync());
+
+        var mail = ParseMail(await smtp.WaitForAsync("END MESSAGE"));
+        var link = Regex.Match(mail, "href='([^']*ChangePW\\?id=[^']*)'").Groups[1].Value.Replace("&amp;", "&");
+        var oneTimePassword = Regex.Match(mail, "altes Passwort ein: (\\S+)").Groups[1].Value;
+        Assert.NotEmpty(link);
+        Assert.NotEmpty(oneTimePassword);
+
+        var changePage = await client.GetStringAsync(new Uri(link).PathAndQuery);
+        Assert.Contains("Admin", changePage);
+        var changed = await client.PostAsync("/Benutzer/ChangePW", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["Benutzername"] = "Admin",
+            ["passwordOld"] = oneTimePassword,
+            ["passwordNew1"] = "Neues1Passwort",
+            ["passwordNew2"] = "Neues1Passwort",
+            ["token"] = "123",
+            ["totp"] = "false"
+        }));
+        Assert.Contains("Ihr Passwort wurde geändert.", await changed.Content.ReadAsStringAsync());
+
+        var wrong = await program.LoginAsync("Admin", "Falsch1Passwort");
+        Assert.Contains("Benutzername oder Passwort ungültig.", await wrong.Content.ReadAsStringAsync());
+
+        var login = await program.LoginAsync("Admin", "Neues1Passwort");
+        Assert.Equal(HttpStatusCode.Redirect, login.StatusCode);
+        var dashboard = await client.GetStringAsync("/");
+        Assert.Contains("Dashboard", dashboard);
+        Assert.Contains("BOARDING", dashboard);
+
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/swagger/v1/swagger.json")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/Home/Information")).StatusCode);
+        Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync("/Home/Logout")).StatusCode);
+    }
+
+    [Fact]
+    public async Task ThirdWrongPasswordBlocksTheFourthAttempt()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await db.SetPasswordAsync("Admin", "Richtig1Passwort");
+        await using var program = await TmsProgram.StartAsync(db);
+
+        for (var i = 0; i < 3; i++)
+        {
+            Assert.Equal(HttpStatusCode.OK, (await program.LoginAsync("Admin", "Falsch1Passwort")).StatusCode);
+        }
+        Assert.Equal(HttpStatusCode.TooManyRequests, (await program.LoginAsync("Admin", "Richtig1Passwort")).StatusCode);
+    }
+
+    [Fact]
+    public async Task DashboardOrderIsStoredPerUser()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await db.SetPasswordAsync("Admin", "Richtig1Passwort");
+        await using var program = await TmsProgram.StartAsync(db);
+        await program.LoginAsync("Admin", "Richtig1Passwort");
+
+        await program.Client.PostAsync("/Home/ChangeDashboardOrder", new FormUrlEncodedContent(new Dictionary<string, string> { ["order"] = "BOARDING;WIREGUARD" }));
+        await program.Client.PostAsync("/Home/RemoveDashboard", new FormUrlEncodedContent(new Dictionary<string, string> { ["col"] = "WIREGUARD" }));
+
+        await using var context = db.NewContext();
+        Assert.Equal("BOARDING;", (await context.DashboardOrder.SingleAsync(d => d.Benutzer == "Admin")).Order);
+    }
+
+    /// <summary>The body of the printed mail, decoded from its transfer encoding.</summary>
+    private static string ParseMail(string printed)
+    {
+        var text = printed.Split("---------- MESSAGE FOLLOWS ----------")[1].Split("------------ END MESSAGE ------------")[0].TrimStart('\r', '\n');
+        var message = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)));
+        return message.HtmlBody ?? message.TextBody;
+    }
+}
