@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using BRIRENEX.Konnektor.Installer.Tools.Shell;
+using Tools.Shell;
 
 namespace BRIRENEX.Konnektor.Installer;
 
