@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Text.Json;
-using BRIRENEX.Backup.Models;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace ReadVPNConfig

@@ -64,7 +64,7 @@ namespace BRIRENEX.Controllers
         private async Task DeleteProxyKartenterminalLogs(TMSContext _dbcontext)
         {
             string parameter = "21";
-            parameter = await Parameters.GetParameter(_dbcontext, nameof(ProxyKartenterminalLogController.DeleteProxyKartenterminalLogAfterDays), parameter, parameter);
+            parameter = await Parameters.GetParameter(_dbcontext, "DeleteProxyKartenterminalLogAfterDays", parameter, parameter);
             DateTime Deletedate = DateTime.Now.AddDays(-int.Parse(parameter));
             var ProxyKartenterminalLogItems = await _dbcontext.ProxyKartenterminalLog.Where(h => h.Timestamp.CompareTo(Deletedate) <= 0).ToListAsync();
             if (ProxyKartenterminalLogItems.Count > 0)

@@ -8,7 +8,6 @@ using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using TerminalManagementsystem.Services;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.Services.Konnektor;
 using BRIRENEX.Konnektor.Services.WireGuard;
 
 namespace TerminalManagementsystem.Controllers;

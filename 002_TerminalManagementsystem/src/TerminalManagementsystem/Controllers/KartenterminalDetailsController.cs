@@ -5,9 +5,7 @@ using System.Text.Json.Nodes;
 using System.ComponentModel.DataAnnotations;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.Models.Ext;
 using TerminalManagementsystem.Services;
-using static TerminalManagementsystem.CTAPIBibliothek.CTNetwork;
 using System.Net;
 using TerminalManagementsystem.CTAPIBibliothek;
 using System.Reflection;
@@ -1270,9 +1268,9 @@ namespace TerminalManagementsystem.Controllers
             else if (kt.Hersteller == MACAddress.getProviderWorldline())
             {
                 var ret = await OrgaKTAttributes.GetWireguard(kt.IpAdresse, kt.Benutzer, kt.Passwort);
-                var wgstatus = ret.status;
-                var wgconfiguration = ret.configuration;
-                var wgconfigstatus = ret.configStatus;
+                var wgstatus = ret.Item1;
+                var wgconfiguration = ret.Item2;
+                var wgconfigstatus = ret.Item3;
                 if (wgconfigstatus == true && wgconfiguration != null)
                 {
                     var newip = WireguardParameter.getWireguardIpAddress(wgconfiguration);

@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.Configuration;       // Zugriff auf appsettings.json
 using TerminalManagementsystem.Data;            // TMS Parameters
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.Extensions;
 using System.Security.Claims;
 using System.Net;
 using System.Net.Sockets;

@@ -1,5 +1,5 @@
 using TerminalManagementsystem.Data;
-// using TerminalManagementsystem.Services; // joins with part: terminals
+using TerminalManagementsystem.Services;
 using BRIRENEX.Konnektor.Models;
 
 namespace TerminalManagementsystem.Models

@@ -8,7 +8,7 @@ using Serilog;
 using System.Threading.RateLimiting;
 using TerminalManagementsystem.Controllers;
 using TerminalManagementsystem.Data;
-// using BRIRENEX.Controllers; // joins with part: monitoring
+using BRIRENEX.Controllers;
 using BRIRENEX.Konnektor.Branding;
 using BRIRENEX.Konnektor.Data;
 using TerminalManagementsystem.Models;
@@ -162,9 +162,9 @@ namespace BRIRENEX.Konnektor.Application
             // builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>(); // joins with part: connector-screens
             // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
             // builder.Services.AddHostedService<KonfigurationBackgroundController>(); // joins with part: scripts
-            // builder.Services.AddHostedService<KartenterminalhistorieServiceController>(); // joins with part: terminals
-            // builder.Services.AddHostedService<KartenterminalProxyServiceController>(); // joins with part: terminals
-            // builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>(); // joins with part: terminals
+            builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
+            builder.Services.AddHostedService<KartenterminalProxyServiceController>();
+            builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>();
             // builder.Services.AddHostedService<BackupBackgroundController>(); // joins with part: admin
 
             // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
