@@ -233,7 +233,7 @@ namespace TerminalManagementsystem.CTAPIBibliothek
             CTAPIMessage request = new CTAPIMessage()
             {
                 header = new CTAPIHeader() { msgId = _msgid, sessionId = sessionid },
-                payloadType = "RebootRequest",
+                payloadType = "FactoryResetRequest",
                 payload = new CTAPIFactoryResetRequest() { adminPassword = adminPassword }
             };
             string json = JsonSerializer.Serialize(request, _options);

@@ -207,7 +207,7 @@ public class BoardingBackgroundController : BackgroundService
         }
         else
         {
-            ownip = Network.GetOwnIpAddressDirect().myip;
+            ownip = Network.GetOwnIpAddressDirect().Item1;
         }
         return ownip;
     }

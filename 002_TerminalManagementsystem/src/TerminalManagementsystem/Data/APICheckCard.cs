@@ -9,8 +9,9 @@ namespace TerminalManagementsystem.Data;
 /// </summary>
 public static class APICheckCard
 {
-    private static string addr = "https://kms.card-check.example/KMS/Checkcard";
-    private static string addrOrga = "https://cms.card-registry.example/cms/card/check";
+    // Settings CardCheck:KmsUrl / CardCheck:CmsUrl (environment CardCheck__KmsUrl / CardCheck__CmsUrl) point at another service.
+    private static string addr = Environment.GetEnvironmentVariable("CardCheck__KmsUrl") ?? "https://kms.card-check.example/KMS/Checkcard";
+    private static string addrOrga = Environment.GetEnvironmentVariable("CardCheck__CmsUrl") ?? "https://cms.card-registry.example/cms/card/check";
     private static string? _errormessage = null;
 
     /// <summary>
