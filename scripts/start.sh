@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts the program on http://127.0.0.1:5000 with PostgreSQL, a local SMTP server on
+# 127.0.0.1:2525 that prints every mail it receives, and the stand-ins.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+bash scripts/packages.sh
+bash scripts/postgres.sh
+python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Debugging stdout &
+trap 'kill $(jobs -p) 2>/dev/null' EXIT
+cd 002_TerminalManagementsystem/src/Konnektor
+dotnet run --urls "${TMS_URLS:-http://127.0.0.1:5000}"
