@@ -211,10 +211,10 @@ namespace TerminalManagementsystem.Models
             await md.insertEvent("SyncTMSKontexte", "Konnektor", "Vergleicht die im TMS konfigurierten Kontexte (Mandant, Clientsystem, Arbeitsplatz) mit den tatsächlichen im Konnektor. Geänderte Kontexte werden angezeigt und wenn der Parameter aktiviert ist, im TMS übernommen. Die Ausführung ist NOK, sobald eine Änderung wahrgenommen wurde.", EreignisparameterSyncKontexte);
 
             // WireGuard: make sure the tools are on the path and bring previously active interfaces back up.
-            // await WireGuardController.EnsureWireGuardInPathAsync(); // joins with part: wireguard
+            await WireGuardController.EnsureWireGuardInPathAsync();
             // This is the last step, so a restore failure cannot prevent any event registration.
             // Its exceptions still leave Exec uncaught.
-            // await WireGuardController.RestoreActiveInterfacesAsync(_context); // joins with part: wireguard
+            await WireGuardController.RestoreActiveInterfacesAsync(_context);
         }
     }
 }

@@ -14,6 +14,7 @@ namespace BRIRENEX.Konnektor.Models
 		/// content, error }. A row whose name matches configName case-insensitively is marked.
 		/// Failures come back in error, not as an HTTP error status.
 		/// </summary>
+		[ActionName("GetWireGuardConnections")]
 		public async Task<IActionResult> WgInterfaceGrid(bool? isActive = null, string? configName = null)
 		{
 			string? columnBody = null;
@@ -41,7 +42,7 @@ namespace BRIRENEX.Konnektor.Models
 
 				/// ====================================================================================================
 				/// Status & Inhalte
-				var activeConfigs = await GetActiveWireGuardInterfaces(null, null);
+				var activeConfigs = await GetActiveWireGuardNames();
 
 				// "*.conf*" also matches names like "wg0.conf.bak". Each name is cut at the first
 				// ".conf", so "wg0.conf" and "WG0.conf.bak" both become one entry "wg0" in the
@@ -259,6 +260,7 @@ namespace BRIRENEX.Konnektor.Models
 		/// </summary>
 		/// <param name="toEmail">Ziel-E-Mail-Adresse</param>
 		/// <returns>JSON-Antwort mit Erfolgsstatus und Fehlermeldung, falls zutreffend.</returns>
+		[ActionName("ValidateMailAddress")]
 		public async Task<IActionResult> ValidateMailadress(string toEmail)
 		{
 			// Input is trimmed first. It must pass both EmailAddressAttribute and MailAddress

@@ -15,7 +15,6 @@ using System.Text.RegularExpressions;
 using TerminalManagementsystem.Controllers;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using FilterIPAddress = TerminalManagementsystem.Models.FilterIPAddress;
 
 namespace BRIRENEX.Konnektor.Models
 {
@@ -255,7 +254,7 @@ namespace BRIRENEX.Konnektor.Models
 
 				string filePath = Path.Combine(configDir, configName + ".conf.dpapi");
 
-				var activeInterfaces = await GetActiveWireGuardInterfaces();
+				var activeInterfaces = await GetActiveWireGuardNames();
 				if (activeInterfaces.ContainsKey(configName))
 				{
 					var stopResult = await DeactivateWireGuard(configName);
@@ -273,7 +272,7 @@ namespace BRIRENEX.Konnektor.Models
 					await _context.SaveChangesAsync();
 				}
 
-				var result = await GetWireGuardConnections();
+				var result = await WgInterfaceGrid();
 				var data = (result as JsonResult)?.Value;
 
 				return Json(new
@@ -302,14 +301,14 @@ namespace BRIRENEX.Konnektor.Models
 			else
 				configDir = "/etc/wireguard";
 
-			var activeInterfaces = await GetActiveWireGuardInterfaces();
+			var activeInterfaces = await GetActiveWireGuardNames();
 			// The interface is stopped before its files and rows are removed.
 			if (activeInterfaces.ContainsKey(configName))
 			{
 				var stopResult = await DeactivateWireGuard(configName);
-				// A missing "success" key or a non-bool value is not treated as a failure, and the
+				// A missing "success" property or a non-bool value is not treated as a failure, and the
 				// delete continues.
-				if (stopResult is JsonResult jr && jr.Value is IDictionary<string, object> dict && dict.TryGetValue("success", out var successValue) && successValue is bool success && !success)
+				if (stopResult is JsonResult jr && jr.Value?.GetType().GetProperty("success")?.GetValue(jr.Value) is bool success && !success)
 					return Json(new { success = false, error = "Fehler beim Deaktivieren vor dem Entfernen." });
 			}
 
@@ -378,7 +377,7 @@ namespace BRIRENEX.Konnektor.Models
 			}
 
 			// 4) Aktualisierte Daten abfragen
-			var result = await GetWireGuardConnections();
+			var result = await WgInterfaceGrid();
 			var data = (result as JsonResult)?.Value;
 
 			// Content is null when GetWireGuardConnections does not return a JsonResult.

@@ -13,11 +13,7 @@ using System.Security.Cryptography;
 
 using Azure.Core;
 
-using Obtetor_Data;
-using Obtetor_Data.Helper;
-using Obtetor_Data.KT;
 
-using Konnektor.WireguardVPNService;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -849,7 +845,7 @@ namespace BRIRENEX.Konnektor.Models
             StringBuilder content = new StringBuilder();
             var wgConfig = _context.WireguardConfiguration.Where(w=>w.Name == configName).FirstOrDefault();
 
-            var activeSessions = await GetActiveWireGuardInterfaces(configName, wgConfig);
+            var activeSessions = await GetActiveWireGuardNames();
 
             try
             {
@@ -897,7 +893,7 @@ namespace BRIRENEX.Konnektor.Models
                         if (!wgData.ContainsKey("Interface"))
                             wgData["Interface"] = configName;
 
-                        string configTable = await BuildWireGuardDetailsTable(wgData);
+                        string configTable = await GetConfigDetailsHtml(wgData);
                     
                         content.Append(configTable);
                     }
@@ -921,14 +917,14 @@ namespace BRIRENEX.Konnektor.Models
                             if (!wgData.ContainsKey("Interface"))
                                 wgData["Interface"] = configName;
 
-                            string configTable = await BuildWireGuardDetailsTable(wgData);
+                            string configTable = await GetConfigDetailsHtml(wgData);
                          
                             content.Append(configTable);
                         }
                         else
                         {
                             var data = ParseWireGuardShowOutput(outputRaw);
-                            string table = await BuildWireGuardDetailsTable(data);
+                            string table = await GetConfigDetailsHtml(data);
                          
                             content.Append(table);
 
@@ -949,7 +945,7 @@ namespace BRIRENEX.Konnektor.Models
                     }
 
                     var data = ParseWireGuardShowOutput(outputRaw);
-                    string table = await BuildWireGuardDetailsTable(data);
+                    string table = await GetConfigDetailsHtml(data);
 
                     content.Append(table);
                 }

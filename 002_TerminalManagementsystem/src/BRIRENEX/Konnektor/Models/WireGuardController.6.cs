@@ -16,7 +16,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Helper;
 using BRIRENEX.Konnektor.Models;
 using BRIRENEX.Konnektor.Services.WireGuard;
 

@@ -8,13 +8,7 @@ using Microsoft.AspNetCore.RateLimiting;
 using Microsoft.EntityFrameworkCore;
 using BRIRENEX.Backup;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.Services.Api.Client;
-using BRIRENEX.Konnektor.Services.Api.Contracts;
-using BRIRENEX.Konnektor.Services.Konnektor;
-using BRIRENEX.Konnektor.Services.Konnektor.Caching;
 using BRIRENEX.Konnektor.Services.WireGuard;
-using BRIRENEX.Konnektor.ViewModels;
-using TMS.Monitoring.Data;
 using TerminalManagementsystem.Models;
 
 namespace BRIRENEX.Konnektor.Models
@@ -173,7 +167,7 @@ namespace BRIRENEX.Konnektor.Models
             // 3) Schlüsseltausch- und Traffic-Zeile aus dem gecachten Interface-Dump (wg show … dump)
             if (!wgCfg && !string.IsNullOrWhiteSpace(@interface))
             {
-                var interfaceDump = await WireGuardController.GetDumpCachedAsync(@interface, cacheMinutes: 5);
+                var interfaceDump = await WireGuardController.GetDumpCachedAsync(@interface, ttlSeconds: 5);
                 var stats = TryGetSinglePeerStatsFromDump(interfaceDump);
                 // When no stats are returned, both the handshake row and the traffic row are
                 // omitted.
@@ -205,7 +199,7 @@ namespace BRIRENEX.Konnektor.Models
                 {
                     // Uses the same interface and cache duration as the dump read for the traffic
                     // rows above.
-                    var dump = await WireGuardController.GetDumpCachedAsync(@interface, cacheMinutes: 5);
+                    var dump = await WireGuardController.GetDumpCachedAsync(@interface, ttlSeconds: 5);
                     hsMap = ParsePeerHandshakesByAllowedIp(dump);
                 }
 

@@ -12,7 +12,8 @@ namespace BRIRENEX.Konnektor.Models;
 
 public partial class WireGuardController : Controller
 {
-    [HttpGet]
+    [HttpPost]
+    [ActionName("ExtendedInfos")]
     [Permission("All")]
     public async Task<JsonResult> RenderDetails(int? wireguardKartenterminalConfigId)
     {

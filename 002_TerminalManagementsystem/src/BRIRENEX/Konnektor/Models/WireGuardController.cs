@@ -33,7 +33,7 @@ namespace BRIRENEX.Konnektor.Models
 		/// Static, so the value outlives the controller instance, which is created per request, and
 		/// is shared by all requests.
 		/// </summary>
-		private static (DateTime, string, List<string>)? _wgInterfacesCache;
+		private static (DateTime ts, string raw, List<string> interfaces)? _wgInterfacesCache;
 
 		public WireGuardController(IConfiguration configuration, TerminalManagementsystem.Data.TMSContext context, TerminalManagementsystem.Data.EmailSender emailsender, IWebHostEnvironment env)
 
@@ -123,7 +123,7 @@ namespace BRIRENEX.Konnektor.Models
 			}
 			catch (Exception ex)
 			{
-				return Json(new { success = false, message = "Fehler beim Erstellen der Konfiguration: " + ex.Message });
+				return Json(new { success = false, errormessage = "Fehler beim Erstellen der Konfiguration: " + ex.Message });
 			}
 		}
 		#endregion
