@@ -33,6 +33,7 @@ public static class CherryDialect
             lock (t.Lock) known = session != null && t.Sessions.Contains(session);
             if (!Open.Contains(type) && !known) answer = Error("Invalid session");
             else answer = Handle(t, c, type, payload, session);
+            if (answer["error"] != null) Console.WriteLine($"{t.Ip} {type}: {answer["error"]}");
             await c.SendAsync(Envelope(msgId, session, type.Replace("Request", "Response"), answer));
         }
     }
@@ -174,8 +175,9 @@ public static class CherryDialect
                     }
                 case "GetPingStatusRequest":
                     {
-                        var seq = (int?)p["sequenceNumber"] ?? t.Pings.Count;
-                        return t.Pings.TryGetValue(seq, out var r) ? new JsonObject { ["pingResult"] = r } : Error("Invalid input");
+                        var seq = (int?)p["sequenceNumber"];
+                        if (seq == null) return new JsonObject { ["pingResult"] = t.Pings.Count == 0 ? "none" : t.Pings[t.Pings.Count] };
+                        return t.Pings.TryGetValue(seq.Value, out var r) ? new JsonObject { ["pingResult"] = r } : Error("Invalid input");
                     }
                 case "GetWireguardInformationRequest": return (JsonObject)t.Wireguard.DeepClone();
                 case "SetWireguardConfigurationRequest":

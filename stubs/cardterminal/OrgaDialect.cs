@@ -27,6 +27,7 @@ public static class OrgaDialect
                 catch (OrgaException e)
                 {
                     answer = new JsonObject { ["failure"] = new JsonObject { ["token"] = token, ["exception"] = e.Body } };
+                    Console.WriteLine($"{t.Ip} {(string)req["service"]}.{method?.Key}: {e.Body.ToJsonString()}");
                 }
             }
             else if (msg["subscription"] is JsonObject sub)
@@ -230,7 +231,7 @@ public static class OrgaDialect
                             ["title"] = "Firmware " + (version ?? "?"), ["estimatedRebootSeconds"] = 60, ["sessionid"] = session,
                             ["supportedHardware"] = new JsonArray("2.0"),
                             ["validity"] = new JsonObject { ["size"] = t.Upload.Length > 0, ["format"] = version != null, ["checksum"] = version != null, ["signature"] = version != null, ["compatibility"] = true, ["effectivity"] = true, ["version"] = version != null && version != current },
-                            ["versionPolicy"] = new JsonObject { ["currentVersionWhitelistId"] = 1, ["updateVersionWhitelistId"] = 1, ["willInstall"] = version != null },
+                            ["versionPolicy"] = new JsonObject { ["currentVersionWhitelistId"] = 1, ["currentVersionWhitelist"] = new JsonArray(current), ["updateVersionWhitelistId"] = 1, ["updateVersionWhitelist"] = new JsonArray(version ?? ""), ["willInstall"] = version != null },
                             ["firmwareComponents"] = new JsonArray(new JsonObject { ["name"] = "firmware", ["currentVersion"] = current, ["updateVersion"] = version, ["change"] = "update", ["willInstall"] = version != null })
                         };
                     }

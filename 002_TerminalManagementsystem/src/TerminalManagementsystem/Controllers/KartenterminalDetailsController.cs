@@ -122,8 +122,8 @@ namespace TerminalManagementsystem.Controllers
                                     foreach (var s in mwglist)
                                     {
                                         details = $"{details}<tr>";
-                                        details = $"{details}<th>WireGuard Schnittstelle {n++}" + "<th>";
-                                        details = $"{details}<td>" + s + "<td>";
+                                        details = $"{details}<th>WireGuard Schnittstelle {n++}" + "</th>";
+                                        details = $"{details}<td>" + s + "</td>";
                                         details = $"{details}</tr>";
                                     }
                                 }
@@ -135,8 +135,8 @@ namespace TerminalManagementsystem.Controllers
                                     else if (val.ToString() == "down")
                                         val = val != null ? val.ToString() + " (nicht verbunden)" : null;
                                     details = $"{details}<tr>";
-                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<CTAPIGetDeviceStatusResponse>(pi.Name) + "<th>";
-                                    details = $"{details}<td>{val}<td>";
+                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<CTAPIGetDeviceStatusResponse>(pi.Name) + "</th>";
+                                    details = $"{details}<td>{val}</td>";
                                     details = $"{details}</tr>";
                                 }
                             }
@@ -157,8 +157,8 @@ namespace TerminalManagementsystem.Controllers
                                 if (pi.GetValue(kartenterminalstatus) != null)
                                 {
                                     details = $"{details}<tr>";
-                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<OrgaCTAPIDevicePropertyList>(pi.Name) + "<th>";
-                                    details = $"{details}<td>{pi.GetValue(kartenterminalstatus)}<td>";
+                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<OrgaCTAPIDevicePropertyList>(pi.Name) + "</th>";
+                                    details = $"{details}<td>{pi.GetValue(kartenterminalstatus)}</td>";
                                     details = $"{details}</tr>";
                                 }
                             }
