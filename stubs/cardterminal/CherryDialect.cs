@@ -73,8 +73,8 @@ public static class CherryDialect
                         ["fwVersion"] = t.Info["fwVersion"]?.DeepClone(), ["hwVersion"] = t.Info["hwVersion"]?.DeepClone(),
                         ["ipAddress"] = t.Ip, ["macAddress"] = t.Mac.ToLower(), ["sicctConnectionStatus"] = t.Info["sicctConnectionStatus"]?.DeepClone(),
                         ["sicctPeerConnected"] = t.Info["sicctPeerConnected"]?.DeepClone(), ["lastSicctPeerIp"] = t.Info["lastSicctPeerIp"]?.DeepClone(),
-                        ["vpnStatus"] = (string)t.Vpn["useVpn"] == "on" ? "up" : "down", ["wireguardStatus"] = t.Wireguard["status"]?.DeepClone(),
-                        ["multiWireguardStatus"] = new JsonArray(t.MultiWireguard.Select(w => (JsonNode)JsonValue.Create(string.IsNullOrEmpty((string)w["config"]) ? "error: 8" : "up")).ToArray()),
+                        ["vpnStatus"] = VpnStatus(t), ["wireguardStatus"] = WireguardStatus(t).status,
+                        ["multiWireguardStatus"] = new JsonArray(t.MultiWireguard.Select(w => (JsonNode)JsonValue.Create(MultiStatus((string)w["config"]))).ToArray()),
                         ["environment"] = t.Info["environment"]?.DeepClone(), ["environmentVersion"] = "1",
                         ["smcktPersonalization"] = t.Info["smcktPersonalization"]?.DeepClone(), ["smcktExpirationDateAUT2"] = t.Info["smcktExpirationDateAUT2"]?.DeepClone()
                     };
@@ -179,12 +179,16 @@ public static class CherryDialect
                         if (seq == null) return new JsonObject { ["pingResult"] = t.Pings.Count == 0 ? "none" : t.Pings[t.Pings.Count] };
                         return t.Pings.TryGetValue(seq.Value, out var r) ? new JsonObject { ["pingResult"] = r } : Error("Invalid input");
                     }
-                case "GetWireguardInformationRequest": return (JsonObject)t.Wireguard.DeepClone();
+                case "GetWireguardInformationRequest":
+                    {
+                        var (status, information) = WireguardStatus(t);
+                        var wg = new JsonObject { ["status"] = status, ["clientIp"] = t.Vpn["wireguardClientIp"]?.DeepClone() };
+                        if (information != null) wg["information"] = information;
+                        return wg;
+                    }
                 case "SetWireguardConfigurationRequest":
                     if (string.IsNullOrEmpty((string)p["clientPrivateKey"]) && string.IsNullOrEmpty((string)p["peerPresharedKey"])) return Error("Invalid input");
-                    t.Wireguard["status"] = string.IsNullOrEmpty((string)t.Vpn["wireguardPeerAddress"]) ? "down" : "up";
-                    t.Wireguard["information"] = string.IsNullOrEmpty((string)t.Vpn["wireguardPeerAddress"]) ? "12" : null;
-                    t.Wireguard["clientIp"] = t.Vpn["wireguardClientIp"]?.DeepClone();
+                    if (!string.IsNullOrEmpty((string)p["clientPrivateKey"])) t.WgKeys = true;
                     return Ok();
                 case "GetVpnConfigurationRequest":
                     {
@@ -240,6 +244,27 @@ public static class CherryDialect
                 default: return Error("Unknown payloadType " + type);
             }
         }
+    }
+
+    private static (string status, string information) WireguardStatus(Terminal t)
+    {
+        if ((string)t.Vpn["useVpn"] != "wireguard") return ("down", null);
+        if (!t.WgKeys) return ("down", "8");
+        if (string.IsNullOrEmpty((string)t.Vpn["wireguardPeerAddress"])) return ("down", "12");
+        if (string.IsNullOrEmpty((string)t.Vpn["wireguardClientIp"])) return ("down", "10");
+        return ("up", null);
+    }
+
+    private static string VpnStatus(Terminal t)
+    {
+        var use = (string)t.Vpn["useVpn"];
+        return (use == "ipsec" || use == "mschap") && !string.IsNullOrEmpty((string)t.Vpn["serverIpAddress"]) ? "up" : "down";
+    }
+
+    private static string MultiStatus(string config)
+    {
+        if (string.IsNullOrEmpty(config)) return "off";
+        return config.Contains("PrivateKey") && config.Contains("Endpoint") ? "up" : "error: 8";
     }
 
     /// <summary>Binary upload frame: 00 'BIN' session(16) msgId(16) int32 BE (1 = more, 2 = last) data.</summary>

@@ -18,7 +18,7 @@ public class Terminal
     // Cherry dialect: one object per Get/Set pair, read and written with the payload's own keys.
     public JsonObject Info, Announcement, Display, PinEntry, Ntp, Vpn, Mschap, Statistics;
     public JsonArray MultiWireguard;
-    public JsonObject Wireguard;
+    public bool WgKeys;
     public JsonObject[][] PairingKeys = new JsonObject[3][];
     public List<JsonObject> SmcbCards = new();
     public string SmcbKey;
@@ -61,7 +61,6 @@ public class Terminal
         t.Mschap = new JsonObject { ["mschapUsername"] = "", ["mschapClientIdType"] = "", ["mschapClientIdText"] = "" };
         t.Statistics = new JsonObject { ["cardInsertionCounterSlot1"] = 3, ["cardInsertionCounterSlot2"] = 0, ["cardInsertionCounterSlot3"] = 0, ["cardInsertionCounterSlot4"] = 0, ["sicctConnBreaksKonnektor"] = 0, ["sicctConnBreaksKonnektorTotal"] = 0, ["sicctConnBreaksDevice"] = 0, ["sicctConnBreaksDeviceTotal"] = 0 };
         t.MultiWireguard = new JsonArray();
-        t.Wireguard = new JsonObject { ["status"] = "down", ["clientIp"] = "", ["information"] = "8" };
         for (int b = 0; b < 3; b++) t.PairingKeys[b] = new JsonObject[3];
         t.PairingKeys[0][0] = NewKey();
         t.SmcbCards.Add(new JsonObject { ["slot"] = "2", ["iccsn"] = $"80276883110000{n:D6}", ["pinStatus"] = "transportPin", ["attemptsRemaining"] = 3 });
@@ -141,6 +140,7 @@ public class Terminal
             for (int b = 0; b < 3; b++) PairingKeys[b] = new JsonObject[3];
             Blocks.Clear();
             MultiWireguard = new JsonArray();
+            WgKeys = false;
             Sessions.Clear();
         }
     }
