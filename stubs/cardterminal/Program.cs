@@ -58,9 +58,10 @@ app.Use(async (ctx, next) =>
     else await OrgaDialect.Run(terminal, connection);
 });
 
+await app.StartAsync();
 foreach (var t in terminals.Values) { _ = Discovery.Run(t); _ = Discovery.RunTcp(t); }
 Console.WriteLine($"Kartenterminal-Stand-in: Cherry {string.Join(",", cherryIps)}, Orga {string.Join(",", orgaIps)} (wss :443, UDP :4742), Kartenprüfdienst http://{cardcheck}");
-await app.RunAsync();
+await app.WaitForShutdownAsync();
 
 static string Arg(string[] args, string name, string fallback)
 {
