@@ -165,7 +165,7 @@ namespace BRIRENEX.Konnektor.Application
             // builder.Services.AddHostedService<KartenterminalhistorieServiceController>(); // joins with part: terminals
             // builder.Services.AddHostedService<KartenterminalProxyServiceController>(); // joins with part: terminals
             // builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>(); // joins with part: terminals
-            // builder.Services.AddHostedService<BackupBackgroundController>(); // joins with part: admin
+            builder.Services.AddHostedService<BackupBackgroundController>();
 
             // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
 
