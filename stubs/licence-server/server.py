@@ -74,8 +74,8 @@ class Handler(BaseHTTPRequestHandler):
                 except ValueError:
                     pass
             REFUSED[user] = REFUSED.get(user, 0) + 1
-            return self.answer(401, f"Benutzer \"{user}\" ist für Kundenkennung \"{request.get('Kundenkennung')}\", "
-                                    f"Installation \"{request.get('Installation')}\" nicht freigeschaltet "
+            return self.answer(401, f"Benutzer \"{user}\" ist für Kundenkennung \"{request.get('Kundenkennung') or ''}\", "
+                                    f"Installation \"{request.get('Installation') or ''}\" nicht freigeschaltet "
                                     f"({REFUSED[user]}. abgewiesene Anfrage).", {"Token": None})
         if path in ("LicenceKT", "KTLicenceSwap", "KTLicenceExtend", "GetLicenceFile"):
             token = auth[7:] if auth.startswith("Bearer ") else None
