@@ -102,7 +102,7 @@ public class AdminTests
             ["__RequestVerificationToken"] = token
         }));
 
-        Assert.Contains("Es können keine Benutzer mehr erstellt werden.", await response.Content.ReadAsStringAsync());
+        Assert.Contains("Es können keine Benutzer mehr erstellt werden.", System.Net.WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
         await using var check = db.NewContext();
         Assert.False(await check.Benutzer.AnyAsync(b => b.Benutzername == "Neu"));
     }
@@ -112,6 +112,11 @@ public class AdminTests
     public async Task ChangeParameterClampsToTheRange()
     {
         await using var db = await TmsDatabase.CreateAsync();
+        await using (var context = db.NewContext())
+        {
+            // Stored with its description "(1-32)" the way the configuration job first reads it.
+            await Parameters.GetParameter(context, "QueueSizeKTsInConfig", "10", "10");
+        }
         await using var program = await StartLoggedInAsync(db);
 
         var antwort = await PostJsonAsync(program, "/Administration/ChangeParameter", new() { ["Parameter"] = "QueueSizeKTsInConfig", ["Wert"] = "500" });

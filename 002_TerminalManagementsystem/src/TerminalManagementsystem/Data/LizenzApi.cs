@@ -1,5 +1,4 @@
 using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Text.Json;
 using TmsApi.Models;
 
@@ -30,7 +29,7 @@ namespace TerminalManagementsystem.Data
             var authToken = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(benutzer + ":" + passwort));
             var req = new HttpRequestMessage(HttpMethod.Post, "GetAuthToken");
             req.Headers.Authorization = new AuthenticationHeaderValue("Basic", authToken);
-            req.Content = JsonContent.Create(new GetAuthTokenRequest { Kundenkennung = _kundenkennung, Installation = _installation });
+            req.Content = Json(new GetAuthTokenRequest { Kundenkennung = _kundenkennung, Installation = _installation });
             (GetAuthTokenResponse? response, string? error) = await SendAsync<GetAuthTokenResponse>(req, r => r.Error);
             if (response != null && error == null)
             {
@@ -43,7 +42,7 @@ namespace TerminalManagementsystem.Data
         {
             var req = new HttpRequestMessage(HttpMethod.Post, "LicenceKT")
             {
-                Content = JsonContent.Create(new KTLicenceMacAddresse { MacAddress = macAddress, Installation = _installation })
+                Content = Json(new KTLicenceMacAddresse { MacAddress = macAddress, Installation = _installation })
             };
             return SendAsync<MacAddressesResponse>(req, r => r.Error);
         }
@@ -52,7 +51,7 @@ namespace TerminalManagementsystem.Data
         {
             var req = new HttpRequestMessage(HttpMethod.Post, "KTLicenceSwap")
             {
-                Content = JsonContent.Create(new KTSwapMacAddresses { OldMacAddress = oldMacAddress, NewMacAddress = newMacAddress, Installation = _installation })
+                Content = Json(new KTSwapMacAddresses { OldMacAddress = oldMacAddress, NewMacAddress = newMacAddress, Installation = _installation })
             };
             return SendAsync<MacAddressesResponse>(req, r => r.Error);
         }
@@ -61,7 +60,7 @@ namespace TerminalManagementsystem.Data
         {
             var req = new HttpRequestMessage(HttpMethod.Post, "KTLicenceExtend")
             {
-                Content = JsonContent.Create(new KTLicenceMaxAccount { MaxCount = maxCount })
+                Content = Json(new KTLicenceMaxAccount { MaxCount = maxCount })
             };
             return SendAsync<KTLicenceMaxAccountResponse>(req, r => r.Error);
         }
@@ -69,6 +68,11 @@ namespace TerminalManagementsystem.Data
         public Task<(GetLicenceFileResponse?, string?)> getLicenceFileAsync()
         {
             return SendAsync<GetLicenceFileResponse>(new HttpRequestMessage(HttpMethod.Get, "GetLicenceFile"), r => r.Error);
+        }
+
+        private static StringContent Json(object data)
+        {
+            return new StringContent(JsonSerializer.Serialize(data), System.Text.Encoding.UTF8, "application/json");
         }
 
         /// <summary>
