@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/packages.sh
 bash scripts/postgres.sh
-python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Debugging stdout &
+/usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Debugging stdout &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 cd 002_TerminalManagementsystem/src/Konnektor
 dotnet run --urls "${TMS_URLS:-http://127.0.0.1:5000}"

@@ -39,7 +39,7 @@ public class StartTests
 
         var mail = ParseMail(await smtp.WaitForAsync("END MESSAGE"));
         var link = Regex.Match(mail, "href='([^']*ChangePW\\?id=[^']*)'").Groups[1].Value.Replace("&amp;", "&");
-        var oneTimePassword = Regex.Match(mail, "altes Passwort ein: (\\S+)").Groups[1].Value;
+        var oneTimePassword = Regex.Match(mail, "altes Passwort ein: ([A-Za-z0-9]+)").Groups[1].Value;
         Assert.NotEmpty(link);
         Assert.NotEmpty(oneTimePassword);
 
@@ -54,10 +54,11 @@ public class StartTests
             ["token"] = "123",
             ["totp"] = "false"
         }));
-        Assert.Contains("Ihr Passwort wurde geändert.", await changed.Content.ReadAsStringAsync());
+        var changedHtml = WebUtility.HtmlDecode(await changed.Content.ReadAsStringAsync());
+        Assert.Contains("Ihr Passwort wurde geändert.", changedHtml);
 
         var wrong = await program.LoginAsync("Admin", "Falsch1Passwort");
-        Assert.Contains("Benutzername oder Passwort ungültig.", await wrong.Content.ReadAsStringAsync());
+        Assert.Contains("Benutzername oder Passwort ungültig.", WebUtility.HtmlDecode(await wrong.Content.ReadAsStringAsync()));
 
         var login = await program.LoginAsync("Admin", "Neues1Passwort");
         Assert.Equal(HttpStatusCode.Redirect, login.StatusCode);
@@ -102,7 +103,9 @@ public class StartTests
     /// <summary>The body of the printed mail, decoded from its transfer encoding.</summary>
     private static string ParseMail(string printed)
     {
-        var text = printed.Split("---------- MESSAGE FOLLOWS ----------")[1].Split("------------ END MESSAGE ------------")[0].TrimStart('\r', '\n');
+        var lines = printed.Split("---------- MESSAGE FOLLOWS ----------")[1].Split("------------ END MESSAGE ------------")[0]
+            .Split('\n').SkipWhile(l => l.Trim().Length == 0 || l.StartsWith("mail options:") || l.StartsWith("rcpt options:"));
+        var text = string.Join("\n", lines);
         var message = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)));
         return message.HtmlBody ?? message.TextBody;
     }

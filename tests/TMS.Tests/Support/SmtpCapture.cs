@@ -17,7 +17,7 @@ public sealed class SmtpCapture : IAsyncDisposable
     public SmtpCapture()
     {
         Port = TmsProgram.FreePort();
-        var info = new ProcessStartInfo("python3", $"-u -m aiosmtpd -n -l 127.0.0.1:{Port} -c aiosmtpd.handlers.Debugging stdout")
+        var info = new ProcessStartInfo("/usr/bin/python3", $"-u -m aiosmtpd -n -l 127.0.0.1:{Port} -c aiosmtpd.handlers.Debugging stdout")
         {
             RedirectStandardOutput = true,
             UseShellExecute = false

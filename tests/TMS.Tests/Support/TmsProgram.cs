@@ -80,16 +80,24 @@ public sealed class TmsProgram : IAsyncDisposable
         program._process.BeginOutputReadLine();
         program._process.BeginErrorReadLine();
 
+        // The program logs Microsoft's messages from Warning on, so readiness is its first answer.
         var until = DateTime.UtcNow.AddSeconds(120);
-        while (!program.Output.Contains("Now listening on"))
+        while (true)
         {
+            try
+            {
+                await program.Client.GetAsync("/Benutzer/Login");
+                return program;
+            }
+            catch (HttpRequestException)
+            {
+            }
             if (program._process.HasExited || DateTime.UtcNow > until)
             {
                 throw new InvalidOperationException("Das Programm ist nicht gestartet:\n" + program.Output);
             }
-            await Task.Delay(200);
+            await Task.Delay(300);
         }
-        return program;
     }
 
     /// <summary>The hidden antiforgery token of a page's form.</summary>
