@@ -108,7 +108,7 @@ using BRIRENEX.Konnektor.Branding;
 
 #nullable restore
 #line 14 "C:\BRIRENEX_Konnektor_Rallator\BRIRENEX.Konnektor\Views\_ViewImports.cshtml"
-// using BRIRENEX.Konnektor.Services; // joins with part: connectors
+using BRIRENEX.Konnektor.Services; // joins with part: connectors
 
 #line default
 #line hidden

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using EventService;
 using Microsoft.EntityFrameworkCore;
 using TerminalManagementsystem.Data;
+using TerminalManagementsystem.Models;
 using BRIRENEX.Connected_Services;
 using BRIRENEX.Konnektor.Models;
 using X509CertificateValidator = System.IdentityModel.Selectors.X509CertificateValidator;

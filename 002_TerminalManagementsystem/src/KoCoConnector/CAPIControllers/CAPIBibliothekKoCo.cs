@@ -55,7 +55,7 @@ public  class CAPIBibliothekKoCo
         {
             _urlConnector = $"https://{IPAddress}:9443/";
             _ConnectorCertificate = certificate;
-            _xtoken = new Cookie("X-TOKEN");
+            _xtoken = new Cookie("X-TOKEN", "");
         }
 
         private string getBetween(string strSource, string strStart, string strEnd)

@@ -12,7 +12,7 @@ using TerminalManagementsystem.Data;
 using BRIRENEX.Konnektor.Branding;
 using BRIRENEX.Konnektor.Data;
 using TerminalManagementsystem.Models;
-// using BRIRENEX.Konnektor.Services.KonnektorRouting; // joins with part: connectors
+using BRIRENEX.Konnektor.Services.KonnektorRouting; // joins with part: connectors
 
 namespace BRIRENEX.Konnektor.Application
 {
@@ -170,14 +170,14 @@ namespace BRIRENEX.Konnektor.Application
             // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
 
             // Konnektor Routing-Tabellen + Vendor-spezifische Snapshot-Reader.
-            // builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>(); // joins with part: connectors
-            // builder.Services.AddScoped<IKonnektorRoutingApiResolver, KonnektorRoutingApiResolver>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingApiResolver, KonnektorRoutingApiResolver>(); // joins with part: connectors
             // Resolving IEnumerable<IKonnektorRoutingApi> yields all four implementations in this
             // order. Resolving a single instance returns the last one registered.
-            // builder.Services.AddScoped<IKonnektorRoutingApi, SecunetKonnektorRoutingApi>(); // joins with part: connectors
-            // builder.Services.AddScoped<IKonnektorRoutingApi, RiseKonnektorRoutingApi>(); // joins with part: connectors
-            // builder.Services.AddScoped<IKonnektorRoutingApi, KoCoKonnektorRoutingApi>(); // joins with part: connectors
-            // builder.Services.AddScoped<IKonnektorRoutingApi, EHexKonnektorRoutingApi>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingApi, SecunetKonnektorRoutingApi>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingApi, RiseKonnektorRoutingApi>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingApi, KoCoKonnektorRoutingApi>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingApi, EHexKonnektorRoutingApi>(); // joins with part: connectors
 
             // Registrierung des benötigten Cookie- und Login-Schemas
             builder.Services.AddAuthentication("CookieAuthentication").AddCookie("CookieAuthentication", config =>

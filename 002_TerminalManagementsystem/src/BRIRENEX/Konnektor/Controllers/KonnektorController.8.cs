@@ -367,7 +367,7 @@ namespace BRIRENEX.Konnektor.Controllers
                         // connect to the i-du
                         var getsds = new BRIRENEX.Connected_Services.GetSDS(_context, "connector.sds");
 
-                        var reply = await getsds.Get(konnektor.IPAddress, protocol: "https", konnektorCert: konCert, clientCert: clientCert, username: clientuser, password: clientpassword);
+                        var reply = await getsds.Get(konnektor.IPAddress, httpSDS: "https", ConnectorCertificate: konCert, ClientCertificate: clientCert, clientUser: clientuser, clientPassword: clientpassword);
 
                         var newconCert = getsds.getConnectorCertificate();
                         if(newconCert != null)
