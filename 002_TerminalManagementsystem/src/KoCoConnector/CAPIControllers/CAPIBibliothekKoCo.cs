@@ -1199,6 +1199,7 @@ public  class CAPIBibliothekKoCo
                 int rowCurrent = 0;
 
                 _anzahlEvents = 0;
+                _systemProtocol.Clear();
 
                 String[] searches = searchstring.Split('%');
                 while (!end)
@@ -1222,8 +1223,8 @@ public  class CAPIBibliothekKoCo
                             protokolleintragResponse = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoProtokolleintragResponse>();
 
                             // Suche auf das Datum eingrenzen
-                            resRows = protokolleintragResponse.rows.Where(r => DateTime.Compare(DateTime.Parse(r.TIMESTAMP), dateFrom) >= 0)
-                                                                   .Where(r => DateTime.Compare(DateTime.Parse(r.TIMESTAMP), dateTo) <= 0)
+                            resRows = protokolleintragResponse.rows.Where(r => DateTime.Compare(DateTime.Parse(r.TIMESTAMP, new CultureInfo("de-DE")), dateFrom) >= 0)
+                                                                   .Where(r => DateTime.Compare(DateTime.Parse(r.TIMESTAMP, new CultureInfo("de-DE")), dateTo) <= 0)
                                                                             .ToList();
 
                         }
@@ -1253,6 +1254,7 @@ public  class CAPIBibliothekKoCo
                             }
 
                             _anzahlEvents += resRows.Count;
+                            _systemProtocol.AddRange(resRows);
                             rowCurrent += protokolleintragResponse.rows.Count;
                             if (rowCurrent >= protokolleintragResponse.total)
                             {
@@ -2463,5 +2465,80 @@ public  class CAPIBibliothekKoCo
             _reasonPhrase = message;
             return false;
         }
-    }
+    
+        private CAPIJsonKoCoSystemInformation _systemInformation;
+        private List<CAPIJsonKoCoProtokolleintragRow> _systemProtocol = new List<CAPIJsonKoCoProtokolleintragRow>();
+
+        public CAPIJsonKoCoSystemInformation getSystemInformationGet()
+        {
+            return _systemInformation;
+        }
+
+        /// <summary>
+        /// Liest Neustart-Status und laufende Dienste des Konnektors.
+        /// </summary>
+        public async Task<bool> SystemInformationGetAsync()
+        {
+            try
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "administration/json-retrieve/systeminformation");
+                request.Headers.Add("Cookie", _jsessionid.ToString());
+                request.Headers.Add("X-TOKEN", _xtoken.Value);
+                HttpResponseMessage response = await _client.SendAsync(request);
+                if (response.IsSuccessStatusCode)
+                {
+                    _systemInformation = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoSystemInformation>();
+                    _reasonPhrase = null;
+                }
+                else
+                {
+                    _reasonPhrase = await getResponse(response);
+                }
+                return response.IsSuccessStatusCode;
+            }
+            catch (Exception ex)
+            {
+                _reasonPhrase = ex.Message;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Startet den Kartendienst (CARD) des Konnektors neu.
+        /// </summary>
+        public async Task<bool> RestartCardActivation()
+        {
+            try
+            {
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "administration/perform/restart-card-service");
+                request.Headers.Add("Cookie", _jsessionid.ToString());
+                request.Headers.Add("X-TOKEN", _xtoken.Value);
+                HttpResponseMessage response = await _client.SendAsync(request);
+                if (response.IsSuccessStatusCode)
+                {
+                    _okResp = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoOKResponse>();
+                    return _okResp.OK;
+                }
+                _reasonPhrase = await getResponse(response);
+            }
+            catch (Exception ex)
+            {
+                _reasonPhrase = ex.Message;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Die von ProtokollSuchen gefundenen Einträge in der Form des Rise-Systemprotokolls.
+        /// </summary>
+        public List<RiseConnector.APIModel.CAPIJsonRiseSystemProtocol> getSystemProtocol()
+        {
+            return _systemProtocol.Select(r => new RiseConnector.APIModel.CAPIJsonRiseSystemProtocol
+            {
+                timeReported = DateTime.Parse(r.TIMESTAMP, new CultureInfo("de-DE")).ToString("o"),
+                gematikSeverity = r.SEVERITY,
+                msg = r.TEXT + " " + r.PARAMETERS
+            }).ToList();
+        }
+}
 }

@@ -2072,6 +2072,69 @@ namespace RiseConnector.CAPIControllers
             return false;
         }
 
-    }
+    
+        private CAPIJsonRiseSystemInformation _systemInformation;
+
+        public CAPIJsonRiseSystemInformation getSystemInformationGet()
+        {
+            return _systemInformation;
+        }
+
+        /// <summary>
+        /// Liest Neustart-Status und laufende Dienste des Konnektors.
+        /// </summary>
+        public async Task<bool> SystemInformationGet()
+        {
+            string m = null;
+            try
+            {
+                var Message = new HttpRequestMessage(HttpMethod.Get, "api/v1/mgm/systemInformation");
+                Message.Headers.Add("Cookie", _jsessionid.ToString());
+                Message.Headers.Add("X-Requested-With", "RISEHttpRequest");
+                var response = await _client.SendAsync(Message);
+                if (response.IsSuccessStatusCode)
+                {
+                    _systemInformation = await response.Content.ReadFromJsonAsync<CAPIJsonRiseSystemInformation>();
+                }
+                else
+                {
+                    m = await getResponse(response);
+                }
+                _reasonPhrase = m;
+                return response.IsSuccessStatusCode;
+            }
+            catch (Exception e)
+            {
+                _reasonPhrase = e.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Startet den Kartendienst (CARD) des Konnektors neu.
+        /// </summary>
+        public async Task<bool> RestartCardActivation()
+        {
+            string m = null;
+            try
+            {
+                var Message = new HttpRequestMessage(HttpMethod.Post, "api/v1/mgm/services/CARD/restart");
+                Message.Headers.Add("Cookie", _jsessionid.ToString());
+                Message.Headers.Add("X-Requested-With", "RISEHttpRequest");
+                var response = await _client.SendAsync(Message);
+                if (!response.IsSuccessStatusCode)
+                {
+                    m = await getResponse(response);
+                }
+                _reasonPhrase = m;
+                return response.IsSuccessStatusCode;
+            }
+            catch (Exception e)
+            {
+                _reasonPhrase = e.Message;
+                return false;
+            }
+        }
+}
 
 }

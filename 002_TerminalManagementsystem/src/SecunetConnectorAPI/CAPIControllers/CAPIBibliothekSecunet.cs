@@ -1866,5 +1866,58 @@ namespace SecunetConnectorAPI.CAPIControllers
             }
             return response.IsSuccessStatusCode;
         }
-    }
+    
+        /// <summary>
+        /// Prüft, ob der Kartendienst (CARD) des Konnektors vorhanden ist.
+        /// </summary>
+        public async Task<bool> IsCardConnectorServiceAsync()
+        {
+            HttpResponseMessage response = await _client!.GetAsync(_urlConnector + "rest/mgmt/nk/system/dienste/CARD");
+            if (!response.IsSuccessStatusCode)
+            {
+                await SetReasonPhrase(response);
+            }
+            return response.IsSuccessStatusCode;
+        }
+
+        /// <summary>
+        /// Startet den Kartendienst (CARD) des Konnektors neu.
+        /// </summary>
+        public async Task<bool> RestartDeviceAsync()
+        {
+            HttpResponseMessage response = await _client!.PostAsync(_urlConnector + "rest/mgmt/nk/system/dienste/CARD/neustart", null);
+            if (!response.IsSuccessStatusCode)
+            {
+                await SetReasonPhrase(response);
+            }
+            return response.IsSuccessStatusCode;
+        }
+
+        /// <summary>
+        /// Aktiviert den Kartendienst (CARD) neu; mit erzwingen auch bei laufendem Dienst.
+        /// </summary>
+        public async Task<bool> RestartCardActivation(bool erzwingen)
+        {
+            HttpResponseMessage response = await _client!.PostAsync(_urlConnector + $"rest/mgmt/nk/system/dienste/CARD/aktivierung?erzwingen={erzwingen.ToString().ToLower()}", null);
+            if (!response.IsSuccessStatusCode)
+            {
+                await SetReasonPhrase(response);
+            }
+            return response.IsSuccessStatusCode;
+        }
+
+        /// <summary>
+        /// Die zuletzt mit ProtokollDateiSuchen gelesenen Einträge in der Form des Rise-Systemprotokolls.
+        /// </summary>
+        public List<RiseConnector.APIModel.CAPIJsonRiseSystemProtocol> getSystemProtocol()
+        {
+            return (_logEntries ?? new List<CAPILogEntry>()).Select(e => new RiseConnector.APIModel.CAPIJsonRiseSystemProtocol
+            {
+                timeReported = e.timestampAsDateTime,
+                gematikSeverity = e.severity,
+                logtype = e.type,
+                msg = e.message
+            }).ToList();
+        }
+}
 }

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace KoCoConnector.APIModel
+{
+    /// <summary>
+    /// Neustart-Status ("no_reboot_required"/"reboot_required") und laufende Dienste des Konnektors.
+    /// </summary>
+    public class CAPIJsonKoCoSystemInformation
+    {
+        public string RebootState { get; set; }
+        public List<string> Services { get; set; }
+    }
+}
