@@ -264,7 +264,8 @@ public class Connector
         if (ctIds != null)
         {
             var keep = ctIds.ToHashSet();
-            Terminals = a.Terminals.Where(t => keep.Contains(t.CtId)).Concat(Terminals.Where(t => !keep.Contains(t.CtId) && !a.Terminals.Any(x => x.CtId == t.CtId))).ToList();
+            // Selected terminals come from the archive, all others stay as they are.
+            Terminals = Terminals.Where(t => !keep.Contains(t.CtId)).Concat(a.Terminals.Where(t => keep.Contains(t.CtId))).ToList();
         }
         RebootRequired = true;
         Log("Info", "OP", "SYSTEM/BACKUP/IMPORTED", "");

@@ -46,10 +46,11 @@ public class KoCoKonnektorRoutingApi : IKonnektorRoutingApi
             .Select(r => new ANLW_LEKTR_INTRANET_ROUTE { SEGMENT = r.Network, HOP = r.NextHop })
             .ToList();
 
-        if (!await capi.NetzkonfigurationAendern(netzwerk))
+        // KoCo answers a refused change with OK=false and its reason in MESSAGE.
+        if (!await capi.NetzkonfigurationAendern(netzwerk) || !capi.GetOkResponse().OK)
         {
             throw new InvalidOperationException(
-                $"Netzwerkeinstellungen des Konnektors '{konnektor.Bezeichnung}' konnten nicht gespeichert werden: {capi.GetReasonPhrase(true)}");
+                $"Netzwerkeinstellungen des Konnektors '{konnektor.Bezeichnung}' konnten nicht gespeichert werden: {capi.GetReasonPhrase(true) ?? capi.GetOkResponse()?.MESSAGE}");
         }
     }
 
