@@ -12,7 +12,7 @@ public static class KoCo
     private static readonly Dictionary<string, string> ImportPasswords = new();   // session -> password of the coming upload
     private static readonly CultureInfo De = new("de-DE");
 
-    private static (Connector, IResult) Auth(HttpContext ctx)
+    internal static (Connector, IResult) Auth(HttpContext ctx)
     {
         var k = Program.For(ctx, "KOCOC");
         if (k == null) return (null, Results.NotFound());
@@ -24,6 +24,20 @@ public static class KoCo
                 return (null, Results.Text("<html><body>Sitzung abgelaufen</body></html>", "text/html", statusCode: 401));
         }
         return (k, null);
+    }
+
+    /// <summary>KoCo names of the terminal states.</summary>
+    private static readonly Dictionary<string, string> Correlations = new() { ["KNOWN"] = "BEKANNT", ["ASSIGNED"] = "ZUGEWIESEN", ["PAIRED"] = "GEPAIRT", ["ACTIVE"] = "AKTIV" };
+
+    private static IResult Terminal(Connector k, string ctId, Func<Terminal, string> action)
+    {
+        lock (k.Lock)
+        {
+            var t = k.Term(ctId);
+            if (t == null) return Ok(false, "Kartenterminal nicht gefunden: " + ctId);
+            var error = action(t);
+            return Ok(error == null, error);
+        }
     }
 
     private static IResult Ok(bool ok = true, string message = null) => Program.JsonOf(new CAPIJsonKoCoOKResponse { OK = ok, MESSAGE = message });
@@ -42,7 +56,9 @@ public static class KoCo
         AP2M = k.Contexts.Select(c => new CAPIJsonKoCoAP2M { ID_L = k.Workplaces.First(w => w.InternalId == c.Wp).Id, ID_R = k.Mandant(c.M).Id }).DistinctBy(x => x.ID_L + "|" + x.ID_R).ToList(),
         KT2M = k.Mandanten.SelectMany(m => m.CtIds.Select(ct => new CAPIJsonKoCoKT2M { ID_L = ct, ID_R = m.Id })).ToList(),
         KT2AP = k.Workplaces.SelectMany(w => w.CtIds.Select(ct => new CAPIJsonKoCoKT2AP { ID_L = ct, ID_R = w.Id })).ToList(),
-        KTE2AP = new(), SMBEN = new(), SMB2M = new(), RPINKTS = new()
+        SMBEN = k.Mandanten.SelectMany(m => m.Smbs).Distinct().Select(i => new CAPIJsonKoCoSMBEN { ID = i, ICCSN = i }).ToList(),
+        SMB2M = k.Mandanten.SelectMany(m => m.Smbs.Select(i => new CAPIJsonKoCoSMB2M { ID_L = i, ID_R = m.Id })).ToList(),
+        KTE2AP = new(), RPINKTS = new()
     };
 
     private static string Store(Connector k, CAPIJsonKoCoInfomodell model)
@@ -61,6 +77,13 @@ public static class KoCo
             var w = workplaces.FirstOrDefault(x => x.Id == link.ID_R);
             if (w == null || !k.Terminals.Any(t => t.CtId == link.ID_L)) return $"KT2AP: {link.ID_L} -> {link.ID_R} unbekannt";
             w.CtIds.Add(link.ID_L);
+        }
+        foreach (var link in model.SMB2M ?? new())
+        {
+            var m = mandanten.FirstOrDefault(x => x.Id == link.ID_R);
+            var smb = (model.SMBEN ?? new()).FirstOrDefault(x => x.ID == link.ID_L);
+            if (m == null || smb == null) return $"SMB2M: {link.ID_L} -> {link.ID_R} unbekannt";
+            m.Smbs.Add(smb.ICCSN);
         }
         var contexts = new List<CallContext>();
         foreach (var c in model.CSAPS ?? new())
@@ -167,7 +190,7 @@ public static class KoCo
                 return Program.JsonOf(Page(ctx, k.Terminals.Select(t => new CAPIJsonKoCoKARTENTERMINAL
                 {
                     CTID = t.CtId, IS_PHYSICAL = "true", MAC_ADRESS = t.Mac, HOSTNAME = t.Hostname, IP_ADRESS = t.Ip, TCP_PORT = t.Port,
-                    CORRELATION = t.Correlation, CONNECTED = t.Connected ? "true" : "false", SLOTCOUNT = t.Slots, VALID_VERSION = "true"
+                    CORRELATION = Correlations.FirstOrDefault(c => c.Value == t.Correlation).Key ?? t.Correlation, CONNECTED = t.Connected ? "true" : "false", SLOTCOUNT = t.Slots, VALID_VERSION = "true"
                 }).ToList()));
             }
         });
@@ -212,8 +235,70 @@ public static class KoCo
                         k.Backups[token] = Program.Archive(k, password);
                         return Program.JsonOf(new CAPIJsonKoCoExportConfigResponse { OK = true, token = token, password = password });
                     }
+                case "add-ct":
+                    var add = await Program.Body<CAPIJsonKoCoKartenterminalRequest>(ctx.Request);
+                    lock (k.Lock)
+                    {
+                        if (add?.IP_ADRESS == null) return Ok(false, "IP-Adresse fehlt");
+                        if (!k.Terminals.Any(t => t.Ip == add.IP_ADRESS)) k.AddTerminal(add.IP_ADRESS, add.TCP_PORT == 0 ? 4742 : add.TCP_PORT, add.MAC_ADRESS, add.HOSTNAME);
+                        return Ok();
+                    }
+                case "correlate-ct":
+                    var correlate = await Program.Body<CAPIJsonKoCoKorrelierenRequest>(ctx.Request);
+                    return Terminal(k, correlate?.CTID, t => Terminals.Correlate(k, t, Correlations.GetValueOrDefault(correlate.CORRELATION ?? "", correlate.CORRELATION)));
+                case "pair-ct":
+                    var pair = await Program.Body<CAPIJsonKoCoKartenterminalPairingRequest1>(ctx.Request);
+                    lock (k.Lock)
+                    {
+                        var t = k.Term(pair?.CtId);
+                        if (t == null || t.Correlation == "BEKANNT") return Ok(false, "Kartenterminal nicht gefunden oder nicht zugewiesen");
+                        var actionId = Guid.NewGuid().ToString("N");
+                        k.Pending[actionId] = "pair " + t.CtId;
+                        return Program.JsonOf(new CAPIJsonKoCoKartenterminalPairingResponse { OK = true, ACTION_ID = actionId, FINGERPRINT = "SHA256:" + t.Mac.Replace(":", ""), CERT = "CN=" + t.Hostname });
+                    }
+                case "pair-ct-finishing":
+                    var finish = await Program.Body<CAPIJsonKoCoKartenterminalPairingRequest2>(ctx.Request);
+                    lock (k.Lock)
+                    {
+                        var t = k.Term(finish?.CtId);
+                        if (t == null || finish.ACTION_ID == null || !finish.FingerprintOK || !k.Pending.Remove(finish.ACTION_ID)) return Ok(false, "Kein Pairing begonnen");
+                        var error = Terminals.Correlate(k, t, "GEPAIRT") ?? (finish.Activate ? Terminals.Correlate(k, t, "AKTIV") : null);
+                        return Ok(error == null, error);
+                    }
+                case "connect-ct":
+                    var connect = await Program.Body<CAPIJsonKoCoConnectCTID>(ctx.Request);
+                    return Terminal(k, connect?.CtId, t => Terminals.Connect(k, t));
+                case "delete-ct":
+                    var delete = await Program.Body<CAPIJsonKoCoDeleteCTID>(ctx.Request);
+                    return Terminal(k, delete?.CTID, t => { k.RemoveTerminal(t); return null; });
+                case "delete-clientsystemcertificate":
+                    var certDelete = await Program.Body<CAPIJsonKoCoClientCertDelete>(ctx.Request);
+                    lock (k.Lock)
+                    {
+                        k.ClientCerts.RemoveAll(c => c.ClientSystemId == certDelete?.CS_ID);
+                        return Ok();
+                    }
                 default:
                     return Results.NotFound();
+            }
+        });
+        app.MapGet("/administration/download/generate-clientsystemcertificate/{file}", (HttpContext ctx, string file) =>
+        {
+            var (k, refuse) = Auth(ctx);
+            if (k == null) return refuse;
+            var csId = file.EndsWith(".zip") ? file[..^4] : file;
+            lock (k.Lock)
+            {
+                if (!k.ClientSystems.Any(s => s.Id == csId)) return Results.NotFound();
+                var cert = k.NewClientCert(csId, Guid.NewGuid().ToString("N")[..12]);
+                using var ms = new MemoryStream();
+                using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+                {
+                    using (var w = new StreamWriter(zip.CreateEntry(csId + ".txt").Open())) w.Write(cert.Password);
+                    using (var p12 = zip.CreateEntry(csId + ".p12").Open()) p12.Write(cert.Pkcs12);
+                    using (var w = new StreamWriter(zip.CreateEntry(csId + ".pem").Open())) w.Write(cert.Pem);
+                }
+                return Results.File(ms.ToArray(), "application/zip", csId + ".zip");
             }
         });
         app.MapGet("/administration/download/config/config.p7e", (HttpContext ctx) =>

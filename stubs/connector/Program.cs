@@ -59,6 +59,7 @@ public static class Program
         Secunet.Map(app);
         Rise.Map(app);
         KoCo.Map(app);
+        Terminals.Map(app);
         Console.WriteLine("Konnektor-Stand-in: " + string.Join(", ", Connectors.Values.Select(k => $"{k.Ip} {k.Vendor}")));
         app.Run();
     }

@@ -6,7 +6,7 @@ namespace ConnectorStub;
 
 public static class Rise
 {
-    private static (Connector, IResult) Auth(HttpContext ctx)
+    internal static (Connector, IResult) Auth(HttpContext ctx)
     {
         var k = Program.For(ctx, "RISEG");
         if (k == null) return (null, Results.NotFound());
@@ -22,7 +22,7 @@ public static class Rise
     {
         cardTerminals = k.Terminals.Select(t => new CAPIJsonRiseCardTerminal { ctId = t.CtId, hostName = t.Hostname, ipAddress = t.Ip, tcpPort = t.Port, isPhysical = true }).ToList(),
         clientSystems = k.ClientSystems.Select(s => new CAPIJsonRiseClientSystem { clientSystemId = s.Id, authProperties = new() }).ToList(),
-        managedSmbs = new(),
+        managedSmbs = k.Mandanten.SelectMany(m => m.Smbs).Distinct().Select(i => new CAPIJsonRiseManagedSMCB { iccsn = i }).ToList(),
         workplaces = k.Workplaces.Select(w => new CAPIJsonRiseWorkplace { workplaceId = w.Id, localCardTerminalIds = w.CtIds.ToList(), remoteCardTerminalIds = new() }).ToList(),
         mandants = k.Mandanten.Select(m => new CAPIJsonRiseMandant
         {
@@ -35,14 +35,14 @@ public static class Rise
                 clientSystemId = k.ClientSystems.First(s => s.InternalId == c.Cs).Id,
                 workplaceId = k.Workplaces.First(w => w.InternalId == c.Wp).Id
             }).ToList(),
-            managedSmbIccns = new(), remotePinCardTerminals = new()
+            managedSmbIccns = m.Smbs.ToList(), remotePinCardTerminals = new()
         }).ToList()
     };
 
     /// <summary>Replaces the info model; the ids are the internal ids on this dialect. Null when it refers to unknown entries.</summary>
     private static string Store(Connector k, CAPIJsonRiseInfomodell model)
     {
-        var mandanten = (model.mandants ?? new()).Select(m => new Entity { InternalId = m.mandantId, Id = m.mandantId, CtIds = m.cardTerminalIds ?? new() }).ToList();
+        var mandanten = (model.mandants ?? new()).Select(m => new Entity { InternalId = m.mandantId, Id = m.mandantId, CtIds = m.cardTerminalIds ?? new(), Smbs = m.managedSmbIccns ?? new() }).ToList();
         var systems = (model.clientSystems ?? new()).Select(s => new Entity { InternalId = s.clientSystemId, Id = s.clientSystemId }).ToList();
         var workplaces = (model.workplaces ?? new()).Select(w => new Entity { InternalId = w.workplaceId, Id = w.workplaceId, CtIds = w.localCardTerminalIds ?? new() }).ToList();
         var contexts = new List<CallContext>();

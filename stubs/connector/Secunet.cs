@@ -9,7 +9,7 @@ public static class Secunet
     private static readonly string[] Vendors = { "SECUN", "EHEXP" };
 
     /// <summary>The connector when the request carries a valid token; otherwise the refusal to send.</summary>
-    private static (Connector, IResult) Auth(HttpContext ctx)
+    internal static (Connector, IResult) Auth(HttpContext ctx)
     {
         var k = Program.For(ctx, Vendors);
         if (k == null) return (null, Results.NotFound());
@@ -40,10 +40,14 @@ public static class Secunet
     private static CAPIMandant Mandant(Connector k, Entity m) => new()
     {
         internalId = m.InternalId, mandantId = m.Id, assignedCardTerminalInternalIds = m.CtIds.Select(c => InternalOf(k, c)).ToList(),
-        managedSmbs = new(), remotePinCardTerminals = new()
+        managedSmbs = m.Smbs.Select(i => new CAPIManagedSmbMgmt { iccsn = i }).ToList(), remotePinCardTerminals = new()
     };
 
-    private static CAPIClientsystem ClientSystem(Entity s) => new() { internalId = s.InternalId, clientSystemId = s.Id, certificates = new(), userCredentials = new() };
+    private static CAPIClientsystem ClientSystem(Connector k, Entity s) => new()
+    {
+        internalId = s.InternalId, clientSystemId = s.Id, userCredentials = new(),
+        certificates = k.ClientCerts.Where(c => c.ClientSystemId == s.Id).Select(c => new CAPIClientSystemCertificate { internalId = c.Id, cryptType = "ECC", certificate = c.Pem }).ToList()
+    };
 
     private static CAPIArbeitsplatz Workplace(Connector k, Entity w) => new()
     {
@@ -109,7 +113,7 @@ public static class Secunet
                 return Program.JsonOf(new CAPIInfomodell
                 {
                     mandanten = k.Mandanten.Select(m => Mandant(k, m)).ToList(),
-                    clientSystems = k.ClientSystems.Select(ClientSystem).ToList(),
+                    clientSystems = k.ClientSystems.Select(s => ClientSystem(k, s)).ToList(),
                     arbeitsplaetze = k.Workplaces.Select(w => Workplace(k, w)).ToList(),
                     kartenTerminals = k.Terminals.Select(t => Terminal(k, t)).ToList(),
                     aufrufkontexte = Contexts(k)
@@ -123,9 +127,10 @@ public static class Secunet
             if (m?.mandantId == null) return false;
             e.Id = m.mandantId;
             e.CtIds = (m.assignedCardTerminalInternalIds ?? new()).Select(i => CtId(k, i)).Where(c => c != null).ToList();
+            e.Smbs = (m.managedSmbs ?? new()).Select(x => x.iccsn).ToList();
             return true;
         });
-        MapEntities(app, "clientsysteme", k => k.ClientSystems, (k, e) => ClientSystem(e), async (k, e, r) =>
+        MapEntities(app, "clientsysteme", k => k.ClientSystems, (k, e) => ClientSystem(k, e), async (k, e, r) =>
         {
             var s = await Program.Body<CAPIClientsystem>(r);
             if (s?.clientSystemId == null) return false;
@@ -173,7 +178,7 @@ public static class Secunet
                 return Program.JsonOf(new CAPIInfomodellBackup
                 {
                     mandanten = k.Mandanten.Select(m => Mandant(k, m)).ToList(),
-                    clientSystems = k.ClientSystems.Select(ClientSystem).ToList(),
+                    clientSystems = k.ClientSystems.Select(s => ClientSystem(k, s)).ToList(),
                     arbeitsplaetze = k.Workplaces.Select(w => Workplace(k, w)).ToList(),
                     kartenTerminals = k.Terminals.Select(t => new CAPIKartenterminalBackup { internalId = t.InternalId, ipAddress = t.Ip, macAddress = t.Mac, hostname = t.Hostname, port = t.Port }).ToList(),
                     aufrufkontexte = k.Contexts.Select(c => new CAPIAufrufkontextMappingBackup { mandantInternalId = c.M, clientSystemInternalId = c.Cs, arbeitsplatzInternalId = c.Wp }).ToList()
@@ -393,6 +398,7 @@ public static class Secunet
                 if (e == null) return Results.NotFound();
                 e.Id = changed.Id;
                 e.CtIds = changed.CtIds;
+                e.Smbs = changed.Smbs;
                 return Program.JsonOf(show(k, e));
             }
         });

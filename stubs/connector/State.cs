@@ -46,6 +46,16 @@ public class Entity
     public string InternalId;
     public string Id;
     public List<string> CtIds = new();   // terminals assigned (mandant) or local terminals (workplace)
+    public List<string> Smbs = new();    // managed SMC-B (ICCSN) of a mandant
+}
+
+public class ClientCert
+{
+    public string Id;
+    public string ClientSystemId;
+    public string Password;
+    public byte[] Pkcs12;
+    public string Pem;
 }
 
 public class CallContext
@@ -113,6 +123,7 @@ public class Connector
     public List<LogEntry> Logs = new();
     public string InternetMode = "KEINER";
     public Dictionary<string, byte[]> Backups = new();   // token/reference -> archive
+    public List<ClientCert> ClientCerts = new();
     public Dictionary<string, string> Pending = new();   // confirmation token -> purpose
     private int _next = 1;
 
@@ -145,6 +156,31 @@ public class Connector
     {
         var cts = TerminalsOf(ctx).Select(t => t.CtId).ToList();
         return Cards.Where(c => cts.Contains(c.CtId)).ToList();
+    }
+
+    public Terminal Term(string id) => Terminals.FirstOrDefault(t => t.InternalId == id || t.CtId == id);
+
+    public void RemoveTerminal(Terminal t)
+    {
+        Terminals.Remove(t);
+        foreach (var e in Mandanten.Concat(Workplaces)) e.CtIds.Remove(t.CtId);
+        Cards.RemoveAll(c => c.CtId == t.CtId);
+    }
+
+    /// <summary>A client certificate for a client system (ECC P-256, self-signed), kept in a password-protected PKCS#12.</summary>
+    public ClientCert NewClientCert(string clientSystemId, string password)
+    {
+        using var key = System.Security.Cryptography.ECDsa.Create(System.Security.Cryptography.ECCurve.NamedCurves.nistP256);
+        var request = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=" + clientSystemId, key, System.Security.Cryptography.HashAlgorithmName.SHA256);
+        using var cert = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(5));
+        var c = new ClientCert
+        {
+            Id = NextId("cert-"), ClientSystemId = clientSystemId, Password = password,
+            Pkcs12 = cert.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pkcs12, password),
+            Pem = cert.ExportCertificatePem()
+        };
+        ClientCerts.Add(c);
+        return c;
     }
 
     public Terminal AddTerminal(string ip, int port, string mac, string hostname)
