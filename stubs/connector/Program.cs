@@ -1,10 +1,11 @@
 // Stand-in for the connector devices (Konnektoren) the program manages: one process answers for
 // several connectors, each on its own loopback address, with self-signed TLS:
 //   443  connector.sds (service directory) and the SOAP services EventService, CardService, CertificateService
+//   80   connector.sds without TLS (connectors whose HttpSDS is "http")
 //   8500 Secunet-type management REST (vendors SECUN and EHEXP), 8443 Rise-type REST (RISEG),
 //   9443 KoCo-type management (KOCOC).
 // Every answer comes from the connector's in-memory state (State.cs); nothing is kept on disk.
-// Start: dotnet run --project stubs/connector -- [--connectors 127.0.0.2=SECUN,127.0.0.3=RISEG,...] [--sds-port 443]
+// Start: dotnet run --project stubs/connector -- [--connectors 127.0.0.2=SECUN,127.0.0.3=RISEG,...] [--sds-port 443] [--http-port 80]
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -16,16 +17,18 @@ namespace ConnectorStub;
 public static class Program
 {
     public static readonly Dictionary<string, Connector> Connectors = new();
+    public static int SdsPort = 443;
     public static readonly JsonSerializerOptions Json = new() { PropertyNamingPolicy = null, IncludeFields = false };
 
     public static void Main(string[] args)
     {
         string list = "127.0.0.2=SECUN,127.0.0.3=RISEG,127.0.0.4=KOCOC,127.0.0.5=EHEXP";
-        int sdsPort = 443;
+        int httpPort = 80;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--connectors") list = args[i + 1];
-            if (args[i] == "--sds-port") sdsPort = int.Parse(args[i + 1]);
+            if (args[i] == "--sds-port") SdsPort = int.Parse(args[i + 1]);
+            if (args[i] == "--http-port") httpPort = int.Parse(args[i + 1]);
         }
         foreach (var item in list.Split(',', StringSplitOptions.RemoveEmptyEntries))
         {
@@ -42,8 +45,9 @@ public static class Program
             foreach (var k in Connectors.Values)
             {
                 var ip = IPAddress.Parse(k.Ip);
+                kestrel.Listen(ip, httpPort);
                 int restPort = k.Vendor switch { "RISEG" => 8443, "KOCOC" => 9443, _ => 8500 };
-                foreach (var port in new[] { sdsPort, restPort })
+                foreach (var port in new[] { SdsPort, restPort })
                 {
                     kestrel.Listen(ip, port, o => o.UseHttps(new HttpsConnectionAdapterOptions
                     {

@@ -18,7 +18,7 @@ public static class Sds
         {
             var k = Program.For(ctx);
             if (k == null) return Results.NotFound();
-            var port = ctx.Connection.LocalPort;
+            var port = Program.SdsPort;
             string url(string service) => $"https://{k.Ip}:{port}/soap/{service}";
             SD.VersionType version(string v, string service, string ns) => new SD.VersionType
             {
