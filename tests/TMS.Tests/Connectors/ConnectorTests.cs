@@ -186,13 +186,13 @@ public class ConnectorTests
 
     /// <summary>The routing table of each vendor read and replaced through the service as Program.cs registers it.</summary>
     [Theory]
-    [InlineData(Secunet, "SECUN")]
-    [InlineData(Rise, "RISEG")]
-    [InlineData(KoCo, "KOCOC")]
-    [InlineData(EHex, "EHEXP")]
-    public async Task RoutingTableRoundTrip(string ip, string vendor)
+    [InlineData("SECUN")]
+    [InlineData("RISEG")]
+    [InlineData("KOCOC")]
+    [InlineData("EHEXP")]
+    public async Task RoutingTableRoundTrip(string vendor)
     {
-        var (db, _) = await DatabaseWithConnectorAsync(ip, vendor);
+        var (db, _) = await DatabaseWithConnectorAsync(AddressOf(vendor), vendor);
         await using (db)
         {
             await using var context = db.NewContext();
