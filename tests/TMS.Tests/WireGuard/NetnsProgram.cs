@@ -17,30 +17,31 @@ namespace TMS.Tests.WireGuard;
 /// </summary>
 public sealed class NetnsProgram : IAsyncDisposable
 {
-    private readonly Process _program;
+    private Process _program = null!;
     private readonly Process _socat;
+    private readonly string _connectionString;
     private readonly StringBuilder _output = new();
 
     public string Namespace { get; }
     public string ConfigDirectory => $"/etc/netns/{Namespace}/wireguard";
     public HttpClient Client { get; }
     private string Directory { get; }
+    private string Socket => Path.Combine(Directory, "http.sock");
 
-    private NetnsProgram(string ns, string directory, Process socat, Process program)
+    private NetnsProgram(string ns, string directory, Process socat, string connectionString)
     {
         Namespace = ns;
         Directory = directory;
         _socat = socat;
-        _program = program;
-        string socket = Path.Combine(directory, "http.sock");
+        _connectionString = connectionString;
         var handler = new SocketsHttpHandler
         {
             CookieContainer = new CookieContainer(),
             AllowAutoRedirect = false,
             ConnectCallback = async (_, token) =>
             {
-                var s = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
-                await s.ConnectAsync(new UnixDomainSocketEndPoint(socket), token);
+                var s = new System.Net.Sockets.Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+                await s.ConnectAsync(new UnixDomainSocketEndPoint(Socket), token);
                 return new NetworkStream(s, ownsSocket: true);
             }
         };
@@ -59,7 +60,21 @@ public sealed class NetnsProgram : IAsyncDisposable
         var server = new NpgsqlConnectionStringBuilder(database.ConnectionString);
         var socat = Process.Start(new ProcessStartInfo("socat", $"UNIX-LISTEN:{directory}/.s.PGSQL.{server.Port},fork,mode=600 TCP:{server.Host}:{server.Port}") { UseShellExecute = false })!;
         var connection = new NpgsqlConnectionStringBuilder(database.ConnectionString) { Host = directory };
+        var program = new NetnsProgram(ns, directory, socat, connection.ConnectionString);
+        await program.StartProgramAsync();
+        return program;
+    }
 
+    /// <summary>Stops the program and starts it again in the same namespace (its start runs Bootup again).</summary>
+    public async Task RestartAsync()
+    {
+        await StopProgramAsync();
+        File.Delete(Socket);
+        await StartProgramAsync();
+    }
+
+    private async Task StartProgramAsync()
+    {
         var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))!);
         var info = new ProcessStartInfo("ip")
         {
@@ -68,27 +83,36 @@ public sealed class NetnsProgram : IAsyncDisposable
             RedirectStandardError = true,
             UseShellExecute = false
         };
-        foreach (string arg in new[] { "netns", "exec", ns, "dotnet", Path.Combine(TmsProgram.ProjectDirectory, "bin", configuration, "net10.0", "TMS.Konnektor.dll"), "--contentRoot", TmsProgram.ProjectDirectory })
+        foreach (string arg in new[] { "netns", "exec", Namespace, "dotnet", Path.Combine(TmsProgram.ProjectDirectory, "bin", configuration, "net10.0", "TMS.Konnektor.dll"), "--contentRoot", TmsProgram.ProjectDirectory })
             info.ArgumentList.Add(arg);
-        info.Environment["ASPNETCORE_URLS"] = $"http://unix:{directory}/http.sock";
+        info.Environment["ASPNETCORE_URLS"] = $"http://unix:{Socket}";
         info.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
-        info.Environment["TMS_DB_CONNECTION"] = connection.ConnectionString;
-        var program = new NetnsProgram(ns, directory, socat, Process.Start(info)!);
-        program._program.OutputDataReceived += (_, e) => { lock (program._output) program._output.AppendLine(e.Data); };
-        program._program.ErrorDataReceived += (_, e) => { lock (program._output) program._output.AppendLine(e.Data); };
-        program._program.BeginOutputReadLine();
-        program._program.BeginErrorReadLine();
+        info.Environment["TMS_DB_CONNECTION"] = _connectionString;
+        _program = Process.Start(info)!;
+        _program.OutputDataReceived += (_, e) => { lock (_output) _output.AppendLine(e.Data); };
+        _program.ErrorDataReceived += (_, e) => { lock (_output) _output.AppendLine(e.Data); };
+        _program.BeginOutputReadLine();
+        _program.BeginErrorReadLine();
 
         var until = DateTime.UtcNow.AddSeconds(120);
-        while (!File.Exists(Path.Combine(directory, "http.sock")))
+        while (!File.Exists(Socket))
         {
-            if (program._program.HasExited || DateTime.UtcNow > until)
+            if (_program.HasExited || DateTime.UtcNow > until)
             {
-                lock (program._output) throw new InvalidOperationException("Das Programm ist nicht gestartet:\n" + program._output);
+                lock (_output) throw new InvalidOperationException("Das Programm ist nicht gestartet:\n" + _output);
             }
             await Task.Delay(200);
         }
-        return program;
+    }
+
+    private async Task StopProgramAsync()
+    {
+        if (!_program.HasExited)
+        {
+            _program.Kill(entireProcessTree: true);
+            await _program.WaitForExitAsync();
+        }
+        _program.Dispose();
     }
 
     /// <summary>Runs a command inside the namespace and returns its output.</summary>
@@ -122,15 +146,10 @@ public sealed class NetnsProgram : IAsyncDisposable
         Client.Dispose();
         try
         {
-            foreach (var process in new[] { _program, _socat })
-            {
-                if (!process.HasExited)
-                {
-                    process.Kill(entireProcessTree: true);
-                    await process.WaitForExitAsync();
-                }
-                process.Dispose();
-            }
+            await StopProgramAsync();
+            _socat.Kill(entireProcessTree: true);
+            await _socat.WaitForExitAsync();
+            _socat.Dispose();
             // wireguard-go daemons of the namespace end with it
             foreach (string pid in (await RunAsync("ip", "netns", "pids", Namespace)).Split('\n', StringSplitOptions.RemoveEmptyEntries))
             {

@@ -22,7 +22,8 @@ public class WireGuardJobTests
     private static FormUrlEncodedContent Form(params (string, string)[] values) => new(values.Select(v => new KeyValuePair<string, string>(v.Item1, v.Item2)));
 
     /// <summary>
-    /// Create an interface with the wizard, bring it up, add a participant into the running tunnel,
+    /// Create an interface with the wizard, bring it up (and again at the program's next start), add a
+    /// participant into the running tunnel,
     /// export a client configuration and the ZIP, take it down again and delete it.
     /// </summary>
     [Fact]
@@ -65,6 +66,12 @@ public class WireGuardJobTests
         Assert.Contains("TMS-KT-WG0", await program.InNamespaceAsync("wg", "show", "interfaces"));
         await using (var context = db.NewContext())
             Assert.True((await context.WireguardConfiguration.SingleAsync()).Active);
+
+        // As after a reboot: the interface is gone, the program's start brings the active one up again.
+        await program.InNamespaceAsync("wg-quick", "down", "TMS-KT-WG0");
+        await program.RestartAsync();
+        Assert.Contains("TMS-KT-WG0", await program.InNamespaceAsync("wg", "show", "interfaces"));
+        await program.LoginAsync("Admin", "Wg1Passwort");
 
         var added = await JsonAsync(await client.PostAsync("/WireGuard/SubmitTeilnehmerHinzufuegen", Form(("configName", "TMS-KT-WG0"), ("anzahl", "1"))));
         Assert.Contains("in den laufenden Tunnel übernommen", added.GetProperty("message").GetString());
