@@ -176,10 +176,10 @@ public class ConnectorTests
     {
         var db = await TmsDatabase.CreateAsync();
         await using var context = db.NewContext();
-        var konnektor = new Konnektor { Bezeichnung = "K-" + vendor, IPAddress = ip, Benutzer = User, Passwort = Password, LANStatus = true, HttpSDS = "https" };
+        var konnektor = new Konnektor { Bezeichnung = "K-" + vendor, Konnektorname = "K-" + vendor, IPAddress = ip, Benutzer = User, Passwort = Password, LANStatus = true, HttpSDS = "https" };
         context.Konnektor.Add(konnektor);
         await context.SaveChangesAsync();
-        context.KonnektorProduktInfo.Add(new KonnektorProduktInfo { KonnektorId = konnektor.KonnektorId, ProductVendorID = vendor });
+        context.KonnektorProduktInfo.Add(new KonnektorProduktInfo { KonnektorId = konnektor.KonnektorId, ProductVendorID = vendor, ProductCode = "", ProductName = "", ProductType = "", ProductTypeVersion = "", ProductVendorName = "", ProductVersion = "" });
         await context.SaveChangesAsync();
         return (db, konnektor);
     }
