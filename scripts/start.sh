@@ -7,5 +7,8 @@ bash scripts/packages.sh
 bash scripts/postgres.sh
 /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Debugging stdout &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
+# Stand-ins (stubs/): connectors on 127.0.0.2-5.
+dotnet build stubs/connector -v q -nologo >/dev/null
+dotnet stubs/connector/bin/Debug/net10.0/Connector.dll &
 cd 002_TerminalManagementsystem/src/Konnektor
 dotnet run --urls "${TMS_URLS:-http://127.0.0.1:5000}"
