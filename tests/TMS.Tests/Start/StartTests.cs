@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
+using TerminalManagementsystem.Data;
 using TMS.Tests.Support;
 
 namespace TMS.Tests.Start;
@@ -20,6 +21,29 @@ public class StartTests
         Assert.True(await context.Ereignis.CountAsync() >= 23);
         Assert.Contains(await context.Ereignis.Select(e => e.Ereignisname).ToListAsync(), n => n == "SyncTMSKontexte");
         Assert.Equal("Admin", (await context.Benutzer.SingleAsync(b => b.BenutzerId == -1)).Benutzername);
+    }
+
+    /// <summary>
+    /// A database whose schema exists without EF history is adopted: every migration is recorded,
+    /// none runs again, and missing seed rows are put back.
+    /// </summary>
+    [Fact]
+    public async Task DatabaseWithoutHistoryIsAdopted()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using (var context = db.NewContext())
+        {
+            await context.Database.ExecuteSqlRawAsync("DROP TABLE \"__EFMigrationsHistory\"; DELETE FROM \"Parameter\" WHERE \"ParameterId\" = -2");
+        }
+
+        await using (var context = db.NewContext())
+        {
+            await new DatabaseMigrator(context, true).MigrateAsync();
+        }
+
+        await using var check = db.NewContext();
+        Assert.Equal(check.Database.GetMigrations().Count(), (await check.Database.GetAppliedMigrationsAsync()).Count());
+        Assert.True(await check.Parameter.AnyAsync(p => p.ParameterId == -2));
     }
 
     /// <summary>

@@ -104,11 +104,9 @@ namespace TerminalManagementsystem.Data
             IMigrator migrator = _context.GetService<IMigrator>();
             IHistoryRepository history = _context.GetService<IHistoryRepository>();
 
-            // The history table must exist before rows can be inserted into it.
-            if (!await history.ExistsAsync())
-            {
-                await _context.Database.ExecuteSqlRawAsync(history.GetCreateScript());
-            }
+            // The history table must exist before rows can be inserted into it. Npgsql's ExistsAsync
+            // always answers true, so the table is created where it is missing.
+            await history.CreateIfNotExistsAsync();
 
             // The strict id order matters, because migrating to a target also applies every
             // earlier migration missing from the history. The table and column sets were read once
