@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
+using TerminalManagementsystem.Data;
 using TMS.Tests.Support;
 
 namespace TMS.Tests.Start;
@@ -23,6 +24,29 @@ public class StartTests
     }
 
     /// <summary>
+    /// A database whose schema exists without EF history is adopted: every migration is recorded,
+    /// none runs again, and missing seed rows are put back.
+    /// </summary>
+    [Fact]
+    public async Task DatabaseWithoutHistoryIsAdopted()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using (var context = db.NewContext())
+        {
+            await context.Database.ExecuteSqlRawAsync("DROP TABLE \"__EFMigrationsHistory\"; DELETE FROM \"Parameter\" WHERE \"ParameterId\" = -2");
+        }
+
+        await using (var context = db.NewContext())
+        {
+            await new DatabaseMigrator(context, true).MigrateAsync();
+        }
+
+        await using var check = db.NewContext();
+        Assert.Equal(check.Database.GetMigrations().Count(), (await check.Database.GetAppliedMigrationsAsync()).Count());
+        Assert.True(await check.Parameter.AnyAsync(p => p.ParameterId == -2));
+    }
+
+    /// <summary>
     /// First login as a new user would: password reset by mail, new password through the mailed
     /// link, then login and dashboard; a wrong password is refused and counted.
     /// </summary>
@@ -39,7 +63,7 @@ public class StartTests
 
         var mail = ParseMail(await smtp.WaitForAsync("END MESSAGE"));
         var link = Regex.Match(mail, "href='([^']*ChangePW\\?id=[^']*)'").Groups[1].Value.Replace("&amp;", "&");
-        var oneTimePassword = Regex.Match(mail, "altes Passwort ein: (\\S+)").Groups[1].Value;
+        var oneTimePassword = Regex.Match(mail, "altes Passwort ein: ([A-Za-z0-9]+)").Groups[1].Value;
         Assert.NotEmpty(link);
         Assert.NotEmpty(oneTimePassword);
 
@@ -54,10 +78,11 @@ public class StartTests
             ["token"] = "123",
             ["totp"] = "false"
         }));
-        Assert.Contains("Ihr Passwort wurde geändert.", await changed.Content.ReadAsStringAsync());
+        var changedHtml = WebUtility.HtmlDecode(await changed.Content.ReadAsStringAsync());
+        Assert.Contains("Ihr Passwort wurde geändert.", changedHtml);
 
         var wrong = await program.LoginAsync("Admin", "Falsch1Passwort");
-        Assert.Contains("Benutzername oder Passwort ungültig.", await wrong.Content.ReadAsStringAsync());
+        Assert.Contains("Benutzername oder Passwort ungültig.", WebUtility.HtmlDecode(await wrong.Content.ReadAsStringAsync()));
 
         var login = await program.LoginAsync("Admin", "Neues1Passwort");
         Assert.Equal(HttpStatusCode.Redirect, login.StatusCode);
@@ -102,7 +127,9 @@ public class StartTests
     /// <summary>The body of the printed mail, decoded from its transfer encoding.</summary>
     private static string ParseMail(string printed)
     {
-        var text = printed.Split("---------- MESSAGE FOLLOWS ----------")[1].Split("------------ END MESSAGE ------------")[0].TrimStart('\r', '\n');
+        var lines = printed.Split("---------- MESSAGE FOLLOWS ----------")[1].Split("------------ END MESSAGE ------------")[0]
+            .Split('\n').SkipWhile(l => l.Trim().Length == 0 || l.StartsWith("mail options:") || l.StartsWith("rcpt options:"));
+        var text = string.Join("\n", lines);
         var message = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)));
         return message.HtmlBody ?? message.TextBody;
     }
