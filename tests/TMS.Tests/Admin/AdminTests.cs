@@ -122,8 +122,8 @@ public class AdminTests
         var antwort = await PostJsonAsync(program, "/Administration/ChangeParameter", new() { ["Parameter"] = "QueueSizeKTsInConfig", ["Wert"] = "500" });
 
         Assert.Equal("32", antwort.GetProperty("parameterwert").GetString());
-        await using var context = db.NewContext();
-        Assert.Equal("32", (await context.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
+        await using var check = db.NewContext();
+        Assert.Equal("32", (await check.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
     }
 
     /// <summary>The licence server stand-in refuses: its error text is what the licence page shows.</summary>
