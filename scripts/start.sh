@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the program on http://127.0.0.1:5000 with PostgreSQL, a local SMTP server on
-# 127.0.0.1:2525 that prints every mail it receives, and the stand-ins.
+# 127.0.0.1:2525 that prints every mail it receives, and the stand-ins (stubs/).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/packages.sh
@@ -10,5 +10,9 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 # Stand-ins (stubs/): connectors on 127.0.0.2-5.
 dotnet build stubs/connector -v q -nologo >/dev/null
 dotnet stubs/connector/bin/Debug/net10.0/Connector.dll &
+# Licence server on 127.0.0.1:5443 (always refuses); the program trusts its local CA.
+python3 -u stubs/licence-server/server.py --port 5443 &
+for i in $(seq 1 20); do [ -f stubs/licence-server/certs/ca.pem ] && break; sleep 0.5; done
+export SSL_CERT_FILE="$PWD/stubs/licence-server/certs/ca.pem"
 cd 002_TerminalManagementsystem/src/Konnektor
 dotnet run --urls "${TMS_URLS:-http://127.0.0.1:5000}"
