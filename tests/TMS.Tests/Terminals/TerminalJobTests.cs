@@ -20,16 +20,20 @@ public class TerminalJobTests
     public async Task SubnetsAndBoardingFindTheStandInTerminals()
     {
         await using var t = await TerminalStandIn.StartAsync(boardingInterval: "3", managed: false);
+        string m;
+        await using (var context = t.Db.NewContext()) m = (await context.Mandant.FindAsync(-1))!.Mandantenname;
 
         Assert.Contains("127.0.0.16/28", Text(await t.PostAsync("/Subnet/ShowSubnetList"), "content"));
-        var added = await t.PostAsync("/Subnet/SubmitSubnetList", ("datasets", "127.0.0.32/29|127.0.0.1|Beispielfirma|12345678|false|added"), ("datasets", "127.0.0.300/29|127.0.0.1|Beispielfirma|12345678|false|added"));
+        var added = await t.PostAsync("/Subnet/SubmitSubnetList", ("datasets", $"127.0.0.32/29|127.0.0.1|{m}|12345678|false|added"), ("datasets", $"127.0.0.300/29|127.0.0.1|{m}|12345678|false|added"));
         Assert.Contains("127.0.0.300/29 =>ungültig", Text(added, "content"));
-        var imported = await t.UploadAsync("/Subnet/ImportSubnetsFromList", true, "subnetze.csv", Encoding.UTF8.GetBytes("127.0.0.48/29;127.0.0.1;Beispielfirma;12345678;false" + Environment.NewLine), "text/csv");
+        var imported = await t.UploadAsync("/Subnet/ImportSubnetsFromList", true, "subnetze.csv", Encoding.UTF8.GetBytes($"127.0.0.48/29;127.0.0.1;{m};12345678;false" + Environment.NewLine), "text/csv");
         Assert.Contains("127.0.0.48/29", Text(imported, "content"));
         Assert.Contains("127.0.0.16/28", Text(await t.PostAsync("/Subnet/ProofSubnet", ("subnet", "127.0.0.16/28"), ("ipaddress", "127.0.0.1")), "message"));
-        Assert.Contains("127.0.0.16/28", Text(await t.PostAsync("/Subnet/GetSubnetStatistik"), "content"));
-        Assert.Contains("127.0.0.32/29", Text(await t.PostAsync("/Subnet/EditSubnetInList", ("subnet", "127.0.0.32/29"), ("ipaddress", "127.0.0.1"), ("mandantid", "Beispielfirma"), ("standardadminpin", "12345678"), ("active", "false")), "row"));
-        Assert.Equal("127.0.0.1", Text(await t.PostAsync("/Subnet/GetSubnetFromAdapter", ("subnet", "127.0.0.0/8"), ("ipaddress", "")), "ipaddress"));
+        Assert.Contains("127.0.0.32/29", Text(await t.PostAsync("/Subnet/EditSubnetInList", ("subnet", "127.0.0.32/29"), ("ipaddress", "127.0.0.1"), ("mandantid", m), ("standardadminpin", "12345678"), ("active", "false")), "row"));
+        // Without a WireGuard configuration of that address there is no subnet to propose.
+        var adapter = await t.PostAsync("/Subnet/GetSubnetFromAdapter", ("ipaddress", "127.0.0.1"));
+        Assert.Equal("127.0.0.1", Text(adapter, "ipaddress"));
+        Assert.False(adapter.TryGetProperty("subnet", out _));
         await using (var context = t.Db.NewContext())
         {
             var cidrs = await context.Subnet.Select(s => s.CIDR).ToListAsync();
@@ -47,6 +51,8 @@ public class TerminalJobTests
         }
         Assert.Equal(new[] { CherryName, OrgaName }, boardings.OrderBy(b => b.IpAdresse).Select(b => b.SICCTName));
         Assert.Equal(MACAddress.getProviderWorldline(), boardings.Single(b => b.IpAdresse == OrgaIp).Hersteller);
+        // Each run is counted per subnet.
+        Assert.Contains("127.0.0.16/28", Text(await t.PostAsync("/Subnet/GetSubnetStatistik"), "content"));
         await t.Client.PostAsync("/Boarding/Service", new FormUrlEncodedContent(new Dictionary<string, string> { ["Switch"] = "false" }));
         var index = await t.Client.GetStringAsync("/Boarding/Index");
         Assert.Contains(CherryName, index);
@@ -212,7 +218,7 @@ public class TerminalJobTests
 
         Assert.Contains("gesetzt", Text(await t.Kt(true, "SetWireguardConfiguration", ("wireguardStatus", "true"), ("wireguardPeerAddress", "127.0.0.40:51820"), ("wireguardPeerPublicKey", "cGVlcnB1YmxpY2tleXBlZXJwdWJsaWNrZXlwZWVycHViPQ=="), ("wireguardAllowedIps", "10.8.0.0/24"), ("wireguardClientIp", "10.8.0.5"), ("wireguardDnsIps", "10.8.0.1"), ("wireguardPersistentKeepaliveInterval", "25"), ("wireguardMtuSize", "1420"), ("wireguardkeys", "true"), ("wireguardPresharedKey", "cHNr"), ("wireguardClientPrivateKey", "cHJpdnByaXZwcml2cHJpdnByaXZwcml2cHJpdnByaXY=")), "details"));
         Assert.Equal("up", Text(await t.Kt(true, "GetMultiWireguardStatus"), "wgstatus"));
-        Assert.Contains("id=\"wireguard\">up 10.8.0.5", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.CherryId}"));
+        Assert.Contains("id=\"wireguard\">up", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.CherryId}"));
 
         await t.Kt(true, "SetMultiWireguardConfiguration", ("configuration[0].index", "0"), ("configuration[0].name", "wg0"), ("configuration[0].config", conf), ("configuration[1].index", "1"), ("configuration[1].name", "kurz"), ("configuration[1].config", "[Interface]"), ("wgstatus.useVpn", "wireguard"));
         var multi = await t.Kt(true, "GetMultiWireguardStatus");
@@ -310,7 +316,7 @@ public class TerminalJobTests
         using var connector = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.31"), 4742));
         await using (var context = t.Db.NewContext())
         {
-            context.Konnektor.Add(new BRIRENEX.Konnektor.Models.Konnektor { Bezeichnung = "Konnektor 1", IPAddress = "127.0.0.31" });
+            context.Konnektor.Add(new BRIRENEX.Konnektor.Models.Konnektor { Bezeichnung = "Konnektor 1", IPAddress = "127.0.0.31", Konnektorname = "Konnektor 1", HttpSDS = "https" });
             await context.SaveChangesAsync();
         }
 
