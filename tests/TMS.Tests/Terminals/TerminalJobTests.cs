@@ -43,11 +43,13 @@ public class TerminalJobTests
 
         // The background boarding pings the active subnet and asks each address by SICCT discovery.
         List<Boarding> boardings = [];
-        for (var i = 0; i < 60 && boardings.Count < 2; i++)
+        var counted = false;
+        for (var i = 0; i < 60 && (boardings.Count < 2 || !counted); i++)
         {
             await Task.Delay(1000);
             await using var context = t.Db.NewContext();
             boardings = await context.Boarding.Where(b => b.SICCTName != null).ToListAsync();
+            counted = await context.BoardingStatistik.AnyAsync();
         }
         Assert.Equal(new[] { CherryName, OrgaName }, boardings.OrderBy(b => b.IpAdresse).Select(b => b.SICCTName));
         Assert.Equal(MACAddress.getProviderWorldline(), boardings.Single(b => b.IpAdresse == OrgaIp).Hersteller);
