@@ -2,7 +2,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Reflection;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using static TMS.Tests.Terminals.TerminalStandIn;
@@ -350,6 +352,22 @@ public class TerminalJobTests
         var log = Text(await t.PostAsync($"/KartenterminalProxy/ShowProxyLog?proxyid={proxyId}&udp=true&tcp=true"), "log");
         Assert.Contains("UDP Service Announcement forwarded to Konnektor", log);
         Assert.Contains("TCP Tunnel between", log);
+
+        // The daily log cleanup keeps DeleteProxyKartenterminalLogAfterDays (21) days.
+        await using (var context = t.Db.NewContext())
+        {
+            context.ProxyKartenterminalLog.Add(new ProxyKartenterminalLog { ProxyKartenterminalId = proxyId, Timestamp = DateTime.Now.AddDays(-30), Severity = "Info", Log = "alt" });
+            await context.SaveChangesAsync();
+        }
+        var services = new ServiceCollection().AddScoped<TMSContext>(_ => t.Db.NewContext()).BuildServiceProvider();
+        var cleanup = new BRIRENEX.Controllers.ProxyKartenterminalLogServiceController(services.GetRequiredService<IServiceScopeFactory>());
+        await (Task)cleanup.GetType().GetMethod("ScheduleWorker", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(cleanup, null)!;
+        await using (var context = t.Db.NewContext())
+        {
+            var logs = await context.ProxyKartenterminalLog.Select(l => l.Log).ToListAsync();
+            Assert.DoesNotContain("alt", logs);
+            Assert.Contains(logs, l => l.Contains("TCP Tunnel"));
+        }
 
         Assert.Equal(HttpStatusCode.OK, (await t.Client.PostAsync("/KartenterminalProxy/ResetProxy", null)).StatusCode);
         Assert.Contains("gelöscht", Text(await t.PostAsync($"/KartenterminalProxy/DeleteProxyEntry?proxyid={proxyId}"), "message"));
