@@ -34,6 +34,33 @@ public sealed class TerminalStandIn : IAsyncDisposable
 
     public static async Task<TerminalStandIn> StartAsync(string boardingInterval = "-300", bool managed = true)
     {
+        // The fixed addresses are taken while another run of these tests holds them: wait for them.
+        var until = DateTime.UtcNow.AddMinutes(5);
+        while (true)
+        {
+            var (stub, output) = await StartStubAsync();
+            if (!stub.HasExited)
+            {
+                var t = new TerminalStandIn(stub);
+                try
+                {
+                    await t.StartProgramAsync(boardingInterval, managed);
+                }
+                catch
+                {
+                    await t.DisposeAsync();
+                    throw;
+                }
+                return t;
+            }
+            if (!output.Contains("address already in use") || DateTime.UtcNow > until)
+                throw new InvalidOperationException("Stand-in beendet:\n" + output);
+            await Task.Delay(2000);
+        }
+    }
+
+    private static async Task<(Process, string)> StartStubAsync()
+    {
         var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))!);
         var dll = Path.Combine(TmsProgram.RepositoryRoot, "stubs", "cardterminal", "bin", configuration, "net10.0", "CardTerminalStub.dll");
         var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
@@ -43,22 +70,13 @@ public sealed class TerminalStandIn : IAsyncDisposable
         var output = new StringBuilder();
         stub.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); if (e.Data?.Contains("Stand-in") == true) started.TrySetResult(); };
         stub.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
-        stub.Exited += (_, _) => started.TrySetException(new InvalidOperationException("Stand-in beendet:\n" + output));
         stub.EnableRaisingEvents = true;
+        stub.Exited += (_, _) => started.TrySetResult();
         stub.BeginOutputReadLine();
         stub.BeginErrorReadLine();
-        var t = new TerminalStandIn(stub);
-        try
-        {
-            await started.Task.WaitAsync(TimeSpan.FromSeconds(30));
-            await t.StartProgramAsync(boardingInterval, managed);
-        }
-        catch
-        {
-            await t.DisposeAsync();
-            throw;
-        }
-        return t;
+        await started.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        if (stub.HasExited) stub.WaitForExit();
+        lock (output) return (stub, output.ToString());
     }
 
     private async Task StartProgramAsync(string boardingInterval, bool managed)
