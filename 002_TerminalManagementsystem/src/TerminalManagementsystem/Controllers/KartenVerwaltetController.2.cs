@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
-using BRIRENEX.Backup.Data;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
 using TerminalManagementsystem.Models;

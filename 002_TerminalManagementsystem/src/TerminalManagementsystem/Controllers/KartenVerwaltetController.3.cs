@@ -2,14 +2,14 @@ using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using TerminalManagementsystem.Data;
-using BRIRENEX.Konnektor.Konnektorstatus;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.Web;
 
 namespace TerminalManagementsystem.Controllers; 
 
 public partial class KartenVerwaltetController : Controller {
+#if false // duplicate member; the built copy is in KartenVerwaltetController.cs
     private readonly TMSContext _context;
+#endif
 
     private static string? Enc(object? value) => WebUtility.HtmlEncode(value?.ToString());
 

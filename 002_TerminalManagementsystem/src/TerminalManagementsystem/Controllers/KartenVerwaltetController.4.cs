@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Functions;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor.Models;
 
@@ -17,7 +16,9 @@ namespace TerminalManagementsystem.Controllers
 {
     public partial class KartenVerwaltetController : Controller
     {
+#if false // duplicate member; the built copy is in KartenVerwaltetController.cs
         private readonly TMSContext _context;
+#endif
 
         public async Task<JsonResult> PinVerify(string? ipAddress, string? provider, string? passwort, string? smcbPin, string? iccsn, string kontext, bool remotePin)
         {

@@ -1,6 +1,5 @@
 using CardService;
 using KMMS.Connected_Services;
-using KMMS.Helper;
 using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
@@ -15,8 +14,6 @@ using System.Threading.Tasks;
 using BRIRENEX.Konnektor.Controllers;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.Security;
-using static KMMS.Controllers.ClientsystemlistenController;
 
 namespace TerminalManagementsystem.Controllers
 {

@@ -40,7 +40,7 @@ namespace TerminalManagementsystem.Controllers
                             var warte = await TerminalManagementsystem.Data.Parameters.GetParameter(_context, "WaitForPinVerifyDelay", "1000", "1000");
 
                             RemoteVerifyPin remotePinVerify = new RemoteVerifyPin(_context, provider, ipAddress, iccsn, passwort, smcbPin);
-                            _ = Task.Run(() => remotePinVerify.Login());
+                            _ = Task.Run(() => remotePinVerify.SMCBAuthentifizierungRequest());
                             message = await remotePinVerify.WaitForPinVerify(int.Parse(warte));
                         }
                     }

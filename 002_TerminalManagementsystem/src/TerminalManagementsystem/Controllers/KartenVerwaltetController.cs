@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using Microsoft.Extensions.Configuration;
-using TMS.ClientBackup;
 using Microsoft.AspNetCore.Authorization;
 
 namespace TerminalManagementsystem.Controllers

@@ -1,9 +1,6 @@
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Data.Backup;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.Services.Models;
 using TerminalManagementsystem.Services;
-using TerminalManagementsystem.ViewModels;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -12,7 +9,6 @@ using System.Globalization;
 using System.Net;
 using BRIRENEX.Konnektor.Models;
 using LizenzServer.Data;
-using TerminalManagementsystem.Extensions;
 using BRIRENEX.Backup;
 
 namespace TerminalManagementsystem.Controllers

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Options;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Filter;
 using TerminalManagementsystem.Models;
 using TerminalManagementsystem.Services;
 

@@ -19,10 +19,12 @@ namespace TerminalManagementsystem.Controllers
     [Authorize]
     public partial class KonnektorServicesController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorServicesController.cs
         /// <summary>
         /// Also handed to RemotePairing in the pairing helpers.
         /// </summary>
         private readonly TMSContext _context;
+#endif
 
         /// <summary>
         /// Removes a terminal from a Secunet or eHex connector by stepping its correlation back one

@@ -15,7 +15,9 @@ namespace TerminalManagementsystem.Controllers
     [Authorize]
     public partial class KonnektorServicesController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorServicesController.cs
         private readonly Data.TMSContext _context;
+#endif
 
         /// <summary>
         /// Connects the terminal with the given MAC to a Secunet or eHex connector. Every path sets

@@ -2,16 +2,10 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Net.Sockets;
-using TerminalManagementsystem.Extensions;
-using TerminalManagementsystem.Enums;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.Filters;
-using TerminalManagementsystem.Classes;
-using TerminalManagementsystem.Models.VirusScanner;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Claims;
-using TerminalManagementsystem.Models.Konnektormanagement;
 
 namespace TerminalManagementsystem.Controllers
 {

@@ -20,8 +20,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.Models.VPN;
-using TMS.Objects.Models.Benutzerverwaltung;
 
 namespace TerminalManagementsystem.Controllers
 {

@@ -17,7 +17,6 @@ using TerminalManagementsystem.Data;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
 using BRIRENEX.Konnektor.Services;
-using static APISecunetConnector.APISecunetConnector;
 using static TerminalManagementsystem.Data.KonnektorProvider;
 
 

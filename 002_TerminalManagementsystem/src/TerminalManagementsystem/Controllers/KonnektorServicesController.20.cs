@@ -12,12 +12,14 @@ namespace TerminalManagementsystem.Controllers
 {
     public partial class KonnektorServicesController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorServicesController.5.cs
         /// <summary>
         /// WebUtility.HtmlEncode also escapes double quotes, so the result can sit inside the
         /// double-quoted attributes built below. A null value stays null, which interpolates as
         /// empty text.
         /// </summary>
         private static string HtmlText(object value) => WebUtility.HtmlEncode(value?.ToString());
+#endif
 
         /// <summary>
         /// Builds two HTML fragments for one connector. The first is a table with one row per
@@ -56,7 +58,7 @@ namespace TerminalManagementsystem.Controllers
                     // Infomodell und alle KTs holen
                     var allGDIInfos = await GetInfoModellAndKTsFromSecunetKonnektor(con);
                     var infomodell = allGDIInfos.infomodell;
-                    var allCardterminals = allGDIInfos.allKTs;
+                    var allCardterminals = allGDIInfos.kts;
 
                     foreach (var mnd in mnds)
                     {
@@ -122,7 +124,7 @@ namespace TerminalManagementsystem.Controllers
                     // The Rise branch builds the same markup from the Rise connector's info model.
                     var allGDIInfos = await GetInfoModellAndKTsFromRiseKonnektor(con);
                     var infomodell = allGDIInfos.infomodell;
-                    var allCardterminals = allGDIInfos.allKTs;
+                    var allCardterminals = allGDIInfos.kts;
 
                     foreach (var mnd in mnds)
                     {
@@ -177,7 +179,7 @@ namespace TerminalManagementsystem.Controllers
                     // ArbeitsplatzKartenterminals overload that takes it.
                     var allGDIInfos = await GetInfoModellAndKTsFromKoCoKonnektor(con);
                     var infomodell = allGDIInfos.infomodell;
-                    var kts = allGDIInfos.allKTs;
+                    var kts = allGDIInfos.kts;
 
                     foreach (var mnd in mnds)
                     {

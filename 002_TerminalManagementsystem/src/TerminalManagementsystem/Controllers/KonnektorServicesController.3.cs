@@ -6,17 +6,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using BRIRENEX.Konnektor.Models;
 using KoCoConnector;
-using KoCoConnector.APIModel.Connectorservices.XPathServices;
-using KoCoConnector.APIModel.Connectorservices.EventServices;
-using KoCoConnector.APIModel.Connectorservices.SignatureServices;
-using KoCoConnector.APIModel.Connectorservices.SMCBServices;
-using KoCoConnector.APIModel.Connectorservices.VSDMServices;
-using KoCoConnector.APIModel.Connectorservices.FilesystemServices;
-using KoCoConnector.APIModel.Connectorservices.EncryptionServices;
-using KoCoConnector.APIModel.Connectorservices.CardTerminalServices;
-using KoCoConnector.APIModel.Connectorservices.CardServices;
-using KoCoConnector.APIModel.CardService;
-using KoCoConnector.APIModel.Enumerations;
 
 namespace TerminalManagementsystem.Controllers
 {

@@ -11,11 +11,9 @@ using System.Text.Json;
 using BRIRENEX.Konnektor.Controllers;
 using BRIRENEX.Konnektor.Models;
 using Microsoft.AspNetCore.Authorization;
-using BRIRENEX.Konnektor.Models.ExternalConnection;
 using Microsoft.EntityFrameworkCore;
 using KoCoConnector.CAPIControllers;
 using RiseConnector.CAPIControllers;
-using BRIRENEX.Konnektor.Converter;
 using System.Security.Cryptography.X509Certificates;
 using System.IO.Compression;
 

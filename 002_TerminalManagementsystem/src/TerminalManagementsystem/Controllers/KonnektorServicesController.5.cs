@@ -21,7 +21,6 @@ using SecunetConnectorAPI.CAPIControllers;
 using APISecunetConnector.APIModel;
 using TerminalManagementsystem.Data;
 using BRIRENEX.Konnektor.Models;
-using TMS.Mandant.Models;
 
 namespace TerminalManagementsystem.Controllers
 {

@@ -19,28 +19,19 @@ using System.Threading.Tasks;
 using KoCoConnector;
 using KoCoConnector.APIModel;
 using KoCoConnector.CAPIControllers;
-using Konscript;
-using KTDKom;
-using logic;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Primitives;
-using Novell.Directory.Ldap;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
-using Renci.SshNet.Messages;
-using rise_econnector_interface.Communication;
-using rise_econnector_interface.Communication.EntityClasses;
 using Serilog;
-using seKT_CS;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Backup;
 using BRIRENEX.Konnektor.Models;
-using TMS.Service.ViewModels;
 
 namespace TerminalManagementsystem.Controllers
 {

@@ -4,8 +4,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Text;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.ViewModels;
-using TMS.System;
 using TerminalManagementsystem.Data;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -19,8 +17,6 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Text.Json;
 using System.Web;
-using TMS.Terminal.ViewModels;
-using TMS.Konnektoren.Models;
 using System.IO.Compression;
 
 namespace TerminalManagementsystem.Controllers

@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Utilities.Net;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.TIService.Data;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
 using static System.Formats.Asn1.AsnWriter;

@@ -10,7 +10,9 @@ namespace BRIRENEX.Konnektor.Controllers
     [Authorize]
     public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs
         private readonly TMSContext _context;
+#endif
 
         private static string HtmlText(string? value)
         {

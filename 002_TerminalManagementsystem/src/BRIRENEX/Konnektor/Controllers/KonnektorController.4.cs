@@ -9,7 +9,6 @@ using Microsoft.EntityFrameworkCore.Storage;
 using TerminalManagementsystem.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
-using BRIRENEX.Konnektor.Utils;
 using System.Net.Sockets;
 using System.Net;
 using BRIRENEX.Backup;
@@ -20,8 +19,9 @@ namespace BRIRENEX.Konnektor.Controllers
     /// Every action requires an authenticated user.
     /// </summary>
     [Authorize]
-    public class KonnektorController : Controller
+    public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs (fields), KonnektorController.5.cs (HtmlText)
         /// <summary>
         /// This context is handed to every GetSDS created here, so the controller and GetSDS work
         /// on the same context.
@@ -36,6 +36,7 @@ namespace BRIRENEX.Konnektor.Controllers
         {
             return value == null ? null : WebUtility.HtmlEncode(value.ToString());
         }
+#endif
 
         /// <summary>
         /// Prüfung, ob unter der angegebenen IP-Adresse ein Konnektor im Netzwerk gefunden wird.
@@ -317,10 +318,9 @@ namespace BRIRENEX.Konnektor.Controllers
 
             if (Network.IsCIDR(subnet))
             {
-                IPSegment par = new IPSegment(subnet);
                 // Every address the segment yields is pinged, so a wider prefix multiplies the
                 // ping and probe work.
-                List<IPAddress> theListofIPs = par.getAllAddresses();
+                List<IPAddress> theListofIPs = Network.getIpList(subnet);
 
                 List<KonnektorFoundInfo> konnektoren = new List<KonnektorFoundInfo>();
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BRIRENEX.Connected_Services;
-using TMS.Models;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
@@ -17,7 +16,6 @@ using System.Net.Http.Json;
 using TerminalManagementsystem.Data;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
-using TMS.Connections.Controllers;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor.Models;
 using MimeKit;
@@ -30,7 +28,9 @@ namespace BRIRENEX.Konnektor.Controllers
 {
     public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs
         private readonly TMSContext _context;
+#endif
 
         private static string HtmlText(object value)
         {

@@ -15,7 +15,9 @@ namespace BRIRENEX.Konnektor.Controllers;
 
 public partial class KonnektorController : Controller
 {
+#if false // duplicate member; the built copy is in KonnektorController.cs
     private readonly TMSContext _context;
+#endif
 
     /// <summary>
     /// Returns the connector's contexts as HTML, with the row count. On an error both are null and

@@ -23,12 +23,12 @@ using System.IO;
 using static Org.BouncyCastle.Math.EC.ECCurve;
 using Microsoft.AspNetCore.StaticFiles;
 using System.Xml.XPath;
-using static BRIRENEX.Konnektor.Pages.KonnektorInstallModel;
 
 namespace BRIRENEX.Konnektor.Controllers
 {
     public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs (fields), KonnektorController.5.cs (HtmlText)
         private readonly TerminalManagementsystem.Data.TMSContext _context;
         private IConfiguration _configuration;
         /// <summary>
@@ -39,6 +39,7 @@ namespace BRIRENEX.Konnektor.Controllers
         private static SemaphoreSlim _semaphoreConfig;
 
         private static string HtmlText(object value) => System.Net.WebUtility.HtmlEncode(Convert.ToString(value));
+#endif
 
         /// <summary>
         /// Builds the card table, sorted by ICCSN, with every row's import checkbox pre-checked. An

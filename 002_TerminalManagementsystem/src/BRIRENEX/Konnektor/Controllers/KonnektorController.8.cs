@@ -30,9 +30,11 @@ namespace BRIRENEX.Konnektor.Controllers
 {
     public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs
         private readonly TMSContext _context;
         private IConfiguration _configuration;
         static private KonnektorExport? _konnektorExport = null;
+#endif
 
         /// <summary>
         /// Importiert Karten (SMC-B) aus dem json von einem Konfigurations-Export
@@ -367,7 +369,7 @@ namespace BRIRENEX.Konnektor.Controllers
                         // connect to the i-du
                         var getsds = new BRIRENEX.Connected_Services.GetSDS(_context, "connector.sds");
 
-                        var reply = await getsds.Get(konnektor.IPAddress, protocol: "https", konnektorCert: konCert, clientCert: clientCert, username: clientuser, password: clientpassword);
+                        var reply = await getsds.Get(konnektor.IPAddress, httpSDS: "https", ConnectorCertificate: konCert, ClientCertificate: clientCert, clientUser: clientuser, clientPassword: clientpassword);
 
                         var newconCert = getsds.getConnectorCertificate();
                         if(newconCert != null)

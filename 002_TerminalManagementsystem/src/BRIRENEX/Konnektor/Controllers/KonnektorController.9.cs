@@ -20,14 +20,15 @@ using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Backup;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.ViewModels;
 using BRIRENEX.Konnektor.Services;
 
 namespace BRIRENEX.Konnektor.Controllers
 {
     public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs
         readonly TerminalManagementsystem.Data.TMSContext _context;
+#endif
 
         #region "Zertifikate"
         /// <summary>

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using System.Net.NetworkInformation;
-using BRIRENEX.Konnektor.Helpers;
 using BRIRENEX.Konnektor.Models;
 using TerminalManagementsystem.Data;
 
