@@ -394,12 +394,11 @@ namespace TerminalManagementsystem.Controllers
         {
             bool? Success = false;
             string? message = null;
-            int KonnektorId = int.Parse(konnektorId);
-
-            if (string.IsNullOrEmpty(gruppenname) && string.IsNullOrEmpty(konnektorId))
+            if (string.IsNullOrEmpty(gruppenname) || string.IsNullOrEmpty(konnektorId))
             {
                 return Ok();
             }
+            int KonnektorId = int.Parse(konnektorId);
 
             var g = await _context.Gruppe.FirstOrDefaultAsync(g => g.Gruppenname == gruppenname && g.Gruppentyp == "Konnektor");
             Gruppe group = g;
@@ -414,7 +413,7 @@ namespace TerminalManagementsystem.Controllers
                 KonnektorGruppe kong = k;
                 if (kong == null)
                 {
-                    message = $"Gruppe \"{kong}\" existiert nicht.";
+                    message = $"Gruppe \"{gruppenname}\" existiert nicht.";
                     return RedirectToAction("Index", new { message });
                 }
 

@@ -132,7 +132,7 @@ namespace BRIRENEX.Konnektor.Controllers
                                 // gültiges Zertifikat
                                 ced = "<div class=\"green-dot\"></div>" + ced;
 
-                            string ps = WebUtility.HtmlEncode(k.PinStatus);
+                            string ps = WebUtility.HtmlEncode(k.PinStatus) ?? "";
                             if (ps.Contains("VERIFIED"))
                                 ps = "<div class=\"green-dot\"></div>" + ps;
                             else
