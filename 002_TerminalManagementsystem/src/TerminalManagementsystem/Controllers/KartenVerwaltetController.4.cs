@@ -133,7 +133,7 @@ namespace TerminalManagementsystem.Controllers
                                                         WorkplaceId = workplaceIds[2],
                                                     };
 
-                                                    var verifyResponse = await operatePIN.PinVerifySecunet(ipAddress, kKartenterminal.Port, verifyValue.PinTyp, passwort, (konnektorKarte.CardType == "HBA" ? smcbPin : null), remotePin, "30", iccsn, false, ctxGet);
+                                                    var verifyResponse = await operatePIN.PinVerifySecunet(ipAddress, int.Parse(await Parameters.GetParameter(_context, "KTDiscoveryPort", "4742", "4742")), verifyValue.PinTyp, passwort, (konnektorKarte.CardType == "HBA" ? smcbPin : null), remotePin, "30", iccsn, false, ctxGet);
 
                                                     message = $"Ergebnis {konnektorKarte.CardType} {iccsn}: " + verifyResponse.Message;
                                                     pinstatus = "VERIFIED";

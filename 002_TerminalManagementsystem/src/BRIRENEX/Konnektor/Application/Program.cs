@@ -158,8 +158,8 @@ namespace BRIRENEX.Konnektor.Application
 
             //Adding BackgroundServices
             // builder.Services.AddHostedService<BoardingBackgroundController>(); // joins with part: terminals
-            // builder.Services.AddHostedService<KonnektorBackgroundController>(); // joins with part: connector-screens
-            // builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>(); // joins with part: connector-screens
+            builder.Services.AddHostedService<KonnektorBackgroundController>();
+            builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>();
             // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
             // builder.Services.AddHostedService<KonfigurationBackgroundController>(); // joins with part: scripts
             builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
