@@ -279,7 +279,7 @@ namespace BRIRENEX.Konnektor.Controllers
                         new()
                         {
                             LfdNr = 1,
-                            Timestamp = DateTime.Now.ToString("yyyy-dd-MM HH:mm:ss"),
+                            Timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                             Loglevel = "ERR",
                             Type = $"{this.GetType().Name}",
                             Message = ex.Message
