@@ -241,7 +241,7 @@ public partial class KartenVerwaltetController : Controller
                     // [^1] is the card added just above. The loop runs only when konids is
                     // non-empty, and that makes the condition above true, so the card is always in
                     // the list here.
-                    kartenView[^1].PinStatusListe = pinstatuslist.OrderBy(m => m.MandantId).ToList();
+                    kartenView[^1].PinStatusListe = pinstatuslist.Concat(kartenView[^1].PinStatusListe ?? new()).OrderBy(m => m.MandantId).ToList();
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace TerminalManagementsystem.Controllers
         /// <returns></returns>
         public async Task<JsonResult> KartenMyChangePIN(string iccsn, string kontext, string? pintype)
         {
-            var returnMessage = "";
+            string? returnMessage = null;
             var frontEndDataPart = "";
             var frontEndInformation = "";
 

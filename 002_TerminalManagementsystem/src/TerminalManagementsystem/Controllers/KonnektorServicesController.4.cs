@@ -233,7 +233,7 @@ namespace TerminalManagementsystem.Controllers
                                 var karteiController = new KonnektorController(_context, _configuration); 
                                 kontexte += karteiController.WriteKontexte(konkontexte);
                                 count = konkontexte.Count;
-                                message = "Die Kontexte wurden erfolgreich übertragen.";
+                                message = discrepancy == null ? "Die Kontexte wurden erfolgreich übertragen." : null;
                             }
                         }
                         else
