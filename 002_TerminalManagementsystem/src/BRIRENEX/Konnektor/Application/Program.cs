@@ -157,7 +157,7 @@ namespace BRIRENEX.Konnektor.Application
             Log.Information("OemBranding => Partner {Partner}", oemBranding.Partner);
 
             //Adding BackgroundServices
-            // builder.Services.AddHostedService<BoardingBackgroundController>(); // joins with part: terminals
+            builder.Services.AddHostedService<BoardingBackgroundController>();
             builder.Services.AddHostedService<KonnektorBackgroundController>();
             builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>();
             // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
