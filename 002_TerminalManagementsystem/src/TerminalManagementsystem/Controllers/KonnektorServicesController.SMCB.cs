@@ -22,7 +22,7 @@ namespace TerminalManagementsystem.Controllers
             if (karten == null)
                 return (null, "Es konnten keine Karten gefunden werden!");
 
-            var smcbs = karten.Where(k => k.type == "SMC-B")
+            var smcbs = karten.Where(k => k.type is "SMC-B" or "SMCB")
                 .Select(k => new SMCBZeile(k.type, k.iccsn, k.expirationDate != null ? DateTimeOffset.FromUnixTimeMilliseconds(k.expirationDate.Value).LocalDateTime.ToString("dd.MM.yyyy") : null, k.commonName, k.cardTerminalHostname, k.slotNo?.ToString()))
                 .ToList();
             var mandanten = (infomodell.mandanten ?? new List<APIModelSecunet.CAPIMandant>())
@@ -42,7 +42,7 @@ namespace TerminalManagementsystem.Controllers
             if (karten == null)
                 return (null, "Es konnten keine Karten gefunden werden!");
 
-            var smcbs = karten.Where(k => k.cardType == "SMC-B")
+            var smcbs = karten.Where(k => k.cardType is "SMC-B" or "SMCB")
                 .Select(k => new SMCBZeile(k.cardType, k.iccsn, k.certExpirationDate, k.cardHolderName, k.cardTerminalHostname, k.cardTerminalSlotNumber.ToString()))
                 .ToList();
             var mandanten = (infomodell.mandants ?? new List<APIModelRise.CAPIJsonRiseMandant>())
