@@ -1,0 +1,51 @@
+using Microsoft.EntityFrameworkCore;
+using TerminalManagementsystem.Models;
+using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
+
+namespace TMS.Tests.ConnectorScreens;
+
+/// <summary>Job 7: terminals at the connector and the workplaces assigned to them, against the connector stand-in.</summary>
+public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
+{
+    private const string Mac = "00:0D:F8:01:02:03";
+    private readonly KonnektorProgramm _p;
+
+    public ArbeitsplatzTests(KonnektorProgramm p)
+    {
+        _p = p;
+        StartAsync().GetAwaiter().GetResult();
+    }
+
+    [Fact]
+    public async Task ArbeitsplaetzeLesenZuordnenVerbindenUndEntfernen()
+    {
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", KoCo), ("http", "https"), ("bezeichnung", "AP-K"))).Text("errormessage"));
+        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "AP-K"), ("benutzer", KonnektorStandIn.Benutzer), ("passwort", Passwort))).Text("errormessage"));
+        await using (var ctx = _p.Db.NewContext())
+        {
+            var mandant = await ctx.Mandant.FirstAsync();
+            ctx.Boarding.Add(new Boarding { SICCTName = "KT-Empfang", MacAdresse = Mac, NetworkMacAdresse = Mac, IpAdresse = "127.0.0.20", Subnet = new Subnet { CIDR = "127.0.0.0/24", MandantId = mandant.MandantId } });
+            await ctx.SaveChangesAsync();
+        }
+
+        var konnektor = await _p.PostJsonAsync("/KonnektorServices/ListWorkplacesForConnector", ("kon", "AP-K"));
+        Assert.Null(konnektor.Text("errormessage"));
+        Assert.Contains("AP1", konnektor.Text("content"));
+
+        var terminal = await _p.PostJsonAsync("/KonnektorServices/ListWorkplacesForCardterminal", ("kt", "KT-Empfang"));
+        Assert.Null(terminal.Text("errormessage"));
+        Assert.Contains("AP-K", terminal.Text("content"));
+
+        var zuordnen = await _p.PostJsonAsync("/KonnektorServices/AssociateWorkplacesToKt", ("kt", "KT-Empfang"), ("kon", "AP-K"),
+            ("workplacesString", $"[{{\"mandantid\":\"Mandant1\",\"workplaceid\":\"AP1\",\"lokalkts\":[\"{Mac}\"],\"entferntkts\":[],\"rpinkts\":[]}}]"));
+        Assert.Null(zuordnen.Text("errormessage"));
+        var alle = await _p.PostJsonAsync("/KonnektorServices/AssociateKtsToWorkplaces", ("kon", "AP-K"),
+            ("workplacesString", $"[{{\"mandantid\":\"Mandant1\",\"workplaceid\":\"AP1\",\"lokalkts\":[\"{Mac}\"],\"entferntkts\":[],\"rpinkts\":[]}}]"));
+        Assert.Null(alle.Text("errormessage"));
+
+        var verbinden = await _p.PostJsonAsync("/KonnektorServices/ConnectWithKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"));
+        Assert.Null(verbinden.Text("errormessage"));
+        var entfernen = await _p.PostJsonAsync("/KonnektorServices/DeleteFromKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"));
+        Assert.Null(entfernen.Text("errormessage"));
+    }
+}

@@ -1,0 +1,74 @@
+using System.IO.Compression;
+using System.Net.Http.Headers;
+using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
+using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
+
+namespace TMS.Tests.ConnectorScreens;
+
+/// <summary>
+/// Job 4: the configuration export of one connector (its backup download) is imported step by
+/// step into another one: contexts, client authentications (certificate upload), cards.
+/// </summary>
+public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
+{
+    private readonly KonnektorProgramm _p;
+
+    public KonfigurationImportTests(KonnektorProgramm p)
+    {
+        _p = p;
+        StartAsync().GetAwaiter().GetResult();
+    }
+
+    private async Task AnlegenAsync(string bezeichnung, string ip)
+    {
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", ip), ("http", "https"), ("bezeichnung", bezeichnung))).Text("errormessage"));
+        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", bezeichnung), ("benutzer", Benutzer), ("passwort", Passwort))).Text("errormessage"));
+    }
+
+    private async Task<JsonElement> PostDateiAsync(string pfad, byte[] inhalt, string name)
+    {
+        var datei = new ByteArrayContent(inhalt);
+        datei.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+        var antwort = await _p.Client.PostAsync(pfad, new MultipartFormDataContent { { datei, "file", name } });
+        return JsonDocument.Parse(await antwort.Content.ReadAsStringAsync()).RootElement;
+    }
+
+    [Fact]
+    public async Task ExportEinesKonnektorsWirdInDenAnderenUebernommen()
+    {
+        await AnlegenAsync("Quelle", Secunet);
+        await AnlegenAsync("Ziel", Rise);
+        var cert = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorClientCert", ("bezeichnung", "Quelle"), ("benutzer", Benutzer), ("passwort", Passwort), ("clientsystemid", "CS1"));
+        Assert.Null(cert.Text("errormessage"));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/StoreClientsystemConnection", ("bezeichnung", "Quelle"), ("clientsystemid", "CS1"), ("certificate", cert.Text("cert")))).Text("errormessage"));
+
+        var zip = await _p.Client.GetByteArrayAsync("/KonnektorServices/GetConfig?kon=Quelle");
+        byte[] json;
+        using (var archiv = new ZipArchive(new MemoryStream(zip)))
+        using (var ms = new MemoryStream())
+        {
+            await archiv.Entries.Single(e => e.FullName.EndsWith(".json")).Open().CopyToAsync(ms);
+            json = ms.ToArray();
+        }
+
+        var gelesen = await PostDateiAsync("/Konnektor/ImportKonfig", json, "export.json");
+        Assert.Null(gelesen.Text("errormessage"));
+        Assert.Contains("CS1", gelesen.Text("content"));
+
+        var kontexte = await _p.PostJsonAsync("/Konnektor/ImportKonfigKontexte", ("kon", "Ziel"), ("ktxt", "Mandant1:CS1:AP1"));
+        Assert.Null(kontexte.Text("errormessage"));
+        await using (var ctx = _p.Db.NewContext())
+            Assert.True(await ctx.KonnektorKontext.AnyAsync(k => k.Konnektor!.Bezeichnung == "Ziel" && k.WorkplaceId == "AP1"));
+
+        var auth = await _p.PostJsonAsync("/Konnektor/ImportKonfigAuthentifikationen", ("kon", "Ziel"), ("cs", "CS1"));
+        Assert.Null(auth.Text("errormessage"));
+        Assert.Contains("übertragen", auth.Text("message"));
+
+        var karten = await _p.PostJsonAsync("/Konnektor/ImportKonfigKarten", ("kon", "Ziel"), ("ks", "80276883110000017222"));
+        Assert.Null(karten.Text("errormessage"));
+
+        var falsch = await PostDateiAsync("/Konnektor/ImportKonfig", "kein json"u8.ToArray(), "export.json");
+        Assert.NotNull(falsch.Text("errormessage"));
+    }
+}
