@@ -23,7 +23,8 @@ public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
     private async Task AnlegenAsync(string bezeichnung, string ip)
     {
         Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", ip), ("http", "https"), ("bezeichnung", bezeichnung))).Text("errormessage"));
-        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", bezeichnung), ("benutzer", Benutzer), ("passwort", Passwort))).Text("errormessage"));
+        var kontexte = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", bezeichnung), ("benutzer", Benutzer), ("passwort", Passwort));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", bezeichnung), ("kontexteString", kontexte.Text("konkontexte")))).Text("errormessage"));
     }
 
     private async Task<JsonElement> PostDateiAsync(string pfad, byte[] inhalt, string name)

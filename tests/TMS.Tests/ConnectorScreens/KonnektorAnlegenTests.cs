@@ -100,7 +100,9 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
         Assert.Equal(HttpStatusCode.OK, download.StatusCode);
 
         var export = await _p.PostAsync("/Konnektor/Export");
-        Assert.Contains("Praxis-Z", System.Text.Encoding.UTF8.GetString(await export.Content.ReadAsByteArrayAsync()).Replace("\0", ""));
+        using (var zip = new System.IO.Compression.ZipArchive(await export.Content.ReadAsStreamAsync()))
+        using (var csv = new StreamReader(zip.Entries.Single().Open()))
+            Assert.Contains("Praxis-Z;", await csv.ReadToEndAsync());
 
         var weg = await _p.PostJsonAsync("/Konnektor/DeleteKonnektor", ("bezeichnungen", "Praxis-Z"));
         Assert.Null(weg.Text("errormessage"));

@@ -25,6 +25,8 @@ public class KonnektorDiensteTests : IClassFixture<KonnektorProgramm>
         var kontexte = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", bezeichnung), ("benutzer", Benutzer), ("passwort", Passwort));
         Assert.Null(kontexte.Text("errormessage"));
         Assert.Contains("AP1", kontexte.Text("kontexte"));
+        // Wie die Seite: die gelesenen Kontexte (mit den internen Ids des Konnektors) lokal übernehmen.
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", bezeichnung), ("kontexteString", kontexte.Text("konkontexte")))).Text("errormessage"));
         await using var ctx = _p.Db.NewContext();
         var k = await ctx.Konnektor.SingleAsync(x => x.Bezeichnung == bezeichnung);
         Assert.Equal(Benutzer, k.Benutzer);
@@ -79,7 +81,8 @@ public class KonnektorDiensteTests : IClassFixture<KonnektorProgramm>
         Assert.Null(pruefen.Text("errormessage"));
         Assert.Equal("true", pruefen.Text("canApply"), ignoreCase: true);
 
-        var einspielen = await _p.PostJsonAsync("/KonnektorServices/RestoreConfigApply", ("kon", "Dienst-R"), ("ticket", pruefen.Text("ticket")));
+        var kt = System.Text.RegularExpressions.Regex.Match(pruefen.Text("content")!, "restoreKtCheck\" value=\"([^\"]+)").Groups[1].Value;
+        var einspielen = await _p.PostJsonAsync("/KonnektorServices/RestoreConfigApply", ("kon", "Dienst-R"), ("ticket", pruefen.Text("ticket")), ("kts", kt));
         Assert.Null(einspielen.Text("errormessage"));
         var status = await _p.PostJsonAsync("/KonnektorServices/RestoreConfigStatus", ("kon", "Dienst-R"));
         Assert.Equal("true", status.Text("erreichbar"), ignoreCase: true);
@@ -95,10 +98,10 @@ public class KonnektorDiensteTests : IClassFixture<KonnektorProgramm>
         Assert.Contains("10.10.0.0/16", geladen.Text("content"));
 
         var ueberschneidung = await _p.PostJsonAsync("/KonnektorRoutingTable/SubmitRoutes", ("connectorName", "Dienst-Rt"),
-            ("routesString", "[{\"Network\":\"10.10.0.0/16\",\"NextHop\":\"192.168.1.1\"},{\"Network\":\"10.10.1.0/24\",\"NextHop\":\"192.168.1.2\"}]"));
+            ("routesString", "[{\"network\":\"10.10.0.0/16\",\"nextHop\":\"192.168.1.1\"},{\"network\":\"10.10.1.0/24\",\"nextHop\":\"192.168.1.2\"}]"));
         Assert.Contains("überschneiden", ueberschneidung.Text("errormessage"));
         var uebernommen = await _p.PostJsonAsync("/KonnektorRoutingTable/SubmitRoutes", ("connectorName", "Dienst-Rt"),
-            ("routesString", "[{\"Network\":\"10.20.0.0/16\",\"NextHop\":\"192.168.1.1\"}]"));
+            ("routesString", "[{\"network\":\"10.20.0.0/16\",\"nextHop\":\"192.168.1.1\"}]"));
         Assert.Null(uebernommen.Text("errormessage"));
         Assert.Contains("10.20.0.0/16", (await _p.PostJsonAsync("/KonnektorRoutingTable/Load", ("connectorName", "Dienst-Rt"))).Text("content"));
 

@@ -28,7 +28,7 @@ public class KonnektorListeTests : IClassFixture<KonnektorProgramm>
 
         var index = await _p.Client.GetAsync("/Konnektor/Index");
         Assert.Equal(HttpStatusCode.Redirect, index.StatusCode);
-        Assert.Contains("/Home", index.Headers.Location!.ToString());
+        Assert.Equal("/", index.Headers.Location!.ToString());
 
         var neu = await _p.PostJsonAsync("/Konnektor/AddMarkstore", ("Markstore", "S1"), ("Konnektoren", "L1"));
         Assert.Contains("<option selected>S1</option>", neu.Text("select"));
@@ -54,6 +54,11 @@ public class KonnektorListeTests : IClassFixture<KonnektorProgramm>
     [Fact]
     public async Task StatusabfrageWirdUeberDasVorzeichenAusUndEingeschaltet()
     {
+        await using (var ctx = _p.Db.NewContext())
+        {
+            // Ohne Lizenz legt die Hintergrundschleife den Parameter nicht an; hier steht er in den Daten.
+            await TerminalManagementsystem.Data.Parameters.GetParameter(ctx, "KonnektorProveInterval", "300", "300");
+        }
         await _p.PostAsync("/Konnektor/Service", ("Switch", "false"));
         await using (var ctx = _p.Db.NewContext())
             Assert.StartsWith("-", (await ctx.Parameter.SingleAsync(p => p.Parametername == "KonnektorProveInterval")).Parameterwert);

@@ -16,9 +16,9 @@ public class ProtokollUndBaumTests
         int karteId;
         await using (var ctx = p.Db.NewContext())
         {
-            var kon = new Konnektor { Bezeichnung = "B1", IPAddress = "127.0.0.9", HttpSDS = "http" };
+            var kon = new Konnektor { Bezeichnung = "B1", Konnektorname = "KB1", IPAddress = "127.0.0.9", HttpSDS = "http" };
             var ktx = new KonnektorKontext { Konnektor = kon, MandantId = "M1", ClientSystemId = "C1", WorkplaceId = "W1" };
-            ctx.KonnektorKartenterminal.Add(new KonnektorKartenterminal { KonnektorKontext = ktx, CtId = "CT1", CardTerminalName = "Tresen", MACAddress = "00:11:22:33:44:55", IPAddress = "127.0.0.20", Connected = true });
+            ctx.KonnektorKartenterminal.Add(new KonnektorKartenterminal { KonnektorKontext = ktx, CtId = "CT1", CardTerminalName = "Tresen", MACAddress = "00:11:22:33:44:55", IPAddress = "127.0.0.20", Slots = "4", Connected = true });
             var karte = new KonnektorKarte { KonnektorKontext = ktx, CtId = "CT1", SlotId = "1", CardType = "SMCB", ICCSN = "80276001", CardHandle = "H1", PinStatus = null, CertificateExpirationDate = DateTime.Now.AddYears(1) };
             ctx.KonnektorKarte.Add(karte);
             await ctx.SaveChangesAsync();
@@ -34,13 +34,16 @@ public class ProtokollUndBaumTests
         var kt = await p.PostJsonAsync("/KonnektorRessourcen/GetKartenterminalDetail", ("macadresse", "00:11:22:33:44:55"), ("konnektor", "B1"));
         Assert.Contains("M1, C1, W1", kt.Text("detail"));
 
+        await using (var ctx = p.Db.NewContext())
+        {
+            await TerminalManagementsystem.Data.Parameters.GetParameter(ctx, "KonnektorRessourcesInterval", "300", "300");
+        }
         await p.PostAsync("/KonnektorRessourcen/Service", ("Switch", "false"));
         await using (var ctx = p.Db.NewContext())
             Assert.StartsWith("-", ctx.Parameter.Single(x => x.Parametername == "KonnektorRessourcesInterval").Parameterwert);
 
         // Ohne geladenes Protokoll gibt es nichts zu exportieren.
         Assert.Equal(HttpStatusCode.OK, (await p.Client.GetAsync("/KonnektorLog/ExportLogs")).StatusCode);
-        await p.DisposeAsync();
     }
 
     [Fact]
