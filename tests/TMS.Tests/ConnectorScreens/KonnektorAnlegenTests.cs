@@ -85,6 +85,7 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
     public async Task ClientsystemZertifikateExportUndLoeschen()
     {
         await AnlegenAsync("Praxis-Z", Rise);
+        await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", "Praxis-Z"), ("kontexteString", "[{\"MandantId\":\"Mandant1\",\"ClientSystemId\":\"CS1\",\"WorkplaceId\":\"AP1\"}]"));
 
         var verbindung = await _p.PostJsonAsync("/Konnektor/StoreClientsystemConnection", ("bezeichnung", "Praxis-Z"), ("clientsystemid", "CS1"), ("username", "cs-user"), ("password", "cs-pass"));
         Assert.Null(verbindung.Text("errormessage"));
