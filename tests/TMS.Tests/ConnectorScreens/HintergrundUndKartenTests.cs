@@ -82,7 +82,7 @@ public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
             Assert.True(k.TIStatus);
             Assert.True(await ctx.KonnektorBetriebsstatus.AnyAsync(b => b.KonnektorId == k.KonnektorId && b.ErrorCondition == "EC_CardTerminal_Software_Out_Of_Date"));
             Assert.Equal(3, await ctx.KonnektorKarte.CountAsync(c => c.KonnektorKontext!.KonnektorId == k.KonnektorId));
-            Assert.Equal("VERIFIABLE", (await ctx.KonnektorKarte.SingleAsync(c => c.ICCSN == "80276883110000017222")).PinStatus);
+            Assert.Equal("VERIFIABLE (Versuche=3)", (await ctx.KonnektorKarte.SingleAsync(c => c.ICCSN == "80276883110000017222")).PinStatus);
             Assert.True(await ctx.KarteVerwaltet.AnyAsync(c => c.ICCSN == "80276883110000017222"));
             Assert.False(await ctx.KarteVerwaltet.AnyAsync(c => c.ICCSN == "80276883110000017444"));
         }
