@@ -19,8 +19,9 @@ public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
     [Fact]
     public async Task ArbeitsplaetzeLesenZuordnenVerbindenUndEntfernen()
     {
-        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", KoCo), ("http", "https"), ("bezeichnung", "AP-K"))).Text("errormessage"));
-        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "AP-K"), ("benutzer", KonnektorStandIn.Benutzer), ("passwort", Passwort))).Text("errormessage"));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", RiseTerminals), ("http", "https"), ("bezeichnung", "AP-K"))).Text("errormessage"));
+        var kontexte = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "AP-K"), ("benutzer", KonnektorStandIn.Benutzer), ("passwort", Passwort));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", "AP-K"), ("kontexteString", kontexte.Text("konkontexte")))).Text("errormessage"));
         await using (var ctx = _p.Db.NewContext())
         {
             var mandant = await ctx.Mandant.FirstAsync();

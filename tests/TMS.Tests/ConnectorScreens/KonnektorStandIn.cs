@@ -7,13 +7,14 @@ namespace TMS.Tests.ConnectorScreens;
 
 /// <summary>
 /// An own process of the connector stand-in (stubs/connector) for these tests, on loopback
-/// addresses of a network picked per run: .2 Secunet-type, .3 Rise-type, .4 KoCo-type. Its own,
+/// addresses of a network picked per run: .2 Secunet-type, .3 Rise-type, .4 KoCo-type, .6 Rise-type
+/// for the terminal tests (which remove its terminal). Its own,
 /// so that device state changed here (passwords, contexts, backups) meets no other part's tests.
 /// </summary>
 public static class KonnektorStandIn
 {
     private static readonly string Net = $"127.{Random.Shared.Next(1, 250)}.{Random.Shared.Next(1, 250)}.";
-    public static readonly string Secunet = Net + "2", Rise = Net + "3", KoCo = Net + "4";
+    public static readonly string Secunet = Net + "2", Rise = Net + "3", KoCo = Net + "4", RiseTerminals = Net + "6";
     public const string Benutzer = "admin", Passwort = "Konnektor1!";
     private static readonly SemaphoreSlim Gate = new(1, 1);
     private static Process? _process;
@@ -30,7 +31,7 @@ public static class KonnektorStandIn
             var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             info.ArgumentList.Add(dll);
             info.ArgumentList.Add("--connectors");
-            info.ArgumentList.Add($"{Secunet}=SECUN,{Rise}=RISEG,{KoCo}=KOCOC");
+            info.ArgumentList.Add($"{Secunet}=SECUN,{Rise}=RISEG,{KoCo}=KOCOC,{RiseTerminals}=RISEG");
             _process = Process.Start(info)!;
             _process.OutputDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
             _process.ErrorDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
