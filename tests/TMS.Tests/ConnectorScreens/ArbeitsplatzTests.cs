@@ -4,7 +4,7 @@ using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
 
 namespace TMS.Tests.ConnectorScreens;
 
-/// <summary>Job 7: terminals at the connector and the workplaces assigned to them, against the connector stand-in.</summary>
+/// <summary>Job 7: pairing a terminal at the connector and the workplaces assigned to it, against the connector stand-in.</summary>
 public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
 {
     private const string Mac = "00:0D:F8:01:02:03";
@@ -43,6 +43,11 @@ public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
         var alle = await _p.PostJsonAsync("/KonnektorServices/AssociateKtsToWorkplaces", ("kon", "AP-K"),
             ("workplacesString", $"[{{\"mandantid\":\"Mandant1\",\"workplaceid\":\"AP1\",\"lokalkts\":[\"{Mac}\"],\"entferntkts\":[],\"rpinkts\":[]}}]"));
         Assert.Null(alle.Text("errormessage"));
+
+        var gepairt = await _p.PostJsonAsync("/KonnektorServices/PairingWithKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"), ("remote", "false"));
+        Assert.Contains("erfolgreich gepairt", gepairt.Text("message"));
+        await using (var ctx = _p.Db.NewContext())
+            Assert.Equal("AP-K", (await ctx.Boarding.SingleAsync(b => b.SICCTName == "KT-Empfang")).Konnektor);
 
         var verbinden = await _p.PostJsonAsync("/KonnektorServices/ConnectWithKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"));
         Assert.Null(verbinden.Text("errormessage"));
