@@ -165,7 +165,7 @@ namespace BRIRENEX.Konnektor.Application
             builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
             builder.Services.AddHostedService<KartenterminalProxyServiceController>();
             builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>();
-            // builder.Services.AddHostedService<BackupBackgroundController>(); // joins with part: admin
+            builder.Services.AddHostedService<BackupBackgroundController>();
 
             // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
 
