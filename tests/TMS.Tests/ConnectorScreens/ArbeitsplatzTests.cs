@@ -5,6 +5,7 @@ using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
 namespace TMS.Tests.ConnectorScreens;
 
 /// <summary>Job 7: pairing a terminal at the connector and the workplaces assigned to it, against the connector stand-in.</summary>
+[Collection("Konnektor-Stand-in")]
 public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
 {
     private const string Mac = "00:0D:F8:01:02:03";

@@ -15,6 +15,7 @@ namespace TMS.Tests.ConnectorScreens;
 /// their per-connector work run behind the licence check) fill status, terminals and cards from
 /// the stand-in; the managed cards and their PIN operations then run on those rows.
 /// </summary>
+[Collection("Konnektor-Stand-in")]
 public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
 {
     private readonly KonnektorProgramm _p;

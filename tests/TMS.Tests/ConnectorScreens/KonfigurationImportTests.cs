@@ -10,6 +10,7 @@ namespace TMS.Tests.ConnectorScreens;
 /// Job 4: the configuration export of one connector (its backup download) is imported step by
 /// step into another one: contexts, client authentications (certificate upload), cards.
 /// </summary>
+[Collection("Konnektor-Stand-in")]
 public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
 {
     private readonly KonnektorProgramm _p;

@@ -10,6 +10,7 @@ namespace TMS.Tests.ConnectorScreens;
 /// details; contexts (local list, SOAP check, CSV import); client systems, certificates, export and
 /// delete. One program, the tests of the class run one after the other.
 /// </summary>
+[Collection("Konnektor-Stand-in")]
 public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
 {
     private readonly KonnektorProgramm _p;

@@ -8,6 +8,7 @@ using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
 namespace TMS.Tests.ConnectorScreens;
 
 /// <summary>Jobs 6 and 10 against the connector stand-in: device services, backup and restore, SMC-B tenants, routing table.</summary>
+[Collection("Konnektor-Stand-in")]
 public class KonnektorDiensteTests : IClassFixture<KonnektorProgramm>
 {
     private readonly KonnektorProgramm _p;

@@ -8,8 +8,8 @@ namespace TMS.Tests.ConnectorScreens;
 /// <summary>
 /// An own process of the connector stand-in (stubs/connector) for these tests, on loopback
 /// addresses of a network picked per run: .2 Secunet-type, .3 Rise-type, .4 KoCo-type, .6 Rise-type
-/// for the terminal tests (which remove its terminal). Its own,
-/// so that device state changed here (passwords, contexts, backups) meets no other part's tests.
+/// for the terminal tests (which remove its terminal). Its own, so that device state changed
+/// here meets no other part's tests; the classes that use it share one collection and run in turn.
 /// </summary>
 public static class KonnektorStandIn
 {
