@@ -51,6 +51,12 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
         var zustand = await _p.PostJsonAsync("/Konnektor/ShowBetriebszustand", ("bezeichnung", "Praxis-S"));
         Assert.Null(zustand.Text("errormessage") is { } e && e.Contains("Exception") ? e : null);
 
+        // Die Suche pingt alle Adressen des Subnetzes (Network.getIpList) und liest ihr connector.sds.
+        var suche = await _p.PostJsonAsync("/Konnektor/SearchKonnektor", ("http", "https"), ("subnet", Secunet[..Secunet.LastIndexOf('.')] + ".0/29"));
+        Assert.Contains(KoCo, suche.Text("content"));
+        var uebernommen = await _p.PostJsonAsync("/Konnektor/TakeKonnektoren", ("http", "https"), ("ipAddresses", KoCo));
+        Assert.Contains("Konnektor K", uebernommen.Text("message"));
+
         var unbekannt = await _p.PostJsonAsync("/Konnektor/ProofandUpdateKonnektor", ("bezeichnung", "gibt es nicht"));
         Assert.Contains("nicht gefunden", unbekannt.Text("message"));
     }
