@@ -381,7 +381,7 @@ namespace BRIRENEX.Konnektor.Controllers
                     }
                     tablecontent += "</dl>";
                 } else {
-                    errormessage = "Kartenterminal nicht gefunden!";
+                    errormessage = "Konnektor nicht gefunden!";
                 }
             }
             catch (Exception e)

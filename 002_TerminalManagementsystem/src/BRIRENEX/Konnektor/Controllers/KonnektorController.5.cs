@@ -149,7 +149,7 @@ namespace BRIRENEX.Konnektor.Controllers
                     }
                     catch (Exception e)
                     {
-                        errormessage = e.GetBaseException().Message;
+                        errormessage += e.GetBaseException().Message;
                     }
                 }
             }

@@ -563,7 +563,7 @@ namespace BRIRENEX.Konnektor.Controllers
                                 _context.Remove(konnektor);
                                 await _context.SaveChangesAsync();
 
-                                message = "Der Konnektor \"" + bezeichnung + "\" wurde gelöscht.";
+                                message += "Der Konnektor \"" + bezeichnung + "\" wurde gelöscht.<br/>";
                             }
                         }
                         else
