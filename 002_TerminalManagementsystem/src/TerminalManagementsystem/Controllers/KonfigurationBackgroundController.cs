@@ -202,10 +202,17 @@ namespace TerminalManagementsystem.Controllers
                                                      // scope, because a DbContext must not be used by
                                                      // several threads at once and _dbcontext is still
                                                      // used by this loop.
-                                                     await configExec.ExecScripts(_serviceScopeFactory.CreateScope().ServiceProvider.GetRequiredService<TMSContext>(),
+                                                     try
+                                                     {
+                                                         using var scope = _serviceScopeFactory.CreateScope();
+                                                         await configExec.ExecScripts(scope.ServiceProvider.GetRequiredService<TMSContext>(),
                                                                                   bricks!, cardterminal,
                                                                                   configuration.KonfigurationId, benutzer.Benutzername);
-                                                     configExec.semaphoreKT.Release();
+                                                     }
+                                                     finally
+                                                     {
+                                                         configExec.semaphoreKT.Release();
+                                                     }
                                                  });
                                     tasks.Add(e);
                                 }
@@ -226,6 +233,9 @@ namespace TerminalManagementsystem.Controllers
                             else
                             {
                                 Serilog.Log.Warning("KonfigurationBackgroundController => {Fehler}", "Benutzer " + configuration.Benutzer + " wurde nicht gefunden!");
+                                configuration.InExecution = false;
+                                _dbcontext.Konfiguration.Update(configuration);
+                                await _dbcontext.SaveChangesAsync();
                             }
                         }
                     }

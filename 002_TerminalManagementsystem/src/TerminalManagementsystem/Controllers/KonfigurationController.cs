@@ -66,6 +66,7 @@ namespace TerminalManagementsystem.Controllers
                 else if (property == "GetNetworkConfiguration") tempScript = new ScriptRequest() { GetNetworkConfiguration = new CTAPIGetNetworkConfigurationRequest { activeInterface = "ethernet" } };
                 else if (property == "SetNetworkConfiguration") tempScript = new ScriptRequest() { SetNetworkConfiguration = new CTAPINetworkConfigurationRequest { activeInterface = "ethernet", useDhcp = true, networkMode = "Dhcp", tcpPort = 4742, udpPort = 4742 } };
                 else if (property == "InitiateUpdate") tempScript = new ScriptRequest() { InitiateUpdate = new CTAPIInitiateFwUpdate { updateUrl = null, condition = "Alle Versionen", updateFile = null } };
+                else if (property == "DHCPEnabled") tempScript = new ScriptRequest() { DHCPEnabled = true };
                 else if (property == "GetUpdateStatus") tempScript = new ScriptRequest() { GetUpdateStatus = true };
                 else if (property == "SetDisplaySettings") tempScript = new ScriptRequest() { SetDisplaySettings = new CTAPISetDisplaySettingsRequest { timeout = 180, brightness = 50, touchSound = "on" } };
                 else if (property == "SetSoundSettings") tempScript = new ScriptRequest() { SetSoundSettings = new OrgaCTAPISoundParameter { sound_keyClickEnabled = true, sound_acousticSignalingEnabled = true, sound_jingleEnabled = true, sound_pinNoiseVolume = 50, sound_volume = 50 } };
@@ -334,7 +335,7 @@ namespace TerminalManagementsystem.Controllers
             List<int> ktIdsInGroup = await _context.KartenterminalGruppe.Include(g => g.Gruppe).Where(g => g.Gruppe.Gruppenname == gruppe).Select(g => g.KartenterminalId).ToListAsync();
             if (ktIdsInGroup.Count > 0)
             {
-                List<int?> AllGroups = await _context.KartenterminalGruppe.Include(g => g.Gruppe).Where(g => ktIdsInGroup.Contains(g.KartenterminalId)).Select(g => g.GruppeId).Distinct().ToListAsync();
+                List<int?> AllGroups = await _context.KartenterminalGruppe.Include(g => g.Gruppe).Where(g => ktIdsInGroup.Contains(g.KartenterminalId)).Select(g => (int?)g.GruppeId).Distinct().ToListAsync();
                 List<int?> groupsInActiveConfig = await _context.Konfiguration.Where(k => k.Benutzer != this.User.Identity!.Name).Where(k => AllGroups.Contains(k.GruppeId)).Where(k => (k.LastExecution != null && k.NextExecution != null && DateTime.Compare(k.LastExecution.Value, k.NextExecution.Value) < 0) || (k.LastExecution == null && k.NextExecution != null) || k.InExecution == true).Select(g => g.GruppeId).Distinct().ToListAsync();
                 if (groupsInActiveConfig.Any())
                 {
@@ -383,12 +384,12 @@ namespace TerminalManagementsystem.Controllers
                                 }
                                 if (konfig == null)
                                 {
-                                    konfig = new Konfiguration { GruppeId = await _context.Gruppe.Where(g => g.Gruppenname == konfiguration.Gruppenname).Select(g => g.GruppeId).FirstOrDefaultAsync() ?? null, Benutzer = this.User.Identity!.Name, Scriptname = konfiguration.Scriptname, ScriptRequest = JsonSerializer.Serialize(bricksStore, _jsonOptions), NextExecution = konfiguration.NextExecution };
+                                    konfig = new Konfiguration { GruppeId = await _context.Gruppe.Where(g => g.Gruppenname == konfiguration.Gruppenname).Select(g => (int?)g.GruppeId).FirstOrDefaultAsync(), Benutzer = this.User.Identity!.Name, Scriptname = konfiguration.Scriptname, ScriptRequest = JsonSerializer.Serialize(bricksStore, _jsonOptions), NextExecution = konfiguration.NextExecution };
                                     _context.Konfiguration.Add(konfig);
                                 }
                                 else
                                 {
-                                    konfig.GruppeId = await _context.Gruppe.Where(g => g.Gruppenname == konfiguration.Gruppenname).Select(g => g.GruppeId).FirstOrDefaultAsync() ?? null;
+                                    konfig.GruppeId = await _context.Gruppe.Where(g => g.Gruppenname == konfiguration.Gruppenname).Select(g => (int?)g.GruppeId).FirstOrDefaultAsync();
                                     konfig.Benutzer = this.User.Identity!.Name;
                                     konfig.Scriptname = konfiguration.Scriptname;
                                     konfig.ScriptRequest = JsonSerializer.Serialize(bricksStore, _jsonOptions);

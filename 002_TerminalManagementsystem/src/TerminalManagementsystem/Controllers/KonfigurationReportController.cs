@@ -81,7 +81,7 @@ namespace TerminalManagementsystem.Controllers
                 konfigurationReports.Scriptname = konfiguration.Scriptname;
                 konfigurationReports.NextExecution = konfiguration.NextExecution;
 
-                List<(string bid, string bdescription, int border)> bricks = new();
+                List<(string bdescription, string bid, int border)> bricks = new();
                 foreach (var report in reports.OrderBy(r => r.Kartenterminal.IpAdresse, new IPComparer()))
                 {
                     if (Filter==null || report.Kartenterminal.SICCTName.Contains(Filter) || report.Kartenterminal.IpAdresse.Contains(Filter))
@@ -102,7 +102,7 @@ namespace TerminalManagementsystem.Controllers
                             ExecutionDuration = (int)Math.Round((report.EndExecution - report.StartExecution).TotalMilliseconds)
                         });
 
-                        var brs = scriptResponse.Select(b => (b.brickId, b.brickDescription, b.brickOrder)).ToList();
+                        var brs = scriptResponse.Select(b => (b.brickDescription, b.brickId, b.brickOrder)).ToList();
                         bricks.AddRange(brs);
                     }
                 }

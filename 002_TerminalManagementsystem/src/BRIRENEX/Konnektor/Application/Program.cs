@@ -161,7 +161,7 @@ namespace BRIRENEX.Konnektor.Application
             // builder.Services.AddHostedService<KonnektorBackgroundController>(); // joins with part: connector-screens
             // builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>(); // joins with part: connector-screens
             // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
-            // builder.Services.AddHostedService<KonfigurationBackgroundController>(); // joins with part: scripts
+            builder.Services.AddHostedService<KonfigurationBackgroundController>();
             builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
             builder.Services.AddHostedService<KartenterminalProxyServiceController>();
             builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>();
