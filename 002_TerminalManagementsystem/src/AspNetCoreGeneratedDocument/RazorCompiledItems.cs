@@ -6,5 +6,5 @@ using Microsoft.AspNetCore.Razor.Hosting;
 // [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Logging_Index), "mvc.1.0.view", "/Views/Logging/Index.cshtml")] // joins with part: connector-screens
 [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Kartenterminalhistorie_Index), "mvc.1.0.view", "/Views/Kartenterminalhistorie/Index.cshtml")]
 // [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_WireGuard_Index), "mvc.1.0.view", "/Views/WireGuard/Index.cshtml")] // joins with part: wireguard
-// [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Konfiguration_Index), "mvc.1.0.view", "/Views/Konfiguration/Index.cshtml")] // joins with part: scripts
-// [assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Shared_Components_ShowScript_Default), "mvc.1.0.view", "/Views/Shared/Components/ShowScript/Default.cshtml")] // joins with part: scripts
+[assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Konfiguration_Index), "mvc.1.0.view", "/Views/Konfiguration/Index.cshtml")]
+[assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Shared_Components_ShowScript_Default), "mvc.1.0.view", "/Views/Shared/Components/ShowScript/Default.cshtml")]
