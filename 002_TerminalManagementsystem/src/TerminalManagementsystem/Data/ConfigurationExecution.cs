@@ -41,7 +41,7 @@ namespace TerminalManagementsystem.Data
                 {
                     response = Antwort("Fehler", ex.Message);
                 }
-                Serilog.Log.Information("ConfigurationExecution => {kt} {brick}: {antwort}", kt.SICCTName, brick.brickId, string.Join("; ", response.Responses.Select(r => r.Field + "=" + r.Value)));
+                Serilog.Log.Debug("ConfigurationExecution => {kt} {brick}: {antwort}", kt.SICCTName, brick.brickId, string.Join("; ", response.Responses.Select(r => r.Field + "=" + r.Value)));
                 reports.Add(new BrickReport { brickOrder = brick.brickOrder, brickId = brick.brickId, brickDescription = brick.brickDescription, brickContent = response });
             }
             db.KonfigurationReport.Add(new KonfigurationReport
