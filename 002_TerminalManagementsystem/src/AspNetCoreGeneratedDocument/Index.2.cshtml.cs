@@ -1195,14 +1195,14 @@ WriteAttributeValue("", 25407, Branding.Logo, 25407, 14, false);
             else if (brickid == ""GetNetworkConfiguration"") {
                 brickContent = {
                     GetNetworkConfiguration: {
-                        interface: $(this).find('.getnetworkInterface').val()
+                        activeInterface: $(this).find('.getnetworkInterface').val()
                     }
                 };
             }
             else if (brickid == ""SetNetworkConfiguration"") {
                 brickContent = {
                     SetNetworkConfiguration: {
-                        interface: $(this).find('.networkActiveInterface').val(),
+                        activeInterface: $(this).find('.networkActiveInterface').val(),
                         networkMode: $(this).find('.networkMode').val(),
                         tcpPort: parseInt($(this).find('.tcpPort').val()),
                         udpPort: parseInt($(t");

@@ -150,7 +150,7 @@ namespace TerminalManagementsystem.Data
         /// <summary>
         /// Orga-Aufruf aus zwei Schritten: der zweite nur, wenn der erste gelang.
         /// </summary>
-        private static async Task OrgaZweiSchritte(OrgaCTAPIBibliothek c, string s, Func<Task> first, Func<Task> second)
+        private static async Task OrgaZweiSchritte(OrgaCTAPIBibliothek c, Func<Task> first, Func<Task> second)
         {
             await first();
             if (JsonNode.Parse(c.GetResponseMessage())?["failure"] == null) await second();
@@ -324,7 +324,7 @@ namespace TerminalManagementsystem.Data
                 case "DeletePairing":
                     return await Orga(kt, (c, s) => c.DeletePairingBlock(s, new List<int> { r.DeletePairing!.blockId }));
                 case "SetRemoteParameter":
-                    return await Orga(kt, (c, s) => OrgaZweiSchritte(c, s, () => c.SetRemotePinEnabled(s, r.SetRemoteParameter!.remotePin), () => c.SetRemotePairingEnabled(s, r.SetRemoteParameter!.remotePairing)));
+                    return await Orga(kt, (c, s) => OrgaZweiSchritte(c, () => c.SetRemotePinEnabled(s, r.SetRemoteParameter!.remotePin), () => c.SetRemotePairingEnabled(s, r.SetRemoteParameter!.remotePairing)));
                 case "GetServiceAnnouncement":
                     return r.GetServiceAnnouncement == true ? await Orga(kt, (c, s) => c.GetServiceAnnouncement(s)) : NichtAusgewaehlt();
                 case "SetServiceAnnouncement":
