@@ -12,7 +12,7 @@ using BRIRENEX.Controllers;
 using BRIRENEX.Konnektor.Branding;
 using BRIRENEX.Konnektor.Data;
 using TerminalManagementsystem.Models;
-using BRIRENEX.Konnektor.Services.KonnektorRouting; // joins with part: connectors
+using BRIRENEX.Konnektor.Services.KonnektorRouting;
 
 namespace BRIRENEX.Konnektor.Application
 {
@@ -161,7 +161,7 @@ namespace BRIRENEX.Konnektor.Application
             builder.Services.AddHostedService<KonnektorBackgroundController>();
             builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>();
             // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
-            // builder.Services.AddHostedService<KonfigurationBackgroundController>(); // joins with part: scripts
+            builder.Services.AddHostedService<KonfigurationBackgroundController>();
             builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
             builder.Services.AddHostedService<KartenterminalProxyServiceController>();
             builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>();
@@ -170,14 +170,14 @@ namespace BRIRENEX.Konnektor.Application
             // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
 
             // Konnektor Routing-Tabellen + Vendor-spezifische Snapshot-Reader.
-            builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>(); // joins with part: connectors
-            builder.Services.AddScoped<IKonnektorRoutingApiResolver, KonnektorRoutingApiResolver>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>();
+            builder.Services.AddScoped<IKonnektorRoutingApiResolver, KonnektorRoutingApiResolver>();
             // Resolving IEnumerable<IKonnektorRoutingApi> yields all four implementations in this
             // order. Resolving a single instance returns the last one registered.
-            builder.Services.AddScoped<IKonnektorRoutingApi, SecunetKonnektorRoutingApi>(); // joins with part: connectors
-            builder.Services.AddScoped<IKonnektorRoutingApi, RiseKonnektorRoutingApi>(); // joins with part: connectors
-            builder.Services.AddScoped<IKonnektorRoutingApi, KoCoKonnektorRoutingApi>(); // joins with part: connectors
-            builder.Services.AddScoped<IKonnektorRoutingApi, EHexKonnektorRoutingApi>(); // joins with part: connectors
+            builder.Services.AddScoped<IKonnektorRoutingApi, SecunetKonnektorRoutingApi>();
+            builder.Services.AddScoped<IKonnektorRoutingApi, RiseKonnektorRoutingApi>();
+            builder.Services.AddScoped<IKonnektorRoutingApi, KoCoKonnektorRoutingApi>();
+            builder.Services.AddScoped<IKonnektorRoutingApi, EHexKonnektorRoutingApi>();
 
             // Registrierung des benötigten Cookie- und Login-Schemas
             builder.Services.AddAuthentication("CookieAuthentication").AddCookie("CookieAuthentication", config =>
