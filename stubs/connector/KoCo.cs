@@ -27,7 +27,7 @@ public static class KoCo
     }
 
     /// <summary>KoCo names of the terminal states.</summary>
-    private static readonly Dictionary<string, string> Correlations = new() { ["KNOWN"] = "BEKANNT", ["ASSIGNED"] = "ZUGEWIESEN", ["PAIRED"] = "GEPAIRT", ["ACTIVE"] = "AKTIV" };
+    private static readonly Dictionary<string, string> Correlations = new() { ["KNOWN"] = "BEKANNT", ["ASSIGNED"] = "ZUGEWIESEN", ["PAIRED"] = "GEPAIRT", ["ACTIV"] = "AKTIV" };
 
     private static IResult Terminal(Connector k, string ctId, Func<Terminal, string> action)
     {
@@ -204,7 +204,7 @@ public static class KoCo
                 {
                     ICCSN = c.Iccsn, CT_ID = c.CtId, CT_HOSTNAME = k.Terminals.FirstOrDefault(t => t.CtId == c.CtId)?.Hostname, CARDHOLDERNAME = c.Holder,
                     CERTEXPIRATIONDATE = c.Expiry.ToString("dd.MM.yyyy", De), INSERTTIME = c.InsertTime.ToString("dd.MM.yyyy HH:mm:ss", De),
-                    SLOTNO = c.Slot, TYPE = c.Type, CARDHANDLE = c.Handle
+                    SLOTNO = c.Slot, TYPE = c.Type == "SMCB" ? "SMC-B" : c.Type, CARDHANDLE = c.Handle
                 }).ToList()));
             }
         });
