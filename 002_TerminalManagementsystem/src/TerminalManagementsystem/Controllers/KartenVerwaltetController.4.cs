@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Functions;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor.Models;
 
@@ -17,7 +16,9 @@ namespace TerminalManagementsystem.Controllers
 {
     public partial class KartenVerwaltetController : Controller
     {
+#if false // duplicate member; the built copy is in KartenVerwaltetController.cs
         private readonly TMSContext _context;
+#endif
 
         public async Task<JsonResult> PinVerify(string? ipAddress, string? provider, string? passwort, string? smcbPin, string? iccsn, string kontext, bool remotePin)
         {
@@ -132,7 +133,7 @@ namespace TerminalManagementsystem.Controllers
                                                         WorkplaceId = workplaceIds[2],
                                                     };
 
-                                                    var verifyResponse = await operatePIN.PinVerifySecunet(ipAddress, kKartenterminal.Port, verifyValue.PinTyp, passwort, (konnektorKarte.CardType == "HBA" ? smcbPin : null), remotePin, "30", iccsn, false, ctxGet);
+                                                    var verifyResponse = await operatePIN.PinVerifySecunet(ipAddress, int.Parse(await Parameters.GetParameter(_context, "KTDiscoveryPort", "4742", "4742")), verifyValue.PinTyp, passwort, (konnektorKarte.CardType == "HBA" ? smcbPin : null), remotePin, "30", iccsn, false, ctxGet);
 
                                                     message = $"Ergebnis {konnektorKarte.CardType} {iccsn}: " + verifyResponse.Message;
                                                     pinstatus = "VERIFIED";
@@ -166,7 +167,7 @@ namespace TerminalManagementsystem.Controllers
                                                 message = $"Ergebnis {konnektorKarte.CardType} {iccsn} => {PinResult}, Anzahl der restlichen Versuche => {LeftTries}";
 
                                                 // Statusänderung in der TMS.Database nachziehen
-                                                konnektorKarte.PinStatus = PinResult == "REJECTED" ? "BLOCKED" : PinResult;
+                                                konnektorKarte.PinStatus = PinResult == "REJECTED" ? $"VERIFIABLE (Versuche={LeftTries})" : PinResult;
 
                                                 // Änderungen in Tabelle KonnektorKarte abspeichern
                                                 _context.KonnektorKarte.Update(konnektorKarte);
