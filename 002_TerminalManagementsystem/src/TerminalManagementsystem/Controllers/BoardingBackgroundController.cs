@@ -8,7 +8,6 @@ using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using TerminalManagementsystem.Services;
 using BRIRENEX.Konnektor.Models;
-using BRIRENEX.Konnektor.Services.Konnektor;
 using BRIRENEX.Konnektor.Services.WireGuard;
 
 namespace TerminalManagementsystem.Controllers;
@@ -208,7 +207,7 @@ public class BoardingBackgroundController : BackgroundService
         }
         else
         {
-            ownip = Network.GetOwnIpAddressDirect().myip;
+            ownip = Network.GetOwnIpAddressDirect().Item1;
         }
         return ownip;
     }

@@ -5,9 +5,7 @@ using System.Text.Json.Nodes;
 using System.ComponentModel.DataAnnotations;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.Models.Ext;
 using TerminalManagementsystem.Services;
-using static TerminalManagementsystem.CTAPIBibliothek.CTNetwork;
 using System.Net;
 using TerminalManagementsystem.CTAPIBibliothek;
 using System.Reflection;
@@ -124,8 +122,8 @@ namespace TerminalManagementsystem.Controllers
                                     foreach (var s in mwglist)
                                     {
                                         details = $"{details}<tr>";
-                                        details = $"{details}<th>WireGuard Schnittstelle {n++}" + "<th>";
-                                        details = $"{details}<td>" + s + "<td>";
+                                        details = $"{details}<th>WireGuard Schnittstelle {n++}" + "</th>";
+                                        details = $"{details}<td>" + s + "</td>";
                                         details = $"{details}</tr>";
                                     }
                                 }
@@ -137,8 +135,8 @@ namespace TerminalManagementsystem.Controllers
                                     else if (val.ToString() == "down")
                                         val = val != null ? val.ToString() + " (nicht verbunden)" : null;
                                     details = $"{details}<tr>";
-                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<CTAPIGetDeviceStatusResponse>(pi.Name) + "<th>";
-                                    details = $"{details}<td>{val}<td>";
+                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<CTAPIGetDeviceStatusResponse>(pi.Name) + "</th>";
+                                    details = $"{details}<td>{val}</td>";
                                     details = $"{details}</tr>";
                                 }
                             }
@@ -159,8 +157,8 @@ namespace TerminalManagementsystem.Controllers
                                 if (pi.GetValue(kartenterminalstatus) != null)
                                 {
                                     details = $"{details}<tr>";
-                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<OrgaCTAPIDevicePropertyList>(pi.Name) + "<th>";
-                                    details = $"{details}<td>{pi.GetValue(kartenterminalstatus)}<td>";
+                                    details = $"{details}" + $"<th>" + AttributeGetter.DisplayName<OrgaCTAPIDevicePropertyList>(pi.Name) + "</th>";
+                                    details = $"{details}<td>{pi.GetValue(kartenterminalstatus)}</td>";
                                     details = $"{details}</tr>";
                                 }
                             }
@@ -1270,9 +1268,9 @@ namespace TerminalManagementsystem.Controllers
             else if (kt.Hersteller == MACAddress.getProviderWorldline())
             {
                 var ret = await OrgaKTAttributes.GetWireguard(kt.IpAdresse, kt.Benutzer, kt.Passwort);
-                var wgstatus = ret.status;
-                var wgconfiguration = ret.configuration;
-                var wgconfigstatus = ret.configStatus;
+                var wgstatus = ret.Item1;
+                var wgconfiguration = ret.Item2;
+                var wgconfigstatus = ret.Item3;
                 if (wgconfigstatus == true && wgconfiguration != null)
                 {
                     var newip = WireguardParameter.getWireguardIpAddress(wgconfiguration);
