@@ -30,9 +30,11 @@ namespace BRIRENEX.Konnektor.Controllers
 {
     public partial class KonnektorController : Controller
     {
+#if false // duplicate member; the built copy is in KonnektorController.cs
         private readonly TMSContext _context;
         private IConfiguration _configuration;
         static private KonnektorExport? _konnektorExport = null;
+#endif
 
         /// <summary>
         /// Importiert Karten (SMC-B) aus dem json von einem Konfigurations-Export
