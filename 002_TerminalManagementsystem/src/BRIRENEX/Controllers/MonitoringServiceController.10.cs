@@ -7,7 +7,6 @@ using TerminalManagementsystem.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Identity.Client;
 using System.Text.Json;
-using TerminalManagementsystem.Connector;
 using Microsoft.AspNetCore.Cors.Infrastructure;
 using Microsoft.AspNetCore.Http;
 using System.Security.AccessControl;
@@ -359,11 +358,11 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "ExpiryDateSMCB":
-                                (jsonResult, SendEmail) = await ExpiryDateSMCB(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await CheckSmcbExpiryDate(_dbcontext, Ereignis);
                                 break;
 
                             case "GetCardInsertTime":
-                                (jsonResult, SendEmail) = await GetCardInsertTime(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await GetKonnektorInfo(Ereignis, _dbcontext);
                                 break;
 
                             case "CardTerminalIsNotPaired":
@@ -388,7 +387,7 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "GetKonnektorConnectivityStatus":
-                                (jsonResult, SendEmail) = await GetKonnektorConnectivityStatus(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await MonitoringKonnektorConnectivityStatus(_dbcontext, Ereignis);
                                 break;
 
                             case "KonnektorNotReachable":
@@ -401,15 +400,15 @@ namespace BRIRENEX.Controllers
 
                             case "ProveAndVerifyPinSMCB":
 
-                                (jsonResult, SendEmail) = await ProveAndVerifyPinSMCB(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await CertExpirationMonitoring(Ereignis, _dbcontext);
                                 break;
 
                             case "ProveSISStatus":
-                                (jsonResult, SendEmail) = await ProveSISStatus(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await CheckKonnektoreVPNStatusAPIProvider(_dbcontext, Ereignis);
                                 break;
 
                             case "ProveTIStatus":
-                                (jsonResult, SendEmail) = await ProveTIStatus(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await ExecuteEvent(_dbcontext, Ereignis);
                                 break;
 
                             case "GetEGKPutInBehaviour":
@@ -421,15 +420,15 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "CardterminalsShutdownTracking":
-                                (jsonResult, SendEmail) = await CardterminalsShutdownTracking(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await Eventaktivitaeten_Kartenterminal_nichterreichbar(Ereignis, _dbcontext);
                                 break;
 
                             case "RebootKonnektor":
-                                (jsonResult, SendEmail) = await RebootKonnektor(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await GetTaskKonnektorReboot(_dbcontext, Ereignis);
                                 break;
 
                             case "ChangeKonnektorPassword":
-                                (jsonResult, SendEmail) = await ChangeKonnektorPassword(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await changeKonnektorPassword(_dbcontext, Ereignis);
                                 break;
 
                             case "GetOperatingStatistics":

@@ -77,7 +77,7 @@ namespace BRIRENEX.Controllers
 							listTMCT.Add(
 								SetCardTerminalStatus(
 									kt,
-									message: message
+									Exception: message
 								)
 							);
 						}
@@ -90,7 +90,7 @@ namespace BRIRENEX.Controllers
 						listTMCT.Add(
 							SetCardTerminalStatus(
 								null,
-								eventlog: message
+								Hint: message
 							)
 						);
 					}
@@ -116,15 +116,15 @@ namespace BRIRENEX.Controllers
 				listTMCT.Add(
 						SetCardTerminalStatus(
 						null,
-						message: log,
-						eventlog: eventlog
+						Exception: log,
+						Hint: eventlog
 					)
 				);
 				// An empty group also sets ok, so the hint to add terminals is delivered.
 				ok = true;
 			}
 			//Auflistung konkretisieren
-			var jsonererg = SetEventResult(ereignisaktion: ereignisaktion, cardterminals: listTMCT);
+			var jsonererg = SetEventResult(ereignisaktion, null, listTMCT);
 			return (jsonererg, ok);
 		}
     }

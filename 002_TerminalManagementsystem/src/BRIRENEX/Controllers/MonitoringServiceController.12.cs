@@ -5,18 +5,12 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Hosting;
-using RulerHelper = BRIRENEX.Konnektor.Data.RulerHelper;
-using CertificateReader = BRIRENEX.Konnektor.Data.CertificateReader;
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Extensions;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
-using RiseConnector.API;
 using RiseConnector.CAPIControllers;
-using SecunetConnectorAPI.API;
 using SecunetConnectorAPI.CAPIControllers;
-using KoCoConnector.API;
 using KoCoConnector.CAPIControllers;
 
 namespace BRIRENEX.Controllers

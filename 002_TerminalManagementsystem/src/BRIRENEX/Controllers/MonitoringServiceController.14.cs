@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor.Models;
-using TMS.Services;
 
 namespace BRIRENEX.Controllers
 {

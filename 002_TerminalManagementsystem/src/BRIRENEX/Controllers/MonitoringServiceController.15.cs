@@ -196,11 +196,11 @@ namespace BRIRENEX.Controllers
                 string grp = ereignisaktion.Gruppe?.Gruppenname ?? await _dbcontext!.Gruppe.Where(g => g.GruppeId == ereignisaktion.GruppeId).Select(g => g.Gruppenname).FirstOrDefaultAsync() ?? string.Empty;
                 string clmsg = $"Derzeit sind keine Kartenterminals in dieser Gruppe {grp} enthalten.";
                 string hint = $"Bitte fügen Sie mindestens einen Kartenterminals zu dieser Gruppe {grp} hinzu, damit die Ereignisaktion ordnungsgemäß funktioniert.";
-                cardterminalstatuslist.Add(SetCardTerminalStatus(exception: hint, hint: clmsg));
+                cardterminalstatuslist.Add(SetCardTerminalStatus(Hint: hint, Exception: clmsg));
                 jsonChanges = true;
             }
 
-            JSONEventResult jsonstatusAll = SetEventResult(ereignisaktion: ereignisaktion, cardterminals: cardterminalstatuslist);
+            JSONEventResult jsonstatusAll = SetEventResult(ereignisaktion, null, cardterminalstatuslist);
             return (jsonstatusAll, jsonChanges);
         }
     }

@@ -1,5 +1,4 @@
 using KMMS.Connected_Services;
-using KMMS.Connected_Services.Monitoring;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Components.RenderTree;
 using CardService;
@@ -8,10 +7,8 @@ using System.Text.Json;
 using BRIRENEX.Konnektor.Models;
 using BRIRENEX.Konnektor.Data;
 using System.Text.Json.Nodes;
-using BRIRENEX.Konnektor.Connected_Services;
 using TerminalManagementsystem.Models;
 using TerminalManagementsystem.Data;
-using TMS;
 using Microsoft.AspNetCore.SignalR;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Extensions.Hosting;
@@ -327,7 +324,7 @@ namespace BRIRENEX.Controllers
                                         var delay = await TerminalManagementsystem.Data.Parameters.GetParameter(_dbcontext, "WaitForPinVerifyDelay", "1000", "1000");
                                         var waitms = delay;
                                         var remotePinVerify = new RemoteVerifyPin(_dbcontext, vendorId, boarding.IpAdresse, vkarte.ICCSN, remoteCardPin, cardAssigned.KartenPin);
-                                        var outboundTask = Task.Run(remotePinVerify.RestartOutbound);
+                                        var outboundTask = Task.Run(remotePinVerify.SMCBAuthentifizierungRequest);
 
                                         string? result = null;
                                         // A stored delay that is not an integer makes int.Parse

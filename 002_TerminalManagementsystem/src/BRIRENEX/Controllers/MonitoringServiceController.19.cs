@@ -108,10 +108,10 @@ namespace BRIRENEX.Controllers
                                 }
                                 else
                                 {
-                                    errorMessage = rise_controller.getReasonPhrase(_liefereFehlermeldung: true);
+                                    errorMessage = rise_controller.getReasonPhrase(asText: true);
                                 }
                             } 
-                            else { errorMessage = rise_controller.getReasonPhrase(_liefereFehlermeldung: true); }
+                            else { errorMessage = rise_controller.getReasonPhrase(asText: true); }
                                         
                             rise_controller = null; //sonst steht der Konnektor auf "belegt"
                         }
@@ -155,7 +155,7 @@ namespace BRIRENEX.Controllers
 
 
                                 }
-                                else { errorMessage = secunet_controller.GetReasonPhrase(_liefereFehlermeldung:true); }
+                                else { errorMessage = secunet_controller.GetReasonPhrase(asText:true); }
                                     
                             }
                             else { errorMessage = secunet_controller.GetReasonPhrase(false); }
@@ -203,10 +203,10 @@ namespace BRIRENEX.Controllers
                                 }
                                 else
                                 {
-                                    errorMessage = KoCo_controller.GetReasonPhrase(_liefereFehlermeldung: true);
+                                    errorMessage = KoCo_controller.GetReasonPhrase(asText: true);
                                 }
                             }
-                            else { errorMessage = KoCo_controller.GetReasonPhrase(_liefereFehlermeldung: false); }
+                            else { errorMessage = KoCo_controller.GetReasonPhrase(asText: false); }
                             KoCo_controller = null; //sonst steht der Konnektor auf "belegt"
                         }
                         catch (Exception ex)
@@ -239,7 +239,7 @@ namespace BRIRENEX.Controllers
                     {
                         try
                         {
-                            contextinfos = await SyncTMSKontexteInDatenbank(_dbcontext, konnektor, foundEntries, _anwenden: applyChanges);
+                            contextinfos = await SyncTMSKontexteInDatenbank(_dbcontext, konnektor, foundEntries, syncKontexte: applyChanges);
                         }
                         catch (Exception e)
                         {

@@ -13,11 +13,8 @@ namespace BRIRENEX.Controllers
     using System.Net.Sockets;
     using System.Text.Json;
     using TerminalManagementsystem.Data;
-    using TerminalManagementsystem.Data.Aktionen.Mail;
-    using TerminalManagementsystem.Data.Aktionen.Mail.Google;
     using TerminalManagementsystem.Models;
     using TerminalManagementsystem.Services;
-    using BRIRENEX.Controllers.Karteninformation;
 
     public partial class MonitoringServiceController : BackgroundService
     {

@@ -417,6 +417,7 @@ namespace BRIRENEX.Controllers
 
         }
         #region Konnektor-Verbindung
+#if false // Doppelt: gebaut wird MonitoringKonnektorConnectivityStatus in MonitoringServiceController.15.cs
         private async System.Threading.Tasks.Task<(JSONEventResult, bool)> GetKonnektorConnectivityStatus(TMSContext _dbcontext,
           Ereignisaktion ereignisaktion)
         {
@@ -471,6 +472,7 @@ namespace BRIRENEX.Controllers
             return (SetEventResult(ereignisaktion, null, JsonCardTerminals, null, null), sendEMail);
 
         }
+#endif
         #endregion
     }
 }

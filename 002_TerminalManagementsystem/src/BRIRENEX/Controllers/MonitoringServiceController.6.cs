@@ -101,8 +101,8 @@ namespace BRIRENEX.Controllers
                         var execDb = execScope.ServiceProvider.GetRequiredService<TMSContext>();
 
                         // Skript ausführen
-                        var configExec = new ConfigurationExecution(10, _env);
-                        await configExec.ExecScripts(execDb, bricks, kt, konfId, "MonitoringService");
+                        // var configExec = new ConfigurationExecution(10, _env); // joins with part: scripts
+                        // await configExec.ExecScripts(execDb, bricks, kt, konfId, "MonitoringService"); // joins with part: scripts
 
                         // Report lesen
                         var report = await execDb.KonfigurationReport

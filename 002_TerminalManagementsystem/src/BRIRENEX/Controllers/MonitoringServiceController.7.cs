@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Google.Apis.Http;
 using KoCoConnector.CAPIControllers;
-using KoCoConnector.Models.CM.EventService;
-using KoCoConnector.Models.GS.GeraeteVerzeichnis;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
@@ -16,12 +14,9 @@ using Microsoft.Extensions.Logging;
 using MimeKit;
 using QRCoder;
 using RiseConnector.CAPIControllers;
-using RiseConnector.Models.CardService;
-using SecunetConnectorAPI.Controllers;
 using System.Timers;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using BRIRENEX.Backup.API;
 using BRIRENEX.Konnektor.Models;
 
 
@@ -156,7 +151,7 @@ namespace BRIRENEX.Controllers
                                 }
                                 else
                                 {
-                                    string getReconnect = await _dbcontext.GetParameter("ForceReconnectConnection", "true", "true");
+                                    string getReconnect = await TerminalManagementsystem.Data.Parameters.GetParameter(_dbcontext, "ForceReconnectConnection", "true", "true");
                                     if (getReconnect.ToLower() == "true")
                                     {
                                         flagReconnectConnection = true;
@@ -189,7 +184,7 @@ namespace BRIRENEX.Controllers
                                         // parameter is not an integer. For example "45000" gives
                                         // 45000, while "45s" keeps 30000.
                                         int konnektoraApiTimeout = 30000;
-                                        var Timeout = await _dbcontext.GetParameter("KonnektorAPITimeout", konnektoraApiTimeout.ToString(), konnektoraApiTimeout.ToString());
+                                        var Timeout = await TerminalManagementsystem.Data.Parameters.GetParameter(_dbcontext, "KonnektorAPITimeout", konnektoraApiTimeout.ToString(), konnektoraApiTimeout.ToString());
                                         if (int.TryParse(Timeout, out int timeout))
                                         {
                                             konnektoraApiTimeout = timeout;
@@ -439,7 +434,7 @@ namespace BRIRENEX.Controllers
                 }
                 else
                 {
-                    var getPassword = await _dbcontext.GetParameter("StandardKtAdminPin", "12345678", "12345678");
+                    var getPassword = await TerminalManagementsystem.Data.Parameters.GetParameter(_dbcontext, "StandardKtAdminPin", "12345678", "12345678");
                     pin = getPassword;
                 }
             }

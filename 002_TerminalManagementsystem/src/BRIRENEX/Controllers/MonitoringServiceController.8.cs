@@ -5,27 +5,21 @@ using TerminalManagementsystem.Data;
 using System.Linq;
 using System.Timers;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.Helper;
 using BRIRENEX.Backup;
-using TMS.Infomodell.Repositories;
 using System.Formats.Asn1;
 using System.Xml;
 using BRIRENEX.Konnektor.Models;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Serilog;
-using TMSAuthHelper;
-using static TerminalManagementsystem.Models.JSONHTTPConfig;
-using WMSAuthHelper;
-using static WMSAuthHelper.AuthHelper;
 using BRIRENEX.Konnektor;
 using System.IO.Compression;
-using ZstdSharp.Unsafe;
 
 namespace BRIRENEX.Controllers
 {
     public partial class MonitoringServiceController: BackgroundService
     {
+#if false // Doppelt: gebaut wird changeKonnektorPassword in MonitoringServiceController.12.cs
         /// <summary>
         /// Passwort im Konnektor ändern
         /// </summary>
@@ -112,7 +106,9 @@ namespace BRIRENEX.Controllers
 
             return (eventResult, success);
         }
+#endif
 
+#if false // Doppelt: gebaut wird SyncTMSKontexte in MonitoringServiceController.19.cs
         /// <summary>
         /// TMS-Kontexte im Konnektor lesen und synchronisieren
         /// </summary>
@@ -261,6 +257,7 @@ namespace BRIRENEX.Controllers
 
             return (eventResult, success);
         }
+#endif
 
         /// <summary>
         /// Unterschiede der TMS-Kontexte in der Datenbank mit dem Konnektor synchronisieren

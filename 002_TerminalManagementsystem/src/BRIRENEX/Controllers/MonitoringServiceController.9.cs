@@ -11,7 +11,6 @@ using System.Net.Mail;
 using Microsoft.Extensions.Hosting;
 using TerminalManagementsystem.Models;
 using TerminalManagementsystem;
-using TerminalManagementsystem.IKSecOS.Network;
 using TerminalManagementsystem.Data;
 using System.ComponentModel.Design;
 using static System.Runtime.InteropServices.JavaScript.JSType;
@@ -20,22 +19,15 @@ using static Google.Apis.Auth.OAuth2.Requests.TokenRequestExtenstions;
 using Microsoft.AspNetCore.Http;
 using Azure.Core;
 using Microsoft.Graph.Models.ExternalConnectors;
-using TerminalManagementsystem.Models.Kocobox;
-using TerminalManagementsystem.IKSecOS.Management;
 using System.Security.Policy;
 using static System.Net.Mime.MediaTypeNames;
-using TerminalManagementsystem.IKSecOS.Log;
 using RiseConnector.CAPIControllers;
 using RiseConnector.APIModel;
 using BRIRENEX.Konnektor.Models;
-using KoCoConnector.Models.REST.Isasec;
 using KoCoConnector.CAPIControllers;
 using SecunetConnectorAPI.CAPIControllers;
-using SecunetConnectorAPI.Models.REST.Addon.Network;
 using System.Reflection.PortableExecutable;
 using MailKit;
-using TerminalManagementsystem.Models.Constants;
-using Art232.OS.Mgmt;
 
 namespace BRIRENEX.Controllers
 {
@@ -442,6 +434,7 @@ namespace BRIRENEX.Controllers
 
         #region Card Terminal Dienste trennen
 
+#if false // Doppelt: gebaut wird Eventaktivitaeten_Kartenterminal_nichterreichbar in MonitoringServiceController.11.cs
         /// <summary>
         /// Ermittelt die Daten zur Verbindungstrennung von Kartenterminals
         /// </summary>
@@ -740,10 +733,12 @@ namespace BRIRENEX.Controllers
             JSONEventResult JSONEvent = SetEventResult(ereignisaktion, parameter, jsonCardTerminalList, jsonKonnektorList);
             return (JSONEvent, sendEMail);
         }
+#endif
         #endregion
 
         #region Card Terminal Dienste neu starten
 
+#if false // Doppelt: gebaut wird GetTaskKonnektorReboot in BRIRENEX.Controllers.MonitoringServiceController.cs
         /// <summary>
         /// Ermittelt die Daten zur Konnektorbasierter Neustart der Kartendienste
         /// </summary>
@@ -1000,6 +995,7 @@ namespace BRIRENEX.Controllers
             JSONEventResult JSONEvent = SetEventResult(ereignisaktion, parameter, jsonCardTerminalList, jsonKonnektorList);
             return (JSONEvent, sendEMail);
         }
+#endif
         #endregion
         #region Allgemeine Aufraeumfunktionen
 

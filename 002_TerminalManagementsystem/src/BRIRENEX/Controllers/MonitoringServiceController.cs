@@ -8,12 +8,6 @@ using Serilog;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using BRIRENEX.Konnektor;
-using BRIRENEX.Konnektor.ConnectorDienste;
-using BRIRENEX.Konnektor.Kartendienst;
-using BRIRENEX.Konnektor.Kartenterminaldienst;
-using BRIRENEX.Konnektor.KonnektorDienste;
-using BRIRENEX.Konnektor.Telefonbuch;
-using BRIRENEX.Konnektor.Zertifikatsdienst;
 
 namespace BRIRENEX.Controllers
 {

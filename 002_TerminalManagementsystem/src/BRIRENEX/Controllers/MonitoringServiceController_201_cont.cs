@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using TerminalManagementsystem.Data;
-using TerminalManagementsystem.Enums;
 using TerminalManagementsystem.Models;
 
 using Microsoft.EntityFrameworkCore;

@@ -1,6 +1,5 @@
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using TerminalManagementsystem.ViewModels;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;

@@ -17,8 +17,8 @@ namespace TerminalManagementsystem.Controllers
             // as unlicensed. The request then goes to Home before any cookie is written or any
             // permission is checked.
             var minmax = await JWTLizenz.PackageLicenseParameter(_configuration, _context, "Monitoring");
-            var min = minmax.min;
-            var max = minmax.max;
+            var min = minmax.Item1;
+            var max = minmax.Item2;
             if ((min == 0) && (max == 0))
             {
                 return RedirectToAction("Index", "Home");
@@ -54,8 +54,8 @@ namespace TerminalManagementsystem.Controllers
             // From here on, min and max hold the "Konnektor" package limits. The cleanup branch
             // near the end reuses them.
             minmax = await JWTLizenz.PackageLicenseParameter(_configuration, _context, "Konnektor");
-            min = minmax.min;
-            max = minmax.max;
+            min = minmax.Item1;
+            max = minmax.Item2;
             List<Ereignisaktion> ereignisAktionen;
             List<Ereignis> ereignisse;
 

@@ -1,9 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Authorization;
-using BRIRENEX.Konnektor.Pages;
-using BRIRENEX.Konnektor.Pages.ProSPC;
-using BRIRENEX.Konnektor.Pages.ProSPC.report;
 using BRIRENEX.Konnektor.Services;
 using QRCoder;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Serilog;
 using System.Text.Json;
 using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
-using BRIRENEX.Konnektor.Class;
 using BRIRENEX.Konnektor.Data;
 using BRIRENEX.Konnektor.Models;
 using BRIRENEX.Konnektor.Services.WireGuard;
@@ -136,7 +135,7 @@ namespace TerminalManagementsystem.Controllers
                 if (nutzer.Totp && nutzer.Token != null)
                 {
                     var totp = new TmsTotp(nutzer.Token);
-                    passwordOk = totp.ValidateTOTP(password).IsValid;
+                    passwordOk = totp.ValidateTOTP(password).Item1;
                 }
                 else
                 {

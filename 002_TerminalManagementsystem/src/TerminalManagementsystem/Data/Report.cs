@@ -5,7 +5,7 @@ namespace TerminalManagementsystem.Data;
 /// <summary>
 /// Aufbereitung von Werten für Berichte und Detailansichten.
 /// </summary>
-public static class Report
+public static partial class Report
 {
     /// <summary>
     /// Schreibt einen Hex-String als Block: je <paramref name="group"/> Zeichen eine Gruppe,

@@ -232,6 +232,7 @@ namespace TerminalManagementsystem.Models
 		public int id { get; set; }
 		public string? name { get; set; }
 		public string? type { get; set; }
+		public string? key { get; set; }
 	}
 
 	public class OrgaCTAPIPinInfos

@@ -160,14 +160,14 @@ namespace BRIRENEX.Konnektor.Application
             builder.Services.AddHostedService<BoardingBackgroundController>();
             builder.Services.AddHostedService<KonnektorBackgroundController>();
             builder.Services.AddHostedService<KonnektorRessourcenBackgroundController>();
-            // builder.Services.AddHostedService<MonitoringServiceController>(); // joins with part: monitoring
+            builder.Services.AddHostedService<MonitoringServiceController>();
             // builder.Services.AddHostedService<KonfigurationBackgroundController>(); // joins with part: scripts
             builder.Services.AddHostedService<KartenterminalhistorieServiceController>();
             builder.Services.AddHostedService<KartenterminalProxyServiceController>();
             builder.Services.AddHostedService<ProxyKartenterminalLogServiceController>();
             // builder.Services.AddHostedService<BackupBackgroundController>(); // joins with part: admin
 
-            // builder.Services.AddScoped<PdfEreignisbericht>(); // joins with part: monitoring
+            builder.Services.AddScoped<PdfEreignisbericht>();
 
             // Konnektor Routing-Tabellen + Vendor-spezifische Snapshot-Reader.
             builder.Services.AddScoped<IKonnektorRoutingTableService, KonnektorRoutingTableService>(); // joins with part: connectors
