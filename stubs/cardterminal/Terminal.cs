@@ -86,7 +86,7 @@ public class Terminal
             ["rmi_smcb_pinEnabled"] = true, ["rmi_pairingEHealthTerminal_enabled"] = true,
             ["card_smkt_iccsn"] = $"80276003550000{n:D6}", ["card_smkt_version"] = "4.0", ["card_smkt_slotNum"] = 4,
             ["card_smkt_autType"] = "RSA", ["card_smkt_autCed"] = "20240101", ["card_smkt_autCxd"] = "20290101",
-            ["card_smkt_aut2Type"] = "ECC", ["card_smkt_aut2Ced"] = "20240101", ["card_smkt_aut2Cxd"] = DateTime.Today.AddYears(3).ToString("yyyyMMdd"),
+            ["card_smkt_aut2Type"] = "ECC", ["card_smkt_aut2Ced"] = "20240101", ["card_smkt_aut2Cxd"] = DateTime.Today.AddYears(3).ToString("dd.MM.yyyy"),
             ["card_smkt_rpsType"] = "", ["card_smkt_rpsCed"] = "", ["card_smkt_rpsCxd"] = "",
             ["card_slot1_status"] = 1, ["card_slot2_status"] = 0, ["card_slot3_status"] = 0, ["card_slot4_status"] = 1,
             ["tls_connction_status"] = "disconnected", ["sicct_session_status"] = "closed", ["net_vpn_connected"] = false,
