@@ -4,7 +4,8 @@ using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
 
 namespace TMS.Tests.ConnectorScreens;
 
-/// <summary>Job 7: terminals at the connector and the workplaces assigned to them, against the connector stand-in.</summary>
+/// <summary>Job 7: pairing a terminal at the connector and the workplaces assigned to it, against the connector stand-in.</summary>
+[Collection("Konnektor-Stand-in")]
 public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
 {
     private const string Mac = "00:0D:F8:01:02:03";
@@ -19,8 +20,9 @@ public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
     [Fact]
     public async Task ArbeitsplaetzeLesenZuordnenVerbindenUndEntfernen()
     {
-        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", KoCo), ("http", "https"), ("bezeichnung", "AP-K"))).Text("errormessage"));
-        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "AP-K"), ("benutzer", KonnektorStandIn.Benutzer), ("passwort", Passwort))).Text("errormessage"));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", RiseTerminals), ("http", "https"), ("bezeichnung", "AP-K"))).Text("errormessage"));
+        var kontexte = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "AP-K"), ("benutzer", KonnektorStandIn.Benutzer), ("passwort", Passwort));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", "AP-K"), ("kontexteString", kontexte.Text("konkontexte")))).Text("errormessage"));
         await using (var ctx = _p.Db.NewContext())
         {
             var mandant = await ctx.Mandant.FirstAsync();
@@ -42,6 +44,11 @@ public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
         var alle = await _p.PostJsonAsync("/KonnektorServices/AssociateKtsToWorkplaces", ("kon", "AP-K"),
             ("workplacesString", $"[{{\"mandantid\":\"Mandant1\",\"workplaceid\":\"AP1\",\"lokalkts\":[\"{Mac}\"],\"entferntkts\":[],\"rpinkts\":[]}}]"));
         Assert.Null(alle.Text("errormessage"));
+
+        var gepairt = await _p.PostJsonAsync("/KonnektorServices/PairingWithKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"), ("remote", "false"));
+        Assert.Contains("erfolgreich gepairt", gepairt.Text("message"));
+        await using (var ctx = _p.Db.NewContext())
+            Assert.Equal("AP-K", (await ctx.Boarding.SingleAsync(b => b.SICCTName == "KT-Empfang")).Konnektor);
 
         var verbinden = await _p.PostJsonAsync("/KonnektorServices/ConnectWithKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"));
         Assert.Null(verbinden.Text("errormessage"));

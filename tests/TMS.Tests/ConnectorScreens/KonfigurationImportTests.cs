@@ -10,6 +10,7 @@ namespace TMS.Tests.ConnectorScreens;
 /// Job 4: the configuration export of one connector (its backup download) is imported step by
 /// step into another one: contexts, client authentications (certificate upload), cards.
 /// </summary>
+[Collection("Konnektor-Stand-in")]
 public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
 {
     private readonly KonnektorProgramm _p;
@@ -23,7 +24,8 @@ public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
     private async Task AnlegenAsync(string bezeichnung, string ip)
     {
         Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", ip), ("http", "https"), ("bezeichnung", bezeichnung))).Text("errormessage"));
-        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", bezeichnung), ("benutzer", Benutzer), ("passwort", Passwort))).Text("errormessage"));
+        var kontexte = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", bezeichnung), ("benutzer", Benutzer), ("passwort", Passwort));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", bezeichnung), ("kontexteString", kontexte.Text("konkontexte")))).Text("errormessage"));
     }
 
     private async Task<JsonElement> PostDateiAsync(string pfad, byte[] inhalt, string name)

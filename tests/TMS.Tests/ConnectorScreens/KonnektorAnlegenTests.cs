@@ -10,6 +10,7 @@ namespace TMS.Tests.ConnectorScreens;
 /// details; contexts (local list, SOAP check, CSV import); client systems, certificates, export and
 /// delete. One program, the tests of the class run one after the other.
 /// </summary>
+[Collection("Konnektor-Stand-in")]
 public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
 {
     private readonly KonnektorProgramm _p;
@@ -50,6 +51,12 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
         var zustand = await _p.PostJsonAsync("/Konnektor/ShowBetriebszustand", ("bezeichnung", "Praxis-S"));
         Assert.Null(zustand.Text("errormessage") is { } e && e.Contains("Exception") ? e : null);
 
+        // Die Suche pingt alle Adressen des Subnetzes (Network.getIpList) und liest ihr connector.sds.
+        var suche = await _p.PostJsonAsync("/Konnektor/SearchKonnektor", ("http", "https"), ("subnet", Secunet[..Secunet.LastIndexOf('.')] + ".0/29"));
+        Assert.Contains(KoCo, suche.Text("content"));
+        var uebernommen = await _p.PostJsonAsync("/Konnektor/TakeKonnektoren", ("http", "https"), ("ipAddresses", KoCo));
+        Assert.Contains("Konnektor K", uebernommen.Text("message"));
+
         var unbekannt = await _p.PostJsonAsync("/Konnektor/ProofandUpdateKonnektor", ("bezeichnung", "gibt es nicht"));
         Assert.Contains("nicht gefunden", unbekannt.Text("message"));
     }
@@ -85,6 +92,7 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
     public async Task ClientsystemZertifikateExportUndLoeschen()
     {
         await AnlegenAsync("Praxis-Z", Rise);
+        await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", "Praxis-Z"), ("kontexteString", "[{\"MandantId\":\"Mandant1\",\"ClientSystemId\":\"CS1\",\"WorkplaceId\":\"AP1\"}]"));
 
         var verbindung = await _p.PostJsonAsync("/Konnektor/StoreClientsystemConnection", ("bezeichnung", "Praxis-Z"), ("clientsystemid", "CS1"), ("username", "cs-user"), ("password", "cs-pass"));
         Assert.Null(verbindung.Text("errormessage"));
@@ -100,7 +108,9 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
         Assert.Equal(HttpStatusCode.OK, download.StatusCode);
 
         var export = await _p.PostAsync("/Konnektor/Export");
-        Assert.Contains("Praxis-Z", System.Text.Encoding.UTF8.GetString(await export.Content.ReadAsByteArrayAsync()).Replace("\0", ""));
+        using (var zip = new System.IO.Compression.ZipArchive(await export.Content.ReadAsStreamAsync()))
+        using (var csv = new StreamReader(zip.Entries.Single().Open()))
+            Assert.Contains("Praxis-Z;", await csv.ReadToEndAsync());
 
         var weg = await _p.PostJsonAsync("/Konnektor/DeleteKonnektor", ("bezeichnungen", "Praxis-Z"));
         Assert.Null(weg.Text("errormessage"));
