@@ -10,6 +10,10 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 # Stand-ins (stubs/): connectors on 127.0.0.2-5.
 dotnet build stubs/connector -v q -nologo >/dev/null
 dotnet stubs/connector/bin/Debug/net10.0/Connector.dll &
+# Card terminals (Cherry 127.0.0.21, Orga 127.0.0.22) and the card-check service on 127.0.0.23:8080.
+dotnet build stubs/cardterminal -v q -nologo >/dev/null
+dotnet stubs/cardterminal/bin/Debug/net10.0/CardTerminalStub.dll --cherry 127.0.0.21 --orga 127.0.0.22 --cardcheck 127.0.0.23:8080 &
+export CardCheck__KmsUrl=http://127.0.0.23:8080/KMS/Checkcard CardCheck__CmsUrl=http://127.0.0.23:8080/cms/card/check
 # Licence server on 127.0.0.1:5443 (always refuses); the program trusts its local CA.
 python3 -u stubs/licence-server/server.py --port 5443 &
 for i in $(seq 1 20); do [ -f stubs/licence-server/certs/ca.pem ] && break; sleep 0.5; done

@@ -40,8 +40,16 @@ public class AdminTests
         }
         await using var program = await StartLoggedInAsync(db);
 
+        // The background services create their parameters on their first runs; the backup is made
+        // once the table has settled, since rows written during an export change its counts.
+        for (int vorher = -1, jetzt = 0; vorher != jetzt; await Task.Delay(2000))
+        {
+            await using var context = db.NewContext();
+            (vorher, jetzt) = (jetzt, await context.Parameter.CountAsync());
+        }
         var erstellt = await PostJsonAsync(program, "/Administration/CreateBackup", new());
-        Assert.Contains("wurde im Verzeichnis", erstellt.GetProperty("message").GetString());
+        Assert.True(erstellt.TryGetProperty("message", out var meldung), erstellt.ToString());
+        Assert.Contains("wurde im Verzeichnis", meldung.GetString());
         var datei = Path.GetFileName(Assert.Single(Directory.GetFiles(verzeichnis, "*.tmsbak")));
 
         int mandanten;

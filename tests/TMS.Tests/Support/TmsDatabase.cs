@@ -76,6 +76,18 @@ public sealed class TmsDatabase : IAsyncDisposable
         await using var connection = new NpgsqlConnection($"{Server};Database=postgres");
         await connection.OpenAsync();
         await using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{Name}\" WITH (FORCE)", connection);
-        await command.ExecuteNonQueryAsync();
+        // An autovacuum worker on the database can't be ended by this role; it is gone shortly after.
+        for (var versuch = 1; ; versuch++)
+        {
+            try
+            {
+                await command.ExecuteNonQueryAsync();
+                return;
+            }
+            catch (PostgresException) when (versuch < 10)
+            {
+                await Task.Delay(1000);
+            }
+        }
     }
 }
