@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
 using TerminalManagementsystem.Data;
+using TerminalManagementsystem.Models;
 using TMS.Tests.Support;
 
 namespace TMS.Tests.Start;
@@ -21,6 +22,25 @@ public class StartTests
         Assert.True(await context.Ereignis.CountAsync() >= 23);
         Assert.Contains(await context.Ereignis.Select(e => e.Ereignisname).ToListAsync(), n => n == "SyncTMSKontexte");
         Assert.Equal("Admin", (await context.Benutzer.SingleAsync(b => b.BenutzerId == -1)).Benutzername);
+    }
+
+    /// <summary>
+    /// Every start deletes unknown parameters; those the program reads elsewhere survive a restart.
+    /// </summary>
+    [Fact]
+    public async Task ParametersReadElsewhereSurviveTheNextStart()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using (var context = db.NewContext())
+        {
+            await Parameters.SetParameter(context, "ProxyOwnPublicIpAddress", "127.0.0.9");
+            await Parameters.SetParameter(context, "Unbekannt", "1");
+            await new Bootup(context).Exec();
+        }
+
+        await using var check = db.NewContext();
+        Assert.Equal("127.0.0.9", await Parameters.GetParameter(check, "ProxyOwnPublicIpAddress"));
+        Assert.False(await check.Parameter.AnyAsync(p => p.Parametername == "Unbekannt"));
     }
 
     /// <summary>

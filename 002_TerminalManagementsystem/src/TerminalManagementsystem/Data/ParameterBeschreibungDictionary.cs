@@ -82,7 +82,10 @@ public static class ParameterBeschreibungDictionary
         { "TMSDiscoveryPort", "TMS-Socketport für Discovery (Boarding von Kartenterminals)." },
         { "WaitForPinVerifyDelay", "Verzögerung in msec auf die vom TMS gesteuerte Authentifizierungsfreigabe während der automatischen PIN-Verifikation. Wenn beim Remote-PIN-Verfahren trotzdem noch die Display-Abfrage erfolgt, muss dieser Wert erhöht werden (0-5000)." },
         { "WaitingTimeForPinVerifyInSec", "Wartezeit auf ein PinVerify in sec, bis das Kartenterminal beim manuellen RemotePIN-Verfahren wieder freigegeben wird." },
-        { "WaitingTimeForRemotePairingInSec", "Wartezeit auf ein Pairing in sec, bis das Kartenterminal beim manuellen Remote Pairing wieder freigegeben wird." }
+        { "WaitingTimeForRemotePairingInSec", "Wartezeit auf ein Pairing in sec, bis das Kartenterminal beim manuellen Remote Pairing wieder freigegeben wird." },
+        { "GsmcktSpanTimeTillExpiredInDays", "Tage vor Ablauf des gSMC-KT-Zertifikats, ab denen das Monitoring warnt, wenn die Ereignisaktion keinen eigenen Wert hat." },
+        { "SMCBSpanTimeTillExpiredInDays", "Tage vor Ablauf des SMC-B-Zertifikats, ab denen das Monitoring warnt, wenn die Ereignisaktion keinen eigenen Wert hat." },
+        { "ProxyOwnPublicIpAddress", "Eigene öffentliche IP-Adresse des Kartenterminal-Proxys, die den Konnektoren mitgeteilt wird." }
     };
 
     /// <summary>
