@@ -21,7 +21,8 @@ public static class StoredLicence
         var licenceName = await Parameters.GetParameter(context, LicenceParameter);
         if (string.IsNullOrEmpty(licenceName))
         {
-            return (null, null, "Es ist keine Lizenz gespeichert.");
+            // No licence stored is no error: the callers show their no-licence branch.
+            return (null, null, null);
         }
         try
         {

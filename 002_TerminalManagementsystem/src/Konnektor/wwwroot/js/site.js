@@ -1,5 +1,14 @@
 // Site-wide helpers that the views call.
 
+// Bootstrap adds its jQuery interface only once the page has loaded, but the views call .modal()
+// from their ready handlers, which run first.
+$.fn.modal = function (action) {
+    return this.each(function () {
+        var modal = bootstrap.Modal.getOrCreateInstance(this);
+        if (typeof action === 'string') modal[action]();
+    });
+};
+
 // Whether the menu stays fixed at the top while scrolling ('true' or 'false'), kept in the browser.
 function getFixedMenuStatus() {
     return localStorage.getItem('TMSFixedMenu') || 'false';
