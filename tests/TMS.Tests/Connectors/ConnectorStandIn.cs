@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net.Sockets;
-using System.Text;
 using TMS.Tests.Support;
 
 namespace TMS.Tests.Connectors;
@@ -19,44 +17,13 @@ public static class ConnectorStandIn
     public const string User = "admin", Password = "Konnektor1!";
     private static readonly SemaphoreSlim Gate = new(1, 1);
     private static Process? _process;
-    private static readonly StringBuilder Output = new();
 
     public static async Task StartAsync()
     {
         await Gate.WaitAsync();
         try
         {
-            if (_process != null) return;
-            var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))!);
-            var dll = Path.Combine(TmsProgram.RepositoryRoot, "stubs", "connector", "bin", configuration, "net10.0", "Connector.dll");
-            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            info.ArgumentList.Add(dll);
-            info.ArgumentList.Add("--connectors");
-            info.ArgumentList.Add($"{Secunet}=SECUN,{Rise}=RISEG,{KoCo}=KOCOC,{EHex}=EHEXP");
-            _process = Process.Start(info)!;
-            _process.OutputDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
-            _process.ErrorDataReceived += (_, e) => { lock (Output) Output.AppendLine(e.Data); };
-            _process.BeginOutputReadLine();
-            _process.BeginErrorReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { _process.Kill(true); } catch { } };
-            var until = DateTime.UtcNow.AddSeconds(60);
-            while (true)
-            {
-                try
-                {
-                    using var tcp = new TcpClient();
-                    await tcp.ConnectAsync(EHex, 8500);
-                    return;
-                }
-                catch (SocketException) when (DateTime.UtcNow < until && !_process.HasExited)
-                {
-                    await Task.Delay(200);
-                }
-                catch (SocketException)
-                {
-                    lock (Output) throw new InvalidOperationException("Der Konnektor-Stand-in ist nicht gestartet:\n" + Output);
-                }
-            }
+            _process ??= await ConnectorProcess.StartAsync($"{Secunet}=SECUN,{Rise}=RISEG,{KoCo}=KOCOC,{EHex}=EHEXP", EHex, 8500);
         }
         finally
         {
