@@ -19,4 +19,6 @@ python3 -u stubs/licence-server/server.py --port 5443 &
 for i in $(seq 1 20); do [ -f stubs/licence-server/certs/ca.pem ] && break; sleep 0.5; done
 export SSL_CERT_FILE="$PWD/stubs/licence-server/certs/ca.pem"
 cd 002_TerminalManagementsystem/src/Konnektor
+# The log file that the Logging page reads: beside the program unless already set.
+export SERILOG_LOG_FILE_PATH="${SERILOG_LOG_FILE_PATH:-$PWD/bin/Debug/net10.0/tms.log}"
 dotnet run --urls "${TMS_URLS:-http://127.0.0.1:5000}"

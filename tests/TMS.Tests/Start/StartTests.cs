@@ -144,6 +144,24 @@ public class StartTests
         Assert.Equal("BOARDING;", (await context.DashboardOrder.SingleAsync(d => d.Benutzer == "Admin")).Order);
     }
 
+    /// <summary>
+    /// Outside Development an exception in a POST ends in the error page: the exception handler
+    /// re-executes the request after its body has been read.
+    /// </summary>
+    [Fact]
+    public async Task FailingPostEndsInTheErrorPage()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await db.SetPasswordAsync("Admin", "Richtig1Passwort");
+        await using var program = await TmsProgram.StartAsync(db, new Dictionary<string, string> { ["ASPNETCORE_ENVIRONMENT"] = "Production" });
+        await program.LoginAsync("Admin", "Richtig1Passwort");
+
+        var antwort = await program.Client.PostAsync("/Benutzer/NewRole", new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = "-1", ["Rolle"] = "Unbekannt" }));
+
+        Assert.Equal(HttpStatusCode.InternalServerError, antwort.StatusCode);
+        Assert.Contains("Bei der Bearbeitung Ihrer Anfrage ist ein Fehler aufgetreten.", await antwort.Content.ReadAsStringAsync());
+    }
+
     /// <summary>The body of the printed mail, decoded from its transfer encoding.</summary>
     private static string ParseMail(string printed)
     {

@@ -419,10 +419,11 @@ namespace BRIRENEX.Konnektor.Application
             app.Use(async (context, next) =>
             {
                 var sizeFeature = context.Features.Get<IHttpMaxRequestBodySizeFeature>();
-                if (sizeFeature is not null)
+                if (sizeFeature is not null && !sizeFeature.IsReadOnly)
                 {
                     // 1024L forces long arithmetic. The feature is null when the server does not
-                    // expose it, and the limit is then left unchanged.
+                    // expose it and read-only once the body has been read (e.g. when the exception
+                    // handler re-executes the request); the limit is then left unchanged.
                     sizeFeature.MaxRequestBodySize = 1024L * 1024 * 1024;
                 }
                 await next();
