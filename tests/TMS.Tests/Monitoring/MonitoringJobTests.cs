@@ -202,20 +202,31 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
     public async Task EreignisaktionenExportierenPruefenUndImportieren()
     {
         Assert.Contains("erfolgreich erstellt", await S.CreateAsync("Export", "GetCardTerminalHistory", S.GutId, naechste: DateTime.Now.AddDays(1)));
+        var adressen = "ops@example.com" + Environment.NewLine + "leitung@example.com";
+        await using (var context = S.Db.NewContext())
+            await context.Ereignisaktion.Where(a => a.Aktionsname == "Export").ExecuteUpdateAsync(a => a.SetProperty(x => x.Emails, adressen));
         var csv = await Client.GetStringAsync("/Monitoring/ExportEreignisse?CheckedItem=Export");
         var zeile = csv.Split('\n')[1].Trim();
         Assert.StartsWith("Export;GetCardTerminalHistory;Musterfirma;KT-Gut;", zeile);
 
-        var datei = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(csv)), "file", "export.csv" } };
-        datei.First().Headers.ContentType = new MediaTypeHeaderValue("text/csv");
-        var pruefung = await JsonAsync(await Client.PostAsync("/Monitoring/CheckFile", datei));
-        Assert.Contains("Ereignisaktion Export existiert bereits", pruefung.GetProperty("errormessage").GetString());
+        async Task<JsonElement> PruefenAsync(string inhalt)
+        {
+            var datei = new MultipartFormDataContent { { new ByteArrayContent(Encoding.UTF8.GetBytes(inhalt)), "file", "export.csv" } };
+            datei.First().Headers.ContentType = new MediaTypeHeaderValue("text/csv");
+            return await JsonAsync(await Client.PostAsync("/Monitoring/CheckFile", datei));
+        }
+        Assert.Contains("Ereignisaktion Export existiert bereits", (await PruefenAsync(csv)).GetProperty("errormessage").GetString());
 
-        var neu = await JsonAsync(await Client.PostAsync("/Monitoring/getDataNew", Form(("Data", "Import" + zeile[zeile.IndexOf(';')..]))));
+        // The preview row is sent as the view's import button sends it: each cell's text, the <br>
+        // between the e-mail addresses kept.
+        var vorschau = (await PruefenAsync("Import" + zeile[zeile.IndexOf(';')..])).GetProperty("fcontent").GetString()!;
+        var zellen = System.Text.RegularExpressions.Regex.Matches(vorschau, "<td[^>]*>(.*?)</td>").Select(m => WebUtility.HtmlDecode(m.Groups[1].Value).Trim());
+        var neu = await JsonAsync(await Client.PostAsync("/Monitoring/getDataNew", Form(("Data", string.Join(";", zellen)))));
         Assert.False(neu.TryGetProperty("errormessage", out var fehler) && fehler.ValueKind == JsonValueKind.String);
-        await using var context = S.Db.NewContext();
-        var importiert = await context.Ereignisaktion.Include(a => a.Gruppe).SingleAsync(a => a.Aktionsname == "Import");
+        await using var nachher = S.Db.NewContext();
+        var importiert = await nachher.Ereignisaktion.Include(a => a.Gruppe).SingleAsync(a => a.Aktionsname == "Import");
         Assert.Equal("KT-Gut", importiert.Gruppe!.Gruppenname);
+        Assert.Equal(adressen, importiert.Emails);
     }
 
     [Fact]

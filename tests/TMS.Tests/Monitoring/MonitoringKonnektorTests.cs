@@ -144,6 +144,31 @@ public class MonitoringKonnektorTests(KonnektorFixture f) : IClassFixture<Konnek
         Assert.Contains(Texte(sj, "Exception"), t => t.Contains(fehlertext, StringComparison.OrdinalIgnoreCase));
     }
 
+    /// <summary>
+    /// ProveAndVerifyPinSMCB on a group of two connectors, each with its own SMC-B: the one whose
+    /// card is VERIFIABLE has that card handled, the one whose card is VERIFIED has none left.
+    /// </summary>
+    [Fact]
+    public async Task SmcbPinJeKonnektorDieEigeneKarte()
+    {
+        var gruppe = await GruppeAsync("GSmcb", (f.Secunet, "SECUN", "Konnektor1!", true, true), (f.Rise, "RISEG", "Konnektor1!", true, true));
+        await using (var context = f.Db.NewContext())
+        {
+            foreach (var (vendor, iccsn, pinStatus) in new[] { ("SECUN", "80276883110000017222", "VERIFIABLE"), ("RISEG", "80276883110000017999", "VERIFIED") })
+            {
+                var k = await context.Konnektor.SingleAsync(x => x.Bezeichnung == "GSmcb" + vendor);
+                var kontext = new KonnektorKontext { KonnektorId = k.KonnektorId, MandantId = "Mandant1", ClientSystemId = "CS1", WorkplaceId = "AP1" };
+                context.Add(new KonnektorKarte { KonnektorKontext = kontext, CardHandle = "SMCB-1", CardType = "SMCB", ICCSN = iccsn, CtId = "CT_ID_1", SlotId = "1", PinStatus = pinStatus });
+                context.Add(new KonnektorServiceVersion { Version = "8.1.2", EndpointTLS = $"https://{k.IPAddress}/soap/CardService", KonnektorServiceInfo = new KonnektorServiceInfo { KonnektorId = k.KonnektorId, ServiceName = "CardService", Abstract = "" } });
+            }
+            await context.SaveChangesAsync();
+        }
+        var (_, j) = await RunAsync("G-Smcb", "ProveAndVerifyPinSMCB", gruppe);
+        Assert.Equal(["80276883110000017222"], j.GetProperty("CardEventResult").EnumerateArray().Select(c => c.GetProperty("ICCSN").GetString()));
+        Assert.Equal(["GSmcbRISEG"], j.GetProperty("KonnektorEventResult").EnumerateArray()
+            .Where(k => k.GetProperty("Hint").GetString() == "Keine nicht verifizierte SMCB im Konnektor gefunden").Select(k => k.GetProperty("KonnektorBezeichnung").GetString()));
+    }
+
     /// <summary>The stand-in takes the new password and the connector row keeps it; a wrong current password is refused.</summary>
     [Fact]
     public async Task KonnektorPasswortWechsel()

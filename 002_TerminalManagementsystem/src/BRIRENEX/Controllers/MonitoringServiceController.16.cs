@@ -83,7 +83,7 @@ namespace BRIRENEX.Controllers
                     // not contain "VERIFIED", so cards rejected earlier remain candidates on later
                     // runs.
                     var SMCBs = models.Where(k => !k.PinStatus.Contains("VERIFIED"))
-                        .Where(k => k.CardType == "SMCB" && !k.KonnektorKontext.Konnektor.KonnektorId.Equals(konnektor.KonnektorId))
+                        .Where(k => k.CardType == "SMCB" && k.KonnektorKontext.Konnektor.KonnektorId.Equals(konnektor.KonnektorId))
                         .GroupBy(k => new { k.KonnektorKontext.MandantId, k.KonnektorKontext.ClientSystemId, k.ICCSN })
                         .Select(k => k.First())
                         .ToList();
