@@ -146,7 +146,7 @@ public static class OrgaDialect
                         {
                             if (kv.Key.EndsWith("Static") || kv.Key == "net_lan_dhcpOptEnabled") continue;
                             if (!t.Properties.ContainsKey(kv.Key)) invalid.Add(new JsonObject { ["propertyId"] = kv.Key, ["invalidValue"] = kv.Value?.DeepClone(), ["issue"] = "unknown property" });
-                            else if ((kv.Key == "sound_volume" || kv.Key == "sound_pinNoiseVolume") && ((int?)kv.Value is < 0 or > 10)) invalid.Add(new JsonObject { ["propertyId"] = kv.Key, ["invalidValue"] = kv.Value?.DeepClone(), ["issue"] = "out of range 0..10" });
+                            else if ((kv.Key == "sound_volume" || kv.Key == "sound_pinNoiseVolume") && ((int?)kv.Value is < 0 or > 100)) invalid.Add(new JsonObject { ["propertyId"] = kv.Key, ["invalidValue"] = kv.Value?.DeepClone(), ["issue"] = "out of range 0..100" });
                         }
                         if (invalid.Count > 0) throw new OrgaException(new JsonObject { ["invalidPropertiesException"] = new JsonObject { ["invalidProperties"] = invalid } });
                         foreach (var kv in props)

@@ -151,7 +151,7 @@ public class TerminalJobTests
         Assert.DoesNotContain("id=\"fehler\"", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.CherryId}"));
 
         await t.Kt(false, "SetSound", ("sound_keyClickEnabled", "true"), ("sound_volume", "8"), ("sound_pinNoiseVolume", "2"));
-        Assert.Contains("Invalider Wert=11", Text(await t.Kt(false, "SetSound", ("sound_volume", "11"), ("sound_pinNoiseVolume", "2")), "errormessage"));
+        Assert.Contains("Invalider Wert=101", Text(await t.Kt(false, "SetSound", ("sound_volume", "101"), ("sound_pinNoiseVolume", "2")), "errormessage"));
         await t.Kt(false, "SetNTP", ("sys_ntp_enabled", "true"), ("sys_ntp_serverIpAddr", "127.0.0.1"), ("sys_locale_timeZone", "UTC"));
         await t.Kt(false, "SetSicctParameter", ("adminSessionEnabled", "true"), ("blockReadTimeoutSec", "6"), ("messageReadTimeoutSec", "11"), ("maxErrors", "4"), ("tls_acceptTimeoutSec", "12"));
         await t.Kt(false, "SetKonnektorInterface", ("announcementIntervalSec", "45"), ("ipAddrUnicast", "127.0.0.31"), ("keepAliveIntervalSec", "20"), ("keepAliveTimeoutSec", "8"));
@@ -310,6 +310,42 @@ public class TerminalJobTests
         await t.Client.PostAsync("/Kartenterminalgruppe/DelGroup", new FormUrlEncodedContent(new Dictionary<string, string> { ["gruppenname"] = "Praxis B" }));
         Assert.DoesNotContain("Praxis B", await t.Client.GetStringAsync("/Kartenterminalgruppe/Index"));
         Assert.Contains("zur Gruppe", string.Join("|", await t.HistoryAsync(t.CherryId)));
+    }
+
+    [Fact]
+    public async Task TerminalListFilterAndDetailsByMac()
+    {
+        await using var t = await TerminalStandIn.StartAsync();
+
+        var list = await t.Client.GetStringAsync("/Kartenterminal/Index");
+        Assert.Contains("href=\"/Kartenterminal\"", list);
+        Assert.Contains($"href=\"/KartenterminalDetails?kartenterminalId={t.CherryId}\">{CherryName}", list);
+        Assert.Contains($"href=\"/KartenterminalDetails/IndexOrga?kartenterminalId={t.OrgaId}\">{OrgaName}", list);
+        var filtered = await t.Client.GetStringAsync("/Kartenterminal/Index?filter=ORGA");
+        Assert.Contains(OrgaName, filtered);
+        Assert.DoesNotContain(CherryName, filtered);
+
+        // As the WireGuard page asks for it (jQuery's Macs[]).
+        var details = Text(await t.PostAsync("/Kartenterminal/showDetails", ("Macs[]", "00:1B:B5:00:00:01"), ("activateMenu", "true")), "details");
+        Assert.Contains($"<h5>{CherryName}</h5>", details);
+        Assert.Contains($"/KartenterminalDetails?kartenterminalId={t.CherryId}", details);
+        Assert.DoesNotContain(OrgaName, details);
+    }
+
+    [Fact]
+    public async Task ImportedTerminalRowsReadBackOnDashboardAndGroups()
+    {
+        await using var t = await TerminalStandIn.StartAsync();
+
+        // The stand-in's rows are written as Boarding/Import writes them, without SmcbPin.
+        await t.Client.PostAsync("/Kartenterminalgruppe/Create", new FormUrlEncodedContent(new Dictionary<string, string> { ["Gruppenname"] = "Praxis" }));
+        await t.PostAsync("/Kartenterminalgruppe/AddCardterminal", ("Gruppenname", "Praxis"), ("KartenterminalId", t.CherryId.ToString()));
+        var dashboard = await t.Client.GetAsync("/");
+        Assert.Equal(HttpStatusCode.OK, dashboard.StatusCode);
+        var tiles = await dashboard.Content.ReadAsStringAsync();
+        Assert.Contains("Gesamt: 2", tiles);
+        Assert.Contains("Praxis: 1", tiles);
+        Assert.Contains($"<li>{CherryName} (127.0.0.21)", await t.Client.GetStringAsync("/Kartenterminalgruppe/Index"));
     }
 
     [Fact]

@@ -111,7 +111,8 @@ public sealed class TerminalStandIn : IAsyncDisposable
         var boarding = new Boarding { SubnetId = subnet.SubnetId, IpAdresse = ip, SICCTName = name, MacAdresse = mac, Hersteller = hersteller, Benutzer = "admin", Passwort = "12345678", FirstOnline = DateTime.Now, AlreadyImported = true };
         context.Boarding.Add(boarding);
         await context.SaveChangesAsync();
-        var kt = new Kartenterminal { BoardingId = boarding.BoardingId, MandantId = -1, SICCTName = name, MacAdresse = mac, IpAdresse = ip, SerialNumber = "", ActiveInterface = "ethernet", SmcbPin = "", Benutzer = "admin", Passwort = "12345678", Version = "", Hersteller = hersteller, ErreichbarkeitStartzeit = DateTime.Now };
+        // As Boarding/Import writes the row: no SMC-B PIN.
+        var kt = new Kartenterminal { BoardingId = boarding.BoardingId, MandantId = -1, SICCTName = name, MacAdresse = mac, IpAdresse = ip, SerialNumber = "", ActiveInterface = "ethernet", Benutzer = "admin", Passwort = "12345678", Version = "", Hersteller = hersteller, ErreichbarkeitStartzeit = DateTime.Now };
         context.Kartenterminal.Add(kt);
         await context.SaveChangesAsync();
         return kt.KartenterminalId;

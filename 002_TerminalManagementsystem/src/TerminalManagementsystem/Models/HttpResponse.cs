@@ -207,10 +207,10 @@ namespace TerminalManagementsystem.Models
 
 
         [Display(Name = "SMC-B-PIN")]
-        public string SmcbPin { get; set; }
+        public string? SmcbPin { get; set; }
 
         public string Benutzer { get; set; }
-        public string Passwort { get; set; }
+        public string? Passwort { get; set; }
         public string Version { get; set; }
         public string Hersteller { get; set; }
 
