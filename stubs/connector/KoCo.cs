@@ -52,12 +52,12 @@ public static class KoCo
         ARBEITSPLAETZE = k.Workplaces.Select(w => new CAPIJsonKoCoARBEITSPLAETZE { ID = w.Id }).ToList(),
         KARTENTERMINALS = k.Terminals.Select(t => new CAPIJsonKoCoKARTENTERMINALS { ID = t.CtId, PHYSICAL = true, SLOT_LIST = Enumerable.Range(1, t.Slots).ToList() }).ToList(),
         CSAPS = k.Contexts.Select(c => new CAPIJsonKoCoCSAPS { ID_M = k.Mandant(c.M).Id, ID_CS = k.ClientSystems.First(s => s.InternalId == c.Cs).Id, ID_AP = k.Workplaces.First(w => w.InternalId == c.Wp).Id }).ToList(),
-        CS2M = k.Contexts.Select(c => new CAPIJsonKoCoCS2M { ID_L = k.ClientSystems.First(s => s.InternalId == c.Cs).Id, ID_R = k.Mandant(c.M).Id }).DistinctBy(x => x.ID_L + "|" + x.ID_R).ToList(),
-        AP2M = k.Contexts.Select(c => new CAPIJsonKoCoAP2M { ID_L = k.Workplaces.First(w => w.InternalId == c.Wp).Id, ID_R = k.Mandant(c.M).Id }).DistinctBy(x => x.ID_L + "|" + x.ID_R).ToList(),
-        KT2M = k.Mandanten.SelectMany(m => m.CtIds.Select(ct => new CAPIJsonKoCoKT2M { ID_L = ct, ID_R = m.Id })).ToList(),
-        KT2AP = k.Workplaces.SelectMany(w => w.CtIds.Select(ct => new CAPIJsonKoCoKT2AP { ID_L = ct, ID_R = w.Id })).ToList(),
-        SMBEN = k.Mandanten.SelectMany(m => m.Smbs).Distinct().Select(i => new CAPIJsonKoCoSMBEN { ID = i, ICCSN = i }).ToList(),
-        SMB2M = k.Mandanten.SelectMany(m => m.Smbs.Select(i => new CAPIJsonKoCoSMB2M { ID_L = i, ID_R = m.Id })).ToList(),
+        CS2M = k.Contexts.Select(c => new CAPIJsonKoCoCS2M { ID_L = k.Mandant(c.M).Id, ID_R = k.ClientSystems.First(s => s.InternalId == c.Cs).Id }).DistinctBy(x => x.ID_L + "|" + x.ID_R).ToList(),
+        AP2M = k.Contexts.Select(c => new CAPIJsonKoCoAP2M { ID_L = k.Mandant(c.M).Id, ID_R = k.Workplaces.First(w => w.InternalId == c.Wp).Id }).DistinctBy(x => x.ID_L + "|" + x.ID_R).ToList(),
+        KT2M = k.Mandanten.SelectMany(m => m.CtIds.Select(ct => new CAPIJsonKoCoKT2M { ID_L = m.Id, ID_R = ct })).ToList(),
+        KT2AP = k.Workplaces.SelectMany(w => w.CtIds.Select(ct => new CAPIJsonKoCoKT2AP { ID_L = w.Id, ID_R = ct })).ToList(),
+        SMBEN = k.Mandanten.SelectMany(m => m.Smbs).Distinct().Select(i => new CAPIJsonKoCoSMBEN { ID = k.SmbIds.GetValueOrDefault(i, i), ICCSN = i }).ToList(),
+        SMB2M = k.Mandanten.SelectMany(m => m.Smbs.Select(i => new CAPIJsonKoCoSMB2M { ID_L = m.Id, ID_R = k.SmbIds.GetValueOrDefault(i, i) })).ToList(),
         KTE2AP = new(), RPINKTS = new()
     };
 
@@ -68,20 +68,20 @@ public static class KoCo
         var workplaces = (model.ARBEITSPLAETZE ?? new()).Select(w => new Entity { InternalId = w.ID, Id = w.ID }).ToList();
         foreach (var link in model.KT2M ?? new())
         {
-            var m = mandanten.FirstOrDefault(x => x.Id == link.ID_R);
-            if (m == null || !k.Terminals.Any(t => t.CtId == link.ID_L)) return $"KT2M: {link.ID_L} -> {link.ID_R} unbekannt";
-            m.CtIds.Add(link.ID_L);
+            var m = mandanten.FirstOrDefault(x => x.Id == link.ID_L);
+            if (m == null || !k.Terminals.Any(t => t.CtId == link.ID_R)) return $"KT2M: {link.ID_L} -> {link.ID_R} unbekannt";
+            m.CtIds.Add(link.ID_R);
         }
         foreach (var link in model.KT2AP ?? new())
         {
-            var w = workplaces.FirstOrDefault(x => x.Id == link.ID_R);
-            if (w == null || !k.Terminals.Any(t => t.CtId == link.ID_L)) return $"KT2AP: {link.ID_L} -> {link.ID_R} unbekannt";
-            w.CtIds.Add(link.ID_L);
+            var w = workplaces.FirstOrDefault(x => x.Id == link.ID_L);
+            if (w == null || !k.Terminals.Any(t => t.CtId == link.ID_R)) return $"KT2AP: {link.ID_L} -> {link.ID_R} unbekannt";
+            w.CtIds.Add(link.ID_R);
         }
         foreach (var link in model.SMB2M ?? new())
         {
-            var m = mandanten.FirstOrDefault(x => x.Id == link.ID_R);
-            var smb = (model.SMBEN ?? new()).FirstOrDefault(x => x.ID == link.ID_L);
+            var m = mandanten.FirstOrDefault(x => x.Id == link.ID_L);
+            var smb = (model.SMBEN ?? new()).FirstOrDefault(x => x.ID == link.ID_R);
             if (m == null || smb == null) return $"SMB2M: {link.ID_L} -> {link.ID_R} unbekannt";
             m.Smbs.Add(smb.ICCSN);
         }
@@ -93,6 +93,7 @@ public static class KoCo
             contexts.Add(new CallContext { M = c.ID_M, Cs = c.ID_CS, Wp = c.ID_AP });
         }
         k.Mandanten = mandanten; k.ClientSystems = systems; k.Workplaces = workplaces; k.Contexts = contexts;
+        k.SmbIds = (model.SMBEN ?? new()).Where(x => x.ICCSN != null).DistinctBy(x => x.ICCSN).ToDictionary(x => x.ICCSN, x => x.ID);
         return null;
     }
 
@@ -299,6 +300,23 @@ public static class KoCo
                     using (var w = new StreamWriter(zip.CreateEntry(csId + ".pem").Open())) w.Write(cert.Pem);
                 }
                 return Results.File(ms.ToArray(), "application/zip", csId + ".zip");
+            }
+        });
+        app.MapPost("/administration/upload/clientsysteme/cert", async (HttpContext ctx) =>
+        {
+            var (k, refuse) = Auth(ctx);
+            if (k == null) return refuse;
+            var form = await ctx.Request.ReadFormAsync();
+            var file = form.Files["file"];
+            string csId = form["CS_ID"];
+            if (file == null) return Results.Text("Zertifikatsdatei fehlt", statusCode: 400);
+            using var reader = new StreamReader(file.OpenReadStream());
+            var pem = await reader.ReadToEndAsync();
+            lock (k.Lock)
+            {
+                if (!k.ClientSystems.Any(s => s.Id == csId)) return Results.Text("Unbekanntes Clientsystem " + csId, statusCode: 400);
+                k.AddClientCert(csId, pem);
+                return Ok();
             }
         });
         app.MapGet("/administration/download/config/config.p7e", (HttpContext ctx) =>

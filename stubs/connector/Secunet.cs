@@ -7,6 +7,7 @@ namespace ConnectorStub;
 public static class Secunet
 {
     private static readonly string[] Vendors = { "SECUN", "EHEXP" };
+    private static readonly System.Globalization.CultureInfo De = new("de-DE");
 
     /// <summary>The connector when the request carries a valid token; otherwise the refusal to send.</summary>
     internal static (Connector, IResult) Auth(HttpContext ctx)
@@ -237,11 +238,12 @@ public static class Secunet
             var (k, refuse) = Auth(ctx);
             if (k == null) return refuse;
             var q = ctx.Request.Query;
-            var severities = (q["severities"].ToString() ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+            // from/to in seconds since 1970, severities as their initials ("IWEF").
+            var severities = q["severities"].ToString();
             lock (k.Lock)
             {
-                var found = k.Logs.Where(l => l.Type == type && Program.Ms(l.Time) >= from && Program.Ms(l.Time) <= to)
-                    .Where(l => severities.Length == 0 || severities.Contains(l.Severity[..1]))
+                var found = k.Logs.Where(l => l.Type == type && Program.Ms(l.Time) / 1000 >= from && Program.Ms(l.Time) / 1000 <= to)
+                    .Where(l => severities.Length == 0 || severities.Contains(l.Severity[0]))
                     .Where(l => Program.Like($"topic={l.Topic}%{l.Parameters}", q["searchString"].ToString()))
                     .ToList();
                 if (q["ascending"] != "true") found.Reverse();
@@ -251,8 +253,8 @@ public static class Secunet
                 int limit = int.TryParse(q["limit"], out var l) ? l : 10000;
                 return Program.JsonOf(found.Take(limit).Select(e => new CAPILogEntry
                 {
-                    message = $"topic={e.Topic} {e.Parameters.Replace('%', ' ')}", severity = e.Severity.ToUpper(), type = e.Type,
-                    timestamp = Program.Ms(e.Time).ToString(), timestampAsDateTime = e.Time.ToString("yyyy-MM-ddTHH:mm:ss.fff"), bytes = "0"
+                    message = string.Join(";", e.Parameters.Split('%', StringSplitOptions.RemoveEmptyEntries).Prepend("topic=" + e.Topic)), severity = e.Severity.ToUpper(), type = e.Type,
+                    timestamp = e.Time.ToString("dd.MM.yyyy HH:mm:ss", De), timestampAsDateTime = e.Time.ToString("yyyy-MM-ddTHH:mm:ss.fff"), bytes = "0"
                 }).ToList());
             }
         });

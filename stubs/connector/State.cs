@@ -124,6 +124,7 @@ public class Connector
     public string InternetMode = "KEINER";
     public Dictionary<string, byte[]> Backups = new();   // token/reference -> archive
     public List<ClientCert> ClientCerts = new();
+    public Dictionary<string, string> SmbIds = new();   // KoCo-type: ID of a managed SMC-B in the info model, by ICCSN
     public Dictionary<string, string> Pending = new();   // confirmation token -> purpose
     private int _next = 1;
 
@@ -183,6 +184,14 @@ public class Connector
         return c;
     }
 
+    /// <summary>A client certificate uploaded for a client system (PEM, with its PKCS#12 where one was sent).</summary>
+    public ClientCert AddClientCert(string clientSystemId, string pem, byte[] pkcs12 = null, string password = null)
+    {
+        var c = new ClientCert { Id = NextId("cert-"), ClientSystemId = clientSystemId, Password = password, Pkcs12 = pkcs12, Pem = pem };
+        ClientCerts.Add(c);
+        return c;
+    }
+
     public Terminal AddTerminal(string ip, int port, string mac, string hostname)
     {
         var t = new Terminal
@@ -220,7 +229,8 @@ public class Connector
         k.Mandanten.Add(m); k.ClientSystems.Add(cs); k.Workplaces.Add(wp);
         k.Contexts.Add(new CallContext { M = m.InternalId, Cs = cs.InternalId, Wp = wp.InternalId });
 
-        var t = k.AddTerminal("127.0.0.20", 4742, "00:0D:F8:01:02:03", "kt-empfang");
+        // The Cherry terminal of stubs/cardterminal (its first terminal, 127.0.0.21).
+        var t = k.AddTerminal("127.0.0.21", 4742, "00:1B:B5:00:00:01", "kt-empfang");
         t.Correlation = "AKTIV"; t.Connected = true;
         m.CtIds.Add(t.CtId); wp.CtIds.Add(t.CtId);
 

@@ -90,8 +90,23 @@ public static class Terminals
             {
                 var cs = k.ClientSystems.FirstOrDefault(s => s.InternalId == id);
                 if (cs == null) return Results.NotFound();
-                if (request?.generateNew != true || string.IsNullOrEmpty(request.password)) return Program.JsonOf(new { message = "Nur die Erzeugung mit Passwort wird unterstützt" }, 400);
-                var cert = k.NewClientCert(cs.Id, request.password);
+                ClientCert cert;
+                if (request?.generateNew == false && request.keystore != null)
+                {
+                    // Upload of an existing certificate: its PKCS#12 keystore (Base64), with the password sent or none.
+                    try
+                    {
+                        var pkcs12 = Convert.FromBase64String(request.keystore);
+                        using var uploaded = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadPkcs12(pkcs12, request.password);
+                        cert = k.AddClientCert(cs.Id, uploaded.ExportCertificatePem(), pkcs12, request.password);
+                    }
+                    catch (Exception e) when (e is FormatException || e is System.Security.Cryptography.CryptographicException)
+                    {
+                        return Program.JsonOf(new { message = "Der Keystore konnte nicht gelesen werden" }, 400);
+                    }
+                }
+                else if (request?.generateNew != true || string.IsNullOrEmpty(request.password)) return Program.JsonOf(new { message = "Nur die Erzeugung mit Passwort oder das Einspielen eines Keystores wird unterstützt" }, 400);
+                else cert = k.NewClientCert(cs.Id, request.password);
                 return Program.JsonOf(new CAPIClientSystemCertificate { internalId = cert.Id, cryptType = "ECC", certificate = cert.Pem }, 201);
             }
         });
@@ -207,7 +222,7 @@ public static class Terminals
                 return cert == null ? Results.NotFound() : Program.JsonOf(new CAPIJsonRiseGenClientCertificateResponse
                 {
                     id = cert.Id, clientSystemId = cert.ClientSystemId, keystorePassword = cert.Password, pemCertificate = cert.Pem,
-                    readableCertificate = "CN=" + cert.ClientSystemId, base64EncodedPKCS12 = Convert.ToBase64String(cert.Pkcs12)
+                    readableCertificate = "CN=" + cert.ClientSystemId, base64EncodedPKCS12 = cert.Pkcs12 == null ? null : Convert.ToBase64String(cert.Pkcs12)
                 });
             }
         });
@@ -225,7 +240,11 @@ public static class Terminals
             lock (k.Lock)
             {
                 if (list == null) return Program.JsonOf(new { message = "Ungültige Liste" }, 400);
+                // Entries with an id the connector knows stay, the others of the connector go; an entry without a known id is an uploaded certificate.
+                var added = list.Where(l => l.id == null || !k.ClientCerts.Any(c => c.Id == l.id)).ToList();
+                if (added.Any(l => l.pemCertificate == null || !k.ClientSystems.Any(s => s.Id == l.clientSystemId))) return Program.JsonOf(new { message = "Unbekanntes Clientsystem oder Zertifikat fehlt" }, 400);
                 k.ClientCerts.RemoveAll(c => !list.Any(l => l.id == c.Id));
+                foreach (var l in added) k.AddClientCert(l.clientSystemId, l.pemCertificate);
                 return Program.JsonOf(new CAPIJsonRiseSuccessResponse { success = true });
             }
         });

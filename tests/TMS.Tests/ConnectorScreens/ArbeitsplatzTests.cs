@@ -8,7 +8,7 @@ namespace TMS.Tests.ConnectorScreens;
 [Collection("Konnektor-Stand-in")]
 public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
 {
-    private const string Mac = "00:0D:F8:01:02:03";
+    private const string Mac = "00:1B:B5:00:00:01";
     private readonly KonnektorProgramm _p;
 
     public ArbeitsplatzTests(KonnektorProgramm p)
@@ -26,7 +26,7 @@ public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
         await using (var ctx = _p.Db.NewContext())
         {
             var mandant = await ctx.Mandant.FirstAsync();
-            ctx.Boarding.Add(new Boarding { SICCTName = "KT-Empfang", MacAdresse = Mac, NetworkMacAdresse = Mac, IpAdresse = "127.0.0.20", Subnet = new Subnet { CIDR = "127.0.0.0/24", MandantId = mandant.MandantId } });
+            ctx.Boarding.Add(new Boarding { SICCTName = "KT-Empfang", MacAdresse = Mac, NetworkMacAdresse = Mac, IpAdresse = "127.0.0.21", Subnet = new Subnet { CIDR = "127.0.0.0/24", MandantId = mandant.MandantId } });
             await ctx.SaveChangesAsync();
         }
 

@@ -94,14 +94,15 @@ public class KonnektorAnlegenTests : IClassFixture<KonnektorProgramm>
         await AnlegenAsync("Praxis-Z", Rise);
         await _p.PostJsonAsync("/Konnektor/SetKontexte", ("bezeichnung", "Praxis-Z"), ("kontexteString", "[{\"MandantId\":\"Mandant1\",\"ClientSystemId\":\"CS1\",\"WorkplaceId\":\"AP1\"}]"));
 
-        var verbindung = await _p.PostJsonAsync("/Konnektor/StoreClientsystemConnection", ("bezeichnung", "Praxis-Z"), ("clientsystemid", "CS1"), ("username", "cs-user"), ("password", "cs-pass"));
-        Assert.Null(verbindung.Text("errormessage"));
-        var cs = await _p.PostJsonAsync("/Konnektor/GetClientsysteme", ("bezeichnung", "Praxis-Z"), ("clientsystemid", "CS1"));
-        Assert.Equal("cs-user", cs.Text("username"));
-
         var konCert = await _p.PostJsonAsync("/Konnektor/FetchConnectorCertificate", ("bezeichnung", "Praxis-Z"));
         Assert.Null(konCert.Text("errormessage"));
         Assert.Contains("Konnektor-Stand-in", konCert.Text("concertIssuer"));
+        // Wie die Seite: das Konnektorzertifikat geht mit der Verbindung mit und bleibt.
+        var verbindung = await _p.PostJsonAsync("/Konnektor/StoreClientsystemConnection", ("bezeichnung", "Praxis-Z"), ("clientsystemid", "CS1"), ("username", "cs-user"), ("password", "cs-pass"), ("concertificate", konCert.Text("concert")));
+        Assert.Contains("Konnektorzertifikat zum Konnektor \"Praxis-Z\" wurde nicht geändert", verbindung.Text("message"));
+        var cs = await _p.PostJsonAsync("/Konnektor/GetClientsysteme", ("bezeichnung", "Praxis-Z"), ("clientsystemid", "CS1"));
+        Assert.Equal("cs-user", cs.Text("username"));
+        Assert.Equal(konCert.Text("concert"), cs.Text("concert"));
         var certDetails = await _p.PostJsonAsync("/Konnektor/KonnektorCertDetails", ("konnektorCert", konCert.Text("concert")));
         Assert.Contains("Konnektor-Stand-in", certDetails.ToString());
         var download = await _p.PostAsync("/Konnektor/DownloadKonnektorCert", ("bezeichnung", "Praxis-Z"), ("konnektorCert", konCert.Text("concert")));

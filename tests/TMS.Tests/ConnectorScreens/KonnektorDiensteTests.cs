@@ -46,6 +46,12 @@ public class KonnektorDiensteTests : IClassFixture<KonnektorProgramm>
             ("kontexteString", "[{\"MandantId\":\"Mandant1\",\"ClientSystemId\":\"CS1\",\"WorkplaceId\":\"AP1\"},{\"MandantId\":\"Mandant1\",\"ClientSystemId\":\"CS1\",\"WorkplaceId\":\"AP9\"}]"), ("force", "true"));
         Assert.Null(uebertragen.Text("errormessage"));
         Assert.Equal("2", uebertragen.Text("count"));
+        // Ein Kontext, den die Liste auslässt, geht erst nach der Bestätigung (force) vom Konnektor.
+        const string nurAp1 = "[{\"MandantId\":\"Mandant1\",\"ClientSystemId\":\"CS1\",\"WorkplaceId\":\"AP1\"}]";
+        var abweichung = await _p.PostJsonAsync("/KonnektorServices/SetKonnektorKontexte", ("bezeichnung", "Dienst-S"), ("benutzer", Benutzer), ("passwort", Passwort), ("kontexteString", nurAp1));
+        Assert.Contains("AP9", abweichung.Text("discrepancy"));
+        Assert.Null((await _p.PostJsonAsync("/KonnektorServices/SetKonnektorKontexte", ("bezeichnung", "Dienst-S"), ("benutzer", Benutzer), ("passwort", Passwort), ("kontexteString", nurAp1), ("force", "true"))).Text("errormessage"));
+        Assert.DoesNotContain("AP9", (await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "Dienst-S"), ("benutzer", Benutzer), ("passwort", Passwort))).Text("konkontexte"));
 
         var zertifikat = await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorClientCert", ("bezeichnung", "Dienst-S"), ("benutzer", Benutzer), ("passwort", Passwort), ("clientsystemid", "CS1"));
         Assert.Null(zertifikat.Text("errormessage"));
@@ -57,6 +63,10 @@ public class KonnektorDiensteTests : IClassFixture<KonnektorProgramm>
         Assert.Contains("Mandant1", zuordnen);
         var mandanten = JsonDocument.Parse(await _p.Client.GetStringAsync($"/KonnektorServices/GetSMCBMandanten?konid={konid}&iccsn=80276883110000017222")).RootElement;
         Assert.Contains("Mandant1", mandanten.GetProperty("mnds").EnumerateArray().Select(m => m.GetString()));
+        var kocoId = await AnlegenMitZugangAsync("Dienst-K", KoCo);
+        Assert.Null((await _p.PostJsonAsync($"/KonnektorServices/SMCBKonfigurationSubmit?konid={kocoId}&iccsn=80276883110000017222&mnds[0]=Mandant1&bezeichnung=SMCB")).Text("errormessage"));
+        var kocoMandanten = JsonDocument.Parse(await _p.Client.GetStringAsync($"/KonnektorServices/GetSMCBMandanten?konid={kocoId}&iccsn=80276883110000017222")).RootElement;
+        Assert.Contains("Mandant1", kocoMandanten.GetProperty("mnds").EnumerateArray().Select(m => m.GetString()));
         var liste = await _p.PostJsonAsync("/KonnektorServices/ShowKonnektorList");
         Assert.Contains("data-kon=\"Dienst-S\"", liste.Text("content"));
 

@@ -265,7 +265,7 @@ public class ConnectorTests
             var ectx = new EventService.ContextType { MandantId = "Mandant1", ClientSystemId = "CS1", WorkplaceId = "AP1" };
             var terminals = await new CardTerminals(context).GetCardTerms(Endpoint("EventService"), new EventService.GetCardTerminals { Context = ectx });
             Assert.Equal("OK", await new CardTerminals(context).UpdateCardTerminals(terminals, kontext.KonnektorKontextId));
-            Assert.Equal("00:0D:F8:01:02:03", (await context.KonnektorKartenterminal.SingleAsync()).MACAddress);
+            Assert.Equal("00:1B:B5:00:00:01", (await context.KonnektorKartenterminal.SingleAsync()).MACAddress);
 
             var cards = await new Cards(context).GetCds(Endpoint("EventService"), new EventService.GetCards { Context = ectx });
             Assert.Equal("OK", await new Cards(context).UpdateCards(cards, kontext.KonnektorKontextId, null));
@@ -290,9 +290,12 @@ public class ConnectorTests
         var secunet = new CAPIBibliothekSecunet(Secunet);
         secunet.CreateClient();
         Assert.True(await secunet.BenutzerAnmelden(User, Password));
-        long from = DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeMilliseconds(), to = DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeMilliseconds();
+        long from = DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeSeconds(), to = DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeSeconds();
         Assert.Equal(200, await secunet.ProtokollSuchen(from, to, "system", "OP", "false", "%topic=CARD/CONNECTION/DOWN%", "I", "false"));
         Assert.Equal(1, secunet.GetAnzahlEvents());
+        // As the device log page asks and reads it: all severities ("IWEF"), the time stamp a German date.
+        Assert.Equal(200, await secunet.ProtokollDateiSuchen(from, to, null, "system", "OP", "IWEF", "false", 25000));
+        Assert.Contains(secunet.GetLogEntries()!, e => e.message.StartsWith("topic=CARD/INSERTED;") && DateTime.Parse(e.timestamp, new System.Globalization.CultureInfo("de-DE")) > DateTime.Now.AddDays(-1));
         Assert.True(await secunet.SystemBackupErstellen(new CAPIBackupRequest { passwort = "Backup1!", umfang = "KOMPLETT" }));
         using var ms = new MemoryStream();
         await secunet.GetDownloadstream().CopyToAsync(ms);
