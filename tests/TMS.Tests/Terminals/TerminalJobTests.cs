@@ -324,6 +324,16 @@ public class TerminalJobTests
         var filtered = await t.Client.GetStringAsync("/Kartenterminal/Index?filter=ORGA");
         Assert.Contains(OrgaName, filtered);
         Assert.DoesNotContain(CherryName, filtered);
+        // The connector's own name for the terminal (Verwaltete Karten jumps with it) finds it by its MAC.
+        await using (var context = t.Db.NewContext())
+        {
+            var kontext = new BRIRENEX.Konnektor.Models.KonnektorKontext { Konnektor = new BRIRENEX.Konnektor.Models.Konnektor { Bezeichnung = "K1", Konnektorname = "K1", IPAddress = "127.0.0.2", HttpSDS = "https" }, MandantId = "M1", ClientSystemId = "C1", WorkplaceId = "W1" };
+            context.KonnektorKartenterminal.Add(new BRIRENEX.Konnektor.Models.KonnektorKartenterminal { KonnektorKontext = kontext, CtId = "CT1", CardTerminalName = "kt-empfang", MACAddress = "00:1B:B5:00:00:01", IPAddress = CherryIp, Slots = "4", IS_PHYSICAL = true, Connected = true, GetTerminalTimeStamp = DateTime.Now });
+            await context.SaveChangesAsync();
+        }
+        filtered = await t.Client.GetStringAsync("/Kartenterminal/Index?filter=kt-empfang");
+        Assert.Contains(CherryName, filtered);
+        Assert.DoesNotContain(OrgaName, filtered);
 
         // As the WireGuard page asks for it (jQuery's Macs[]).
         var details = Text(await t.PostAsync("/Kartenterminal/showDetails", ("Macs[]", "00:1B:B5:00:00:01"), ("activateMenu", "true")), "details");

@@ -34,6 +34,7 @@ namespace TerminalManagementsystem.Controllers
         /// <summary>
         /// The managed terminals of the given tenants with their groups, connector (from the
         /// boarding) and reachability; filter is a substring of name, serial number, MAC or IP,
+        /// or of the name a connector gives the terminal with that MAC (KonnektorKartenterminal),
         /// macs limits the list to those MAC addresses.
         /// </summary>
         private async Task<List<KartenterminalView>> GetKartenterminals(List<int> mandantIds, string? filter, List<string>? macs)
@@ -44,7 +45,8 @@ namespace TerminalManagementsystem.Controllers
                 query = query.Where(k => k.SICCTName.Contains(filter) ||
                     k.SerialNumber.Contains(filter) ||
                     k.MacAdresse.Contains(filter) ||
-                    k.IpAdresse.Contains(filter));
+                    k.IpAdresse.Contains(filter) ||
+                    _context.KonnektorKartenterminal.Any(c => c.MACAddress == k.MacAdresse && c.CardTerminalName.Contains(filter)));
             }
             if (macs != null)
             {
