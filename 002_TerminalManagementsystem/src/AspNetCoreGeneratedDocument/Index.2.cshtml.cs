@@ -1010,7 +1010,7 @@ WriteAttributeValue("", 25407, Branding.Logo, 25407, 14, false);
 
         $('#deleteScript .modal-footer .Delete').show();
         $('#deleteScript .modal-footer .Close').html('Abbrechen');
-        $('#deleteScript .modal-body').html('Wollen Sie das aktuell abgespeicherte Skript mit dem Namen <br>""' + scriptName + '"" löschen? Beim Löschen gehen ebenfalls die Reports verloren!');
+        $('#deleteScript .modal-body').html('Wollen Sie das aktuell abgespeicherte Skript mit dem Namen <br>""' + $('<div>').text(scriptName).html() + '"" löschen? Beim Löschen gehen ebenfalls die Reports verloren!');
         $('#deleteScript').modal('show');
     })
 
@@ -1508,7 +1508,7 @@ WriteAttributeValue("", 25407, Branding.Logo, 25407, 14, false);
         var scriptName = $('#Skriptname').val();
 
         if (scriptName != null && scriptName.length > 0) {
-            $('#submitScript .modal-body').html('Wollen Sie das aktuelle Skript mit dem Namen ""' + scriptName + '"" übernehmen?');
+            $('#submitScript .modal-body').html('Wollen Sie das aktuelle Skript mit dem Namen ""' + $('<div>').text(scriptName).html() + '"" übernehmen?');
             $('#submitScript .modal-footer .Submit').show();
             $('#submitScript .modal-footer .Close').html('Abbrechen');
         }
@@ -1520,6 +1520,8 @@ WriteAttributeValue("", 25407, Branding.Logo, 25407, 14, false);
         }
         $('#submitScript').modal('show');
     })
+
+    var scriptSubmitted = false;
 
     $('#submitScript .modal-footer .Submit').on('click', function () {
         var konfiguration = GetCurrentConfiguration('#myscript');
@@ -1548,6 +1550,7 @@ WriteAttributeValue("", 25407, Branding.Logo, 25407, 14, false);
                     $('#submitScript .modal-footer .Submit').hide();
                     $('#submitScript .modal-footer .Close').html('Schließen');
                     MyScriptChanged(false);
+                    scriptSubmitted = data.success;
                 } else if (data.success) {
                     $('form').submit();
                 }
@@ -1556,7 +1559,7 @@ WriteAttributeValue("", 25407, Branding.Logo, 25407, 14, false);
     })
 
     $('#submitScript').on('hidden.bs.modal', function() {
-        $('form').submit();
+        if (scriptSubmitted) $('form').submit();
     })
 
     ");
