@@ -395,7 +395,7 @@ namespace AspNetCoreGeneratedDocument
         // Loop through all table rows, and hide those who don't match the search query
         $.each(tb, function() {
             var tbi = $(this);
-            var td = tbi.find('td');
+            var td = tbi.find('td').not(':has(.copy)');
             $.each(td, function() {
                 var tdi = $(this);
                 if (tdi.html().toUpperCase().indexOf(filter) > -1) {
