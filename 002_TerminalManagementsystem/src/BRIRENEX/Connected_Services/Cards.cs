@@ -262,7 +262,7 @@ namespace BRIRENEX.Connected_Services
                     await this._context.SaveChangesAsync();
 
                     // Karten löschen, die nicht mehr in der Liste der angeschlossenen Karten stehen
-                    List<KonnektorKarte> deleteKK = await this._context.KonnektorKarte.Where(c => !iccsns.Contains(c.ICCSN) && c.KonnektorKontextId == ContextId).ToListAsync();
+                    List<KonnektorKarte> deleteKK = await this._context.KonnektorKarte.Where(c => !iccsns.Contains(c.ICCSN) && c.KonnektorKontextId == ContextId && (ctype == null || c.CardType == ctype)).ToListAsync();
                     if(deleteKK.Count > 0)
                     {
                         this._context.KonnektorKarte.RemoveRange(deleteKK);
