@@ -79,6 +79,10 @@ namespace BRIRENEX.Controllers
                         {
                             (Beschreibung, Empfehlung) = await KonnektorServices.RebootKoCoKonnektor(konnektor);
                         }
+                        else
+                        {
+                            Empfehlung = "Der Hersteller des Konnektors ist unbekannt, ein Neustart ist nicht möglich.";
+                        }
                         // An empty Empfehlung means the reboot succeeded, and the reboot
                         // description is recorded instead.
                         if (string.IsNullOrEmpty(Empfehlung))
