@@ -70,7 +70,14 @@ namespace BRIRENEX.Controllers
                         // Waits at most 30 s for the listeners to end after cancellation.
                         if (task != null && !task.IsCompleted) 
                         { 
-                            await task.WaitAsync(new TimeSpan(0,0,30));  
+                            try
+                            {
+                                await task.WaitAsync(new TimeSpan(0,0,30));
+                            }
+                            catch (TimeoutException e)
+                            {
+                                Serilog.Log.Warning("KartenterminalProxyServiceController => {Fehler}", e.Message);
+                            }
                         }
                         // Lets the next non-stopped tick start a new worker.
                         period = 1;
