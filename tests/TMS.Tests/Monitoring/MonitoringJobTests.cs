@@ -120,6 +120,16 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         if (gut == "NOK") await S.Smtp.WaitForAsync($"G-{ereignis}_{ereignis}");
     }
 
+    /// <summary>A window across midnight (00:01-00:00) keeps the period instead of moving the next run to the next day's start.</summary>
+    [Fact]
+    public async Task FensterUeberMitternachtBehaeltDiePeriode()
+    {
+        var vorher = DateTime.Now;
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("Nacht", "GetCardTerminalHistory", S.GutId, start: "00:01", ende: "00:00"));
+        var (aktion, _) = await S.WaitForRunAsync("Nacht");
+        Assert.InRange(aktion.NextExecution, vorher.AddMinutes(59), DateTime.Now.AddMinutes(61));
+    }
+
     [Fact]
     public async Task DienstHaeltAmTagAusserhalbDesFenstersUndNachStopp()
     {

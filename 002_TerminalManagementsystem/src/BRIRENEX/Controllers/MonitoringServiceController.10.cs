@@ -222,11 +222,13 @@ namespace BRIRENEX.Controllers
         {
             //verspätet danach noch im Zeitfenster
             //wenn bereits morgen Zeitfenster früh
-            if (TimeSpan.Compare(ereignis.WindowOfDayStart, nextexecution.TimeOfDay) > 0)
+            if (TimeSpan.Compare(ereignis.WindowOfDayStart, nextexecution.TimeOfDay) > 0
+                && (ereignis.WindowOfDayStart <= ereignis.WindowOfDayEnd || nextexecution.TimeOfDay > ereignis.WindowOfDayEnd))
             {
                 nextexecution = nextexecution.Date + ereignis.WindowOfDayStart;
             }
-            if (TimeSpan.Compare(ereignis.WindowOfDayEnd, nextexecution.TimeOfDay) < 0)
+            if (TimeSpan.Compare(ereignis.WindowOfDayEnd, nextexecution.TimeOfDay) < 0
+                && ereignis.WindowOfDayStart <= ereignis.WindowOfDayEnd)
             {
                 nextexecution = nextexecution.Date.AddDays(1) + ereignis.WindowOfDayStart;
             }

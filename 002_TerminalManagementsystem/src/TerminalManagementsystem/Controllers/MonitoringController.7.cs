@@ -169,11 +169,13 @@ namespace TerminalManagementsystem.Controllers
 		public async Task<JsonResult> GetNextExecution([Bind("EreignisaktionId, EreignisId, MandantId, GruppeId, Aktionsname,ExecutionPeriodInMin,WarningPeriodInMin,NextExecution,WindowOfDayStart,WindowOfDayEnd,Emails,DaysOfWeek,Aktiv")] Ereignisaktion ereignisaktion)
 		{
 			ereignisaktion.NextExecution = DateTime.Today;
-			if (ereignisaktion.WindowOfDayStart > ereignisaktion.NextExecution.TimeOfDay)
+			if (ereignisaktion.WindowOfDayStart > ereignisaktion.NextExecution.TimeOfDay
+				&& (ereignisaktion.WindowOfDayStart <= ereignisaktion.WindowOfDayEnd || ereignisaktion.NextExecution.TimeOfDay > ereignisaktion.WindowOfDayEnd))
 			{
 				ereignisaktion.NextExecution = ereignisaktion.NextExecution.Date + ereignisaktion.WindowOfDayStart;
 			}
-			if (ereignisaktion.WindowOfDayEnd < ereignisaktion.NextExecution.TimeOfDay)
+			if (ereignisaktion.WindowOfDayEnd < ereignisaktion.NextExecution.TimeOfDay
+				&& ereignisaktion.WindowOfDayStart <= ereignisaktion.WindowOfDayEnd)
 			{
 				ereignisaktion.NextExecution = ereignisaktion.NextExecution.Date.AddDays(1) + ereignisaktion.WindowOfDayStart;
 			}
