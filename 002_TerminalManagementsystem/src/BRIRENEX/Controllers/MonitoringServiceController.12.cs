@@ -87,7 +87,6 @@ namespace BRIRENEX.Controllers
                         .Select(p => p.ProductVendorID)
                         .FirstOrDefaultAsync();
 
-                    error = true;
 
                     // Anhand des Gerätepasswort-Benutzers und des Passworts am Konnektor das neue Passwort ändern.
                     string adminKonBenutzer = null;
@@ -100,6 +99,7 @@ namespace BRIRENEX.Controllers
                     if (adminKonBenutzer is null)
                     {
                         message = "Benutzer im Konnektor nicht gesetzt";
+                        error = true;
 
                         jsnkons.Add(SetKonnektorStatus(konnektor, null, null, message));
                     }
@@ -112,6 +112,7 @@ namespace BRIRENEX.Controllers
                         if (adminPassword is null)
                         {
                             message = "Passwort im Konnektor nicht gesetzt";
+                            error = true;
 
                             jsnkons.Add(SetKonnektorStatus(konnektor, null, null, message));
                         }
@@ -256,6 +257,7 @@ namespace BRIRENEX.Controllers
                                 // konnektor is still listed.
                                 if (message != null)
                                 {
+                                    error = true;
                                     jsnkons.Add(SetKonnektorStatus(konnektor, null, null, message));
                                 }
                                 else
