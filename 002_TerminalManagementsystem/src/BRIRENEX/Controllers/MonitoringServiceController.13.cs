@@ -88,7 +88,6 @@ namespace BRIRENEX.Controllers
                         KonnektorKartenterminal dt = cardReaders.FirstOrDefault((KonnektorKartenterminal k) => k.CtId == kkarten.CtId);
                         string konnektor = kkarten.KonnektorKontext.Konnektor.Bezeichnung;
                         hasError = null;
-                        hasEvent = false;
                         eventResultDescription = null;
                         string cardReader = null;
                         if (dt != null)
