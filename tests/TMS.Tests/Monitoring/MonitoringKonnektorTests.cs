@@ -144,6 +144,19 @@ public class MonitoringKonnektorTests(KonnektorFixture f) : IClassFixture<Konnek
         Assert.Contains(Texte(sj, "Exception"), t => t.Contains(fehlertext, StringComparison.OrdinalIgnoreCase));
     }
 
+    /// <summary>A connector with its VPN down and no user set: the reconnect is not tried and the entry names the missing user.</summary>
+    [Theory]
+    [InlineData("ProveTIStatus")]
+    [InlineData("ProveSISStatus")]
+    public async Task VpnOhneBenutzerNenntDenFehlendenBenutzer(string ereignis)
+    {
+        var gruppe = await GruppeAsync("OhneBenutzer" + ereignis, (f.Secunet, "SECUN", "Konnektor1!", true, false));
+        await using (var context = f.Db.NewContext())
+            await context.Konnektor.Where(k => k.Bezeichnung == "OhneBenutzer" + ereignis + "SECUN").ExecuteUpdateAsync(k => k.SetProperty(x => x.Benutzer, (string?)null));
+        var (_, j) = await RunAsync("O-" + ereignis, ereignis, gruppe, "true");
+        Assert.Contains(Texte(j, "Hint"), t => t.StartsWith("Benutzer im Konnektor"));
+    }
+
     /// <summary>
     /// ProveAndVerifyPinSMCB on a group of two connectors, each with its own SMC-B: the one whose
     /// card is VERIFIABLE has that card handled, the one whose card is VERIFIED has none left.

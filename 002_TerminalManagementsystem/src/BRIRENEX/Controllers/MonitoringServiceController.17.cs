@@ -183,7 +183,7 @@ namespace BRIRENEX.Controllers
                                 SISStatusAvailability = sisStatusAvailability,
                                 SISTimestamp = konnektor.SISTimestamp
                             };
-                            lstKonnektoren.Add(SetKonnektorStatus(konnektor, jsonKonnektorConnectionStatus, null, strConnectionStatus));
+                            lstKonnektoren.Add(SetKonnektorStatus(konnektor, jsonKonnektorConnectionStatus, strConnectionStatusResult, strConnectionStatus));
                             continue;
                         }
                         password = konnektor.Passwort;
@@ -196,7 +196,7 @@ namespace BRIRENEX.Controllers
                                 SISStatusAvailability = sisStatusAvailability,
                                 SISTimestamp = konnektor.SISTimestamp
                             };
-                            lstKonnektoren.Add(SetKonnektorStatus(konnektor, jsonKonnektorConnectionStatus, null, strConnectionStatus));
+                            lstKonnektoren.Add(SetKonnektorStatus(konnektor, jsonKonnektorConnectionStatus, strConnectionStatusResult, strConnectionStatus));
                             continue;
                         }
 

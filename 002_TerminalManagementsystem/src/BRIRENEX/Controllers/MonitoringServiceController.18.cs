@@ -135,7 +135,7 @@ public partial class MonitoringServiceController : BackgroundService
                             TIStatusAvailability = count,
                             TITimestamp = konnektor.TITimestamp
                         };
-                        jsonKonnektoren.Add(SetKonnektorStatus(konnektor, connection, null, message2));
+                        jsonKonnektoren.Add(SetKonnektorStatus(konnektor, connection, message1, message2));
                         continue;
                     }
 
@@ -150,7 +150,7 @@ public partial class MonitoringServiceController : BackgroundService
                             TIStatusAvailability = count,
                             TITimestamp = konnektor.TITimestamp
                         };
-                        jsonKonnektoren.Add(SetKonnektorStatus(konnektor, connection, null, message2));
+                        jsonKonnektoren.Add(SetKonnektorStatus(konnektor, connection, message1, message2));
                         continue;
                     }
 
