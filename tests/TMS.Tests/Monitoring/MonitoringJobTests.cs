@@ -4,6 +4,7 @@ using System.Text;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using TerminalManagementsystem.Data;
+using TerminalManagementsystem.Models;
 using TMS.Tests.Support;
 
 namespace TMS.Tests.Monitoring;
@@ -118,6 +119,42 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         Assert.Equal(1, bericht.AnzahlAktionen);
         Assert.Equal(gut == "NOK" ? 1 : 0, bericht.AnzahlAktionenNOK);
         if (gut == "NOK") await S.Smtp.WaitForAsync($"G-{ereignis}_{ereignis}");
+    }
+
+    /// <summary>A terminal that answers no ping twice in a row has an availability of 0, not below.</summary>
+    [Fact]
+    public async Task NichtErreichbarZweimalOhneNegativeVerfuegbarkeit()
+    {
+        int gruppeId;
+        await using (var context = S.Db.NewContext())
+        {
+            var kt = new Kartenterminal { MandantId = -1, IpAdresse = "192.0.2.200", MacAdresse = "00:1B:B5:00:00:07", SICCTName = "ORS1-0007", Hersteller = MACAddress.getProviderCherry(),
+                Benutzer = "admin", Passwort = "12345678", ActiveInterface = "ethernet", SerialNumber = "", Version = "", ErreichbarkeitStartzeit = DateTime.Now };
+            var gruppe = new Gruppe { Gruppenname = "KT-Fern", Gruppentyp = "Kartenterminal", Beschreibung = "" };
+            context.AddRange(kt, gruppe);
+            await context.SaveChangesAsync();
+            context.KartenterminalGruppe.Add(new KartenterminalGruppe { GruppeId = gruppe.GruppeId, KartenterminalId = kt.KartenterminalId });
+            await context.SaveChangesAsync();
+            gruppeId = gruppe.GruppeId;
+        }
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("Fern", "CardTerminalNotReachable", gruppeId));
+        await S.WaitForRunAsync("Fern");
+        await using (var context = S.Db.NewContext())
+            await context.Ereignisaktion.Where(a => a.Aktionsname == "Fern").ExecuteUpdateAsync(a => a.SetProperty(x => x.NextExecution, DateTime.Now));
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            await using var context = S.Db.NewContext();
+            var historie = await context.Ereignishistorie.Where(h => h.Ereignisaktion!.Aktionsname == "Fern").OrderBy(h => h.Timestamp).ToListAsync();
+            if (historie.Count == 2)
+            {
+                var terminal = JsonDocument.Parse(historie[1].EreignisergebnisInJson!).RootElement.GetProperty("EventResult")[0];
+                Assert.Equal(0, terminal.GetProperty("Verbindungsstatus").GetProperty("availability").GetInt32());
+                break;
+            }
+            Assert.True(DateTime.UtcNow < until, "kein zweiter Lauf");
+            await Task.Delay(500);
+        }
     }
 
     /// <summary>A window across midnight (00:01-00:00) keeps the period instead of moving the next run to the next day's start.</summary>

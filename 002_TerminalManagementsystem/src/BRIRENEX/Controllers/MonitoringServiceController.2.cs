@@ -145,9 +145,9 @@ namespace BRIRENEX.Controllers
                                 {
                                     // The availability for a failed ping counts the current
                                     // failure by adding one to the error count, and divides by the
-                                    // history count alone. For example, 4 past entries with 1
-                                    // error give (1 - 2/4) * 100 = 50.
-                                    availability = (int)Math.Round((1.0 - ((errorcount + 1.0) / Ereignishistoires.Count())) * 100.0, 0);
+                                    // history count plus one. For example, 4 past entries with 1
+                                    // error give (1 - 2/5) * 100 = 60.
+                                    availability = (int)Math.Round((1.0 - ((errorcount + 1.0) / (Ereignishistoires.Count() + 1.0))) * 100.0, 0);
                                 }
                                 else
                                 {
