@@ -201,6 +201,7 @@ namespace BRIRENEX.Controllers
                 try
                 {
                     List<Task> pinVerifyTasks = new List<Task>();
+                    SemaphoreSlim dbLock = new SemaphoreSlim(1, 1);
                     foreach (Kartenterminal kartenterminal in terminallist)
                     {
                         KartenterminalProtokoll ReportingObj = new KartenterminalProtokoll(_dbcontext);
@@ -212,18 +213,20 @@ namespace BRIRENEX.Controllers
                             // all add their entries to the same JsonCardTerminals list.
                             var pinVerifyTask = Task.Run(async () =>
                             {
-                                (string message, List<JSONCardTerminal> terminalList) pinverifyresult = await ExecutePinVerify(JsonCardTerminals, _dbcontext, kartenterminal, waitingTimeInSecs);
+                                (string message, List<JSONCardTerminal> terminalList) pinverifyresult = await ExecutePinVerify(new List<JSONCardTerminal>(), _dbcontext, kartenterminal, waitingTimeInSecs);
                                 string message = pinverifyresult.message;
-                                // ExecutePinVerify returns the list it was given, so this
-                                // assignment keeps the same list instance.
-                                JsonCardTerminals = pinverifyresult.terminalList;
+                                // Each task collects its entries in its own list, which is then
+                                // merged into the shared list under a lock.
+                                lock (JsonCardTerminals) { JsonCardTerminals.AddRange(pinverifyresult.terminalList); }
                                 // A null message means there is nothing to log. A timeout message
                                 // is logged here even though ExecutePinVerify adds no report entry
                                 // for it.
                                 if (message != null)
                                 {
                                     // Zusätzliche Logausgabe in tmsprotokoll
-                                    await ReportingObj.Schreibe(kartenterminal.KartenterminalId, "MonitoringServiceController", "Ergebnis bei der Ausführung des Monitoring-Dienstes WaitForRemotePinVerify: " + message);
+                                    await dbLock.WaitAsync();
+                                    try { await ReportingObj.Schreibe(kartenterminal.KartenterminalId, "MonitoringServiceController", "Ergebnis bei der Ausführung des Monitoring-Dienstes WaitForRemotePinVerify: " + message); }
+                                    finally { dbLock.Release(); }
                                 }
                             });
                             pinVerifyTasks.Add(pinVerifyTask);
@@ -231,13 +234,17 @@ namespace BRIRENEX.Controllers
                         }
                         else
                         {
-                            JsonCardTerminals.Add(new JSONCardTerminal() { CardTerminalName = kartenterminal.SICCTName, IPAddress = kartenterminal.IpAdresse, MACAddress = kartenterminal.MacAdresse, Exception = "SMC-B-PIN nicht gesetzt." });
-                            await ReportingObj.Schreibe(kartenterminal.KartenterminalId, "MonitoringServiceController", "Fehler bei der Ausführung des Monitoring-Dienstes WaitForRemotePinVerify: SMC-B-PIN nicht gesetzt.");
+                            lock (JsonCardTerminals) { JsonCardTerminals.Add(new JSONCardTerminal() { CardTerminalName = kartenterminal.SICCTName, IPAddress = kartenterminal.IpAdresse, MACAddress = kartenterminal.MacAdresse, Exception = "SMC-B-PIN nicht gesetzt." }); }
+                            await dbLock.WaitAsync();
+                            try { await ReportingObj.Schreibe(kartenterminal.KartenterminalId, "MonitoringServiceController", "Fehler bei der Ausführung des Monitoring-Dienstes WaitForRemotePinVerify: SMC-B-PIN nicht gesetzt."); }
+                            finally { dbLock.Release(); }
                             // Only a missing PIN requests an e-mail here; the results of the PIN
                             // tasks do not change sendEMail.
                             sendEMail = true;
                         }
-                        await _dbcontext.SaveChangesAsync();
+                        await dbLock.WaitAsync();
+                        try { await _dbcontext.SaveChangesAsync(); }
+                        finally { dbLock.Release(); }
                     }
                     // Warte auf den Abschluss aller Tasks
                     await Task.WhenAll(pinVerifyTasks.ToArray());
