@@ -76,11 +76,10 @@ namespace BRIRENEX.Controllers
                                         remotePINStatusSlots[slot] = "WEB-Service";
                                     }
                                 }
-                                // True when no slot is set to "WEB-Service", so slots on PIN-Pad
-                                // alone still count as deactivated here. For "1100" this is true
-                                // while countOfPINPad is 2, so RemotePinEnabled is true and the
-                                // first hint text is chosen.
-                                bool isDeactivated = remotePINStatusSlots.All(status => status != "WEB-Service");
+                                // True only when every slot is set to "Deaktiviert". For "1100"
+                                // this is false while countOfPINPad is 2, so RemotePinEnabled is
+                                // true and the second hint text is chosen.
+                                bool isDeactivated = remotePINStatusSlots.All(status => status == "Deaktiviert");
                                 // Counts every slot not marked "Deaktiviert", including slots left
                                 // null by an unrecognised character. Example: "1290" gives 3
                                 // (PIN-Pad, WEB-Service and null).
