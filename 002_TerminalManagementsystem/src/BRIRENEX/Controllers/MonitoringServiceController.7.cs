@@ -103,6 +103,10 @@ namespace BRIRENEX.Controllers
                             // when it reads Bezeichnung.
                             BRIRENEX.Konnektor.Models.Konnektor konnektor = konnektoren.Where(k => k.KonnektorId == kartenterminal.KonnektorKontext.KonnektorId).FirstOrDefault();
                             string message = "";
+                            errormessage = null;
+                            reconnect = null;
+                            benutzer = null;
+                            passwort = null;
 
                             bool? connected = null;
                             JSONCardTerminal last = GetLastHistory(histories, null, kartenterminal);
