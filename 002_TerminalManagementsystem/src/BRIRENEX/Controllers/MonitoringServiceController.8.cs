@@ -211,7 +211,7 @@ namespace BRIRENEX.Controllers
                             {
                                 syncKontexte = Convert.ToBoolean(konnektorParam.Value);
                             }
-                            konnektorContextInfos = await SyncTMSKontexteInDatenbank(_dbcontext, Konnektor, konnektorKontexte, (bool)syncKontexte);
+                            konnektorContextInfos = await SyncTMSKontexteInDatenbank(_dbcontext, Konnektor, konnektorKontexte, syncKontexte ?? false);
 
                             eventResult.result = (int)JSONEventActionResult.OK;
                             eventResult.errordescription = null;
