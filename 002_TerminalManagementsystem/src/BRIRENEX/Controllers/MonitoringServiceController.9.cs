@@ -468,7 +468,7 @@ namespace BRIRENEX.Controllers
             //DateitimeNow minus HeartBeatintervall
             DateTime unixStartTimeStamp = new DateTime(new DateTime(1970, 1, 1).Ticks, DateTimeKind.Utc).AddHours(-2);
             unixStartTimeStamp = unixStartTimeStamp.AddTicks((DateTime.Now.Ticks - ticksHeartBeatInSecs));
-            double unixGetTime = unixStartTimeStamp.Subtract(unixStartTimeStamp).TotalSeconds;
+            double unixGetTime = DateTime.Now.AddTicks(-ticksHeartBeatInSecs).Subtract(new DateTime(new DateTime(1970, 1, 1).Ticks, DateTimeKind.Utc).AddHours(-2)).TotalSeconds;
             Konnektor.Models.KonnektorKartenterminal konnektorKartenterminal = new BRIRENEX.Konnektor.Models.KonnektorKartenterminal();
 
             // Candidates are terminals of these tenants that are marked disconnected or whose
@@ -531,6 +531,7 @@ namespace BRIRENEX.Controllers
                             string logMessage = $"Benutzer ({ereignisaktion.Erstelldurch}) im Mandanten ({ereignisaktion.Mandant.Mandantenname}) = Ticks eingelesen in den letzten Sekunden: {getTime}, Kartenerminal.GetTerminalTimeStamp: {konnektorKartenterminals.GetTerminalTimeStamp}, TMS.GetTerminalTimeStamp: {kartenterminal.GetTerminalTimeStamp}, unterschied: {secondsTicks}, NOK, verlorene Verbindung: {kartenterminalInfo} Konnektor: {konnektorKartenterminals.IPAddress}";
 
                             Task writelog = Task.Run(() => WriteLog.WriteEntry(_dbcontext, null, logMessage, null));
+                            await writelog;
 
                             // A context without a connector is reported with empty connector
                             // fields, because SetKonnektorStatus accepts null.
@@ -581,7 +582,7 @@ namespace BRIRENEX.Controllers
                                                                     kartenterminal,
                                                                     konnektor,
                                                                     false,
-                                        konnektorKartenterminal.GetTerminalTimeStamp,
+                                        konnektorKartenterminals.GetTerminalTimeStamp,
                                                                     protokollList);
                                     }
                                     else
@@ -620,7 +621,7 @@ namespace BRIRENEX.Controllers
                                                                     kartenterminal,
                                                                     konnektor,
                                                                     false,
-                                                                     konnektorKartenterminal.GetTerminalTimeStamp,
+                                                                     konnektorKartenterminals.GetTerminalTimeStamp,
                                                                      null,
                                                                      lastconnectUp,
                                                                      firstconnectUp);
@@ -673,7 +674,7 @@ namespace BRIRENEX.Controllers
                                                                     kartenterminal,
                                                                     konnektor,
                                                                     false,
-                                                                     konnektorKartenterminal.GetTerminalTimeStamp,
+                                                                     konnektorKartenterminals.GetTerminalTimeStamp,
                                                                      null,
                                                                      lastconnectUp,
                                                                      firstconnectUp);
