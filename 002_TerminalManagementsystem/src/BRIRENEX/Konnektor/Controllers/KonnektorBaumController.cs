@@ -192,6 +192,10 @@ namespace BRIRENEX.Konnektor.Controllers
             string? detail = null;
             string? errormessage = null;
 
+            List<string>? berechtigungen = await getBerechtigungen(User?.Identity?.Name!);
+            if (!berechtigungen.Contains("Konnektoren.Read"))
+                return Json(new { errormessage = "Keine Berechtigung.", detail = detail });
+
             if (KartenId != null)
             {
                 try
@@ -273,7 +277,7 @@ namespace BRIRENEX.Konnektor.Controllers
                             detail += $"<dd class=\"col-8\">{karte.GetCardTimeStamp.Value.ToString("dd.MM.yyyy HH:mm:ss")}</dd>";
                         }
 
-                        var terminal = await _context.KonnektorKartenterminal.Where(k => k.CtId == karte.CtId).FirstOrDefaultAsync();
+                        var terminal = await _context.KonnektorKartenterminal.Where(k => k.CtId == karte.CtId && k.KonnektorKontextId == karte.KonnektorKontextId).FirstOrDefaultAsync();
                         if(terminal != null)
                         {
                             detail += $"<dd class=\"col-12\"><hr/></dd>";
