@@ -142,8 +142,9 @@ namespace BRIRENEX.Konnektor.Controllers
                             catch (Exception ex)
                             {
                                 await transaction.RollbackAsync();
-                                errormessage += ex.GetBaseException().Message;
-                                break;
+                                _context.ChangeTracker.Clear();
+                                errormessage += ex.GetBaseException().Message + "<br/>";
+                                continue;
                             }
                         }
                     }
