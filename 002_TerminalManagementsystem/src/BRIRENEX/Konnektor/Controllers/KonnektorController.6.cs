@@ -344,6 +344,7 @@ public partial class KonnektorController : Controller
 
                     byte[] raw = mStream.ToArray();
                     String s = System.Text.Encoding.UTF8.GetString(raw);
+                    if (s.Length > 0 && s[0] == '\uFEFF') s = s.Substring(1);
                     // CRLF is normalized to LF so both line-ending styles split the same way.
                     var f = s.Replace("\r\n", "\n").Split("\n");
 
