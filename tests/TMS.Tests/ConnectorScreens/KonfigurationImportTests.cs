@@ -73,4 +73,16 @@ public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
         var falsch = await PostDateiAsync("/Konnektor/ImportKonfig", "kein json"u8.ToArray(), "export.json");
         Assert.NotNull(falsch.Text("errormessage"));
     }
+
+    [Fact]
+    public async Task KartenterminalImportOhneGeleseneSicherungGibtDieSperreFrei()
+    {
+        Assert.NotNull((await PostDateiAsync("/Konnektor/ImportKonfig", "kein json"u8.ToArray(), "export.json")).Text("errormessage"));
+        // Zweimal: ein Aufruf, der die Sperre behielte, ließe den zweiten ewig warten.
+        for (int i = 0; i < 2; i++)
+        {
+            var antwort = await _p.PostJsonAsync("/Konnektor/ImportKonfigKartenterminal", ("kon", "Ziel"), ("kt", "00:1B:B5:00:00:01")).WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.False(antwort.GetProperty("wg").GetBoolean());
+        }
+    }
 }

@@ -374,7 +374,7 @@ namespace BRIRENEX.Konnektor.Controllers
                 // also keeps the removal from the shared list and the count check below from
                 // overlapping with another request.
                 _semaphoreConfig.Wait();
-                var ktExport = _konnektorExport.Kartenterminals.Where(k => k.MACAdresse == kt).FirstOrDefault();
+                var ktExport = _konnektorExport?.Kartenterminals.Where(k => k.MACAdresse == kt).FirstOrDefault();
                 try
                 {
                     var konnektor = await _context.Konnektor.Where(k => k.Bezeichnung == kon).FirstOrDefaultAsync();
@@ -456,10 +456,10 @@ namespace BRIRENEX.Konnektor.Controllers
                                             {
                                                 // At most one entry exists per mandant and workplace
                                                 // pair. A later context with the same pair
-                                                // overwrites all three flags instead of adding to
-                                                // them. Example: context A has the CtId as local and
+                                                // adds its flags to the existing ones.
+                                                // Example: context A has the CtId as local and
                                                 // context B as remote, both for M1/AP1. The result
-                                                // is apisin=false and apisein=true.
+                                                // is apisin=true and apisein=true.
                                                 var workp = workplaces.Where(w => w.mandantid == kartenterminalplatz.MandantId).Where(w => w.workplaceid == kartenterminalplatz.ArbeitsplatzId).FirstOrDefault();
                                                 if (workp == null)
                                                 {
@@ -467,9 +467,9 @@ namespace BRIRENEX.Konnektor.Controllers
                                                 }
                                                 else
                                                 {
-                                                    workp.apisin = kartenterminalplatz.LokalKartenterminals.Contains(ktExport.CtId);
-                                                    workp.apisein = kartenterminalplatz.RemoteKartenterminals.Contains(ktExport.CtId);
-                                                    workp.apisrpin = kartenterminalplatz.RemotePinKartenterminals.Contains(ktExport.CtId);
+                                                    workp.apisin = workp.apisin == true || kartenterminalplatz.LokalKartenterminals.Contains(ktExport.CtId);
+                                                    workp.apisein = workp.apisein == true || kartenterminalplatz.RemoteKartenterminals.Contains(ktExport.CtId);
+                                                    workp.apisrpin = workp.apisrpin == true || kartenterminalplatz.RemotePinKartenterminals.Contains(ktExport.CtId);
                                                 }
                                             }
                                         }
@@ -526,7 +526,7 @@ namespace BRIRENEX.Konnektor.Controllers
                 }
                 // wg is true once the last selected terminal has been handled. That holds whatever
                 // the outcome, because the entry is removed above even after an error.
-                wg = (_konnektorExport.Kartenterminals.Count == 0);
+                wg = (_konnektorExport?.Kartenterminals.Count == 0);
                 _semaphoreConfig.Release();
             }
             else
