@@ -637,7 +637,7 @@ namespace TerminalManagementsystem.Controllers
                     } ;
                 }
 
-                byte[] csvbyte = System.Text.Encoding.Unicode.GetBytes(csvtext);
+                byte[] csvbyte = System.Text.Encoding.Unicode.GetPreamble().Concat(System.Text.Encoding.Unicode.GetBytes(csvtext)).ToArray();
 
                 string filename = bezeichnung + "-Log-" + datum1 + "-" + datum2 + ".csv";
 

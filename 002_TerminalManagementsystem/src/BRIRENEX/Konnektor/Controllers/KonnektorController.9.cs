@@ -227,7 +227,7 @@ namespace BRIRENEX.Konnektor.Controllers
                     string filename = "Konnektoren-Liste-" + DateTime.Now.ToString("yyyy-MM-dd-HHmm") + ".csv";
 
                     // Konvertiere den StringBuilder in ein Byte-Array
-                    byte[] buffer = Encoding.Unicode.GetBytes(csvFileMem.ToString());
+                    byte[] buffer = Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(csvFileMem.ToString())).ToArray();
 
                     // Erstelle ein MemoryStream für das ZIP-Archiv
                     using (MemoryStream memoryStream = new MemoryStream())
@@ -239,8 +239,8 @@ namespace BRIRENEX.Konnektor.Controllers
                             ZipArchiveEntry entry = archive.CreateEntry(filename);
                             using (Stream entryStream = entry.Open())
                             {
-                                // The buffer is UTF-16 little-endian text, and
-                                // Encoding.Unicode.GetBytes adds no byte order mark.
+                                // The buffer is UTF-16 little-endian text, led by the
+                                // byte order mark from Encoding.Unicode.GetPreamble.
                                 await entryStream.WriteAsync(buffer, 0, buffer.Length);
                             }
                         }
