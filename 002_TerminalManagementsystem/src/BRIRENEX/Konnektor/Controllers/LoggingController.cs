@@ -407,6 +407,12 @@ namespace BRIRENEX.Konnektor.Controllers
 
         public async Task<IActionResult> ExportLog(string Log)
         {
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Administration.Read"))
+            {
+                return RedirectToAction("Login", "Benutzer");
+            }
+
             string filename = Log;
 
             // Create a memory stream for the text file
