@@ -59,12 +59,22 @@ namespace BRIRENEX.Konnektor.Data
                         // A null answer still leads to ConfirmPairing, now with _cancel set. The
                         // terminal is then told to abort and the session is closed instead of
                         // being left open.
-                        if (await _cherryRemotePairing.PairingRequest(_timeout) == null)
+                        try
+                        {
+                            if (await _cherryRemotePairing.PairingRequest(_timeout) == null)
+                            {
+                                _cancel = true;
+                            }
+                        }
+                        catch (Exception)
                         {
                             _cancel = true;
+                            throw;
                         }
-
-                        await ConfirmPairing();
+                        finally
+                        {
+                            await ConfirmPairing();
+                        }
                     }
                     else
                     {
@@ -96,6 +106,8 @@ namespace BRIRENEX.Konnektor.Data
             }
             catch (Exception)
             {
+                _cancel = true;
+                throw;
             }
         }
 
@@ -128,17 +140,30 @@ namespace BRIRENEX.Konnektor.Data
                 {
                     // _cancel tells the terminal whether to accept or abort the pairing. The
                     // session is closed right after confirmation either way.
-                    var iccsn = await _cherryRemotePairing.ConfirmPairing(_cancel, 30);
-                    await _cherryRemotePairing.PairingClose();
+                    try
+                    {
+                        var iccsn = await _cherryRemotePairing.ConfirmPairing(_cancel, 30);
+                    }
+                    finally
+                    {
+                        await _cherryRemotePairing.PairingClose();
+                    }
                 }
                 else if (_provider == _providerWorldline)
                 {
-                    var iccsn = await _orgaRemotePairing.ConfirmPairing(_cancel);
-                    await _orgaRemotePairing.PairingClose();
+                    try
+                    {
+                        var iccsn = await _orgaRemotePairing.ConfirmPairing(_cancel);
+                    }
+                    finally
+                    {
+                        await _orgaRemotePairing.PairingClose();
+                    }
                 }
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
