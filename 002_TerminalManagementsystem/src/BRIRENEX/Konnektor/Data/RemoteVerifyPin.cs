@@ -22,8 +22,8 @@ namespace BRIRENEX.Konnektor.Data
         private string _iccsn = "80276003600000000000";
         private bool _cancel = false;
 
-        private static CherrySmcbRemotePin _cherrySmcbRemotePin;
-        private static OrgaSmcbRemotePin _orgaSmcbRemotePin;
+        private CherrySmcbRemotePin _cherrySmcbRemotePin;
+        private OrgaSmcbRemotePin _orgaSmcbRemotePin;
         private string _result;
 
         public RemoteVerifyPin(TMSContext context, string provider, string ipaddress, string iccsn, string adminpin, string  smcbpin)
