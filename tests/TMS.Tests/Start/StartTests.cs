@@ -24,6 +24,16 @@ public class StartTests
         Assert.Equal("Admin", (await context.Benutzer.SingleAsync(b => b.BenutzerId == -1)).Benutzername);
     }
 
+    /// <summary>The seeded administrator has to change the shipped password at its first login.</summary>
+    [Fact]
+    public async Task SeededAdministratorMustChangeItsPassword()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var context = db.NewContext();
+
+        Assert.True((await context.Benutzer.SingleAsync(b => b.BenutzerId == -1)).FirstLogin);
+    }
+
     /// <summary>
     /// Every start deletes unknown parameters; those the program reads elsewhere survive a restart.
     /// </summary>

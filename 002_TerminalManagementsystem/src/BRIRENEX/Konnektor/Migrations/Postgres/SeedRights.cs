@@ -94,7 +94,7 @@ namespace BRIRENEX.Konnektor.Migrations.Postgres
             migrationBuilder.InsertData(
                 table: "Benutzer",
                 columns: new[] { "BenutzerId", "Aktiv", "Benachrichtigung", "Benutzername", "EMail", "FirstLogin", "Gueltigkeit", "HashPw", "MandantId", "RolleId", "Salt", "SecondFA", "Token" },
-                values: new object[] { -1, true, false, "Admin", "tms@musterfirma.example", false, new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified), "1AX7hY/KlmEZpFm6GOxwmPPzbyHJ4TrdqjF8Ko8r3No=", -1, -1, "uiNQ4rWxIX3e84wJP8iRdv2azir89ycKCsOs9GP958o=", false, null });
+                values: new object[] { -1, true, false, "Admin", "tms@musterfirma.example", true, new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified), "1AX7hY/KlmEZpFm6GOxwmPPzbyHJ4TrdqjF8Ko8r3No=", -1, -1, "uiNQ4rWxIX3e84wJP8iRdv2azir89ycKCsOs9GP958o=", false, null });
 
             // This grants role -1 every seeded right, one row per right. Each link key equals its
             // right's key: link -101 joins right -101 (Read on API) to role -1, and link -130
@@ -1278,7 +1278,7 @@ namespace BRIRENEX.Konnektor.Migrations.Postgres
                             Benachrichtigung = false,
                             Benutzername = "Admin",
                             EMail = "tms@musterfirma.example",
-                            FirstLogin = false,
+                            FirstLogin = true,
                             Gueltigkeit = new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified),
                             HashPw = "1AX7hY/KlmEZpFm6GOxwmPPzbyHJ4TrdqjF8Ko8r3No=",
                             MandantId = -1,
