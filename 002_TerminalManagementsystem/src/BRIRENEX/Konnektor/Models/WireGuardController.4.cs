@@ -128,16 +128,17 @@ namespace BRIRENEX.Konnektor.Models
 
                 using Process process = new Process { StartInfo = psi };
                 process.Start();
+                Task<string> outputTask = process.StandardOutput.ReadToEndAsync();
 
                 foreach (string key in privateKeys)
                 {
                     await process.StandardInput.WriteLineAsync(key);
                 }
                 // Closing stdin ends the bash read loop. Without it bash waits for more input, and
-                // ReadToEndAsync below never returns.
+                // the stdout read started above never finishes.
                 process.StandardInput.Close();
 
-                string output = await process.StandardOutput.ReadToEndAsync();
+                string output = await outputTask;
                 await process.WaitForExitAsync();
 
                 return output.Split('\n', StringSplitOptions.RemoveEmptyEntries)
@@ -179,7 +180,7 @@ namespace BRIRENEX.Konnektor.Models
             {
                 // The first choice is the Data\Configurations folder next to wg.exe, then
                 // ProgramData, then the roaming AppData folder.
-                folderPath = Path.Combine(Path.GetDirectoryName(executablePath), "Data", "Configurations");
+                folderPath = string.IsNullOrEmpty(executablePath) ? string.Empty : Path.Combine(Path.GetDirectoryName(executablePath), "Data", "Configurations");
 
                 if (!Directory.Exists(folderPath))
                 {
