@@ -110,10 +110,23 @@ public partial class WireGuardController : Controller
 
                     // Alle .conf-Dateien im ZIP lesen
                     var loaded = new List<(string FileName, string CfgName, string Content)>();
+                    long totalChars = 0;
                     foreach (var entry in confEntries)
                     {
                         using var sr = new StreamReader(entry.Open(), Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
-                        var content = await sr.ReadToEndAsync();
+                        var buffer = new char[8192];
+                        var contentBuilder = new StringBuilder();
+                        int read;
+                        while ((read = await sr.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                        {
+                            totalChars += read;
+                            if (totalChars > 10 * 1024 * 1024)
+                            {
+                                return Json(new { success = false, content = "<div class='alert alert-danger'>Entpackter Inhalt der ZIP-Datei ist zu gross (Maximum: 10 MB).</div>" });
+                            }
+                            contentBuilder.Append(buffer, 0, read);
+                        }
+                        var content = contentBuilder.ToString();
 
                         var cfgName = Path.GetFileNameWithoutExtension(entry.Name);
                         loaded.Add((entry.Name, cfgName, content));
