@@ -101,6 +101,24 @@ namespace KMMS.Connected_Services
             {
                 throw ex;
             }
+            finally
+            {
+                if (client.State == CommunicationState.Faulted)
+                {
+                    client.Abort();
+                }
+                else
+                {
+                    try
+                    {
+                        ((ICommunicationObject)client).Close();
+                    }
+                    catch (Exception)
+                    {
+                        client.Abort();
+                    }
+                }
+            }
         }
         public async Task<string> UpdateConnectorResources(EventService.GetResourceInformationResponse resourceInformation, BRIRENEX.Konnektor.Models.Konnektor konnektor, bool deleteAll = false) {
             string result = "NOK";
