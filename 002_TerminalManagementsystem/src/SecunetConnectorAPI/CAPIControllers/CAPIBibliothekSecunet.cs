@@ -254,6 +254,8 @@ namespace SecunetConnectorAPI.CAPIControllers
             {
                 IEnumerable<string> values = response.Headers.Where(h => h.Key == "Authorization").Select(h => h.Value).FirstOrDefault()!;
                 _token = values.First().Substring("Bearer ".Length);
+                this._client.DefaultRequestHeaders.Authorization =
+                    new AuthenticationHeaderValue("Bearer", _token);
             }
             else
             {
@@ -841,7 +843,7 @@ namespace SecunetConnectorAPI.CAPIControllers
         /// </summary>
         public async Task<bool> ClientsystemZertifikatGenerieren(string clientsystemInternalId, string passw)
         {
-            string url = $"{_urlConnector}rest/mgmt/ak/dienste/zertifikate/clientsysteme/{clientsystemInternalId}?password=[{passw}]";
+            string url = $"{_urlConnector}rest/mgmt/ak/dienste/zertifikate/clientsysteme/{clientsystemInternalId}?password={Uri.EscapeDataString(passw)}";
             _client!.DefaultRequestHeaders.Remove("Accept");
             HttpResponseMessage response = await _client.GetAsync(url);
             if (response.IsSuccessStatusCode)
