@@ -85,6 +85,36 @@ public class TerminalJobTests
     }
 
     [Fact]
+    public async Task BoardingListKeepsTheNamesOfSubTenants()
+    {
+        await using var t = await TerminalStandIn.StartAsync();
+        int praxis;
+        await using (var context = t.Db.NewContext())
+        {
+            var mandant = new Mandant { Mandantenname = "Praxis", ParentMandantId = -1 };
+            context.Mandant.Add(mandant);
+            await context.SaveChangesAsync();
+            praxis = mandant.MandantId;
+            foreach (var (cidr, ip) in new[] { ("127.0.0.64/29", "127.0.0.65"), ("127.0.0.72/29", "127.0.0.73") })
+            {
+                var subnet = new Subnet { CIDR = cidr, OwnIpAddress = "127.0.0.1", MandantId = praxis, StandardAdminPin = "12345678" };
+                context.Subnet.Add(subnet);
+                await context.SaveChangesAsync();
+                context.Boarding.Add(new Boarding { SubnetId = subnet.SubnetId, IpAdresse = ip, SICCTName = "KT-" + ip, MacAdresse = "00:1B:B5:00:01:" + ip[^2..], FirstOnline = DateTime.Now });
+            }
+            await context.SaveChangesAsync();
+        }
+        // A new login takes the new sub-tenant into the user's tenants.
+        await t.Client.GetAsync("/Home/Logout");
+        await t.Program.LoginAsync("Admin", "Richtig1Passwort");
+
+        // Two subnets of one sub-tenant on the list; the first visit also stores new parameters.
+        Assert.Contains("KT-127.0.0.73", await t.Client.GetStringAsync("/Boarding/Index"));
+        await using (var context = t.Db.NewContext())
+            Assert.Equal("Praxis", (await context.Mandant.FindAsync(praxis))!.Mandantenname);
+    }
+
+    [Fact]
     public async Task DetailPagesAndLiveStatusOfBothDialects()
     {
         await using var t = await TerminalStandIn.StartAsync();

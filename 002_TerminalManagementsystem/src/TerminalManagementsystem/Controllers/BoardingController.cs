@@ -87,7 +87,7 @@ namespace TerminalManagementsystem.Controllers
 
             var mids = JsonSerializer.Deserialize<List<int>>(User.FindFirst("mids").Value);
             var mandanten = await _context.Mandant.Where(m => mids.Contains(m.MandantId)).ToListAsync();
-            var query = _context.Boarding.Include(b => b.Subnet).Include(m => m.Subnet.Mandant).Where(b => mids.Contains(b.Subnet.MandantId));
+            var query = _context.Boarding.AsNoTracking().Include(b => b.Subnet).Include(m => m.Subnet.Mandant).Where(b => mids.Contains(b.Subnet.MandantId));
 
             ViewBag.Count = await query.CountAsync();
 
@@ -313,13 +313,21 @@ namespace TerminalManagementsystem.Controllers
         {
             string? errormessage = null;
 
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Boarding.Read"))
+            {
+                return Json(new { errormessage = "Keine Berechtigung." });
+            }
+
             try
             {
-                var boardingList = await _context.Boarding.Where(b => BoardingIds.Contains(b.BoardingId)).ToListAsync();
+                var mids = JsonSerializer.Deserialize<List<int>>(User.FindFirst("mids").Value);
+                var boardingList = await _context.Boarding.Where(b => BoardingIds.Contains(b.BoardingId) && mids.Contains(b.Subnet.MandantId)).ToListAsync();
+                var ids = boardingList.Select(b => b.BoardingId).ToList();
 
                 if (boardingList.Count > 0)
                 {
-                    var exist = await _context.ProxyKartenterminal.AnyAsync(p => BoardingIds.Contains(p.BoardingId));
+                    var exist = await _context.ProxyKartenterminal.AnyAsync(p => ids.Contains(p.BoardingId));
 
                     if (exist)
                     {
@@ -332,7 +340,7 @@ namespace TerminalManagementsystem.Controllers
                         _context.Boarding.RemoveRange(boardingList);
                         await _context.SaveChangesAsync();
 
-                        var ktList = await _context.Kartenterminal.Where(b => BoardingIds.Contains(b.BoardingId)).ToListAsync();
+                        var ktList = await _context.Kartenterminal.Where(b => ids.Contains(b.BoardingId)).ToListAsync();
 
                         if (ktList.Count > 0)
                         {
@@ -467,7 +475,14 @@ namespace TerminalManagementsystem.Controllers
             string errormessage = null;
             bool success = false;
 
-            var boarding = await _context.Boarding.Include(b => b.Subnet).Include(m => m.Subnet.Mandant).Where(b => b.BoardingId == BoardingId).FirstOrDefaultAsync();
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Boarding.Read"))
+            {
+                return Json(new { success, errormessage = "Keine Berechtigung." });
+            }
+
+            var mids = JsonSerializer.Deserialize<List<int>>(User.FindFirst("mids").Value);
+            var boarding = await _context.Boarding.Include(b => b.Subnet).Include(m => m.Subnet.Mandant).Where(b => b.BoardingId == BoardingId && mids.Contains(b.Subnet.MandantId)).FirstOrDefaultAsync();
 
             if (boarding != null)
             {
@@ -918,9 +933,16 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> Export([FromBody] List<int> BoardingIds)
         {
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Boarding.Read"))
+            {
+                return Forbid();
+            }
+
             try
             {
-                var boardingList = await _context.Boarding.Include(b => b.Subnet).Include(b => b.Subnet.Mandant).Where(b => BoardingIds.Contains(b.BoardingId)).ToListAsync();
+                var mids = JsonSerializer.Deserialize<List<int>>(User.FindFirst("mids").Value);
+                var boardingList = await _context.Boarding.Include(b => b.Subnet).Include(b => b.Subnet.Mandant).Where(b => BoardingIds.Contains(b.BoardingId) && mids.Contains(b.Subnet.MandantId)).ToListAsync();
 
                 if (boardingList.Count > 0)
                 {
