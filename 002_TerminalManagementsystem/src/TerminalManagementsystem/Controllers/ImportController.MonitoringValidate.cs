@@ -40,10 +40,10 @@ namespace TerminalManagementsystem.Controllers
 
                     // Datenzeilen holen
                     int zeile = 0;
-                    // Environment.NewLine is "\r\n" on Windows and "\n" elsewhere, so the lines of
-                    // an uploaded file can keep a trailing "\r". The length and trim checks below,
+                    // Lines are split at "\n", so the lines of an uploaded file with "\r\n"
+                    // endings keep a trailing "\r". The length and trim checks below,
                     // and the cleanup of the last field, absorb that leftover.
-                    var zeilen = data.Split(Environment.NewLine);
+                    var zeilen = data.Split("\n");
                     foreach (var tmpzeile in zeilen)
                     {
                         // This skips empty lines and one-character remnants such as a lone "\r"
@@ -232,7 +232,7 @@ namespace TerminalManagementsystem.Controllers
                                         ddd += "<td class=\"text-center text-danger\">Kein Inhalt</td>";
                                     }
                                     // Warnungsperiode
-                                    if (field[7].Trim().Length > 0)
+                                    if (field.Count() > 7 && field[7].Trim().Length > 0)
                                     {
                                         ddd += "<td class=\"text-center\">" + WebUtility.HtmlEncode(field[7].Trim()) + "</td>";
                                     }
@@ -242,7 +242,7 @@ namespace TerminalManagementsystem.Controllers
                                     }
 
                                     //EmailAdressen
-                                    if (field[8].Trim().Length > 0)
+                                    if (field.Count() > 8 && field[8].Trim().Length > 0)
                                     {
                                         if (field[8] != "")
                                         {
@@ -263,7 +263,7 @@ namespace TerminalManagementsystem.Controllers
                                     //Endzeit
                                     ddd += "<td class=\"text-center\">" + WebUtility.HtmlEncode((field.Count() > 10) ? (field[10].Trim().Length > 0 ? field[10].Trim() : "23:59:59") : "23:59:59") + "</td>";
                                     // Aktive Tage
-                                    if (field[11].Trim().Length > 0)
+                                    if (field.Count() > 11 && field[11].Trim().Length > 0)
                                     {
                                         // The last field of a line can carry the "\r" left by the
                                         // split, so CR, LF and all spaces are removed. For
