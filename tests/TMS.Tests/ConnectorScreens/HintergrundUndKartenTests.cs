@@ -114,6 +114,27 @@ public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
         Assert.Null(geloescht.Text("errormessage"));
     }
 
+    [Fact]
+    public async Task VerifyOhneRemotePinBehaeltDieGespeicherteKartenPin()
+    {
+        await KonnektorMitKontextAsync("Pin-S", Secunet);
+        await ArbeitAsync(Dienst<KonnektorRessourcenBackgroundController>());
+        await using (var ctx = _p.Db.NewContext())
+        {
+            (await ctx.KarteVerwaltet.SingleAsync(c => c.ICCSN == "80276883110000017222")).KartenPin = "123456";
+            await ctx.SaveChangesAsync();
+        }
+
+        var verifiziert = await _p.PostJsonAsync("/KartenVerwaltet/Verify", ("provider", "SECUN"), ("ipAddress", Secunet), ("iccsn", "80276883110000017222"), ("kontext", "Mandant1,CS1,AP1"), ("remotePin", "false"));
+        Assert.Equal("VERIFIED", verifiziert.Text("pinstatus"));
+        await using (var ctx = _p.Db.NewContext())
+            Assert.Equal("123456", (await ctx.KarteVerwaltet.SingleAsync(c => c.ICCSN == "80276883110000017222")).KartenPin);
+
+        // Die PIN der SMC-B im Stand-in wieder auf VERIFIABLE (Versuche=3) setzen.
+        Assert.Null((await _p.PostJsonAsync("/KartenVerwaltet/TestPin", ("iccsn", "80276883110000017222"), ("kontext", "Mandant1,CS1,AP1"), ("pintype", "PIN.SMC"))).Text("errormessage"));
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/DeleteKonnektor", ("bezeichnungen", "Pin-S"))).Text("errormessage"));
+    }
+
     private async Task<int> KonnektorIdAsync(string bezeichnung)
     {
         await using var ctx = _p.Db.NewContext();

@@ -153,7 +153,7 @@ namespace TerminalManagementsystem.Controllers
                                             if (status.ToLower() == "ok")
                                             {
                                                 var kartenVerwaltet = await _context.KarteVerwaltet.Where(k => k.ICCSN == iccsn).FirstOrDefaultAsync();
-                                                if (kartenVerwaltet != null)
+                                                if (kartenVerwaltet != null && smcbPin != null && konnektorKarte.CardType == "SMCB")
                                                 {
                                                     kartenVerwaltet.KartenPin = smcbPin;
                                                     _context.KarteVerwaltet.Update(kartenVerwaltet);
