@@ -1649,6 +1649,9 @@ namespace TerminalManagementsystem.Controllers
             string? pin = null;
             List<string>? iccsns = null;
             string? errormessage = null;
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Kartenterminals.Read"))
+                return Json(new { pin, iccsns, errormessage = "Keine Berechtigung!" });
             try
             {
                 Kartenterminal? kartenterminal = await _context.Kartenterminal.Where(kt => kt.IpAdresse == ipAddress)
