@@ -28,6 +28,7 @@ namespace TerminalManagementsystem.Controllers
         /// Both bounds are inclusive; the filter is a substring match over terminal and entry
         /// fields, and the result is newest id first.
         /// </summary>
+        [NonAction]
         public async Task<List<Kartenterminalhistorie>> GetHistoryItemsBetween(List<int> mandantIds, DateTime von, DateTime bis, string filter)
         {
             var items = this._context.Kartenterminalhistorie
@@ -54,6 +55,7 @@ namespace TerminalManagementsystem.Controllers
         /// <summary>
         /// Only a lower time bound is applied, so entries up to the present are included.
         /// </summary>
+        [NonAction]
         public async Task<List<Kartenterminalhistorie>> GetHistoryItemsWithinFilteredByPeriodInHours(List<int> mandantIds, DateTime? von, string filter)
         {
             var items = this._context.Kartenterminalhistorie
@@ -80,6 +82,7 @@ namespace TerminalManagementsystem.Controllers
         /// Lists every user in the history of the given tenants, independent of the selected
         /// period.
         /// </summary>
+        [NonAction]
         public async Task<List<string>> GetBenutzer(List<int> mandantIds)
         {
             return await this._context.Kartenterminalhistorie
