@@ -143,6 +143,11 @@ namespace TerminalManagementsystem.Controllers
 
         public async Task<IActionResult> ChangeProxyActivation(bool activated)
         {
+            var berechtigungen = await getBerechtigungen(this.User?.Identity?.Name);
+            if (!(berechtigungen.Contains("Verbindung.Read") && berechtigungen.Contains("Konnektoren.Read") && berechtigungen.Contains("Kartenterminals.Read")))
+            {
+                return Forbid();
+            }
             string val = activated ? "true" : "false";
             await Parameters.SetParameter(_context, "ProxyServiceStatus", val, null, null);
             return Ok();
@@ -203,7 +208,7 @@ namespace TerminalManagementsystem.Controllers
                 {
                     foreach (ProxyKartenterminalLog l in proxylog)
                     {
-                        log += $"[{l.Timestamp.ToString("dd.MM.yyyy HH:mm:ss.ff")}] {l.Severity} {l.ProxyKartenterminal.Boarding.SICCTName} {l.Log}<br/>";
+                        log += $"[{l.Timestamp.ToString("dd.MM.yyyy HH:mm:ss.ff")}] {l.Severity} {WebUtility.HtmlEncode(l.ProxyKartenterminal.Boarding.SICCTName)} {WebUtility.HtmlEncode(l.Log)}<br/>";
                     }
                 }
                 else
@@ -220,7 +225,15 @@ namespace TerminalManagementsystem.Controllers
         {
             string message = null;
 
-            var proxyentry = await _context.ProxyKartenterminal.Include(p => p.Boarding).Where(p => p.ProxyKartenterminalId == proxyid).FirstOrDefaultAsync();
+            var berechtigungen = await getBerechtigungen(this.User?.Identity?.Name);
+            if (!(berechtigungen.Contains("Verbindung.Read") && berechtigungen.Contains("Konnektoren.Read") && berechtigungen.Contains("Kartenterminals.Read")))
+            {
+                return Json(new { message = "Sie haben keine Berechtigung, den Proxy Eintrag zu löschen!" });
+            }
+
+            List<int> midsList = JsonSerializer.Deserialize<List<int>>(this.User.FindFirst("mids").Value);
+
+            var proxyentry = await _context.ProxyKartenterminal.Include(p => p.Boarding).Where(p => p.ProxyKartenterminalId == proxyid && midsList.Contains(p.Boarding.Subnet.MandantId)).FirstOrDefaultAsync();
 
             if(proxyentry != null) 
             {
@@ -256,7 +269,7 @@ namespace TerminalManagementsystem.Controllers
             string ktlist="<datalist id=\"ktlist\">";
             foreach (var kt in bords.Order())
             {
-                ktlist = ktlist + "<option value=\"" + kt + "\">";
+                ktlist = ktlist + "<option value=\"" + WebUtility.HtmlEncode(kt) + "\">";
             }
             ktlist = ktlist + "</datalist>";
 
@@ -367,7 +380,7 @@ namespace TerminalManagementsystem.Controllers
             if(proxyEntry != null) {
                 content += $"<input type=\"hidden\" class=\"proxyid\" value=\"{proxyEntry.ProxyKartenterminalId}\" />";
                 content += "<dl class=\"row\">";
-                content += $"<dt class=\"col-5\">{AttributeGetter.DisplayName<ProxyKartenterminal>(nameof(proxyEntry.Boarding))}</dt><dt class=\"col-7\">{proxyEntry.Boarding.SICCTName}</dt>";
+                content += $"<dt class=\"col-5\">{AttributeGetter.DisplayName<ProxyKartenterminal>(nameof(proxyEntry.Boarding))}</dt><dt class=\"col-7\">{WebUtility.HtmlEncode(proxyEntry.Boarding.SICCTName)}</dt>";
                 content += $"<dt class=\"col-5 mt-3\">{AttributeGetter.DisplayName<ProxyKartenterminal>(nameof(proxyEntry.Konnektor))}</dt><dd class=\"col-7 mt-3\"><input type=\"text\" class=\"form-control konnektor\" list=\"konlist\" value=\"{proxyEntry.Konnektor.Bezeichnung}\" placeholder=\"Konnektor (Bezeichnung)?\"/></dd>";
                 content += $"<dt class=\"col-5 mt-1\">{AttributeGetter.DisplayName<ProxyKartenterminal>(nameof(proxyEntry.udpIp))}</dt><dd class=\"col-4 mt-3\"><input type=\"text\" class=\"form-control udpip\" value=\"{proxyEntry.udpIp}\"/></dd><div class=\"dol-3\"></div>"; 
                 content += $"<dt class=\"col-5 mt-1\">{AttributeGetter.DisplayName<ProxyKartenterminal>(nameof(proxyEntry.udpPort))}</dt><dd class=\"col-4 mt-1\"><input type=\"number\" class=\"form-control udpport\" value=\"{proxyEntry.udpPort}\"/></dd><div class=\"dol-3\"></div>"; 
