@@ -41,6 +41,11 @@ namespace TerminalManagementsystem.Controllers
             return granted;
 
         }
+        private async Task<bool> HasKartenterminalRecht()
+        {
+            List<string> berechtigung = await getBerechtigungen(User?.Identity?.Name);
+            return berechtigung != null && berechtigung.Contains("Kartenterminals.Read");
+        }
         private async Task<IActionResult> PrepareAndDisplayView(int? carterminalId, string message = null, string errorMessage = null, string Markstore = null, bool FromMenu = false)
         {
 
@@ -191,8 +196,11 @@ namespace TerminalManagementsystem.Controllers
 
 
         
+        [HttpPost]
         public async Task<IActionResult> ChangeGroupName(string oldGroupName, string newGroupName, string oldDescription, string newDescription)
         {
+            if (!await HasKartenterminalRecht())
+                return Forbid();
             string? Message = null;
             string? ErrorMessage = null;
             bool descriptionChanged = false;
@@ -287,6 +295,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<JsonResult> AddCardterminal(string Gruppenname, string KartenterminalId)
         {
+            if (!await HasKartenterminalRecht())
+                return Json(new { success = false, message = "Keine Berechtigung." });
             string? Message = null;
             bool? Success = false;
             int Count = -1;
@@ -298,7 +308,8 @@ namespace TerminalManagementsystem.Controllers
                 var kartenterminalId = Int32.Parse(KartenterminalId);
 
                 var ZielGruppe = await _context.Gruppe.FirstOrDefaultAsync(g => g.Gruppenname == Gruppenname && g.Gruppentyp == "Kartenterminal");
-                var kartenterminal = await _context.Kartenterminal.FirstOrDefaultAsync(g => g.KartenterminalId == kartenterminalId);
+                var mandantIds = await GrantedMandantIds();
+                var kartenterminal = await _context.Kartenterminal.FirstOrDefaultAsync(g => g.KartenterminalId == kartenterminalId && mandantIds.Contains(g.MandantId));
 
 
 
@@ -306,7 +317,7 @@ namespace TerminalManagementsystem.Controllers
                 {
                 bool gruppenzuordnungExistiert = await _context.KartenterminalGruppe.AnyAsync(kg => kg.KartenterminalId == kartenterminalId && kg.GruppeId == ZielGruppe.GruppeId);
 
-                    if (!gruppenzuordnungExistiert && ZielGruppe != null)
+                    if (!gruppenzuordnungExistiert && ZielGruppe != null && kartenterminal != null)
                     {
 
                         var gruppenzuordnung = new KartenterminalGruppe
@@ -419,6 +430,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> DelGroup(string gruppenname)
         {
+            if (!await HasKartenterminalRecht())
+                return Forbid();
             var group = await _context.Gruppe.FirstOrDefaultAsync(g => g.Gruppenname == gruppenname && g.Gruppentyp == "Kartenterminal");
             string Message ;
             if (group == null) {
@@ -458,6 +471,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> DelKartenterminal(string gruppenname, string kartenterminalId)
         {
+            if (!await HasKartenterminalRecht())
+                return Forbid();
             bool? Success = false;
 
             string Message = null;
@@ -466,7 +481,8 @@ namespace TerminalManagementsystem.Controllers
             if (string.IsNullOrEmpty(gruppenname)&& string.IsNullOrEmpty(kartenterminalId)) return Ok();
 
             var group = await _context.Gruppe.FirstOrDefaultAsync(g => g.Gruppenname == gruppenname && g.Gruppentyp == "Kartenterminal");
-            var kartenterminal = await _context.Kartenterminal.FirstOrDefaultAsync(k => k.KartenterminalId == KartenterminalId);
+            var mandantIds = await GrantedMandantIds();
+            var kartenterminal = await _context.Kartenterminal.FirstOrDefaultAsync(k => k.KartenterminalId == KartenterminalId && mandantIds.Contains(k.MandantId));
             if (group != null && kartenterminal != null)
             {
                 var kartenterminalgruppe = await _context.KartenterminalGruppe.FirstOrDefaultAsync(kg => kg.GruppeId == group.GruppeId && KartenterminalId == kg.KartenterminalId);
@@ -496,6 +512,8 @@ namespace TerminalManagementsystem.Controllers
 
         public async Task<IActionResult> Create([Bind("Gruppenname, Beschreibung")] Gruppe kartenterminalgruppe)
         {
+            if (!await HasKartenterminalRecht())
+                return Forbid();
 
             string? ErrorMessage = null;
             string? Message = null;
