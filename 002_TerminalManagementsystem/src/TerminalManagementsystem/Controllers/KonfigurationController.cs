@@ -159,7 +159,7 @@ namespace TerminalManagementsystem.Controllers
                         }
                         else if (property == "SetSoundSettings" && attributes.GetType() == typeof(OrgaCTAPIDevicePropertyList))
                         {
-                            script = new ScriptRequest() { SetSoundSettings = new OrgaCTAPISoundParameter { sound_keyClickEnabled = ((OrgaCTAPIDevicePropertyList)attributes).sound_keyClickEnabled.GetValueOrDefault(), sound_acousticSignalingEnabled = ((OrgaCTAPIDevicePropertyList)attributes).sound_acousticSignalingEnabled.GetValueOrDefault(), sound_jingleEnabled = ((OrgaCTAPIDevicePropertyList)attributes).sound_jingleEnabled.GetValueOrDefault(), sound_pinNoiseVolume = ((OrgaCTAPIDevicePropertyList)attributes).sound_pinNoiseVolume.Value, sound_volume = ((OrgaCTAPIDevicePropertyList)attributes).sound_volume.Value } };
+                            script = new ScriptRequest() { SetSoundSettings = new OrgaCTAPISoundParameter { sound_keyClickEnabled = ((OrgaCTAPIDevicePropertyList)attributes).sound_keyClickEnabled.GetValueOrDefault(), sound_acousticSignalingEnabled = ((OrgaCTAPIDevicePropertyList)attributes).sound_acousticSignalingEnabled.GetValueOrDefault(), sound_jingleEnabled = ((OrgaCTAPIDevicePropertyList)attributes).sound_jingleEnabled.GetValueOrDefault(), sound_pinNoiseVolume = ((OrgaCTAPIDevicePropertyList)attributes).sound_pinNoiseVolume.GetValueOrDefault(), sound_volume = ((OrgaCTAPIDevicePropertyList)attributes).sound_volume.GetValueOrDefault() } };
                             bricks.Add(new Brick { brickId = property, brickDescription = AttributeGetter.DisplayName<ScriptRequest>(property), brickContent = script });
                         }
                         else if (property == "SetPinEntry" && attributes.GetType() == typeof(KartenterminalAttributes))
@@ -348,6 +348,11 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<JsonResult> SubmitScript([Bind("Gruppenname,Scriptname,Bricks,NextExecution")] KonfigurationTransport konfiguration, bool alreayWarned)
         {
+            List<string> berechtigungen = await getBerechtigungen(this.User?.Identity?.Name!);
+            if (!berechtigungen.Contains("Konfiguration.Read") || !berechtigungen.Contains("Konfiguration.Create"))
+            {
+                return Json(new { errormessage = "Sie haben keine Berechtigung für diese Aktion.", success = false });
+            }
             bool success = false;
             string? errormessage = null;
             string? warningmessage = null;
@@ -529,6 +534,11 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> DeleteMyScript(string scriptname)
         {
+            List<string> berechtigungen = await getBerechtigungen(this.User?.Identity?.Name!);
+            if (!berechtigungen.Contains("Konfiguration.Read") || !berechtigungen.Contains("Konfiguration.Create"))
+            {
+                return new JsonResult(new { errormessage = "Sie haben keine Berechtigung für diese Aktion." });
+            }
             string? errormessage = null;
             try
             {
@@ -629,9 +639,14 @@ namespace TerminalManagementsystem.Controllers
         }
 
         [HttpPost]
-        public JsonResult SetUpdateFile(IFormFile file)
+        public async Task<JsonResult> SetUpdateFile(IFormFile file)
         {
             String? filename = null;
+            List<string> berechtigungen = await getBerechtigungen(this.User?.Identity?.Name!);
+            if (!berechtigungen.Contains("Konfiguration.Read") || !berechtigungen.Contains("Konfiguration.Create"))
+            {
+                return Json(new { filename = filename });
+            }
             try
             {
                 if (file.ContentType.Contains("octet-stream") && file.Length > 0)
