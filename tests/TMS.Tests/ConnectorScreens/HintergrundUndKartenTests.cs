@@ -115,6 +115,32 @@ public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
     }
 
     [Fact]
+    public async Task StatusLaeuftMitUngueltigemSdsTimeoutWeiter()
+    {
+        await KonnektorMitKontextAsync("Sds-Zeit", Secunet);
+        await using (var ctx = _p.Db.NewContext())
+        {
+            (await ctx.Konnektor.SingleAsync(x => x.Bezeichnung == "Sds-Zeit")).LANStatus = false;
+            await Parameters.GetParameter(ctx, "SDSTimeout", "1000", "1000");
+            await Parameters.SetParameter(ctx, "SDSTimeout", "1,5");
+            await ctx.SaveChangesAsync();
+        }
+        try
+        {
+            await ArbeitAsync(Dienst<KonnektorBackgroundController>());
+        }
+        finally
+        {
+            await using var ctx = _p.Db.NewContext();
+            await Parameters.SetParameter(ctx, "SDSTimeout", "1000");
+        }
+
+        await using (var ctx = _p.Db.NewContext())
+            Assert.True((await ctx.Konnektor.SingleAsync(x => x.Bezeichnung == "Sds-Zeit")).LANStatus);
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/DeleteKonnektor", ("bezeichnungen", "Sds-Zeit"))).Text("errormessage"));
+    }
+
+    [Fact]
     public async Task VerifyOhneRemotePinBehaeltDieGespeicherteKartenPin()
     {
         await KonnektorMitKontextAsync("Pin-S", Secunet);

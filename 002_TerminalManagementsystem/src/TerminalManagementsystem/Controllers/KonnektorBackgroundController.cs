@@ -69,8 +69,16 @@ namespace TerminalManagementsystem.Controllers
                             // both read through this field.
                             _dbcontext.Dispose();
                             _dbcontext = _serviceScopeFactory.CreateScope().ServiceProvider.GetRequiredService<TMSContext>();
-                            await DoWork();
-                            (timeInterval, interval) = await getInterval();
+                            try
+                            {
+                                await DoWork();
+                                (timeInterval, interval) = await getInterval();
+                            }
+                            catch (Exception ex) when (ex is not OperationCanceledException)
+                            {
+                                Log.Error("KonnektorBackgroundController => Fehler beim Durchlauf, Ursache: " + ex.GetBaseException().Message);
+                                timeInterval = DateTime.Now.AddSeconds(interval);
+                            }
                         }
                     } 
                     else
@@ -182,7 +190,7 @@ namespace TerminalManagementsystem.Controllers
         {
             int sdstimeout = 1000;
             string? sds = await Parameters.GetParameter(_dbcontext, "SDSTimeout", sdstimeout.ToString(), sdstimeout.ToString());
-            if (sds != null) { sdstimeout = int.Parse(sds); }
+            if (sds != null && int.TryParse(sds, out int sdsResult)) { sdstimeout = sdsResult; }
 
             int konnektorSoapTimeout = 3000;
             string? to = await Parameters.GetParameter(_dbcontext, "KonnektorSoapTimeout", konnektorSoapTimeout.ToString(), konnektorSoapTimeout.ToString());
@@ -206,22 +214,31 @@ namespace TerminalManagementsystem.Controllers
                 string? info = null;
                 bool onlinestatus = false;
 
-                X509Certificate2? konCert = konnektor.KonnektorCert == null ? null : new X509Certificate2(Convert.FromBase64String(konnektor.KonnektorCert));
+                X509Certificate2? konCert = null;
                 List<KonnektorClientConnection> verbindungen = await _dbcontext.KonnektorClientConnection.Where(v => v.KonnektorId == konnektor.KonnektorId).ToListAsync();
-                // For https the first client connection's certificate and credentials are used.
-                // For any other scheme they stay null.
-                if (konnektor.HttpSDS == "https")
+                try
                 {
-                    var clientVerbindung = verbindungen.FirstOrDefault();
-                    if (clientVerbindung != null)
+                    konCert = konnektor.KonnektorCert == null ? null : new X509Certificate2(Convert.FromBase64String(konnektor.KonnektorCert));
+                    // For https the first client connection's certificate and credentials are used.
+                    // For any other scheme they stay null.
+                    if (konnektor.HttpSDS == "https")
                     {
-                        if (clientVerbindung.ClientCert != null)
+                        var clientVerbindung = verbindungen.FirstOrDefault();
+                        if (clientVerbindung != null)
                         {
-                            clientCert = new X509Certificate2(Convert.FromBase64String(clientVerbindung.ClientCert));
+                            if (clientVerbindung.ClientCert != null)
+                            {
+                                clientCert = new X509Certificate2(Convert.FromBase64String(clientVerbindung.ClientCert));
+                            }
+                            clientuser = clientVerbindung.ClientUser;
+                            clientpassword = clientVerbindung.ClientPasswort;
                         }
-                        clientuser = clientVerbindung.ClientUser;
-                        clientpassword = clientVerbindung.ClientPasswort;
                     }
+                }
+                catch (Exception ex)
+                {
+                    Log.Error($"KonnektorBackgroundController => Zertifikat beim Konnektor {konnektor.Bezeichnung} ungültig, Ursache: {ex.GetBaseException().Message}");
+                    continue;
                 }
 
 
@@ -500,7 +517,15 @@ namespace TerminalManagementsystem.Controllers
                             {
                                 if (clientVerbindung.ClientCert != null)
                                 {
-                                    clientCert = new X509Certificate2(Convert.FromBase64String(clientVerbindung.ClientCert));
+                                    try
+                                    {
+                                        clientCert = new X509Certificate2(Convert.FromBase64String(clientVerbindung.ClientCert));
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Log.Error($"KonnektorBackgroundController => Zertifikat beim Konnektor {konnektor.Bezeichnung} ungültig, Ursache: {ex.GetBaseException().Message}");
+                                        continue;
+                                    }
                                 }
                                 clientuser = clientVerbindung.ClientUser;
                                 clientpassword = clientVerbindung.ClientPasswort;
