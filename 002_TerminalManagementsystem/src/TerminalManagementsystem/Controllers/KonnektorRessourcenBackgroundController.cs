@@ -64,9 +64,17 @@ namespace TerminalManagementsystem.Controllers
                             _dbcontext.Dispose();
                             _dbcontext = _serviceScopeFactory.CreateScope().ServiceProvider.GetRequiredService<TMSContext>();
 
-                            await DoWork();
+                            try
+                            {
+                                await DoWork();
 
-                            (timeInterval, interval) = await getInterval();
+                                (timeInterval, interval) = await getInterval();
+                            }
+                            catch (Exception ex) when (ex is not OperationCanceledException)
+                            {
+                                Log.Error("KonnektorRessourcesBackgroundController => Fehler beim Durchlauf, Ursache: " + ex.GetBaseException().Message);
+                                timeInterval = DateTime.Now.AddSeconds(interval);
+                            }
                         }
                     }
                     else
@@ -96,8 +104,8 @@ namespace TerminalManagementsystem.Controllers
             }
             catch (OperationCanceledException)
             {
-                // Only cancellation is handled here. Any other exception escapes ExecuteAsync and
-                // ends the loop.
+                // Only cancellation is handled here. Any other exception raised outside a run
+                // escapes ExecuteAsync and ends the loop.
                 Log.Information("KonnektorRessourcesBackgroundController => Stopped");
             }
         }
