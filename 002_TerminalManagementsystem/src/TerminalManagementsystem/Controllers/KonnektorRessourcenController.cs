@@ -111,8 +111,8 @@ namespace TerminalManagementsystem.Controllers
                     k.MACAddress.ToLower().Contains(filterLowerCase) ||
                     k.IPAddress.ToLower().Contains(filterLowerCase) ||
                     k.CtId.ToLower().Contains(filterLowerCase) ||
-                    (filterLowerCase.Contains("verbunden") ? k.Connected == true :
-                    (filterLowerCase.Contains("getrennt") || filterLowerCase.Contains("nicht verbunden") ? k.Connected != true : false)
+                    (filterLowerCase.Contains("getrennt") || filterLowerCase.Contains("nicht verbunden") ? k.Connected != true :
+                    (filterLowerCase.Contains("verbunden") ? k.Connected == true : false)
                     )).ToList();
                 }
             }
