@@ -241,7 +241,7 @@ namespace TerminalManagementsystem.Controllers
                         // A rename happens only when the card exists and its ID differs from
                         // bezeichnung. If another card already carries bezeichnung, this card is
                         // not renamed and the report says so.
-                        if (smcbid != null && bezeichnung != smcbid)
+                        if (smcbid != null && bezeichnung != null && bezeichnung != smcbid)
                         {
                             var smcbkoco = infomodell.SMBEN
                                 .Where(i => i.ID == bezeichnung)
@@ -284,7 +284,7 @@ namespace TerminalManagementsystem.Controllers
                                         $"Die SMC-B mit der ICCSN={iccsn} und der ID={bezeichnung} wurde mit der Zuordnung zum Mandanten \"{smb2m.ID_L}\" aktualisiert.<br/>";
                                 }
                             }
-                            smcbid = bezeichnung;
+                            smcbid = smcbkoco == null ? bezeichnung : smcbid;
                         }
                         if (errormessage == null)
                         {
@@ -334,7 +334,7 @@ namespace TerminalManagementsystem.Controllers
                                         infomodell.SMB2M.Add(new KoCoConnector.APIModel.CAPIJsonKoCoSMB2M()
                                         {
                                             ID_L = mnd.ID,
-                                            ID_R = bezeichnung
+                                            ID_R = smcbid
                                         });
                                         updatenecessary = true;
                                         internalmessage +=
@@ -344,7 +344,8 @@ namespace TerminalManagementsystem.Controllers
                                 else
                                 {
                                     // Unlinking removes this Mandant's SMB2M entry. Once no link
-                                    // points at the ID any more, the card is also removed from
+                                    // points at the ID any more and no listed Mandant is in the
+                                    // model, the card is also removed from
                                     // SMBEN, matched by ID or by ICCSN.
                                     if (smcbid != null)
                                     {
@@ -354,7 +355,7 @@ namespace TerminalManagementsystem.Controllers
                                             internalmessage +=
                                                 $"Die Zuordnung der SMC-B mit der ICCSN={iccsn} und der ID={smcbid} zum Mandanten \"{mnd.ID}\" wurde aufgehoben.<br/>";
                                         }
-                                        if (!infomodell.SMB2M.Where(i => i.ID_R == smcbid).Any()) {
+                                        if (!infomodell.SMB2M.Where(i => i.ID_R == smcbid).Any() && !infomodell.MANDANTEN.Any(m => mnds.Contains(m.ID))) {
                                             if (infomodell.SMBEN.RemoveAll(i => i.ID == smcbid || i.ICCSN == iccsn) > 0)
                                             {
                                                 updatenecessary = true;
