@@ -551,6 +551,10 @@ namespace TerminalManagementsystem.Controllers
                                         .GetKartenterminals()
                                         .Where(k => k.macAddress.ToLower() == kt.NetworkMacAdresse.ToLower())
                                         .FirstOrDefault();
+                                    if (ktfound == null)
+                                    {
+                                        errormessage = "Konnektor \"" + con.Bezeichnung + "\": Das Kartenterminal ist nicht im Konnektor vorhanden!";
+                                    }
                                 }
                                 else
                                 {
@@ -564,8 +568,8 @@ namespace TerminalManagementsystem.Controllers
                             }
                         }
                         
-                        // If the terminal is still not listed after being added, and no error
-                        // occurred, the method returns with both values null.
+                        // If the terminal is still not listed after being added, an error is
+                        // returned.
                         if (ktfound != null)
                         {
                             var correlation = ktfound.correlation;
@@ -612,7 +616,7 @@ namespace TerminalManagementsystem.Controllers
                             {
                                 // In remote mode the pairing request to the terminal runs on a
                                 // separate task while WaitForPairing is awaited. Its result
-                                // becomes errormessage.
+                                // becomes errormessage, and pairing runs only if it is null.
                                 if (remote)
                                 {
                                     RemotePairing remotePairing = new RemotePairing(_context, 
@@ -620,30 +624,33 @@ namespace TerminalManagementsystem.Controllers
                                     var taskPairing = Task.Run(async () => { await remotePairing.PairingRequest(); });
                                     errormessage = await remotePairing.WaitForPairing();
                                 }
-                                // Pairing takes two steps. The first call, sent without a token,
-                                // must answer 300 so that a confirmation token is available. The
-                                // second call returns that token and must answer 204. Any other
-                                // status ends with the connector's reason phrase as the error.
-                                var statusCode = await capi.KartenterminalPairen(null, internalid);
-                                if (statusCode == 300)
+                                if (errormessage == null)
                                 {
-                                    statusCode = await capi.KartenterminalPairen(
-                                        capi.GetConfirmationToken(), internalid);
-                                    if (statusCode == 204)
+                                    // Pairing takes two steps. The first call, sent without a token,
+                                    // must answer 300 so that a confirmation token is available. The
+                                    // second call returns that token and must answer 204. Any other
+                                    // status ends with the connector's reason phrase as the error.
+                                    var statusCode = await capi.KartenterminalPairen(null, internalid);
+                                    if (statusCode == 300)
                                     {
-                                        message = "Das Kartenterminal \"" + kt.SICCTName +
-                                                  "\" wurde erfolgreich gepairt und aktiviert.";
+                                        statusCode = await capi.KartenterminalPairen(
+                                            capi.GetConfirmationToken(), internalid);
+                                        if (statusCode == 204)
+                                        {
+                                            message = "Das Kartenterminal \"" + kt.SICCTName +
+                                                      "\" wurde erfolgreich gepairt und aktiviert.";
+                                        }
+                                        else
+                                        {
+                                            errormessage = "Konnektor \"" + con.Bezeichnung + "\": " +
+                                                           capi.GetReasonPhrase(true);
+                                        }
                                     }
                                     else
                                     {
                                         errormessage = "Konnektor \"" + con.Bezeichnung + "\": " +
                                                        capi.GetReasonPhrase(true);
                                     }
-                                }
-                                else
-                                {
-                                    errormessage = "Konnektor \"" + con.Bezeichnung + "\": " +
-                                                   capi.GetReasonPhrase(true);
                                 }
                             }
                         }

@@ -191,9 +191,13 @@ namespace TerminalManagementsystem.Controllers
                                 if (status)
                                 {
                                     // After the assignment only the network MAC is matched. If the
-                                    // terminal is still not listed, ktfound stays null and the
-                                    // method returns with both results null.
+                                    // terminal is still not listed, ktfound stays null and an
+                                    // error is returned.
                                     ktfound = capi.GetKartenterminals().Where(k => k.MAC_ADRESS.ToLower() == kt.NetworkMacAdresse.ToLower()).FirstOrDefault();
+                                    if (ktfound == null)
+                                    {
+                                        errormessage = "Konnektor \"" + con.Bezeichnung + "\": Das Kartenterminal ist nicht im Konnektor vorhanden!";
+                                    }
                                 }
                                 else
                                 {
@@ -257,19 +261,22 @@ namespace TerminalManagementsystem.Controllers
                                     RemotePairing remotePairing = new RemotePairing(_context, MACAddress.GetIdFromProvider(kt.Hersteller), kt.IpAdresse, kt.Passwort);
                                     // PairingRequest runs on its own task so WaitForPairing can
                                     // wait while the request is still running. The wait's result
-                                    // becomes errormessage, and KartenterminalPairen runs after it
-                                    // either way.
+                                    // becomes errormessage, and KartenterminalPairen runs only if
+                                    // it is null.
                                     var paircode = Task.Run(async () => await remotePairing.PairingRequest());
                                     errormessage = await remotePairing.WaitForPairing();
                                 }
-                                status = await capi.KartenterminalPairen(internalid);
-                                if (status)
+                                if (errormessage == null)
                                 {
-                                    message = "Das Kartenterminal \"" + kt.SICCTName + "\" wurde erfolgreich gepairt und aktiviert.";
-                                }
-                                else
-                                {
-                                    errormessage = "Konnektor \"" + con.Bezeichnung + "\": " + capi.GetReasonPhrase(true);
+                                    status = await capi.KartenterminalPairen(internalid);
+                                    if (status)
+                                    {
+                                        message = "Das Kartenterminal \"" + kt.SICCTName + "\" wurde erfolgreich gepairt und aktiviert.";
+                                    }
+                                    else
+                                    {
+                                        errormessage = "Konnektor \"" + con.Bezeichnung + "\": " + capi.GetReasonPhrase(true);
+                                    }
                                 }
                             }
                         }
@@ -407,8 +414,12 @@ namespace TerminalManagementsystem.Controllers
                                 if (status)
                                 {
                                     // Only the network MAC is matched after the assignment. If the
-                                    // terminal is still not listed, both results stay null.
+                                    // terminal is still not listed, an error is returned.
                                     ktfound = capi.getKartenterminals().Where(k => k.MAC_ADDRESS.ToLower() == kt.NetworkMacAdresse.ToLower()).FirstOrDefault();
+                                    if (ktfound == null)
+                                    {
+                                        errormessage = "Konnektor \"" + con.Bezeichnung + "\": Das Kartenterminal ist nicht im Konnektor vorhanden!";
+                                    }
                                 }
                                 else
                                 {
@@ -463,20 +474,23 @@ namespace TerminalManagementsystem.Controllers
                                 if (remote)
                                 {
                                     // Same remote confirmation as the KoCo path: its result
-                                    // becomes errormessage, and KartenterminalPairen still runs
-                                    // afterwards.
+                                    // becomes errormessage, and KartenterminalPairen runs only
+                                    // if it is null.
                                     RemotePairing remotePairing = new RemotePairing(_context, MACAddress.GetIdFromProvider(kt.Hersteller), kt.IpAdresse, kt.Passwort);
                                     var paircode = Task.Run(async () => await remotePairing.PairingRequest());
                                     errormessage = await remotePairing.WaitForPairing();
                                 }
-                                status = await capi.KartenterminalPairen(internalid);
-                                if (status)
+                                if (errormessage == null)
                                 {
-                                    message = "Das Kartenterminal \"" + kt.SICCTName + "\" wurde erfolgreich gepairt und aktiviert.";
-                                }
-                                else
-                                {
-                                    errormessage = "Konnektor \"" + con.Bezeichnung + "\": " + capi.getReasonPhrase(true);
+                                    status = await capi.KartenterminalPairen(internalid);
+                                    if (status)
+                                    {
+                                        message = "Das Kartenterminal \"" + kt.SICCTName + "\" wurde erfolgreich gepairt und aktiviert.";
+                                    }
+                                    else
+                                    {
+                                        errormessage = "Konnektor \"" + con.Bezeichnung + "\": " + capi.getReasonPhrase(true);
+                                    }
                                 }
                             }
                         }
