@@ -55,4 +55,16 @@ public class ArbeitsplatzTests : IClassFixture<KonnektorProgramm>
         var entfernen = await _p.PostJsonAsync("/KonnektorServices/DeleteFromKonnektor", ("kt", "KT-Empfang"), ("kon", "AP-K"));
         Assert.Null(entfernen.Text("errormessage"));
     }
+
+    [Fact]
+    public async Task ArbeitsplatzzuordnungMeldetFehlgeschlageneAnmeldung()
+    {
+        Assert.Null((await _p.PostJsonAsync("/Konnektor/CreateKonnektor", ("ipAddress", KoCo), ("http", "https"), ("bezeichnung", "AP-Anmeldung"))).Text("errormessage"));
+        await _p.PostJsonAsync("/KonnektorServices/LoadKonnektorKontexte", ("bezeichnung", "AP-Anmeldung"), ("benutzer", KonnektorStandIn.Benutzer), ("passwort", Passwort));
+        await using (var ctx = _p.Db.NewContext())
+            await ctx.Konnektor.Where(k => k.Bezeichnung == "AP-Anmeldung").ExecuteUpdateAsync(k => k.SetProperty(x => x.Passwort, "falsch"));
+
+        var alle = await _p.PostJsonAsync("/KonnektorServices/AssociateKtsToWorkplaces", ("kon", "AP-Anmeldung"), ("workplacesString", "[]"));
+        Assert.Contains("Anmeldung", alle.Text("errormessage"));
+    }
 }

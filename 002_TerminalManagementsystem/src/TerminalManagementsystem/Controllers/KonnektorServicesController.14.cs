@@ -202,12 +202,15 @@ namespace TerminalManagementsystem.Controllers
                         // Appending to null yields just this text.
                         errormessage += "Das Infomodell konnte nicht ausgelesen werden.";
                     }
-                    // Only reached after a successful login. A failed login returns (null, null),
-                    // with no message at all.
+                    // Only reached after a successful login.
                     if(message == null && errormessage == null)
                     {
                         message = "Es wurde keine Änderung der Arbeitsplatzzuweisung durchgeführt!";
                     }
+                }
+                else
+                {
+                    errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Anmeldung): " + capi.GetReasonPhrase(true);
                 }
             }
             catch(Exception ex)
@@ -240,8 +243,7 @@ namespace TerminalManagementsystem.Controllers
                     //Infomodell lesen
                     bool infomodellReturn = await capi.InfomodellLesen();
 
-                    // Unlike the other overload, a failed read sets no error, and the result is
-                    // (null, null).
+                    // As in the other overload, a failed read sets an error.
                     if(infomodellReturn)
                     {
                         var infomodell = capi.GetInfomodell();
@@ -288,6 +290,14 @@ namespace TerminalManagementsystem.Controllers
 
                         }
                     }
+                    else
+                    {
+                        errormessage = "Das Infomodell konnte nicht ausgelesen werden.";
+                    }
+                }
+                else
+                {
+                    errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Anmeldung): " + capi.GetReasonPhrase(true);
                 }
             }
             catch(Exception ex)

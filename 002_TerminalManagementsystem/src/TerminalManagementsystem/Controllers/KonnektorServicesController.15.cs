@@ -199,6 +199,10 @@ namespace TerminalManagementsystem.Controllers
                         errormessage += "Das Infomodell konnte nicht ausgelesen werden.";
                     }
                 }
+                else
+                {
+                    errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Anmeldung): " + capi.getReasonPhrase(true);
+                }
             }
             catch (Exception e)
             {
@@ -278,6 +282,14 @@ namespace TerminalManagementsystem.Controllers
                             errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Erstellung Infomodell): " + capi.getReasonPhrase(true);
                         }
                     }
+                    else
+                    {
+                        errormessage = "Das Infomodell konnte nicht ausgelesen werden.";
+                    }
+                }
+                else
+                {
+                    errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Anmeldung): " + capi.getReasonPhrase(true);
                 }
             }
             catch (Exception e)

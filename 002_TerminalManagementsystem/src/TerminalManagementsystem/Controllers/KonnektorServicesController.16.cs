@@ -29,7 +29,7 @@ namespace TerminalManagementsystem.Controllers
             {
                 capi.CreateClient(await apiTimeout());
 
-                // A failed login skips everything and sets no error text.
+                // A failed login skips everything and sets its error text.
                 if (await capi.Login(con.Benutzer, con.Passwort))
                 {
                     string internalid = null;
@@ -204,6 +204,10 @@ namespace TerminalManagementsystem.Controllers
                         errormessage += "Das Infomodell konnte nicht ausgelesen werden.";
                     }
 
+                }
+                else
+                {
+                    errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Anmeldung): " + capi.GetReasonPhrase(true);
                 }
 
             }

@@ -42,8 +42,8 @@ namespace TerminalManagementsystem.Controllers
             try
             {
                 capi.CreateClient(await apiTimeout());
-                // If login or the info model request returns false, nothing is stored and both
-                // returned messages stay null.
+                // If login or the info model request returns false, nothing is stored and an
+                // error message is returned.
                 if (await capi.Login(con.Benutzer, con.Passwort))
                 {
                     // Infomodell abrufen
@@ -161,6 +161,14 @@ namespace TerminalManagementsystem.Controllers
                             errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Abrufen Kartenterminalliste): " + capi.GetReasonPhrase(true);
                         }
                     }
+                    else
+                    {
+                        errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Abrufen Infomodell): " + capi.GetReasonPhrase(true);
+                    }
+                }
+                else
+                {
+                    errormessage = "Konnektor \"" + con.Bezeichnung + "\" (Anmeldung): " + capi.GetReasonPhrase(true);
                 }
             }
             catch(Exception ex)
