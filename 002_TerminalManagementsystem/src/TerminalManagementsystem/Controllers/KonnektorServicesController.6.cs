@@ -226,6 +226,10 @@ namespace TerminalManagementsystem.Controllers
                                     // The setting is read as text, with "1000" as the default, and
                                     // is parsed to an int for WaitForPinVerify.
                                     string pinVerifyDelay = await Parameters.GetParameter(_context, "WaitForPinVerifyDelay", "1000", "1000");
+                                    if (ktProduktInfo == null)
+                                    {
+                                        return (nbytes, null, $"Für das Kartenterminal {KonnektorKartenterminal.CardTerminalName} ist keine Produktinformation vorhanden!");
+                                    }
                                     RemoteVerifyPin? remotePinVerify = new(_context, ktProduktInfo.ProductVendorID, boarding.IpAdresse, Card.ICCSN, boarding.Passwort, karte.KartenPin);
 
                                     // The PIN request runs in the background and is not awaited.
