@@ -510,14 +510,20 @@ namespace TerminalManagementsystem.Controllers
             }
             // Without a KoCoCfgReference there is no open continuation. The reference is cleared
             // after every attempt below, so a repeat needs a new apply.
-            if (ticket == null || state.Ticket != ticket || state.KoCoCfgReference == null)
+            // Atomar beanspruchen: ein paralleler zweiter Aufruf scheitert an der Ticketprüfung.
+            lock (state)
             {
-                return new JsonResult(new { errormessage = "Der Einspielvorgang ist nicht mehr aktuell. Bitte die Sicherung erneut prüfen." });
+                if (ticket == null || state.Ticket != ticket || state.KoCoCfgReference == null)
+                {
+                    return new JsonResult(new { errormessage = "Der Einspielvorgang ist nicht mehr aktuell. Bitte die Sicherung erneut prüfen." });
+                }
+                state.Ticket = null;
             }
 
             BRIRENEX.Konnektor.Models.Konnektor con = await _context.Konnektor.Where(k => k.Bezeichnung == kon).FirstOrDefaultAsync();
             if (con == null)
             {
+                state.Ticket = ticket;
                 return new JsonResult(new { errormessage = "Konnektor wurde nicht gefunden." });
             }
 
@@ -533,6 +539,7 @@ namespace TerminalManagementsystem.Controllers
                 bool login = await capi.Login(con.Benutzer, con.Passwort);
                 if (!login)
                 {
+                    state.Ticket = ticket;
                     return new JsonResult(new { errormessage = capi.GetReasonPhrase(true) });
                 }
                 // Nur die ausgewählten Kartenterminals werden übernommen; der Konnektor wird
