@@ -34,6 +34,12 @@ namespace TerminalManagementsystem.Controllers
             return groups;
         }
 
+        private async Task<bool> hatKonnektorBerechtigung()
+        {
+            List<string> Berechtigung = await getBerechtigungen(User?.Identity?.Name);
+            return Berechtigung != null && Berechtigung.Contains("Konnektoren.Read");
+        }
+
         private async Task<IActionResult> PrepareAndDisplayView(int? carterminalId, string message = null, string errorMessage = null, string Markstore = null, bool FromMenu = false)
         {
             var konnektorGruppen = await _context.KonnektorGruppe
@@ -156,6 +162,8 @@ namespace TerminalManagementsystem.Controllers
 
         public async Task<IActionResult> ChangeGroupName(string oldGroupName, string newGroupName, string oldDescription, string newDescription)
         {
+            if (!await hatKonnektorBerechtigung())
+                return Json(new { success = false, redirectUrl = Url.Action("Login", "Benutzer") });
             string? Message = null;
             string? ErrorMessage = null;
             bool descriptionChanged = false;
@@ -244,6 +252,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<JsonResult> AddKonnektor(string Gruppenname, string konnektorId)
         {
+            if (!await hatKonnektorBerechtigung())
+                return Json(new { success = false, message = "Keine Berechtigung." });
             string? Message = null;
             bool? Success = false ;
             int count = -1;
@@ -354,6 +364,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> DelGroup(string gruppenname)
         {
+            if (!await hatKonnektorBerechtigung())
+                return RedirectToAction("Login", "Benutzer");
             var g = await _context.Gruppe.FirstOrDefaultAsync(g => g.Gruppenname == gruppenname && g.Gruppentyp == "Konnektor");
             Gruppe group = g;
             if (group == null)
@@ -392,6 +404,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> DeleteKonnektor(string gruppenname, string konnektorId)
         {
+            if (!await hatKonnektorBerechtigung())
+                return Json(new { success = false, message = "Keine Berechtigung." });
             bool? Success = false;
             string? message = null;
             if (string.IsNullOrEmpty(gruppenname) || string.IsNullOrEmpty(konnektorId))
@@ -435,6 +449,8 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> Create([Bind("Gruppenname, Beschreibung")] Gruppe Konnektorgruppe)
         {
+            if (!await hatKonnektorBerechtigung())
+                return RedirectToAction("Login", "Benutzer");
             string? ErrorMessage = null;
             string? Message = null;
             if (Konnektorgruppe.Gruppenname != null)
