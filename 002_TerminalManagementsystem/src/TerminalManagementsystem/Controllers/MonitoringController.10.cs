@@ -184,6 +184,10 @@ public partial class MonitoringController : Controller
                             }
                         }
                     }
+                    else
+                    {
+                        nextexecution = nextexecution.Date.AddDays(1);
+                    }
                 }
             }
         }
