@@ -63,7 +63,7 @@ namespace TerminalManagementsystem.Controllers
             if (Gruppe != null)
             {
                 Gruppe? detectedGruppe = await _context.Gruppe.Where(g => g.Gruppenname == Gruppe).FirstOrDefaultAsync();
-                gesamtberichte = gesamtberichte.Where(e => (e.Ereignisaktion.GruppeId == detectedGruppe!.GruppeId)).ToList();
+                gesamtberichte = gesamtberichte.Where(e => (detectedGruppe != null && e.Ereignisaktion.GruppeId == detectedGruppe.GruppeId)).ToList();
             }
             ViewData["ShowAktiv"] = ShowAktiv;
             if (ShowAktiv == "on")
