@@ -41,8 +41,19 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> ResetGesamtbericht(List<int> markierteEreignisaktionen)
         {
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Monitoring.Delete"))
+            {
+                return RedirectToAction("Login", "Benutzer");
+            }
             if (markierteEreignisaktionen.Any())
             {
+                var mandanten = await GetMandants();
+                markierteEreignisaktionen = await _context.Ereignisaktion
+                    .Where(a => markierteEreignisaktionen.Contains(a.EreignisaktionId))
+                    .Where(a => mandanten.Contains(a.Mandant))
+                    .Select(a => a.EreignisaktionId)
+                    .ToListAsync();
                 var berichte = await _context.Ereignisgesamtbericht
                     .Where(b => markierteEreignisaktionen.Contains(b.Ereignisaktion.EreignisaktionId))
                     .ToListAsync();
