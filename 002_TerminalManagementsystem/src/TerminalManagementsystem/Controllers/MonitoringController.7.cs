@@ -3,6 +3,7 @@ using TerminalManagementsystem.Data;
 using TerminalManagementsystem.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Mvc.Rendering;
+using System.Net;
 
 namespace TerminalManagementsystem.Controllers
 {
@@ -25,28 +26,28 @@ namespace TerminalManagementsystem.Controllers
 				value = "<div>";
 				value += "<dl class=\"row\">";
 				value += $"<dt class=\"col-6\">{AttributeGetter.DisplayName<Ereignisaktion>("Aktionsname")}</dt>";
-				value += $"<dd class=\"col-6 Aktionsname\">{ereignisaktion.Aktionsname}</dd>";
+				value += $"<dd class=\"col-6 Aktionsname\">{WebUtility.HtmlEncode(ereignisaktion.Aktionsname)}</dd>";
 				value += $"<dt class=\"col-6\">{AttributeGetter.DisplayName<Ereignis>("Ereignisname")}</dt>";
-				value += $"<dd class=\"col-6\">{ereignisaktion.Ereignis.Ereignisname}</dd>";
+				value += $"<dd class=\"col-6\">{WebUtility.HtmlEncode(ereignisaktion.Ereignis.Ereignisname)}</dd>";
 				value += $"<dt class=\"col-6\">{AttributeGetter.DisplayName<Ereignis>("Beschreibung")}</dt>";
-				value += $"<dd class=\"col-6\">{ereignisaktion.Ereignis.Beschreibung}</dd>";
+				value += $"<dd class=\"col-6\">{WebUtility.HtmlEncode(ereignisaktion.Ereignis.Beschreibung)}</dd>";
 				value += $"<dt class=\"col-6\">{AttributeGetter.DisplayName<Mandant>("Mandantenname")}</dt>";
-				value += $"<dd class=\"col-6\">{ereignisaktion.Mandant.Mandantenname}</dd>";
+				value += $"<dd class=\"col-6\">{WebUtility.HtmlEncode(ereignisaktion.Mandant.Mandantenname)}</dd>";
 				value += $"<dt class=\"col-6\">{AttributeGetter.DisplayName<Gruppe>("Gruppenname")}</dt>";
-				value += $"<dd class=\"col-6\">{ereignisaktion.Gruppe.Gruppenname}</dd>";
+				value += $"<dd class=\"col-6\">{WebUtility.HtmlEncode(ereignisaktion.Gruppe.Gruppenname)}</dd>";
 				if (ereignisaktion.Ereignis != null)
 				{
 					var ereignisparameter = await _context.Ereignisparameter.Include(e => e.Ereignis).Where(e => e.EreignisId == ereignisaktion.EreignisId).FirstOrDefaultAsync();
 					if (ereignisparameter != null)
 					{
-						value += $"<dt class=\"col-6\">{ereignisparameter.KurzeBeschreibung}</dt>";
+						value += $"<dt class=\"col-6\">{WebUtility.HtmlEncode(ereignisparameter.KurzeBeschreibung)}</dt>";
 						if (ereignisparameter.Parametertyp == "Aktiv")
 						{
 							value += $"<dd class=\"col-6\">{((ereignisaktion.Parameterwert == "true") ? "Aktiv" : "Inaktiv")}</dd>";
 						}
 						else
 						{
-							value += $"<dd class=\"col-6\">{ereignisaktion.Parameterwert} {ereignisparameter.Parametertyp}</dd>";
+							value += $"<dd class=\"col-6\">{WebUtility.HtmlEncode(ereignisaktion.Parameterwert)} {WebUtility.HtmlEncode(ereignisparameter.Parametertyp)}</dd>";
 						}
 					}
 				}
@@ -83,7 +84,7 @@ namespace TerminalManagementsystem.Controllers
 				if (ereignisaktion.Emails != null)
 				{
 					value += $"<dt class=\"col-6\">{AttributeGetter.DisplayName<Ereignisaktion>("Emails")}</dt>";
-					value += $"<dd class=\"col-6\">{ereignisaktion.Emails}</dd>";
+					value += $"<dd class=\"col-6\">{WebUtility.HtmlEncode(ereignisaktion.Emails)}</dd>";
 				}
 				if (historyCnt > 0)
 				{
@@ -109,6 +110,11 @@ namespace TerminalManagementsystem.Controllers
 		public async Task<JsonResult> ResetHistory(int ereignisid)
 		{
 			bool ret = false; 
+			var berechtigungen = await getBerechtigungen(this.User?.Identity?.Name);
+			if (!berechtigungen.Contains("Monitoring.Delete"))
+			{
+				return Json(new { success = ret });
+			}
 			var hlist = await _context.Ereignishistorie.Where(e => e.EreignisaktionId == ereignisid).ToListAsync();
 			if (hlist.Count > 0)
 			{
