@@ -86,6 +86,25 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         }
     }
 
+    /// <summary>A role holding the other Monitoring rights but not Delete leaves the action in place.</summary>
+    [Fact]
+    public async Task OhneLoeschrechtBleibtDieEreignisaktion()
+    {
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("OhneRecht", "GetCardTerminalHistory", S.GutId, naechste: DateTime.Now.AddDays(1)));
+        await using var context = S.Db.NewContext();
+        var id = (await context.Ereignisaktion.SingleAsync(a => a.Aktionsname == "OhneRecht")).EreignisaktionId;
+        var rolle = await context.Rolle.SingleAsync(r => r.Rollenname == "Administrator");
+        var loeschen = await context.Berechtigung.SingleAsync(b => b.Funktionsname == "Monitoring" && b.Funktion == "Delete");
+        await context.RollenBerechtigung.Where(r => r.RolleId == rolle.RolleId && r.BerechtigungId == loeschen.BerechtigungId).ExecuteDeleteAsync();
+        try
+        {
+            var antwort = await JsonAsync(await Client.PostAsync("/Monitoring/DeleteForm", new StringContent($"[{id}]", Encoding.UTF8, "application/json")));
+            Assert.False(antwort.GetProperty("success").GetBoolean());
+            Assert.True(await context.Ereignisaktion.AnyAsync(x => x.EreignisaktionId == id));
+        }
+        finally { await S.Db.GrantAsync("Monitoring"); }
+    }
+
     /// <summary>
     /// Each card terminal event once on the group served by the stand-in and once on the group
     /// whose terminal answers nowhere; the service runs them, writes history and summary report,

@@ -114,6 +114,11 @@ namespace TerminalManagementsystem.Controllers
         public async Task<JsonResult> Update([Bind("EreignisaktionId, EreignisId, MandantId, GruppeId, Aktionsname,ExecutionPeriodInMin,WarningPeriodInMin,NextExecution,WindowOfDayStart,WindowOfDayEnd,Emails,DaysOfWeek,Aktiv")] Ereignisaktion ereignisaktion, string? parameterId, string? parameterWert)
         {
             string wrongMail = null, errorMessage = null, message = null;
+            List<String> berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Monitoring.Change"))
+            {
+                return Json(new { message, errorMessage = "Keine Berechtigung zum Ändern von Ereignisaktionen." });
+            }
 
             try
             {

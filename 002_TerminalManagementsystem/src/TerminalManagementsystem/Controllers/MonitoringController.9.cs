@@ -21,8 +21,14 @@ namespace TerminalManagementsystem.Controllers
         // Um Angriffe durch Overposting zu verhindern, aktivieren Sie die gewünschten Eigenschaften.
         // Weitere Informationen finden Sie unter https://go.microsoft.com/fwlink/?LinkId=317598.
         [HttpPost]
-        public async Task<IActionResult> Edit([Bind("Id,Aktionsname,Mandant,Parameter,Ereignis,ExecutionPeriodMinutes,NextExecutionTime,WarningPeriodMinutes,WindowStartTimeOfWorkday,WindowEndTimeOfWorkday,WindowStartTimeOfWeekend,WindowEndTimeOfWeekend,Beschreibung,Email,LastExecutionTime,LastExecutionErrorTime,LastWarningTime,LastExecutionDurationInSec,Aktiv")] Ereignisaktion ereignisaktion, string ShowNOK, string ShowAktiv)
+        [ValidateAntiForgeryToken]
+        public async Task<IActionResult> Edit([Bind("Id,EreignisaktionId,Aktionsname,Mandant,Parameter,Parameterwert,Ereignis,ExecutionPeriodMinutes,NextExecutionTime,NextExecution,WarningPeriodMinutes,WindowStartTimeOfWorkday,WindowEndTimeOfWorkday,WindowStartTimeOfWeekend,WindowEndTimeOfWeekend,Beschreibung,Email,Emails,LastExecutionTime,LastExecutionErrorTime,LastWarningTime,LastExecutionDurationInSec,Aktiv")] Ereignisaktion ereignisaktion, string ShowNOK, string ShowAktiv)
         {
+            var schreibrechte = await getBerechtigungen(User?.Identity?.Name);
+            if (!schreibrechte.Contains("Monitoring.Change"))
+            {
+                return RedirectToAction(nameof(BenutzerController.Login), "Benutzer");
+            }
 
             if (ModelState.IsValid)
             {
@@ -123,6 +129,11 @@ namespace TerminalManagementsystem.Controllers
         [HttpPost]
         public async Task<IActionResult> DeleteForm([FromBody] JsonElement markierteEreignisAktionen)
         {
+            var schreibrechte = await getBerechtigungen(User?.Identity?.Name);
+            if (!schreibrechte.Contains("Monitoring.Delete"))
+            {
+                return Json(new { success = false, message = "Keine Berechtigung zum Löschen von Ereignisaktionen." });
+            }
             // Sicherstellen, dass die Eingabedaten ein Array sind
             if (markierteEreignisAktionen.ValueKind != JsonValueKind.Array)
             {
@@ -132,7 +143,8 @@ namespace TerminalManagementsystem.Controllers
             List<int> ids = markierteEreignisAktionen.EnumerateArray()
                                                    .Select(element => element.GetInt32())
                                                    .ToList();
-            var ereignisaktionen = await _context.Ereignisaktion.Where(ea => ids.Contains(ea.EreignisaktionId)).ToListAsync();
+            var mandanten = await GetMandants();
+            var ereignisaktionen = await _context.Ereignisaktion.Where(ea => ids.Contains(ea.EreignisaktionId) && mandanten.Contains(ea.Mandant)).ToListAsync();
 
 
             List<string> geloeschteIds = new List<string>();
