@@ -58,7 +58,7 @@ namespace TerminalManagementsystem.Controllers
 
                 foreach (var subnet in subnets.OrderBy(s => s.Mandant.Mandantenname).ThenBy(s => s.CIDR, new IPComparer()).ToList())
                 {
-                    content += $"<tr><td class=\"cidr\" data-id=\"{subnet.SubnetId}\">{subnet.CIDR}</td><td class=\"ipaddress\">{subnet.OwnIpAddress}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{subnet.StandardAdminPin}</td>";
+                    content += $"<tr><td class=\"cidr\" data-id=\"{subnet.SubnetId}\">{System.Net.WebUtility.HtmlEncode(subnet.CIDR)}</td><td class=\"ipaddress\">{System.Net.WebUtility.HtmlEncode(subnet.OwnIpAddress)}</td><td class=\"Mandant\">{System.Net.WebUtility.HtmlEncode(subnet.Mandant.Mandantenname)}</td><td class=\"standardadminpin\">{System.Net.WebUtility.HtmlEncode(subnet.StandardAdminPin)}</td>";
                     content += "<td class=\"active\" style=\"vertical-align:middle;\"><i class=\"fa " + (subnet.Active ? "fa-check text-success" : "fa-times text-danger") + "\"></i></td>";
                     content += "<td class=\"text-nowrap text-end\"><button class=\"btn btn-sm btn-outline-secondary edit me-2\" title=\"Subnet editieren\" style=\"font-size: 1.2em\"><i class=\"fa fa-edit\"></i></button>";
                     content += "<button class=\"btn btn-sm btn-outline-success proof me-3\" title=\"Subnet prüfen\" style=\"font-size: 1.2em\"><i class=\"fa fa-check\"></i></button>";
@@ -176,7 +176,7 @@ namespace TerminalManagementsystem.Controllers
                     row += "<td><Select class=\"Mandant form-select\" />";
                     foreach (var mandant in mandantList)
                     {
-                        row += $"<option value={mandant.Mandantenname}>{mandant.Mandantenname}</option>";
+                        row += $"<option value=\"{mandant.Mandantenname}\">{mandant.Mandantenname}</option>";
                     }
                     row += "</select></td>";
                     row += "<td><input type=\"text\" class=\"form-control standardadminpin\" placeholder=\"Admin-PIN?\" value=\"" + await Parameters.GetParameter(_context, "StandardKtAdminPin", "12345678", "12345678") + "\"/></td>";
@@ -236,11 +236,11 @@ namespace TerminalManagementsystem.Controllers
                     {
                         if (mandant.Mandantenname == mandantid)
                         {
-                            row += $"<option value={mandant.Mandantenname} selected>{mandant.Mandantenname}</option>";
+                            row += $"<option value=\"{mandant.Mandantenname}\" selected>{mandant.Mandantenname}</option>";
                         }
                         else
                         {
-                            row += $"<option value={mandant.Mandantenname}>{mandant.Mandantenname}</option>";
+                            row += $"<option value=\"{mandant.Mandantenname}\">{mandant.Mandantenname}</option>";
                         }
                     }
                     row += "</select></td>";
@@ -315,13 +315,13 @@ namespace TerminalManagementsystem.Controllers
                             subnetToShow.StandardAdminPin = fields[3];
                             subnetToShow.Active = fields[4] == "true" ? true : false;
                             subnetToShow.MandantId = 0;
-
+                            subnetToShow.Mandant = new Mandant { MandantId = 0, Mandantenname = fields[2] };
 
                             if (fields[2].Length > 0)
                             {
                                 var mandant = await _context.Mandant.Where(m => m.Mandantenname == fields[2]).FirstOrDefaultAsync();
                                 subnetToShow.MandantId = (mandant == null ? 0 : mandant.MandantId);
-                                subnetToShow.Mandant = mandant;
+                                subnetToShow.Mandant = mandant ?? subnetToShow.Mandant;
                             }
 
                             subnetsToShow.Add(subnetToShow);
@@ -479,11 +479,11 @@ namespace TerminalManagementsystem.Controllers
                 {
                     if (subnet.CIDR.Contains("%%%") || subnet.CIDR.Contains("=&gt;") || (subnet.OwnIpAddress != null && (subnet.OwnIpAddress.Contains("%%%") || subnet.OwnIpAddress.Contains("=&gt;"))))
                     {
-                        content += $"<tr><td class=\"cidr\">{subnet.CIDR.Replace("%%%", "")}</td><td class=\"ipaddress\">{(subnet.OwnIpAddress != null ? subnet.OwnIpAddress.Replace("%%%", "") : subnet.OwnIpAddress)}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{subnet.StandardAdminPin}</td>";
+                        content += $"<tr><td class=\"cidr\">{subnet.CIDR.Replace("%%%", "")}</td><td class=\"ipaddress\">{(subnet.OwnIpAddress != null ? subnet.OwnIpAddress.Replace("%%%", "") : subnet.OwnIpAddress)}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{System.Net.WebUtility.HtmlEncode(subnet.StandardAdminPin)}</td>";
                     }
                     else
                     {
-                        content += $"<tr><td class=\"cidr\">{subnet.CIDR}</td><td class=\"ipaddress\">{subnet.OwnIpAddress}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{subnet.StandardAdminPin}</td>";
+                        content += $"<tr><td class=\"cidr\">{subnet.CIDR}</td><td class=\"ipaddress\">{subnet.OwnIpAddress}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{System.Net.WebUtility.HtmlEncode(subnet.StandardAdminPin)}</td>";
                     }
                     content += "<td class=\"active\" style=\"vertical-align:middle;\"><i class=\"fa " + (subnet.Active ? "fa-check text-success" : "fa-times text-danger") + "\"></i></td>";
                     content += "<td class=\"text-nowrap text-end\"><button class=\"btn btn-sm btn-outline-secondary edit me-2\" title=\"Subnet editieren\" style=\"font-size: 1.2em\"><i class=\"fa fa-edit\"></i></button>";
@@ -517,7 +517,7 @@ namespace TerminalManagementsystem.Controllers
                         await file.CopyToAsync(mStream);
                         mStream.Position = 0;
                         string csvDatei = System.Text.Encoding.UTF8.GetString(mStream.ToArray());
-                        string[] lines = csvDatei.Split(Environment.NewLine);
+                        string[] lines = csvDatei.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
 
                         string c = User.FindFirst("mids").Value;
                         List<int> mids = System.Text.Json.JsonSerializer.Deserialize<List<int>>(c);
@@ -601,11 +601,11 @@ namespace TerminalManagementsystem.Controllers
                                 {
                                     if (mandant.MandantId == subnet.MandantId)
                                     {
-                                        content += $"<option value={mandant.Mandantenname} selected>{mandant.Mandantenname}</option>";
+                                        content += $"<option value=\"{mandant.Mandantenname}\" selected>{mandant.Mandantenname}</option>";
                                     }
                                     else
                                     {
-                                        content += $"<option value={mandant.Mandantenname}>{mandant.Mandantenname}</option>";
+                                        content += $"<option value=\"{mandant.Mandantenname}\">{mandant.Mandantenname}</option>";
                                     }
                                 }
                                 content += "</select></td>";
@@ -624,11 +624,11 @@ namespace TerminalManagementsystem.Controllers
                                 {
                                     if (mandant.MandantId == subnet.MandantId)
                                     {
-                                        content += $"<option value={mandant.Mandantenname} selected>{mandant.Mandantenname}</option>";
+                                        content += $"<option value=\"{mandant.Mandantenname}\" selected>{mandant.Mandantenname}</option>";
                                     }
                                     else
                                     {
-                                        content += $"<option value={mandant.Mandantenname}>{mandant.Mandantenname}</option>";
+                                        content += $"<option value=\"{mandant.Mandantenname}\">{mandant.Mandantenname}</option>";
                                     }
                                 }
                                 content += "</select></td>";
@@ -640,7 +640,7 @@ namespace TerminalManagementsystem.Controllers
                             }
                             else
                             {
-                                content += $"<tr><td class=\"cidr\">{subnet.CIDR}</td><td class=\"ipaddress\">{subnet.OwnIpAddress}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{subnet.StandardAdminPin}</td>";
+                                content += $"<tr><td class=\"cidr\">{subnet.CIDR}</td><td class=\"ipaddress\">{subnet.OwnIpAddress}</td><td class=\"Mandant\">{subnet.Mandant.Mandantenname}</td><td class=\"standardadminpin\">{System.Net.WebUtility.HtmlEncode(subnet.StandardAdminPin)}</td>";
                                 content += "<td  class=\"active\" style=\"vertical-align:middle;\"><input type=\"checkbox\" style=\"margin-left:auto; margin-right:auto;\" " + (subnet.Active ? "checked" : "") + "/></td>";
                                 content += "<td class=\"text-nowrap text-end\"><button class=\"btn btn-sm btn-outline-secondary edit me-2\" title=\"Subnet editieren\" style=\"font-size: 1.2em\"><i class=\"fa fa-edit\"></i></button>";
                                 content += "<button class=\"btn btn-sm btn-outline-success proof me-3\" title=\"Subnet prüfen\" style=\"font-size: 1.2em\"><i class=\"fa fa-check\"></i></button>";
