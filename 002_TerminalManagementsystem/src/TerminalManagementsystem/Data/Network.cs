@@ -505,7 +505,7 @@ namespace TerminalManagementsystem.Data
             if (ipAddress != null)
             {
                 // Each octet is limited to 0–255, and leading zeros such as "010" are accepted.
-                var regex = new System.Text.RegularExpressions.Regex(@"^(([01]?\d\d?|2[0-4]\d|25[0-5]).){3}([01]?\d\d?|2[0-4]\d|25[0-5])$");
+                var regex = new System.Text.RegularExpressions.Regex(@"^(([01]?\d\d?|2[0-4]\d|25[0-5])\.){3}([01]?\d\d?|2[0-4]\d|25[0-5])$");
                 return regex.IsMatch(ipAddress);
             }
             return false;
