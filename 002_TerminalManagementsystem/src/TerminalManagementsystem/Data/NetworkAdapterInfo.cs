@@ -27,7 +27,7 @@ public class NetworkAdapterInfo
 
         // A /31 or /32, or unset addresses that are all IPAddress.None, leave no host between the
         // two ends and yield nothing.
-        if (end <= start + 1) yield break;
+        if (end <= start || end - start <= 1) yield break;
 
         for (uint i = start + 1; i < end; i++) yield return Network.UIntToIp(i);
     }
