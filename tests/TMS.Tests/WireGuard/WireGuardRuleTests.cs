@@ -67,6 +67,16 @@ public class WireGuardRuleTests
         Assert.False(WireGuardPeerBelegung.TunnelOnline(WireGuardPeerBelegung.HandshakeEpoch(kts[1], handshakes), now));
     }
 
+    [Fact]
+    public void ParserKeepsChainedHookCommandsAndRepeatedAllowedIps()
+    {
+        var details = WireGuardConfigParser.ParseSingle("[Interface]\nAddress = 10.0.0.1/24\nPostUp = iptables -A FORWARD -i %i -j ACCEPT; iptables -t nat -A POSTROUTING -j MASQUERADE\n\n"
+            + "[Peer]\nPublicKey = x\nAllowedIPs = 10.0.0.2/32\nAllowedIPs = 192.168.10.0/24\n");
+
+        Assert.Equal("iptables -A FORWARD -i %i -j ACCEPT; iptables -t nat -A POSTROUTING -j MASQUERADE", details.ExtraInterfaceFields["PostUp"]);
+        Assert.Equal(new[] { "10.0.0.2/32", "192.168.10.0/24" }, details.AllowedIPs);
+    }
+
     private static IFormFile Datei(string name, byte[] inhalt) => new FormFile(new MemoryStream(inhalt), 0, inhalt.Length, "file", name);
 
     private static byte[] Zip(params (string name, string inhalt)[] dateien)

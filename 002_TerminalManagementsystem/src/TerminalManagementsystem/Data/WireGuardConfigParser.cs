@@ -123,8 +123,8 @@ public static class WireGuardConfigParser
                     }
 
                     // The comment is cut before the quotes are stripped. For example, "\"abc\" #
-                    // x" becomes "\"abc\"" and then "abc". A '#' or ';' inside quotes still ends
-                    // the value.
+                    // x" becomes "\"abc\"" and then "abc". A '#' inside quotes still ends the
+                    // value.
                     string bereinigt = EntferneInlineKommentar(rohWert);
                     string wert = EntferneAnfuehrungszeichen(bereinigt);
 
@@ -235,14 +235,9 @@ public static class WireGuardConfigParser
     private static string EntferneInlineKommentar(string wert)
     {
         int hash = wert.IndexOf('#');
-        int semi = wert.IndexOf(';');
-        int idx = -1;
-        // The value is cut at whichever marker comes first. For example, "51820 ; a # b" becomes
-        // "51820".
-        if (hash >= 0 && semi >= 0) { idx = Math.Min(hash, semi); }
-        else if (hash >= 0) { idx = hash; }
-        else if (semi >= 0) { idx = semi; }
-        if (idx >= 0) { wert = wert.Substring(0, idx); }
+        // Only '#' starts an inline comment; ';' is kept because hook commands use it to chain
+        // commands. For example, "51820 # a" becomes "51820".
+        if (hash >= 0) { wert = wert.Substring(0, hash); }
         return wert.Trim();
     }
 
@@ -298,8 +293,9 @@ public static class WireGuardConfigParser
             case "endpoint":
             case "persistentkeepalive":
                 // Keys are stored lower-cased to match the lookups in FuellenPeerDetails. Unlike
-                // extra fields, blank values are kept here.
-                peerFelder[schluessel.ToLowerInvariant()] = wert;
+                // extra fields, blank values are kept here. Repeated AllowedIPs lines accumulate.
+                var k = schluessel.ToLowerInvariant();
+                peerFelder[k] = k == "allowedips" && peerFelder.TryGetValue(k, out var bisher) ? bisher + "," + wert : wert;
                 break;
             default:
                 if (!string.IsNullOrWhiteSpace(wert)) { zusatzfelder[schluessel] = wert; }
