@@ -192,7 +192,7 @@ namespace TerminalManagementsystem.Models
                 new()
                 {
                     Parametername = "NewKonnektorPassword",
-                    Parameterdefault = "ChangeMe2025!",
+                    Parameterdefault = "",
                     Parametertyp = "Belieblige alphanumerische Zeichenkette",
                     KurzeBeschreibung = "Neues Passwort (min. 12 Zeichen, 3 von 4: Klein-, Großbuchst., Zahl, Sonderzeichen.)",
                     Beschreibung = "Neues Passwort, das am Konnektor gesetzt werden soll, sofern es sich vom aktuellen Passwort unterscheidet"
