@@ -44,11 +44,11 @@ namespace TerminalManagementsystem.Models
         [ForeignKey(nameof(ProxyKartenterminal))]
         public int ProxyKartenterminalId { get; set; }
         public virtual ProxyKartenterminal ProxyKartenterminal { get; set; } = default!;
-        [ForeignKey("Zeitpunkt")]
+        [Display(Name = "Zeitpunkt")]
         public DateTime Timestamp { get; set; }
-        [ForeignKey("Log Type")]
+        [Display(Name = "Log Type")]
         public string Severity { get; set; } = default!;
-        [ForeignKey("Log")]
+        [Display(Name = "Log")]
         public string Log { get; set; } = default!;
     }
 }
