@@ -38,9 +38,9 @@ namespace TerminalManagementsystem.Services
             _ctapi.CancelOutputRequestMessage();
         }
         /// <summary>
-        /// This flag is static, so all instances share it. This class only ever sets it to true.
+        /// This flag belongs to one instance. Each request clears it before the flow starts.
         /// </summary>
-        private static bool _pinsemaphore = false;        
+        private bool _pinsemaphore = false;        
 
         /// <summary>
         /// Polls once per second, for at least 1 s and at most 10 s, then waits
@@ -68,6 +68,7 @@ namespace TerminalManagementsystem.Services
         public async Task<string?> SMCBAuthentifizierungRequest(Kartenterminal kartenterminal, int waitinTimeInSec = 300)
         {
             string? eingabe = null;
+            _pinsemaphore = false;
             // Prepare CT-API Verbindung
             _ctapi = new CherryCTAPIBibliothek();
 
@@ -171,6 +172,7 @@ namespace TerminalManagementsystem.Services
         public async Task<string?> SMCBAuthentifizierungRequest(string IpAdresse, string Benutzer, string Passwort, int waitinTimeInSec = 300)
         {
             string? eingabe = null;
+            _pinsemaphore = false;
             // Prepare CT-API Verbindung
             _ctapi = new CherryCTAPIBibliothek();
 
