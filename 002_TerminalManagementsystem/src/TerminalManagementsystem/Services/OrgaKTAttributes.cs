@@ -495,13 +495,14 @@ namespace TerminalManagementsystem.Services
                                     // check above.
                                     byte[] buffer = new byte[(int)updateresponse.maxDataLength];
                                     bool transmissionFailed = false;
-                                    // The loop ends only when the terminal reports moreDataNeeded
-                                    // == false or returns a failure. Reaching the end of the
-                                    // stream does not end it, so the terminal's flag decides when
-                                    // the upload is complete.
+                                    // The loop ends when the terminal reports moreDataNeeded
+                                    // == false, returns a failure, or the stream has no more
+                                    // bytes to send.
                                     while (true)
                                     {
                                         int byteCount = fileBuffer.Read(buffer, 0, buffer.Length);
+                                        if (byteCount == 0)
+                                            break;
                                         // Take(byteCount) trims each chunk to the bytes actually
                                         // read. The buffer is reused across iterations, so a short
                                         // final read would otherwise carry leftover bytes from the
