@@ -19,10 +19,9 @@ namespace TerminalManagementsystem.Services
         private string _errormessage;
 
         /// <summary>
-        /// This flag is static and shared by all instances. PairingRequest sets it once it has
-        /// subscribed.
+        /// This flag belongs to one instance. PairingRequest sets it once it has subscribed.
         /// </summary>
-        static bool _confirmsemaphore;
+        bool _confirmsemaphore;
 
         /// <summary>
         /// Reading clears the stored error. JSON failures are formatted, and plain text is returned
@@ -143,6 +142,7 @@ namespace TerminalManagementsystem.Services
         public async Task<string?> PairingRequest(int waitingTimeInSec = 60)
         {
             string? eingabe = null;
+            _confirmsemaphore = false;
             try
             {
                 await _ctapi.PairingSubscription(_sessionId);
