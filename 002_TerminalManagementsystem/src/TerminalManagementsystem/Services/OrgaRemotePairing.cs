@@ -82,10 +82,9 @@ namespace TerminalManagementsystem.Services
         private string _errormessage;
 
         /// <summary>
-        /// This flag is static, so a request on any instance releases WaitForPinVerify on every
-        /// instance.
+        /// This flag belongs to one instance, so only its own request releases WaitForPinVerify.
         /// </summary>
-        static bool _pinsemaphore;
+        bool _pinsemaphore;
 
         /// <summary>
         /// Reading clears the stored error, so a second call returns null. Terminal failures are
@@ -218,6 +217,7 @@ namespace TerminalManagementsystem.Services
         public async Task<string?> SMCBAuthentifizierungRequest(string iccsn, int waitingTimeInSec = 300)
         {
             string? eingabe = null;
+            _pinsemaphore = false;
             try
             {
                 await _ctapi.PinVerificationSubscription(_sessionId, iccsn);
