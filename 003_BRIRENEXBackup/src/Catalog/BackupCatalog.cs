@@ -77,9 +77,10 @@ public sealed class BackupCatalog
             {
                 foreach (IForeignKey foreignKey in member.GetForeignKeys())
                 {
-                    // Owned navigations are stored in the owner's row, so they are part of it, not of some
+                    // Owned navigations stored in the owner's row are part of it, not of some
                     // other table a foreign key could point at.
-                    if (foreignKey.IsOwnership)
+                    if (foreignKey.IsOwnership
+                        && string.Equals(QualifiedName(foreignKey.PrincipalEntityType), entry.Key, StringComparison.Ordinal))
                         continue;
 
                     IEntityType principal = foreignKey.PrincipalEntityType;
