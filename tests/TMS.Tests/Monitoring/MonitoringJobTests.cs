@@ -4,6 +4,7 @@ using System.Text;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using TerminalManagementsystem.Data;
+using TerminalManagementsystem.Models;
 using TMS.Tests.Support;
 
 namespace TMS.Tests.Monitoring;
@@ -85,6 +86,25 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         }
     }
 
+    /// <summary>A role holding the other Monitoring rights but not Delete leaves the action in place.</summary>
+    [Fact]
+    public async Task OhneLoeschrechtBleibtDieEreignisaktion()
+    {
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("OhneRecht", "GetCardTerminalHistory", S.GutId, naechste: DateTime.Now.AddDays(1)));
+        await using var context = S.Db.NewContext();
+        var id = (await context.Ereignisaktion.SingleAsync(a => a.Aktionsname == "OhneRecht")).EreignisaktionId;
+        var rolle = await context.Rolle.SingleAsync(r => r.Rollenname == "Administrator");
+        var loeschen = await context.Berechtigung.SingleAsync(b => b.Funktionsname == "Monitoring" && b.Funktion == "Delete");
+        await context.RollenBerechtigung.Where(r => r.RolleId == rolle.RolleId && r.BerechtigungId == loeschen.BerechtigungId).ExecuteDeleteAsync();
+        try
+        {
+            var antwort = await JsonAsync(await Client.PostAsync("/Monitoring/DeleteForm", new StringContent($"[{id}]", Encoding.UTF8, "application/json")));
+            Assert.False(antwort.GetProperty("success").GetBoolean());
+            Assert.True(await context.Ereignisaktion.AnyAsync(x => x.EreignisaktionId == id));
+        }
+        finally { await S.Db.GrantAsync("Monitoring"); }
+    }
+
     /// <summary>
     /// Each card terminal event once on the group served by the stand-in and once on the group
     /// whose terminal answers nowhere; the service runs them, writes history and summary report,
@@ -118,6 +138,52 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         Assert.Equal(1, bericht.AnzahlAktionen);
         Assert.Equal(gut == "NOK" ? 1 : 0, bericht.AnzahlAktionenNOK);
         if (gut == "NOK") await S.Smtp.WaitForAsync($"G-{ereignis}_{ereignis}");
+    }
+
+    /// <summary>A terminal that answers no ping twice in a row has an availability of 0, not below.</summary>
+    [Fact]
+    public async Task NichtErreichbarZweimalOhneNegativeVerfuegbarkeit()
+    {
+        int gruppeId;
+        await using (var context = S.Db.NewContext())
+        {
+            var kt = new Kartenterminal { MandantId = -1, IpAdresse = "192.0.2.200", MacAdresse = "00:1B:B5:00:00:07", SICCTName = "ORS1-0007", Hersteller = MACAddress.getProviderCherry(),
+                Benutzer = "admin", Passwort = "12345678", ActiveInterface = "ethernet", SerialNumber = "", Version = "", ErreichbarkeitStartzeit = DateTime.Now };
+            var gruppe = new Gruppe { Gruppenname = "KT-Fern", Gruppentyp = "Kartenterminal", Beschreibung = "" };
+            context.AddRange(kt, gruppe);
+            await context.SaveChangesAsync();
+            context.KartenterminalGruppe.Add(new KartenterminalGruppe { GruppeId = gruppe.GruppeId, KartenterminalId = kt.KartenterminalId });
+            await context.SaveChangesAsync();
+            gruppeId = gruppe.GruppeId;
+        }
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("Fern", "CardTerminalNotReachable", gruppeId));
+        await S.WaitForRunAsync("Fern");
+        await using (var context = S.Db.NewContext())
+            await context.Ereignisaktion.Where(a => a.Aktionsname == "Fern").ExecuteUpdateAsync(a => a.SetProperty(x => x.NextExecution, DateTime.Now));
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            await using var context = S.Db.NewContext();
+            var historie = await context.Ereignishistorie.Where(h => h.Ereignisaktion!.Aktionsname == "Fern").OrderBy(h => h.Timestamp).ToListAsync();
+            if (historie.Count == 2)
+            {
+                var terminal = JsonDocument.Parse(historie[1].EreignisergebnisInJson!).RootElement.GetProperty("EventResult")[0];
+                Assert.Equal(0, terminal.GetProperty("Verbindungsstatus").GetProperty("availability").GetInt32());
+                break;
+            }
+            Assert.True(DateTime.UtcNow < until, "kein zweiter Lauf");
+            await Task.Delay(500);
+        }
+    }
+
+    /// <summary>A window across midnight (00:01-00:00) keeps the period instead of moving the next run to the next day's start.</summary>
+    [Fact]
+    public async Task FensterUeberMitternachtBehaeltDiePeriode()
+    {
+        var vorher = DateTime.Now;
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("Nacht", "GetCardTerminalHistory", S.GutId, start: "00:01", ende: "00:00"));
+        var (aktion, _) = await S.WaitForRunAsync("Nacht");
+        Assert.InRange(aktion.NextExecution, vorher.AddMinutes(59), DateTime.Now.AddMinutes(61));
     }
 
     [Fact]

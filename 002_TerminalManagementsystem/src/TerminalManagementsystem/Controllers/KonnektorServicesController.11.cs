@@ -241,7 +241,7 @@ namespace TerminalManagementsystem.Controllers
                         // A rename happens only when the card exists and its ID differs from
                         // bezeichnung. If another card already carries bezeichnung, this card is
                         // not renamed and the report says so.
-                        if (smcbid != null && bezeichnung != smcbid)
+                        if (smcbid != null && bezeichnung != null && bezeichnung != smcbid)
                         {
                             var smcbkoco = infomodell.SMBEN
                                 .Where(i => i.ID == bezeichnung)
@@ -284,7 +284,7 @@ namespace TerminalManagementsystem.Controllers
                                         $"Die SMC-B mit der ICCSN={iccsn} und der ID={bezeichnung} wurde mit der Zuordnung zum Mandanten \"{smb2m.ID_L}\" aktualisiert.<br/>";
                                 }
                             }
-                            smcbid = bezeichnung;
+                            smcbid = smcbkoco == null ? bezeichnung : smcbid;
                         }
                         if (errormessage == null)
                         {
@@ -334,7 +334,7 @@ namespace TerminalManagementsystem.Controllers
                                         infomodell.SMB2M.Add(new KoCoConnector.APIModel.CAPIJsonKoCoSMB2M()
                                         {
                                             ID_L = mnd.ID,
-                                            ID_R = bezeichnung
+                                            ID_R = smcbid
                                         });
                                         updatenecessary = true;
                                         internalmessage +=
@@ -344,7 +344,8 @@ namespace TerminalManagementsystem.Controllers
                                 else
                                 {
                                     // Unlinking removes this Mandant's SMB2M entry. Once no link
-                                    // points at the ID any more, the card is also removed from
+                                    // points at the ID any more and no listed Mandant is in the
+                                    // model, the card is also removed from
                                     // SMBEN, matched by ID or by ICCSN.
                                     if (smcbid != null)
                                     {
@@ -354,7 +355,7 @@ namespace TerminalManagementsystem.Controllers
                                             internalmessage +=
                                                 $"Die Zuordnung der SMC-B mit der ICCSN={iccsn} und der ID={smcbid} zum Mandanten \"{mnd.ID}\" wurde aufgehoben.<br/>";
                                         }
-                                        if (!infomodell.SMB2M.Where(i => i.ID_R == smcbid).Any()) {
+                                        if (!infomodell.SMB2M.Where(i => i.ID_R == smcbid).Any() && !infomodell.MANDANTEN.Any(m => mnds.Contains(m.ID))) {
                                             if (infomodell.SMBEN.RemoveAll(i => i.ID == smcbid || i.ICCSN == iccsn) > 0)
                                             {
                                                 updatenecessary = true;
@@ -550,6 +551,10 @@ namespace TerminalManagementsystem.Controllers
                                         .GetKartenterminals()
                                         .Where(k => k.macAddress.ToLower() == kt.NetworkMacAdresse.ToLower())
                                         .FirstOrDefault();
+                                    if (ktfound == null)
+                                    {
+                                        errormessage = "Konnektor \"" + con.Bezeichnung + "\": Das Kartenterminal ist nicht im Konnektor vorhanden!";
+                                    }
                                 }
                                 else
                                 {
@@ -563,8 +568,8 @@ namespace TerminalManagementsystem.Controllers
                             }
                         }
                         
-                        // If the terminal is still not listed after being added, and no error
-                        // occurred, the method returns with both values null.
+                        // If the terminal is still not listed after being added, an error is
+                        // returned.
                         if (ktfound != null)
                         {
                             var correlation = ktfound.correlation;
@@ -611,7 +616,7 @@ namespace TerminalManagementsystem.Controllers
                             {
                                 // In remote mode the pairing request to the terminal runs on a
                                 // separate task while WaitForPairing is awaited. Its result
-                                // becomes errormessage.
+                                // becomes errormessage, and pairing runs only if it is null.
                                 if (remote)
                                 {
                                     RemotePairing remotePairing = new RemotePairing(_context, 
@@ -619,30 +624,33 @@ namespace TerminalManagementsystem.Controllers
                                     var taskPairing = Task.Run(async () => { await remotePairing.PairingRequest(); });
                                     errormessage = await remotePairing.WaitForPairing();
                                 }
-                                // Pairing takes two steps. The first call, sent without a token,
-                                // must answer 300 so that a confirmation token is available. The
-                                // second call returns that token and must answer 204. Any other
-                                // status ends with the connector's reason phrase as the error.
-                                var statusCode = await capi.KartenterminalPairen(null, internalid);
-                                if (statusCode == 300)
+                                if (errormessage == null)
                                 {
-                                    statusCode = await capi.KartenterminalPairen(
-                                        capi.GetConfirmationToken(), internalid);
-                                    if (statusCode == 204)
+                                    // Pairing takes two steps. The first call, sent without a token,
+                                    // must answer 300 so that a confirmation token is available. The
+                                    // second call returns that token and must answer 204. Any other
+                                    // status ends with the connector's reason phrase as the error.
+                                    var statusCode = await capi.KartenterminalPairen(null, internalid);
+                                    if (statusCode == 300)
                                     {
-                                        message = "Das Kartenterminal \"" + kt.SICCTName +
-                                                  "\" wurde erfolgreich gepairt und aktiviert.";
+                                        statusCode = await capi.KartenterminalPairen(
+                                            capi.GetConfirmationToken(), internalid);
+                                        if (statusCode == 204)
+                                        {
+                                            message = "Das Kartenterminal \"" + kt.SICCTName +
+                                                      "\" wurde erfolgreich gepairt und aktiviert.";
+                                        }
+                                        else
+                                        {
+                                            errormessage = "Konnektor \"" + con.Bezeichnung + "\": " +
+                                                           capi.GetReasonPhrase(true);
+                                        }
                                     }
                                     else
                                     {
                                         errormessage = "Konnektor \"" + con.Bezeichnung + "\": " +
                                                        capi.GetReasonPhrase(true);
                                     }
-                                }
-                                else
-                                {
-                                    errormessage = "Konnektor \"" + con.Bezeichnung + "\": " +
-                                                   capi.GetReasonPhrase(true);
                                 }
                             }
                         }
