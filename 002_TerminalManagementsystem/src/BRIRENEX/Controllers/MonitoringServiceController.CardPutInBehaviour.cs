@@ -434,7 +434,7 @@ namespace BRIRENEX.Controllers
 
         #region Card Terminal Dienste trennen
 
-#if false // Doppelt: gebaut wird Eventaktivitaeten_Kartenterminal_nichterreichbar in MonitoringServiceController.11.cs
+#if false // Doppelt: gebaut wird Eventaktivitaeten_Kartenterminal_nichterreichbar in MonitoringServiceController.CardterminalsShutdownTracking.cs
         /// <summary>
         /// Ermittelt die Daten zur Verbindungstrennung von Kartenterminals
         /// </summary>
@@ -738,7 +738,7 @@ namespace BRIRENEX.Controllers
 
         #region Card Terminal Dienste neu starten
 
-#if false // Doppelt: gebaut wird GetTaskKonnektorReboot in BRIRENEX.Controllers.MonitoringServiceController.cs
+#if false // Doppelt: gebaut wird GetTaskKonnektorReboot in MonitoringServiceController.KonnektorReboot.cs
         /// <summary>
         /// Ermittelt die Daten zur Konnektorbasierter Neustart der Kartendienste
         /// </summary>

@@ -417,7 +417,7 @@ namespace BRIRENEX.Controllers
 
         }
         #region Konnektor-Verbindung
-#if false // Doppelt: gebaut wird MonitoringKonnektorConnectivityStatus in MonitoringServiceController.15.cs
+#if false // Doppelt: gebaut wird MonitoringKonnektorConnectivityStatus in MonitoringServiceController.KonnektorConnectivityStatus.cs
         private async System.Threading.Tasks.Task<(JSONEventResult, bool)> GetKonnektorConnectivityStatus(TMSContext _dbcontext,
           Ereignisaktion ereignisaktion)
         {

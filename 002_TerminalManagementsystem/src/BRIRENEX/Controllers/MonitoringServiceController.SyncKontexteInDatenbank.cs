@@ -19,7 +19,7 @@ namespace BRIRENEX.Controllers
 {
     public partial class MonitoringServiceController: BackgroundService
     {
-#if false // Doppelt: gebaut wird changeKonnektorPassword in MonitoringServiceController.12.cs
+#if false // Doppelt: gebaut wird changeKonnektorPassword in MonitoringServiceController.ChangeKonnektorPassword.cs
         /// <summary>
         /// Passwort im Konnektor ändern
         /// </summary>
@@ -108,7 +108,7 @@ namespace BRIRENEX.Controllers
         }
 #endif
 
-#if false // Doppelt: gebaut wird SyncTMSKontexte in MonitoringServiceController.19.cs
+#if false // Doppelt: gebaut wird SyncTMSKontexte in MonitoringServiceController.SyncTMSKontexte.cs
         /// <summary>
         /// TMS-Kontexte im Konnektor lesen und synchronisieren
         /// </summary>
