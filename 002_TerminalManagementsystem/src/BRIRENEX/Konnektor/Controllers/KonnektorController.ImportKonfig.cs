@@ -28,7 +28,7 @@ namespace BRIRENEX.Konnektor.Controllers
 {
     public partial class KonnektorController : Controller
     {
-#if false // duplicate member; the built copy is in KonnektorController.cs (fields), KonnektorController.5.cs (HtmlText)
+#if false // duplicate member; the built copy is in KonnektorController.cs (fields), KonnektorController.TakeoverAndDetails.cs (HtmlText)
         private readonly TerminalManagementsystem.Data.TMSContext _context;
         private IConfiguration _configuration;
         /// <summary>

@@ -21,7 +21,7 @@ namespace BRIRENEX.Konnektor.Controllers
     [Authorize]
     public partial class KonnektorController : Controller
     {
-#if false // duplicate member; the built copy is in KonnektorController.cs (fields), KonnektorController.5.cs (HtmlText)
+#if false // duplicate member; the built copy is in KonnektorController.cs (fields), KonnektorController.TakeoverAndDetails.cs (HtmlText)
         /// <summary>
         /// This context is handed to every GetSDS created here, so the controller and GetSDS work
         /// on the same context.
