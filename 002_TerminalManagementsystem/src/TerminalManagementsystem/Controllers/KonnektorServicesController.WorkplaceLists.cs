@@ -12,7 +12,7 @@ namespace TerminalManagementsystem.Controllers
 {
     public partial class KonnektorServicesController : Controller
     {
-#if false // duplicate member; the built copy is in KonnektorServicesController.5.cs
+#if false // duplicate member; the built copy is in KonnektorServicesController.RebootAndSecunetExport.cs
         /// <summary>
         /// WebUtility.HtmlEncode also escapes double quotes, so the result can sit inside the
         /// double-quoted attributes built below. A null value stays null, which interpolates as
