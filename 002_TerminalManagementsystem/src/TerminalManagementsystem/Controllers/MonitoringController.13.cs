@@ -1,8 +1,0 @@
-using Microsoft.AspNetCore.Mvc;
-
-namespace TerminalManagementsystem.Controllers
-{
-    public partial class MonitoringController: Controller
-    {
-    }
-}
