@@ -400,7 +400,7 @@ namespace BRIRENEX.Controllers
 
                             case "ProveAndVerifyPinSMCB":
 
-                                (jsonResult, SendEmail) = await CertExpirationMonitoring(Ereignis, _dbcontext);
+                                (jsonResult, SendEmail) = await ProveAndVerifyPinSMCB(Ereignis, _dbcontext);
                                 break;
 
                             case "ProveSISStatus":

@@ -22,7 +22,7 @@ namespace BRIRENEX.Controllers
         /// group, first remotely through the terminal and then through the CardService. Returns the
         /// assembled result and whether any hint or exception was produced.
         /// </summary>
-        private async Task<(JSONEventResult eventresult, bool isHintOrException)> CertExpirationMonitoring(Ereignisaktion ereignisaktion, TMSContext _dbcontext)
+        private async Task<(JSONEventResult eventresult, bool isHintOrException)> ProveAndVerifyPinSMCB(Ereignisaktion ereignisaktion, TMSContext _dbcontext)
         {
             // May be null when the event has no parameters. It is passed on to SetEventResult as
             // is.
