@@ -24,7 +24,7 @@ namespace BRIRENEX.Controllers
         /// Builds the event result listing inserted HBA, EGK and SMCB cards per connector terminal,
         /// and tells the caller whether to retry.
         /// </summary>
-        private async Task<(JSONEventResult eventResult, bool retry)> GetKonnektorInfo(Ereignisaktion ereignisaktion, TMSContext _dbcontext)
+        private async Task<(JSONEventResult eventResult, bool retry)> GetCardInsertTime(Ereignisaktion ereignisaktion, TMSContext _dbcontext)
         {
             // Get event parameters
             Ereignisparameter ereignisparameter = await _dbcontext.Ereignisparameter

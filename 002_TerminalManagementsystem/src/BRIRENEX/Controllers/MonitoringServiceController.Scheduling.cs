@@ -362,7 +362,7 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "GetCardInsertTime":
-                                (jsonResult, SendEmail) = await GetKonnektorInfo(Ereignis, _dbcontext);
+                                (jsonResult, SendEmail) = await GetCardInsertTime(Ereignis, _dbcontext);
                                 break;
 
                             case "CardTerminalIsNotPaired":
