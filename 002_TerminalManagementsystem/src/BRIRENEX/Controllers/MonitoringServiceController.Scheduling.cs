@@ -408,7 +408,7 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "ProveTIStatus":
-                                (jsonResult, SendEmail) = await ExecuteEvent(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await ProveTIStatus(_dbcontext, Ereignis);
                                 break;
 
                             case "GetEGKPutInBehaviour":

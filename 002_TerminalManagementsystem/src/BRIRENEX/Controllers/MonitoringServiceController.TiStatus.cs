@@ -18,7 +18,7 @@ public partial class MonitoringServiceController : BackgroundService
     /// any connector whose TI VPN is down, and for one that is up but had no previous "up" history
     /// record.
     /// </summary>
-    public async Task<(TerminalManagementsystem.Models.JSONEventResult EventResult, bool Updated)> ExecuteEvent(
+    public async Task<(TerminalManagementsystem.Models.JSONEventResult EventResult, bool Updated)> ProveTIStatus(
         TerminalManagementsystem.Data.TMSContext _dbcontext, Ereignisaktion ereignisaktion)
     {
         bool updated = false;
