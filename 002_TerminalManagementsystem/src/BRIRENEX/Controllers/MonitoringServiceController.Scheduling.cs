@@ -404,7 +404,7 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "ProveSISStatus":
-                                (jsonResult, SendEmail) = await CheckKonnektoreVPNStatusAPIProvider(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await ProveSISStatus(_dbcontext, Ereignis);
                                 break;
 
                             case "ProveTIStatus":

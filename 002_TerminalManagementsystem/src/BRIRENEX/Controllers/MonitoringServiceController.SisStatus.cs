@@ -53,7 +53,7 @@ namespace BRIRENEX.Controllers
         /// returns the event result together with a flag that tells whether anything worth
         /// reporting has changed.
         /// </summary>
-        private async Task<(JSONEventResult, bool)> CheckKonnektoreVPNStatusAPIProvider(TMSContext _dbcontext, Ereignisaktion ereignisaktion)
+        private async Task<(JSONEventResult, bool)> ProveSISStatus(TMSContext _dbcontext, Ereignisaktion ereignisaktion)
         {
             bool blnStatusChanged = false;
             List<JSONKonnektor> lstKonnektoren = new List<JSONKonnektor>();
