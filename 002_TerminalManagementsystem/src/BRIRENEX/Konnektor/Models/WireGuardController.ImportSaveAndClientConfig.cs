@@ -363,7 +363,7 @@ namespace BRIRENEX.Konnektor.Models
 				        for (int attempt = 0; attempt < 10; attempt++)
 				        {
 					        await Task.Delay(500);
-					        enc = Encodewireguard_fileusingdpapi(configDir, fileName);
+					        enc = DpapiConfigExists(configDir, fileName);
 					        if (enc) break;
 				        }
 

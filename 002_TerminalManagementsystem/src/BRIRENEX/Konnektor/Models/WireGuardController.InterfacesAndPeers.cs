@@ -815,7 +815,7 @@ namespace BRIRENEX.Konnektor.Models
         /// Windows: der WireGuard-Dienst verschlüsselt eine in den Konfigurationsordner gelegte .conf selbst zu
         /// .conf.dpapi; geprüft wird, ob die verschlüsselte Datei vorliegt.
         /// </summary>
-        private static bool Encodewireguard_fileusingdpapi(string configDir, string fileName)
+        private static bool DpapiConfigExists(string configDir, string fileName)
         {
             return System.IO.File.Exists(SanitizeConfigPath(configDir, fileName, ".conf.dpapi"));
         }
