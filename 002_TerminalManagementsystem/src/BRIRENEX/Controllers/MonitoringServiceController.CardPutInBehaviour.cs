@@ -69,15 +69,15 @@ namespace BRIRENEX.Controllers
 
             // The own tenant id is seeded into the list and also passed in, so it takes part in
             // the terminal lookup together with whatever ErhalteSubMandantenListe returns.
-            List<int> mids = new List<int> { (int)ereignisaktion.Mandant!.MandantId };
-            mids = await ErhalteSubMandantenListe(_dbcontext, mids, (int)ereignisaktion.Mandant!.MandantId);
+            List<int> mids = new List<int> { ereignisaktion.Mandant!.MandantId };
+            mids = await ErhalteSubMandantenListe(_dbcontext, mids, ereignisaktion.Mandant!.MandantId);
 
             //Query zur Ermittelung der Konnektoren geändert, weil String Casesensitive verglichen wurde.
             //Query vor der Schleife(eine Query)
             List<string> kartenterminalMacs = await _dbcontext.KartenterminalGruppe
                            .Include(k => k.Kartenterminal)
                            .Include(g => g.Gruppe)
-                           .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+                           .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
                            .Select(g => g.Kartenterminal.MacAdresse.ToLower())
                            .Distinct()
                            .ToListAsync();

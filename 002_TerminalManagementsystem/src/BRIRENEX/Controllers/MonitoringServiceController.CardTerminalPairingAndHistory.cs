@@ -24,7 +24,7 @@ namespace BRIRENEX.Controllers
             var kartenterminals = await _dbcontext.KartenterminalGruppe
                 .Include(g => g.Kartenterminal)
                 .Include(g => g.Gruppe)
-                .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+                .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
                 .Select(g => g.Kartenterminal)
                 .ToListAsync();
             // An empty group still yields one report entry, with all terminal fields null and only
@@ -324,7 +324,7 @@ namespace BRIRENEX.Controllers
             var kartenterminals = await _dbcontext.KartenterminalGruppe
                 .Include(g => g.Kartenterminal)
                 .Include(g => g.Gruppe)
-                .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+                .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
                 .Select(g => g.Kartenterminal)
                 .Distinct()
                 .ToListAsync();

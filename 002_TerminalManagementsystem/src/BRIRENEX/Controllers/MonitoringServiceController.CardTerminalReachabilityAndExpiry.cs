@@ -41,7 +41,7 @@ namespace BRIRENEX.Controllers
 
             List<Kartenterminal> identifizierte_kts = await _dbcontext.KartenterminalGruppe.Include(g => g.Kartenterminal)
                 .Include(g => g.Gruppe)
-                .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+                .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
                 .Select(g => g.Kartenterminal)
                 .ToListAsync();
 
@@ -234,7 +234,7 @@ namespace BRIRENEX.Controllers
 
             List<Kartenterminal> identifizierte_kts = await _dbcontext.KartenterminalGruppe.Include(g => g.Kartenterminal)
                 .Include(g => g.Gruppe)
-                .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+                .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
                 .Select(g => g.Kartenterminal)
                 .ToListAsync();
 

@@ -77,7 +77,7 @@ namespace BRIRENEX.Controllers
                 // Mandanten und Kartenterminals laden
                 List<int> mids = new List<int>() { ereignisaktion.Mandant.MandantId };
                 mids = await ErhalteSubMandantenListe(_dbcontext, mids, ereignisaktion.Mandant.MandantId);
-                var terminals = await _dbcontext.KartenterminalGruppe.Include(g => g.Kartenterminal).Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId).Select(g => g.Kartenterminal).ToListAsync();
+                var terminals = await _dbcontext.KartenterminalGruppe.Include(g => g.Kartenterminal).Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId).Select(g => g.Kartenterminal).ToListAsync();
 
                 if (terminals.Count == 0)
                 {

@@ -33,7 +33,7 @@ namespace BRIRENEX.Controllers
             var kartenterminalen = await _dbcontext!.KartenterminalGruppe
                 .Include(g => g.Kartenterminal)
                 .Include(g => g.Gruppe)
-                .Where(e => mids.Contains((int)e.Kartenterminal!.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+                .Where(e => mids.Contains(e.Kartenterminal!.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
                 .Select(g => g.Kartenterminal)
                 .ToListAsync();
             // An empty group skips all device queries and reports a single placeholder entry

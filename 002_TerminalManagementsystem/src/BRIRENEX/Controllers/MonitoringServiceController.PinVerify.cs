@@ -185,12 +185,12 @@ namespace BRIRENEX.Controllers
             List<JSONCardTerminal> JsonCardTerminals = new List<JSONCardTerminal>();
             // The list starts with the action's own MandantId. It is then replaced by the result
             // of ErhalteSubMandantenListe, and terminals are matched against the whole list.
-            List<int> mids = new List<int> { (int)ereignisaktion.Mandant.MandantId };
+            List<int> mids = new List<int> { ereignisaktion.Mandant.MandantId };
             mids = await ErhalteSubMandantenListe(_dbcontext, mids, ereignisaktion.Mandant.MandantId);
             List<Kartenterminal> terminallist = await _dbcontext.KartenterminalGruppe
               .Include(g => g.Kartenterminal)
               .Include(g => g.Gruppe)
-              .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+              .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
               .Select(g => g.Kartenterminal)
               .ToListAsync();
             // The wait time for the authentication request comes from the action's execution
@@ -272,12 +272,12 @@ namespace BRIRENEX.Controllers
         {
             bool sendEMail = false;
             List<JSONCardTerminal> JsonCardTerminals = new List<JSONCardTerminal>();
-            List<int> mids = new List<int> { (int)ereignisaktion.Mandant.MandantId };
+            List<int> mids = new List<int> { ereignisaktion.Mandant.MandantId };
             mids = await ErhalteSubMandantenListe(_dbcontext, mids, ereignisaktion.Mandant.MandantId);
             List<Kartenterminal> terminallist = await _dbcontext.KartenterminalGruppe
               .Include(g => g.Kartenterminal)
               .Include(g => g.Gruppe)
-              .Where(e => mids.Contains((int)e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
+              .Where(e => mids.Contains(e.Kartenterminal.MandantId) && e.GruppeId == ereignisaktion.GruppeId)
               .Select(g => g.Kartenterminal)
               .ToListAsync();
             // Holds the text written to the terminal protocol, not a bare serial number.

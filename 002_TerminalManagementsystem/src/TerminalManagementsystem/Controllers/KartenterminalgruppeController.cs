@@ -47,12 +47,12 @@ namespace TerminalManagementsystem.Controllers
 
 
             var mandantIds = await GrantedMandantIds();
-            var groupsWithOwnKts = await _context.KartenterminalGruppe.Include(g => g.Kartenterminal).Include(g => g.Gruppe).Where(e => mandantIds.Contains((int)e.Kartenterminal.MandantId) && e.Gruppe.Gruppentyp == "Kartenterminal").GroupBy(g => g.Gruppe).ToListAsync();
+            var groupsWithOwnKts = await _context.KartenterminalGruppe.Include(g => g.Kartenterminal).Include(g => g.Gruppe).Where(e => mandantIds.Contains(e.Kartenterminal.MandantId) && e.Gruppe.Gruppentyp == "Kartenterminal").GroupBy(g => g.Gruppe).ToListAsync();
 
 
 
 
-            var groupsWithOtherKts = await _context.KartenterminalGruppe.Include(g => g.Kartenterminal).Include(g => g.Gruppe).Where(e => !mandantIds.Contains((int)e.Kartenterminal.MandantId) && e.Gruppe.Gruppentyp == "Kartenterminal")
+            var groupsWithOtherKts = await _context.KartenterminalGruppe.Include(g => g.Kartenterminal).Include(g => g.Gruppe).Where(e => !mandantIds.Contains(e.Kartenterminal.MandantId) && e.Gruppe.Gruppentyp == "Kartenterminal")
                                     .Select(g => g.Gruppe).Distinct().ToListAsync();
 
             List<KartenterminalGruppeView> views = new List<KartenterminalGruppeView>();

@@ -68,7 +68,7 @@ namespace BRIRENEX.Konnektor.Controllers
                                     var ticks = DateTime.Now.Ticks.ToString();
                                     var smcbname = "TMS-SMCB-" + ticks.Substring(ticks.Length - 6);
 
-                                    var res = await konnektorService.SMCBKonfigurationSubmit((int)konnektor.KonnektorId, smcb.Icssn, smcb.MandantIds, smcbname);
+                                    var res = await konnektorService.SMCBKonfigurationSubmit(konnektor.KonnektorId, smcb.Icssn, smcb.MandantIds, smcbname);
 
                                     var json = System.Text.Json.JsonSerializer.Serialize(res.Value);
                                     var jres = JsonSerializer.Deserialize<jres>(json);
