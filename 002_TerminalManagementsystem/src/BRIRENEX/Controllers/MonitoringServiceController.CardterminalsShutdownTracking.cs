@@ -19,9 +19,7 @@ namespace BRIRENEX.Controllers
 
 			// The returned list replaces mids, so the terminal query filters only by the client
 			// IDs it contains.
-			var involvedSubMandantenArray = await ErhalteSubMandantenListe(_dbcontext, mids, ereignisaktion.Mandant.MandantId);
-
-			mids = involvedSubMandantenArray;
+			mids = await ErhalteSubMandantenListe(_dbcontext, mids, ereignisaktion.Mandant.MandantId);
 
 			var kartenterminals = await _dbcontext.KartenterminalGruppe
 				.Include(g => g.Kartenterminal)

@@ -393,9 +393,7 @@ namespace BRIRENEX.Konnektor.Controllers
     
         public async Task<IActionResult> Service(bool Switch)
         {
-            string? targs = null;
-            string? proveSvalue = await Parameters.GetParameter(_context, "KonnektorProveInterval");
-            targs = proveSvalue;
+            string? targs = await Parameters.GetParameter(_context, "KonnektorProveInterval");
 
             // The sign of the interval is the on/off state. Positive means active, and negative
             // means paused with the magnitude kept. For example, 600 turned off becomes -600 and
