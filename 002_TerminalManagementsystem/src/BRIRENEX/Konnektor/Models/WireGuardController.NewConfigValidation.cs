@@ -167,7 +167,7 @@ namespace BRIRENEX.Konnektor.Models
             sb.Append("<tr><td>Anzahl der Teilnehmer</td><td>");
             // The default of 1 participant matches anzahlTeilnehmer: 1 used for the subnet
             // suggestion above. The 1 to 5000 range is enforced only by the browser.
-            sb.Append($"<input type='number' class='form-control form-control-sm w-50' name='AnzahlDerPeer' min='1' max='5000' value='1' required />");
+            sb.Append($"<input type='number' class='form-control form-control-sm w-50' name='AnzahlDerPeer' min='1' max='{WireGuardSubnetz.MaxTeilnehmer}' value='1' required />");
             sb.Append("</td></tr>");
 
             // Subnetz
