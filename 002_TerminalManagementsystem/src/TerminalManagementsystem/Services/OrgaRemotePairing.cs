@@ -7,88 +7,25 @@ using TerminalManagementsystem.Models;
 namespace TerminalManagementsystem.Services
 {
     /// <summary>
-    /// Formats terminal error replies for display. Shared by both the PIN and the pairing flows.
+    /// Remote confirmation of terminal pairing. PairingOpen must run before PairingRequest, and
+    /// PairingRequest before ConfirmPairing, which needs the _dialogId it stores.
     /// </summary>
-    static class ExceptionMessage
-    {
-        /// <summary>
-        /// Only a JsonException yields false. Callers check for null first because a null argument
-        /// is not caught here.
-        /// </summary>
-        public static bool IsValidJson(string jsonString)
-        {
-            try
-            {
-                JsonDocument.Parse(jsonString);
-                return true;
-            }
-            catch (JsonException)
-            {
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// Only the first non-null exception member is reported, in the order below. A null error
-        /// returns null.
-        /// </summary>
-        public static string GetExceptionString(OrgaCTAPIException error)
-        {
-            string circuitError = null;
-            if (error != null)
-            {
-                if (error.authException != null) circuitError = error.authException.error + " (" + error.authException.description + ")";
-                else if (error.rpcException != null) circuitError = error.rpcException.error + " (" + error.rpcException.description + ")";
-                else if (error.pairingException != null) circuitError = error.pairingException.error + " (" + error.pairingException.description + ")";
-                else if (error.updateException != null) circuitError = error.updateException.error + " (" + error.updateException.description + ")";
-                else if (error.unexpectedRequestException != null) circuitError = error.unexpectedRequestException.description;
-                else if (error.pinException != null)
-                {
-                    circuitError = error.pinException.error + " (" + error.pinException.description + ")";
-                    // The remaining attempts are appended only when the terminal sent them.
-                    if (error.pinException.attemptsRemaining != null) circuitError += ", Verbleibende Versuche=" + error.pinException.attemptsRemaining;
-                }
-                else if (error.cardCommunicationException != null) circuitError = error.cardCommunicationException.description;
-                else if (error.invalidArgumentException != null) circuitError = error.invalidArgumentException.description;
-                else if (error.invalidIccsnException != null) circuitError = error.invalidIccsnException.description;
-                else if (error.accessDeniedException != null) circuitError = error.accessDeniedException.description;
-                else if (error.timeoutException != null) circuitError = error.timeoutException.description;
-                else if (error.subscriptionException != null) circuitError = error.subscriptionException.description;
-                else if (error.invalidPropertiesException != null)
-                {
-                    // circuitError starts as null, and concatenating null gives an empty string,
-                    // so the entries simply join as "...; ...; ". An empty list leaves the result
-                    // null.
-                    foreach (var exception in error.invalidPropertiesException.invalidProperties)
-                    {
-                        circuitError += "PropertyId=" + exception.propertyId + ", Invalider Wert=" + exception.invalidValue + " (" + exception.issue + "); ";
-                    }
-                }
-                else circuitError = error.ToString();
-            }
-            return circuitError;
-        }
-    }
-
-    /// <summary>
-    /// Remote SMC-B PIN entry. Call SMCBAuthentifizierungOpen first, because every later call uses
-    /// the _ctapi and _sessionId it sets.
-    /// </summary>
-    internal class OrgaSmcbRemotePin
+    internal class OrgaRemotePairing
     {
         private OrgaCTAPIBibliothek _ctapi;
         private string _subscriptionId;
         private string _sessionId;
+        private string _dialogId;
         private string _errormessage;
 
         /// <summary>
-        /// This flag belongs to one instance, so only its own request releases WaitForPinVerify.
+        /// This flag belongs to one instance. PairingRequest sets it once it has subscribed.
         /// </summary>
-        bool _pinsemaphore;
+        bool _confirmsemaphore;
 
         /// <summary>
-        /// Reading clears the stored error, so a second call returns null. Terminal failures are
-        /// stored as JSON and turned into readable text here. Plain text is returned unchanged.
+        /// Reading clears the stored error. JSON failures are formatted, and plain text is returned
+        /// as is.
         /// </summary>
         public string getErrorMessage()
         {
@@ -108,10 +45,10 @@ namespace TerminalManagementsystem.Services
         }
 
         /// <summary>
-        /// Returns false both on a login failure and when no reply arrives. Only the failure case
-        /// leaves an error for getErrorMessage.
+        /// Returns false on a login failure or when no reply arrives. Only the former stores an
+        /// error.
         /// </summary>
-        public async Task<bool> SMCBAuthentifizierungOpen(Kartenterminal kartenterminal)
+        public async Task<bool> PairingOpen(Kartenterminal kartenterminal)
         {
             bool res = false;
 
@@ -131,42 +68,14 @@ namespace TerminalManagementsystem.Services
                 else
                 {
                     var circuitResult = JsonSerializer.Deserialize<OrgaCTAPIResultBasicAuth>(circuitResponse.response.result.ToString());
-                    // Logout, the subscription and the PIN calls all need this session id.
                     _sessionId = circuitResult.session.id;
-                    
                     res = true;
                 }
             }
             return res;
         }
 
-        /// <summary>
-        /// Waits 1 s, then polls once per second for up to 10 s until the request has subscribed.
-        /// After that it waits another waitForPinVerifyDelay ms in every case. If the flag never
-        /// sets with a delay of 500, the call takes about 11.5 s and returns the timeout text.
-        /// </summary>
-        public async Task<string> WaitForPinVerify(int waitForPinVerifyDelay)
-        {
-            int sec = 0;
-            int wait = 10;
-
-            await Task.Delay(1000);
-            do
-            {
-                await Task.Delay(1000);
-                sec++;
-            } while (_pinsemaphore != true && sec < wait);
-
-            await Task.Delay(waitForPinVerifyDelay);
-
-            return ((sec >= wait) ? "Wartezeit wurde überschritten!" : null);
-        }
-
-        /// <summary>
-        /// Same login as the overload that takes a Kartenterminal, but with explicit connection
-        /// data.
-        /// </summary>
-        public async Task<bool> SMCBAuthentifizierungOpen(string ipAddress, string benutzer, string passwort)
+        public async Task<bool> PairingOpen(String ipAddress, String benutzer, String passwort)
         {
             bool res = false;
 
@@ -194,9 +103,25 @@ namespace TerminalManagementsystem.Services
         }
 
         /// <summary>
+        /// Polls once per second, with no initial delay. The default of 30 s allows at most 30
+        /// polls before the timeout text is returned.
+        /// </summary>
+        public async Task<string> WaitForPairing(int maxWaitInSec = 30)
+        {
+            int sec = 0;
+            do
+            {
+                await Task.Delay(1000);
+                sec++;
+            } while (_confirmsemaphore != true && sec < maxWaitInSec);
+
+            return ((sec >= maxWaitInSec) ? "Wartezeit wurde überschritten!" : null);
+        }
+
+        /// <summary>
         /// Logout is skipped when login never produced a session.
         /// </summary>
-        public async Task SMCBAuthentifizierungClose()
+        public async Task PairingClose()
         {
             if (_sessionId != null)
             {
@@ -204,23 +129,23 @@ namespace TerminalManagementsystem.Services
             }
         }
 
-        public async void SMCBAuthentifizierungCancel()
+        public async void PairingCancel()
         {
             _ctapi.CancelOutputRequestMessage();
         }
 
         /// <summary>
-        /// Subscribes to PIN verification events for the card and blocks until a matching event
-        /// arrives or waitingTimeInSec runs out. The default of 300 s becomes 300000 ms. Returns
-        /// the terminal's dialog text, or null on failure or timeout.
+        /// Subscribes to dialog events and waits up to waitingTimeInSec, where the default of 60
+        /// becomes 60000 ms. Only a pairingEHealthTerminal prompt on this subscription yields its
+        /// message. Any other event returns null.
         /// </summary>
-        public async Task<string?> SMCBAuthentifizierungRequest(string iccsn, int waitingTimeInSec = 300)
+        public async Task<string?> PairingRequest(int waitingTimeInSec = 60)
         {
             string? eingabe = null;
-            _pinsemaphore = false;
+            _confirmsemaphore = false;
             try
             {
-                await _ctapi.PinVerificationSubscription(_sessionId, iccsn);
+                await _ctapi.PairingSubscription(_sessionId);
 
                 string? message = _ctapi.GetResponseMessage();
                 OrgaCTAPIResponseModel? circuitResponse = JsonSerializer.Deserialize<OrgaCTAPIResponseModel>(message);
@@ -233,10 +158,9 @@ namespace TerminalManagementsystem.Services
                     if (circuitResponse.response != null && circuitResponse.response.result != null)
                     {
                         _subscriptionId = circuitResponse.response.result.ToString();
-                        // The flag is set once the subscription exists and before the event is
-                        // awaited, so a parallel WaitForPinVerify can proceed while this call is
-                        // still waiting.
-                        _pinsemaphore = true;
+                        // Set before waiting, so WaitForPairing can return while this call is
+                        // still waiting for the prompt.
+                        _confirmsemaphore = true;
 
                         await _ctapi.GetOutputRequestMessage(waitingTimeInSec * 1000);
 
@@ -244,14 +168,17 @@ namespace TerminalManagementsystem.Services
                         if (message != null)
                         {
                             OrgaCTAPINotificationModel? circuitNotification = JsonSerializer.Deserialize<OrgaCTAPINotificationModel>(message);
-                            // Only Smartcard notifications on this session's subscription are
-                            // accepted. Any other notification leaves the result null.
-                            if (circuitNotification.notification != null && circuitNotification.notification.service == "Smartcard" && circuitNotification.notification.Event != null)
+                            if (circuitNotification.notification != null && circuitNotification.notification.service == "Dialog" && circuitNotification.notification.Event != null)
                             {
                                 if (circuitNotification.notification.subscriptionId == _subscriptionId)
                                 {
-                                    OrgaCTAPIPinVerificationEventModel? circuitPinVerificationEvent = JsonSerializer.Deserialize<OrgaCTAPIPinVerificationEventModel>(circuitNotification.notification.Event.ToString());
-                                    eingabe = circuitPinVerificationEvent.pinVerificationEvent.dialogMsg;
+                                    OrgaCTAPIPairingEventModel? circuitPairingEvent = JsonSerializer.Deserialize<OrgaCTAPIPairingEventModel>(circuitNotification.notification.Event.ToString());
+                                    if (circuitPairingEvent != null && circuitPairingEvent.dialogPromptEvent.purpose == "pairingEHealthTerminal")
+                                    {
+                                        // ConfirmPairing answers this exact dialog.
+                                        _dialogId = circuitPairingEvent.dialogPromptEvent.dialogId;
+                                        eingabe = circuitPairingEvent.dialogPromptEvent.message;
+                                    }
                                 }
                                 else _errormessage = "Falsche Subscription!";
                             }
@@ -267,11 +194,10 @@ namespace TerminalManagementsystem.Services
         }
 
         /// <summary>
-        /// Sends the PIN, or aborts the entry when cancel is true. Either way it then ends the
-        /// subscription. Terminal failures go to the error store, while thrown exceptions are
-        /// appended to the returned text.
+        /// Answers the stored dialog with "rejected" when cancel is true and with "confirmed"
+        /// otherwise. Afterwards it always cancels the subscription.
         /// </summary>
-        public async Task<string?> SetSMCBPin(string pin, string iccsn, bool cancel)
+        public async Task<string?> ConfirmPairing(bool cancel)
         {
             string? message = null;
             string result = null;
@@ -280,7 +206,7 @@ namespace TerminalManagementsystem.Services
             {
                 if (cancel)
                 {
-                    await _ctapi.AbortPinVerification(_sessionId, iccsn, "SMCB-PIN");
+                    await _ctapi.PairingEvent(_sessionId, _dialogId, "rejected");
 
                     result = _ctapi.GetResponseMessage();
                     OrgaCTAPIResponseModel? circuitResponse = JsonSerializer.Deserialize<OrgaCTAPIResponseModel>(result);
@@ -290,12 +216,12 @@ namespace TerminalManagementsystem.Services
                     }
                     else
                     {
-                        if (circuitResponse.response != null && circuitResponse.response.result == null) message += "PINVerify wurde unterbrochen.";
+                        if (circuitResponse.response != null && circuitResponse.response.result == null) message += "Pairing Bestätigung wurde unterbrochen.";
                     }
                 }
                 else
                 {
-                    await _ctapi.PinVerifyEvent(_sessionId, iccsn, "SMCB-PIN", pin);
+                    await _ctapi.PairingEvent(_sessionId, _dialogId, "confirmed");
 
                     result = _ctapi.GetResponseMessage();
                     OrgaCTAPIResponseModel? circuitResponse = JsonSerializer.Deserialize<OrgaCTAPIResponseModel>(result);
@@ -305,12 +231,12 @@ namespace TerminalManagementsystem.Services
                     }
                     else
                     {
-                        if (circuitResponse.response != null && circuitResponse.response.result == null) message += "PIN wurde an das Kartenterminal übertragen.";
+                        if (circuitResponse.response != null && circuitResponse.response.result == null) message += "Pairing wurde bestätigt.";
                     }
                 }
-                // This runs after both branches, even when the terminal rejected the PIN or the
-                // abort. A failure here overwrites any error stored above.
-                await _ctapi.PinVerificationSubscriptionCancellation(_subscriptionId);
+                // This runs whichever answer was sent. A failure here replaces any earlier stored
+                // error.
+                await _ctapi.PairingSubscriptionCancellation(_subscriptionId);
                 result = _ctapi.GetResponseMessage();
                 OrgaCTAPIResponseModel? circuitResponse2 = JsonSerializer.Deserialize<OrgaCTAPIResponseModel>(result);
                 if (circuitResponse2.failure != null)

@@ -364,7 +364,7 @@ namespace BRIRENEX.Controllers
                                 break;
 
                             case "GetCardInsertTime":
-                                (jsonResult, SendEmail) = await GetKonnektorInfo(Ereignis, _dbcontext);
+                                (jsonResult, SendEmail) = await GetCardInsertTime(Ereignis, _dbcontext);
                                 break;
 
                             case "CardTerminalIsNotPaired":
@@ -402,15 +402,15 @@ namespace BRIRENEX.Controllers
 
                             case "ProveAndVerifyPinSMCB":
 
-                                (jsonResult, SendEmail) = await CertExpirationMonitoring(Ereignis, _dbcontext);
+                                (jsonResult, SendEmail) = await ProveAndVerifyPinSMCB(Ereignis, _dbcontext);
                                 break;
 
                             case "ProveSISStatus":
-                                (jsonResult, SendEmail) = await CheckKonnektoreVPNStatusAPIProvider(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await ProveSISStatus(_dbcontext, Ereignis);
                                 break;
 
                             case "ProveTIStatus":
-                                (jsonResult, SendEmail) = await ExecuteEvent(_dbcontext, Ereignis);
+                                (jsonResult, SendEmail) = await ProveTIStatus(_dbcontext, Ereignis);
                                 break;
 
                             case "GetEGKPutInBehaviour":
