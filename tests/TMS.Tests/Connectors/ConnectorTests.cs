@@ -138,6 +138,14 @@ public class ConnectorTests
         Assert.Contains(capi.GetKarten(), k => k.TYPE == "HBA");
     }
 
+    /// <summary>A planned update's schedule is a millisecond time stamp, as in the other update classes.</summary>
+    [Fact]
+    public void SecunetPlannedUpdateReadsMillisecondSchedule()
+    {
+        var update = System.Text.Json.JsonSerializer.Deserialize<CAPIGeplantesUpdate>("{\"schedule\":1767225600000,\"updateId\":\"U-1\"}", new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web))!;
+        Assert.Equal<long?>(1767225600000, update.schedule);
+    }
+
     [Fact]
     public async Task StatusAndVpnConnectPerDialect()
     {

@@ -439,10 +439,10 @@ namespace APISecunetConnector.APIModel
     public class CAPIGeplantesUpdate
     {
         /// <summary>
-        /// schedule is int? here but long? in CAPIUpdateEinplanen and CAPIKsrGesplanteUpdates. A
-        /// value beyond the int range fails to bind into this class.
+        /// schedule is a millisecond time stamp, long? as in CAPIUpdateEinplanen and
+        /// CAPIKsrGesplanteUpdates.
         /// </summary>
-        public int? schedule { get; set; }
+        public long? schedule { get; set; }
         public string updateId { get; set; }
     }
 
