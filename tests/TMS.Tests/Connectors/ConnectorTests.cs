@@ -138,6 +138,29 @@ public class ConnectorTests
         Assert.Contains(capi.GetKarten(), k => k.TYPE == "HBA");
     }
 
+    /// <summary>A pairing that the KoCo connector refuses with OK=false (the terminal is only known, not assigned) is a failure with a message; once assigned, it pairs.</summary>
+    [Fact]
+    public async Task KoCoRefusedPairingIsNoSuccess()
+    {
+        var koco = new CAPIBibliothekKoCo(KoCo);
+        koco.CreateClient();
+        Assert.True(await koco.Login(User, Password));
+        Assert.True(await koco.KartenterminalZuweisen("127.0.0.99", 4742, "00:0D:F8:00:00:99", "kt-neu"));
+        Assert.True(await koco.KartenterminalAbrufen());
+        var ctId = koco.GetKartenterminals().Single(t => t.IP_ADRESS == "127.0.0.99").CTID;
+        try
+        {
+            Assert.False(await koco.KartenterminalPairen(ctId));
+            Assert.False(string.IsNullOrEmpty(koco.GetReasonPhrase(true)));
+            Assert.True(await koco.KartenterminalKorrelieren(ctId, "ASSIGNED"));
+            Assert.True(await koco.KartenterminalPairen(ctId));
+        }
+        finally
+        {
+            Assert.True(await koco.KartenterminalLoeschen(ctId));
+        }
+    }
+
     /// <summary>A planned update's schedule is a millisecond time stamp, as in the other update classes.</summary>
     [Fact]
     public void SecunetPlannedUpdateReadsMillisecondSchedule()

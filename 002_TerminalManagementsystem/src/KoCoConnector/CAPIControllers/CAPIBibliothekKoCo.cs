@@ -1785,9 +1785,21 @@ public  class CAPIBibliothekKoCo
                         {
                             CAPIJsonKoCoOKResponse responseContent = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoOKResponse>();
                             _okResp = responseContent;
+                            if (!_okResp.OK)
+                            {
+                                message = string.IsNullOrEmpty(_okResp.MESSAGE) ? "Das Kartenterminal konnte nicht gepairt werden." : _okResp.MESSAGE;
+                                _reasonPhrase = message;
+                                return false;
+                            }
                         }
                         else
                             message = await getResponse(response);
+                    }
+                    else
+                    {
+                        message = "Das Kartenterminal konnte nicht gepairt werden.";
+                        _reasonPhrase = message;
+                        return false;
                     }
                 }
                 else
@@ -1839,6 +1851,8 @@ public  class CAPIBibliothekKoCo
                     else
                     {
                         message = $"PIN-Status konnte nicht ermittelt werden.";
+                        _reasonPhrase = message;
+                        return false;
                     }
                 }
                 else
@@ -1885,6 +1899,8 @@ public  class CAPIBibliothekKoCo
                     else
                     {
                         message = $"PIN-Status konnte nicht ermittelt werden.";
+                        _reasonPhrase = message;
+                        return false;
                     }
                 }
                 else
