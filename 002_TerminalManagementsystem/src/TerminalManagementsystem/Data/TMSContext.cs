@@ -275,7 +275,7 @@ namespace TerminalManagementsystem.Data
                         Aktiv = true,
                         SecondFA = false,
                         Benachrichtigung = false,
-                        FirstLogin = false,
+                        FirstLogin = true,
 
                         Gueltigkeit = new DateTime(2099, 12, 31),
                         Token = null

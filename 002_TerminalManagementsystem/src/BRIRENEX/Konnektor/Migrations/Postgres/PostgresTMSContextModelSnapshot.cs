@@ -820,10 +820,10 @@ namespace BRIRENEX.Konnektor.Migrations.Postgres
 
                     // The seeded administrator points at MandantId -1 and RolleId -1, both seeded
                     // in this model. Both keys are required and cascade on delete, so deleting
-                    // Mandant -1 or Rolle -1 removes this user. FirstLogin, SecondFA and Totp are
-                    // false on this row. Any edit to these seeded values, HashPw and Salt
-                    // included, reaches existing databases through the next migration as an update
-                    // of the changed columns.
+                    // Mandant -1 or Rolle -1 removes this user. SecondFA and Totp are false on this
+                    // row, and FirstLogin true asks for a new password at the first login. Any
+                    // edit to these seeded values, HashPw and Salt included, reaches existing
+                    // databases through the next migration as an update of the changed columns.
                     b.HasData(
                         new
                         {
@@ -832,7 +832,7 @@ namespace BRIRENEX.Konnektor.Migrations.Postgres
                             Benachrichtigung = false,
                             Benutzername = "Admin",
                             EMail = "tms@musterfirma.example",
-                            FirstLogin = false,
+                            FirstLogin = true,
                             Gueltigkeit = new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified),
                             HashPw = "<ADMIN_PASSWORD_HASH>",
                             MandantId = -1,

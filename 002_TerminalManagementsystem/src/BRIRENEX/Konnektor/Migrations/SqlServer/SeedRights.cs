@@ -110,7 +110,7 @@ namespace BRIRENEX.Konnektor.Migrations.SqlServer
             migrationBuilder.InsertData(
                 table: "Benutzer",
                 columns: new[] { "BenutzerId", "Aktiv", "Benachrichtigung", "Benutzername", "EMail", "FirstLogin", "Gueltigkeit", "HashPw", "MandantId", "RolleId", "Salt", "SecondFA", "Token" },
-                values: new object[] { -1, true, false, "Admin", "tms@musterfirma.example", false, new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified), "<ADMIN_PASSWORD_HASH>", -1, -1, "<ADMIN_PASSWORD_SALT>", false, null });
+                values: new object[] { -1, true, false, "Admin", "tms@musterfirma.example", true, new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified), "<ADMIN_PASSWORD_HASH>", -1, -1, "<ADMIN_PASSWORD_SALT>", false, null });
 
             // Grants every one of the 30 permissions to role -1. Each grant reuses its
             // permission's id as its own key. For example, row -115 links permission -115 (Read on
@@ -1317,7 +1317,7 @@ namespace BRIRENEX.Konnektor.Migrations.SqlServer
                             Benachrichtigung = false,
                             Benutzername = "Admin",
                             EMail = "tms@musterfirma.example",
-                            FirstLogin = false,
+                            FirstLogin = true,
                             Gueltigkeit = new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified),
                             HashPw = "<ADMIN_PASSWORD_HASH>",
                             MandantId = -1,

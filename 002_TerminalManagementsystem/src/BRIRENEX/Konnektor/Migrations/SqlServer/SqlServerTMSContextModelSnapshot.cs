@@ -846,7 +846,7 @@ namespace BRIRENEX.Konnektor.Migrations.SqlServer
                             Benachrichtigung = false,
                             Benutzername = "Admin",
                             EMail = "tms@vendor.example",
-                            FirstLogin = false,
+                            FirstLogin = true,
                             Gueltigkeit = new DateTime(2099, 12, 31, 0, 0, 0, 0, DateTimeKind.Unspecified),
                             HashPw = "1AX7hY/KlmEZpFm6GOxwmPPzbyHJ4TrdqjF8Ko8r3No=",
                             MandantId = -1,
