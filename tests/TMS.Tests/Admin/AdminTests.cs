@@ -134,6 +134,28 @@ public class AdminTests
         Assert.Equal("32", (await check.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
     }
 
+    /// <summary>A Mandant whose card terminals are managed here is not offered for deletion.</summary>
+    [Fact]
+    public async Task MandantWithCardTerminalsIsNotDeleted()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await StartLoggedInAsync(db);
+        int mandantId;
+        await using (var context = db.NewContext())
+        {
+            var mandant = new Mandant { Mandantenname = "Praxis Nord", ParentMandantId = 0 };
+            context.Mandant.Add(mandant);
+            await context.SaveChangesAsync();
+            mandantId = mandant.MandantId;
+            context.Kartenterminal.Add(new Kartenterminal { MandantId = mandantId, SICCTName = "KT-Nord", MacAdresse = "00:1B:B5:00:00:09", IpAdresse = "127.0.0.29", SerialNumber = "", ActiveInterface = "ethernet", Benutzer = "admin", Passwort = "12345678", Version = "", Hersteller = "Cherry", ErreichbarkeitStartzeit = DateTime.Now });
+            await context.SaveChangesAsync();
+        }
+
+        var antwort = JsonDocument.Parse(await program.Client.GetStringAsync($"/Mandant/DeleteMandant/{mandantId}")).RootElement;
+
+        Assert.Contains("im KMS verwendet", antwort.GetProperty("errormessage").GetString());
+    }
+
     /// <summary>The licence server stand-in refuses: its error text is what the licence page shows.</summary>
     [Fact]
     public async Task LicenceServerRefusalReachesThePage()

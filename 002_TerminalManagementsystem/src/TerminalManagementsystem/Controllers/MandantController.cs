@@ -243,7 +243,7 @@ namespace TerminalManagementsystem.Controllers
                     }
                     else
                     {
-                        var kms = await _context.Benutzer
+                        var kms = await _context.Kartenterminal
                             .Where(k => k.MandantId == id)
                             .AnyAsync();
                         if (kms)
