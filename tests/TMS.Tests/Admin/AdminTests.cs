@@ -134,6 +134,23 @@ public class AdminTests
         Assert.Equal("32", (await check.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
     }
 
+    /// <summary>A saved text value is shown in the parameter dialog as the text it is.</summary>
+    [Fact]
+    public async Task ParameterDialogShowsTheSavedTextAsText()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await StartLoggedInAsync(db);
+        await using (var context = db.NewContext())
+        {
+            await Parameters.GetParameter(context, "StandardInfoSubjectList", "Standort;Arbeitsplatz;Kontakt", "Standort;Arbeitsplatz;Kontakt");
+        }
+
+        await PostJsonAsync(program, "/Administration/ChangeParameter", new() { ["Parameter"] = "StandardInfoSubjectList", ["Wert"] = "Standort;Raum <EG>;Kontakt" });
+        var dialog = JsonDocument.Parse(await program.Client.GetStringAsync("/Administration/ShowParameter?Parameter=StandardInfoSubjectList")).RootElement;
+
+        Assert.Contains(">Standort;Raum &lt;EG&gt;;Kontakt</textarea>", dialog.GetProperty("showcontent").GetString());
+    }
+
     /// <summary>A Mandant whose card terminals are managed here is not offered for deletion.</summary>
     [Fact]
     public async Task MandantWithCardTerminalsIsNotDeleted()

@@ -81,20 +81,20 @@ namespace TerminalManagementsystem.Controllers
                         if (parts.Count() == 2)
                         {
                             result += $"<label>Parameterwert ({parts[0]}-{parts[1]})</label>" +
-                                $"<input type=\"number\" id=\"Parameterwert\" min=\"{parts[0]}\" max=\"{parts[1]}\" class=\"form-control\" value=\"{paramter.Parameterwert}\" " +
+                                $"<input type=\"number\" id=\"Parameterwert\" min=\"{parts[0]}\" max=\"{parts[1]}\" class=\"form-control\" value=\"{System.Net.WebUtility.HtmlEncode(paramter.Parameterwert)}\" " +
                                 $"oninput=\"this.value = this.value.replace(/[^0-9\\-]/g, '').replace(/(?!^)-/g, '');\" />";
                         }
                         else
                         {
                             result += $"<label>Parameterwert (Zahl)</label>" +
-                                $"<input type=\"number\" id=\"Parameterwert\" class=\"form-control\" value=\"{paramter.Parameterwert}\" " +
+                                $"<input type=\"number\" id=\"Parameterwert\" class=\"form-control\" value=\"{System.Net.WebUtility.HtmlEncode(paramter.Parameterwert)}\" " +
                                 $"oninput=\"this.value = this.value.replace(/[^0-9\\-]/g, '').replace(/(?!^)-/g, '');\" />";
                         }
                     }
                     else
                     {
                         result += $"<label>Parameterwert (Zahl)</label>" +
-                                $"<input type=\"number\" id=\"Parameterwert\" class=\"form-control\" value=\"{paramter.Parameterwert}\" " +
+                                $"<input type=\"number\" id=\"Parameterwert\" class=\"form-control\" value=\"{System.Net.WebUtility.HtmlEncode(paramter.Parameterwert)}\" " +
                                 $"oninput=\"this.value = this.value.replace(/[^0-9\\-]/g, '').replace(/(?!^)-/g, '');\" />";
                     }
                 }
@@ -142,7 +142,7 @@ namespace TerminalManagementsystem.Controllers
                 else
                 {
                     result += $"<label>Parameterwert (Text)</label>" +
-                                $"<textarea type=\"text\" id=\"Parameterwert\" class=\"form-control\" cols=\"2\">{paramter.Parameterwert}</textarea>";
+                                $"<textarea type=\"text\" id=\"Parameterwert\" class=\"form-control\" cols=\"2\">{System.Net.WebUtility.HtmlEncode(paramter.Parameterwert)}</textarea>";
                 }
                 result += "</div></div>";
 
