@@ -151,6 +151,27 @@ public class AdminTests
         Assert.Contains(">Standort;Raum &lt;EG&gt;;Kontakt</textarea>", dialog.GetProperty("showcontent").GetString());
     }
 
+    /// <summary>Without the right "Administration ändern" a parameter stays as it is.</summary>
+    [Fact]
+    public async Task ChangeParameterNeedsTheChangeRight()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await StartLoggedInAsync(db);
+        await using (var context = db.NewContext())
+        {
+            await Parameters.GetParameter(context, "QueueSizeKTsInConfig", "10", "10");
+            var recht = await context.Berechtigung.SingleAsync(b => b.Funktionsname == "Administration" && b.Funktion == "Change");
+            context.RollenBerechtigung.RemoveRange(context.RollenBerechtigung.Where(r => r.BerechtigungId == recht.BerechtigungId));
+            await context.SaveChangesAsync();
+        }
+
+        var antwort = await PostJsonAsync(program, "/Administration/ChangeParameter", new() { ["Parameter"] = "QueueSizeKTsInConfig", ["Wert"] = "20" });
+
+        Assert.Contains("Administration ändern", antwort.GetProperty("errormessage").GetString());
+        await using var check = db.NewContext();
+        Assert.Equal("10", (await check.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
+    }
+
     /// <summary>A Mandant whose card terminals are managed here is not offered for deletion.</summary>
     [Fact]
     public async Task MandantWithCardTerminalsIsNotDeleted()

@@ -152,6 +152,8 @@ namespace TerminalManagementsystem.Controllers
 
         public async Task<JsonResult> ChangeParameter(string Parameter, string Wert)
         {
+            string errormessage = await MissingChangeGrant();
+            if (errormessage != null) return Json(new { errormessage = errormessage });
             var paramter = _context.Parameter.Where(p => p.Parametername == Parameter).FirstOrDefault();
             if (paramter != null && !NotToBeChanged.Contains(Parameter))
             {
