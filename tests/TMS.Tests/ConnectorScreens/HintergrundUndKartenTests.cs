@@ -161,6 +161,26 @@ public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
         Assert.Null((await _p.PostJsonAsync("/Konnektor/DeleteKonnektor", ("bezeichnungen", "Pin-S"))).Text("errormessage"));
     }
 
+    [Fact]
+    public async Task PinVerifyLaedtDenKonnektorDerKarte()
+    {
+        await KonnektorMitKontextAsync("PinVerify-S", Secunet);
+        try
+        {
+            await ArbeitAsync(Dienst<KonnektorRessourcenBackgroundController>());
+            var verifiziert = await _p.PostJsonAsync("/KartenVerwaltet/PinVerify", ("ipAddress", Secunet), ("provider", "SECUN"), ("passwort", "12345678"), ("iccsn", "80276883110000017222"), ("kontext", "Mandant1,CS1,AP1"), ("remotePin", "false"));
+            Assert.Null(verifiziert.Text("errormessage"));
+            Assert.Contains("=> OK", verifiziert.Text("message"));
+
+            // Die PIN der SMC-B im Stand-in wieder auf VERIFIABLE (Versuche=3) setzen.
+            Assert.Null((await _p.PostJsonAsync("/KartenVerwaltet/TestPin", ("iccsn", "80276883110000017222"), ("kontext", "Mandant1,CS1,AP1"), ("pintype", "PIN.SMC"))).Text("errormessage"));
+        }
+        finally
+        {
+            Assert.Null((await _p.PostJsonAsync("/Konnektor/DeleteKonnektor", ("bezeichnungen", "PinVerify-S"))).Text("errormessage"));
+        }
+    }
+
     private async Task<int> KonnektorIdAsync(string bezeichnung)
     {
         await using var ctx = _p.Db.NewContext();

@@ -32,7 +32,7 @@ namespace TerminalManagementsystem.Controllers
                 {
                     try
                     {
-                        KonnektorKarte? konnektorKarte = await _context.KonnektorKarte.Include(k => k.KonnektorKontext).FirstOrDefaultAsync(k => k.ICCSN == iccsn);
+                        KonnektorKarte? konnektorKarte = await _context.KonnektorKarte.Include(k => k.KonnektorKontext).Include(k => k.KonnektorKontext.Konnektor).FirstOrDefaultAsync(k => k.ICCSN == iccsn);
 
                         if (konnektorKarte != null)
                         {
