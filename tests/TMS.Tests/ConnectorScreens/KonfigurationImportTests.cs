@@ -1,6 +1,7 @@
 using System.IO.Compression;
 using System.Net.Http.Headers;
 using System.Text.Json;
+using BRIRENEX.Konnektor.Models;
 using Microsoft.EntityFrameworkCore;
 using static TMS.Tests.ConnectorScreens.KonnektorStandIn;
 
@@ -83,6 +84,51 @@ public class KonfigurationImportTests : IClassFixture<KonnektorProgramm>
         {
             var antwort = await _p.PostJsonAsync("/Konnektor/ImportKonfigKartenterminal", ("kon", "Ziel"), ("kt", "00:1B:B5:00:00:01")).WaitAsync(TimeSpan.FromSeconds(30));
             Assert.False(antwort.GetProperty("wg").GetBoolean());
+        }
+    }
+
+    /// <summary>The SMC-B of a mandant without workplaces or contexts is in the export as well (Rise and Secunet).</summary>
+    [Fact]
+    public async Task ExportEnthaeltKartenEinesMandantenOhneArbeitsplatz()
+    {
+        const string Iccsn = "80276883110000017555";
+        var konnektor = (string ip) => new Konnektor { IPAddress = ip, Benutzer = Benutzer, Passwort = Passwort };
+        static KonnektorKartenExport Karte(byte[] json) => JsonSerializer.Deserialize<KonnektorExport>(json)!.Karten.Single(k => k.Icssn == Iccsn);
+
+        var rise = new RiseConnector.CAPIControllers.CAPIBibliothekRise(Rise, null);
+        rise.CreateClient(10000);
+        Assert.True(await rise.Login(Benutzer, Passwort));
+        Assert.True(await rise.AskForInfoModel());
+        var vorher = JsonSerializer.Serialize(rise.getInfoModel());
+        var modell = JsonSerializer.Deserialize<RiseConnector.APIModel.CAPIJsonRiseInfomodell>(vorher)!;
+        modell.mandants.Add(new RiseConnector.APIModel.CAPIJsonRiseMandant { mandantId = "Mandant2", cardTerminalIds = new(), clientSystemIds = new(), workplaceIds = new(), clientSystemWorkplaces = new(), managedSmbIccns = new() { Iccsn }, remotePinCardTerminals = new() });
+        Assert.True(await rise.StoreInfoModel(modell));
+        try
+        {
+            var (json, fehler) = await TerminalManagementsystem.Controllers.KonnektorServicesController.ExportDataRiseKonnektor(konnektor(Rise), new());
+            Assert.Null(fehler);
+            Assert.Equal(new[] { "Mandant2" }, Karte(json).MandantIds);
+        }
+        finally
+        {
+            Assert.True(await rise.StoreInfoModel(JsonSerializer.Deserialize<RiseConnector.APIModel.CAPIJsonRiseInfomodell>(vorher)!));
+        }
+
+        var secunet = new SecunetConnectorAPI.CAPIControllers.CAPIBibliothekSecunet(Secunet);
+        secunet.CreateClient(10000);
+        Assert.True(await secunet.BenutzerAnmelden(Benutzer, Passwort));
+        Assert.True(await secunet.MandantAnlegen(new APISecunetConnector.APIModel.CAPIMandant { mandantId = "Mandant2", assignedCardTerminalInternalIds = new(), managedSmbs = new() { new() { iccsn = Iccsn } }, remotePinCardTerminals = new() }));
+        try
+        {
+            await using var ctx = _p.Db.NewContext();
+            var (json, fehler) = await new TerminalManagementsystem.Controllers.KonnektorServicesController(ctx, null!).ExportDataSecunetKonnektor(konnektor(Secunet), new());
+            Assert.Null(fehler);
+            Assert.Equal(new[] { "Mandant2" }, Karte(json).MandantIds);
+        }
+        finally
+        {
+            Assert.True(await secunet.MandantenLesen());
+            Assert.True(await secunet.MandantLoeschen(secunet.GetMandanten().Single(m => m.mandantId == "Mandant2").internalId));
         }
     }
 }

@@ -505,9 +505,13 @@ namespace TerminalManagementsystem.Controllers
                         RemoteKartenterminals = arbeitsplatz.remoteCardTerminalInternalIds.Where(c => mandant.assignedCardTerminalInternalIds.Contains(c)).ToList(),
                         RemotePinKartenterminals = mandant.remotePinCardTerminals.Where(a => a.arbeitsplatzInternalId == aufrufkontext.arbeitsplatzInternalId).Select(c => c.cardTerminalInternalId).ToList(),
                     });
+                }
 
-                    // Cards are merged by ICCSN across contexts, so an SMC-B managed by several
-                    // tenants appears once, and each tenant ID is added only once.
+                foreach (CAPIMandant mandant in backup.mandanten)
+                {
+                    // Cards are merged by ICCSN across tenants, also those without a context, so
+                    // an SMC-B managed by several tenants appears once, and each tenant ID is
+                    // added only once.
                     foreach (var smcb in mandant.managedSmbs)
                     {
                         KonnektorKartenExport? kk = karten.Where(k => k.Icssn == smcb.iccsn).FirstOrDefault();

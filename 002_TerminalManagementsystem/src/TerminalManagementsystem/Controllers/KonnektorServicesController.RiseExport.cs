@@ -109,27 +109,27 @@ namespace TerminalManagementsystem.Controllers
                             RemoteKartenterminals = remotects,
                             RemotePinKartenterminals = pinremotects
                         });                        
+                    }
 
-                        // This loop runs once per workplace of the mandant, so the same SMCB is
-                        // seen repeatedly. Example: a card managed by M1 and M2 ends up as one
-                        // entry with MandantIds [M1, M2].
-                        foreach (var smcb in m.managedSmbIccns)
+                    // This loop runs once per mandant, also for a mandant without workplaces, so
+                    // an SMCB managed by several mandants is seen repeatedly. Example: a card
+                    // managed by M1 and M2 ends up as one entry with MandantIds [M1, M2].
+                    foreach (var smcb in m.managedSmbIccns)
+                    {
+                        var card = kartenList.Where(k => k.Icssn == smcb).FirstOrDefault();
+                        if (card == null)    
                         {
-                            var card = kartenList.Where(k => k.Icssn == smcb).FirstOrDefault();
-                            if (card == null)    
+                            kartenList.Add(new KonnektorKartenExport {
+                                Icssn = smcb,
+                                Kartentyp = "SMCB",
+                                MandantIds = new List<string>{m.mandantId}
+                            });
+                        }
+                        else
+                        {
+                            if (!card.MandantIds.Contains(m.mandantId))
                             {
-                                kartenList.Add(new KonnektorKartenExport {
-                                    Icssn = smcb,
-                                    Kartentyp = "SMCB",
-                                    MandantIds = new List<string>{m.mandantId}
-                                });
-                            }
-                            else
-                            {
-                                if (!card.MandantIds.Contains(m.mandantId))
-                                {
-                                    card.MandantIds.Add(m.mandantId);
-                                }
+                                card.MandantIds.Add(m.mandantId);
                             }
                         }
                     }
