@@ -158,4 +158,34 @@ public class ScriptTests
         Assert.False((await check.Konfiguration.SingleAsync(k => k.Scriptname == "Verwaist")).InExecution);
         Assert.Null((await check.Konfiguration.SingleAsync(k => k.Scriptname == "Ohne")).GruppeId);
     }
+
+    /// <summary>
+    /// A due script whose run ends in an exception (here: its stored bricks can't be read) is
+    /// released again, not left "in execution".
+    /// </summary>
+    [Fact]
+    public async Task AScriptWhoseRunFailsIsNotLeftBlocked()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using (var context = db.NewContext())
+        {
+            await Parameters.SetParameter(context, "ConfigurationInterval", "1");
+            var gruppe = new Gruppe { Gruppenname = "Praxis", Gruppentyp = "Kartenterminal" };
+            context.Gruppe.Add(gruppe);
+            await context.SaveChangesAsync();
+            context.Konfiguration.Add(new Konfiguration { GruppeId = gruppe.GruppeId, Benutzer = "Admin", Scriptname = "Unlesbar", ScriptRequest = "{}", NextExecution = DateTime.Now.AddMinutes(-1) });
+            await context.SaveChangesAsync();
+        }
+        await using var program = await TmsProgram.StartAsync(db);
+
+        for (var until = DateTime.Now.AddSeconds(30); DateTime.Now < until && !program.Output.Contains("could not be converted"); ) await Task.Delay(300);
+        Assert.Contains("could not be converted", program.Output);
+        var frei = false;
+        for (var until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !frei; await Task.Delay(300))
+        {
+            await using var check = db.NewContext();
+            frei = !(await check.Konfiguration.SingleAsync(k => k.Scriptname == "Unlesbar")).InExecution;
+        }
+        Assert.True(frei);
+    }
 }

@@ -140,6 +140,7 @@ namespace TerminalManagementsystem.Controllers
 
                 foreach (Konfiguration configuration in konfigurationList)
                 {
+                    try
                     {
                         //Eigentlich müssten alle Tasks mittels ContinueWith verbunden werden, habs hier 
                         //mit einem Sequenzieller-Task gelöst
@@ -237,6 +238,17 @@ namespace TerminalManagementsystem.Controllers
                                 _dbcontext.Konfiguration.Update(configuration);
                                 await _dbcontext.SaveChangesAsync();
                             }
+                        }
+                    }
+                    finally
+                    {
+                        // A run that ends in an exception releases its configuration as well, so
+                        // that it is not left in execution and runs again when it is due.
+                        if (configuration.InExecution)
+                        {
+                            configuration.InExecution = false;
+                            _dbcontext.Konfiguration.Update(configuration);
+                            await _dbcontext.SaveChangesAsync();
                         }
                     }
                 }
