@@ -160,6 +160,44 @@ public class ScriptTests
     }
 
     /// <summary>
+    /// A firmware file uploaded for a script is not served to anyone who asks for it, and the
+    /// script's update brick still transfers it to the terminal.
+    /// </summary>
+    [Fact]
+    public async Task AnUploadedUpdateFileIsNotServedAndReachesTheTerminal()
+    {
+        await using var s = await ScriptStandIn.StartAsync();
+        await using var program = await TmsProgram.StartAsync(s.Db);
+        await program.LoginAsync("Admin", "Richtig1Passwort");
+        var image = System.Text.Encoding.ASCII.GetBytes("version=3.2.0\n").Concat(Enumerable.Range(0, 70000).Select(i => (byte)i)).ToArray();
+        try
+        {
+            var file = new ByteArrayContent(image);
+            file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+            var upload = await program.Client.PostAsync("/Konfiguration/SetUpdateFile", new MultipartFormDataContent { { file, "file", "fw.bin" } });
+            Assert.Contains("\"filename\":\"fw_Admin.bin\"", await upload.Content.ReadAsStringAsync());
+
+            using var anyone = new HttpClient { BaseAddress = program.BaseAddress };
+            Assert.NotEqual(HttpStatusCode.OK, (await anyone.GetAsync("/fw_Admin.bin")).StatusCode);
+
+            await using var context = s.Db.NewContext();
+            var konfiguration = new Konfiguration { GruppeId = s.GruppeId, Benutzer = "Admin", Scriptname = "Update", ScriptRequest = "[]" };
+            context.Konfiguration.Add(konfiguration);
+            await context.SaveChangesAsync();
+            var exec = new ConfigurationExecution(1, WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = TmsProgram.ProjectDirectory }).Environment);
+            await exec.ExecScripts(context, new List<Brick> { B(1, "InitiateUpdate", "{\"InitiateUpdate\":{\"condition\":\"Alle Versionen\",\"updateFile\":\"fw_Admin.bin\"}}") },
+                                   await context.Kartenterminal.SingleAsync(k => k.KartenterminalId == s.CherryId), konfiguration.KonfigurationId, "Admin");
+            var report = JsonSerializer.Deserialize<List<BrickReport>>((await context.KonfigurationReport.SingleAsync()).ScriptResponse);
+            Assert.Equal("fw_Admin.bin übertragen", Value(report[0], "Update"));
+        }
+        finally
+        {
+            File.Delete(Path.Combine(TmsProgram.ProjectDirectory, "fw_Admin.bin"));
+            File.Delete(Path.Combine(TmsProgram.ProjectDirectory, "wwwroot", "fw_Admin.bin"));
+        }
+    }
+
+    /// <summary>
     /// A due script whose run ends in an exception (here: its stored bricks can't be read) is
     /// released again, not left "in execution".
     /// </summary>

@@ -651,9 +651,9 @@ namespace TerminalManagementsystem.Controllers
             {
                 if (file.ContentType.Contains("octet-stream") && file.Length > 0)
                 {
-                    string webRootPath = _env.WebRootPath;
+                    string contentRootPath = _env.ContentRootPath;
                     filename = Path.GetFileNameWithoutExtension(file.FileName) + "_" + this.User.Identity!.Name + Path.GetExtension(file.FileName);
-                    string path = Path.Combine(webRootPath, filename);
+                    string path = Path.Combine(contentRootPath, filename);
                     using (var fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                     {
                         file.CopyTo(fileStream);

@@ -93,7 +93,7 @@ namespace TerminalManagementsystem.Data
 
         private async Task<MemoryStream> UpdateDatei(string updateFile)
         {
-            return new MemoryStream(await File.ReadAllBytesAsync(Path.Combine(_env.WebRootPath, Path.GetFileName(updateFile))));
+            return new MemoryStream(await File.ReadAllBytesAsync(Path.Combine(_env.ContentRootPath, Path.GetFileName(updateFile))));
         }
 
         private static ScriptResponse SendeAnnouncement(SendAnnouncement announcement, Kartenterminal kt)
