@@ -70,4 +70,31 @@ public class ProtokollUndBaumTests
         using var reader = new StreamReader(zip.Entries.Single().Open());
         Assert.Contains("ERR | KonnektorBackgroundController | Konnektor nicht erreichbar", await reader.ReadToEndAsync());
     }
+
+    /// <summary>The switches of the connector services change nothing without the Konnektoren grant, nor through a link.</summary>
+    [Fact]
+    public async Task DienstSchalterBrauchenKonnektorRechtUndPost()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await db.SetPasswordAsync("Admin", "Richtig1Passwort");
+        await using (var ctx = db.NewContext())
+        {
+            await TerminalManagementsystem.Data.Parameters.GetParameter(ctx, "KonnektorRessourcesInterval", "300", "300");
+            await TerminalManagementsystem.Data.Parameters.GetParameter(ctx, "KonnektorProveInterval", "300", "300");
+        }
+        await using var programm = await TmsProgram.StartAsync(db);
+        // Ohne Lizenz nimmt die Anmeldung der Rolle die Konnektoren-Rechte.
+        await programm.LoginAsync("Admin", "Richtig1Passwort");
+        foreach (var pfad in new[] { "/KonnektorRessourcen/Service", "/Konnektor/Service" })
+            await programm.Client.PostAsync(pfad, new FormUrlEncodedContent(new Dictionary<string, string> { ["Switch"] = "false" }));
+        await db.GrantAsync("Konnektoren");
+        foreach (var pfad in new[] { "/KonnektorRessourcen/Service", "/Konnektor/Service" })
+            await programm.Client.GetAsync(pfad + "?Switch=false");
+
+        await using (var ctx = db.NewContext())
+        {
+            Assert.Equal("300", ctx.Parameter.Single(x => x.Parametername == "KonnektorRessourcesInterval").Parameterwert);
+            Assert.Equal("300", ctx.Parameter.Single(x => x.Parametername == "KonnektorProveInterval").Parameterwert);
+        }
+    }
 }

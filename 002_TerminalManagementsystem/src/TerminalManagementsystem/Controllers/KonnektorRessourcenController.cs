@@ -230,8 +230,13 @@ namespace TerminalManagementsystem.Controllers
         }
 
 
+        [HttpPost]
         public async Task<IActionResult> Service(bool Switch)
         {
+            List<string> berechtigung = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigung.Contains("Konnektoren.Read"))
+                return Forbid();
+
             string? interval = await Parameters.GetParameter(_context, "KonnektorRessourcesInterval", null, null);
             if (Switch)
             {

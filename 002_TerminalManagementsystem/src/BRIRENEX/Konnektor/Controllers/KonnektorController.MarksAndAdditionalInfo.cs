@@ -391,8 +391,13 @@ namespace BRIRENEX.Konnektor.Controllers
             return Json(new { errormessage, content, tablecontent });
         }
     
+        [HttpPost]
         public async Task<IActionResult> Service(bool Switch)
         {
+            List<string> berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Konnektoren.Read"))
+                return Forbid();
+
             string? targs = await Parameters.GetParameter(_context, "KonnektorProveInterval");
 
             // The sign of the interval is the on/off state. Positive means active, and negative
