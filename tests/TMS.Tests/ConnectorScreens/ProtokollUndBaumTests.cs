@@ -71,6 +71,31 @@ public class ProtokollUndBaumTests
         Assert.Contains("ERR | KonnektorBackgroundController | Konnektor nicht erreichbar", await reader.ReadToEndAsync());
     }
 
+    /// <summary>The export gives the selection it is asked for, not that of another page load in between.</summary>
+    [Fact]
+    public async Task AnwendungsprotokollExportGibtDieEigeneAuswahlAus()
+    {
+        var verzeichnis = Directory.CreateTempSubdirectory("tms-log-").FullName;
+        await File.WriteAllLinesAsync(Path.Combine(verzeichnis, "probe.log"), new[]
+        {
+            "[2025-04-15 15:52:38 INF] Start => alles gut",
+            "[2025-04-15 15:52:39 ERR] KonnektorBackgroundController => Konnektor nicht erreichbar"
+        });
+        await using var db = await TmsDatabase.CreateAsync();
+        await db.SetPasswordAsync("Admin", "Richtig1Passwort");
+        await using var programm = await TmsProgram.StartAsync(db, new Dictionary<string, string> { ["SERILOG_LOG_FILE_PATH"] = Path.Combine(verzeichnis, "tms.log") });
+        await programm.LoginAsync("Admin", "Richtig1Passwort");
+
+        await programm.Client.GetStringAsync("/Logging/Index?Log=probe.log&Loglevel=Error");
+        await programm.Client.GetStringAsync("/Logging/Index?Log=probe.log&Loglevel=Information");
+        var export = await programm.Client.GetAsync("/Logging/ExportLog?Log=probe.log&Loglevel=Error");
+        using var zip = new ZipArchive(await export.Content.ReadAsStreamAsync());
+        using var reader = new StreamReader(zip.Entries.Single().Open());
+        var text = await reader.ReadToEndAsync();
+        Assert.Contains("Konnektor nicht erreichbar", text);
+        Assert.DoesNotContain("alles gut", text);
+    }
+
     /// <summary>The switches of the connector services change nothing without the Konnektoren grant, nor through a link.</summary>
     [Fact]
     public async Task DienstSchalterBrauchenKonnektorRechtUndPost()

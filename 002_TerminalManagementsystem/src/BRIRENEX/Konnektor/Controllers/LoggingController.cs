@@ -14,7 +14,7 @@ namespace BRIRENEX.Konnektor.Controllers
     {
         private readonly IConfiguration _configuration;
         private readonly TMSContext _context;
-        private static List<Logging> _logs = new List<Logging>();
+        private List<Logging> _logs = new List<Logging>();
 
 
         public LoggingController(IConfiguration configuration, TMSContext context)
@@ -104,7 +104,7 @@ namespace BRIRENEX.Konnektor.Controllers
         // Liest die Logdatei aus - Ergebnis wird nach loglevel und/oder type gefiltert
         private List<string> getLogging(Stream logfilestream, string Loglevel, string Type)
         {
-            _logs.Clear(); // Globale Variable leegn
+            _logs.Clear(); // Liste dieser Anfrage leeren
             List<string> types = new List<string>();
 
             List<string> includedLoglevels = new List<string>();
@@ -405,13 +405,16 @@ namespace BRIRENEX.Konnektor.Controllers
             return View(pageLogs);
         }
 
-        public async Task<IActionResult> ExportLog(string Log)
+        public async Task<IActionResult> ExportLog(string Loglevel, string Type, string Log, int pageSize, int pageNumber, string filter, string sortedColumn, string sortedSequence)
         {
             var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
             if (!berechtigungen.Contains("Administration.Read"))
             {
                 return RedirectToAction("Login", "Benutzer");
             }
+
+            // Liest die Logdatei mit der Auswahl der Seite, von der aus exportiert wird
+            await Index(Loglevel, Type, Log, pageSize, pageNumber, filter, sortedColumn, sortedSequence);
 
             string filename = Log;
 
