@@ -304,6 +304,18 @@ public class TerminalJobTests
         Assert.DoesNotContain("Block 1", await t.Client.GetStringAsync($"/KartenterminalDetails/IndexOrga?kartenterminalId={t.OrgaId}"));
     }
 
+    /// <summary>SMC-B PIN entry started on two Cherry terminals in turn: the PIN goes to the terminal it was entered for.</summary>
+    [Fact]
+    public async Task SmcbPinOfTwoTerminalsAtOnce()
+    {
+        await using var t = await TerminalStandIn.StartAsync(secondCherry: true);
+        Assert.Contains("80276883110000000001", Text(await t.Kt(true, "SMCBAuthentifizierungRequest", ("iccsn", "80276883110000000001")), "eingabe"));
+        Assert.Contains("80276883110000000002", Text(await t.PostAsync("/KartenterminalDetails/SMCBAuthentifizierungRequest", ("ipAddress", Cherry2Ip), ("deviceName", Cherry2Name), ("iccsn", "80276883110000000002")), "eingabe"));
+        Assert.Contains("übertragen", Text(await t.Kt(true, "SetSMCBPin", ("smcbPin", "1234"), ("iccsn", "80276883110000000001")), "details"));
+        Assert.Contains("80276883110000000001, verified", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.CherryId}"));
+        Assert.DoesNotContain("80276883110000000002, verified", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.Cherry2Id}"));
+    }
+
     [Fact]
     public async Task CardCheckAsksTheConfiguredService()
     {

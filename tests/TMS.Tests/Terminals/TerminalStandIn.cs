@@ -16,35 +16,38 @@ public class KartenterminalCollection { }
 /// <summary>
 /// A fresh stand-in (stubs/cardterminal) per test: Cherry terminal on 127.0.0.21, Orga terminal on
 /// 127.0.0.22, card-check service on http://127.0.0.23:8080; plus the program with its own
-/// database, the two terminals as managed Kartenterminal rows and the Admin logged in.
+/// database, the two terminals as managed Kartenterminal rows and the Admin logged in; on request a
+/// second Cherry terminal on 127.0.0.24 (the Orga stand-in then numbers itself 3).
 /// </summary>
 public sealed class TerminalStandIn : IAsyncDisposable
 {
     public const string CherryIp = "127.0.0.21", CherryName = "ORS1-0001";
     public const string OrgaIp = "127.0.0.22", OrgaName = "ORGA6141-0002";
+    public const string Cherry2Ip = "127.0.0.24", Cherry2Name = "ORS1-0002";
 
     private readonly Process _stub;
     public TmsDatabase Db { get; private set; } = null!;
     public TmsProgram Program { get; private set; } = null!;
     public int CherryId { get; private set; }
     public int OrgaId { get; private set; }
+    public int Cherry2Id { get; private set; }
     public HttpClient Client => Program.Client;
 
     private TerminalStandIn(Process stub) { _stub = stub; }
 
-    public static async Task<TerminalStandIn> StartAsync(string boardingInterval = "-300", bool managed = true)
+    public static async Task<TerminalStandIn> StartAsync(string boardingInterval = "-300", bool managed = true, bool secondCherry = false)
     {
         // The fixed addresses are taken while another run of these tests holds them: wait for them.
         var until = DateTime.UtcNow.AddMinutes(5);
         while (true)
         {
-            var (stub, output) = await StartStubAsync();
+            var (stub, output) = await StartStubAsync(secondCherry);
             if (!stub.HasExited)
             {
                 var t = new TerminalStandIn(stub);
                 try
                 {
-                    await t.StartProgramAsync(boardingInterval, managed);
+                    await t.StartProgramAsync(boardingInterval, managed, secondCherry);
                 }
                 catch
                 {
@@ -59,12 +62,12 @@ public sealed class TerminalStandIn : IAsyncDisposable
         }
     }
 
-    private static async Task<(Process, string)> StartStubAsync()
+    private static async Task<(Process, string)> StartStubAsync(bool secondCherry)
     {
         var configuration = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar))!);
         var dll = Path.Combine(TmsProgram.RepositoryRoot, "stubs", "cardterminal", "bin", configuration, "net10.0", "CardTerminalStub.dll");
         var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-        foreach (var a in new[] { dll, "--cherry", CherryIp, "--orga", OrgaIp, "--cardcheck", "127.0.0.23:8080" }) info.ArgumentList.Add(a);
+        foreach (var a in new[] { dll, "--cherry", secondCherry ? CherryIp + "," + Cherry2Ip : CherryIp, "--orga", OrgaIp, "--cardcheck", "127.0.0.23:8080" }) info.ArgumentList.Add(a);
         var stub = Process.Start(info)!;
         var started = new TaskCompletionSource();
         var output = new StringBuilder();
@@ -79,7 +82,7 @@ public sealed class TerminalStandIn : IAsyncDisposable
         lock (output) return (stub, output.ToString());
     }
 
-    private async Task StartProgramAsync(string boardingInterval, bool managed)
+    private async Task StartProgramAsync(string boardingInterval, bool managed, bool secondCherry)
     {
         var t = this;
         t.Db = await TmsDatabase.CreateAsync();
@@ -95,6 +98,7 @@ public sealed class TerminalStandIn : IAsyncDisposable
             {
                 t.CherryId = await AddTerminal(context, subnet, CherryIp, CherryName, "00:1B:B5:00:00:01", MACAddress.getProviderCherry());
                 t.OrgaId = await AddTerminal(context, subnet, OrgaIp, OrgaName, "00:0D:F8:00:00:02", MACAddress.getProviderWorldline());
+                if (secondCherry) t.Cherry2Id = await AddTerminal(context, subnet, Cherry2Ip, Cherry2Name, "00:1B:B5:00:00:02", MACAddress.getProviderCherry());
             }
         }
         t.Program = await TmsProgram.StartAsync(t.Db, new Dictionary<string, string>

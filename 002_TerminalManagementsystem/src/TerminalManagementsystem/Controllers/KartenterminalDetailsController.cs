@@ -20,10 +20,10 @@ namespace TerminalManagementsystem.Controllers
     public class KartenterminalDetailsController : Controller
     {
         private readonly TMSContext _context;
-        private static CherrySmcbRemotePin? _cherrySmcbRemotePin;
-        private static OrgaSmcbRemotePin? _orgaSmcbRemotePin;
-        private static CherryRemotePairing? _cherryRemotePairing;
-        private static OrgaRemotePairing? _orgaRemotePairing;
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<int, CherrySmcbRemotePin> _cherrySmcbRemotePins = new();
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<int, OrgaSmcbRemotePin> _orgaSmcbRemotePins = new();
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<int, CherryRemotePairing> _cherryRemotePairings = new();
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<int, OrgaRemotePairing> _orgaRemotePairings = new();
 
         public KartenterminalDetailsController(TMSContext context)
         {
@@ -1358,12 +1358,12 @@ namespace TerminalManagementsystem.Controllers
                     KartenterminalProtokoll protokoll = new KartenterminalProtokoll(_context);
                     if (kartenterminal.Hersteller == MACAddress.getProviderCherry())
                     {
-                        _cherrySmcbRemotePin = null;
-                        _cherrySmcbRemotePin = new CherrySmcbRemotePin();
-                        eingabe = await _cherrySmcbRemotePin.SMCBAuthentifizierungRequest(kartenterminal, waitingTimeInSecs);
+                        var cherrySmcbRemotePin = new CherrySmcbRemotePin();
+                        _cherrySmcbRemotePins[kartenterminal.KartenterminalId] = cherrySmcbRemotePin;
+                        eingabe = await cherrySmcbRemotePin.SMCBAuthentifizierungRequest(kartenterminal, waitingTimeInSecs);
                         if (eingabe == null)
                         {
-                            errormessage = _cherrySmcbRemotePin.getErrorMessage();
+                            errormessage = cherrySmcbRemotePin.getErrorMessage();
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
                             errormessage = $"{deviceName}/{ipAddress}: {errormessage}";
                         }
@@ -1372,15 +1372,15 @@ namespace TerminalManagementsystem.Controllers
                     }
                     else if (kartenterminal.Hersteller == MACAddress.getProviderWorldline())
                     {
-                        _orgaSmcbRemotePin = null;
-                        _orgaSmcbRemotePin = new OrgaSmcbRemotePin();
-                        bool ret = await _orgaSmcbRemotePin.SMCBAuthentifizierungOpen(kartenterminal);
+                        var orgaSmcbRemotePin = new OrgaSmcbRemotePin();
+                        _orgaSmcbRemotePins[kartenterminal.KartenterminalId] = orgaSmcbRemotePin;
+                        bool ret = await orgaSmcbRemotePin.SMCBAuthentifizierungOpen(kartenterminal);
                         if (ret)
                         {
-                            eingabe = await _orgaSmcbRemotePin.SMCBAuthentifizierungRequest(iccsn, waitingTimeInSecs);
+                            eingabe = await orgaSmcbRemotePin.SMCBAuthentifizierungRequest(iccsn, waitingTimeInSecs);
                             if (eingabe == null)
                             {
-                                errormessage = _orgaSmcbRemotePin.getErrorMessage();
+                                errormessage = orgaSmcbRemotePin.getErrorMessage();
                                 await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
                                 errormessage = $"{deviceName}/{ipAddress}: {errormessage}";
                             }
@@ -1389,7 +1389,7 @@ namespace TerminalManagementsystem.Controllers
                         }
                         else
                         {
-                            errormessage = _orgaSmcbRemotePin.getErrorMessage();
+                            errormessage = orgaSmcbRemotePin.getErrorMessage();
                         }
 
                     }
@@ -1415,13 +1415,13 @@ namespace TerminalManagementsystem.Controllers
             {
                 if (kartenterminal.Hersteller == MACAddress.getProviderCherry())
                 {
-                    if (_cherrySmcbRemotePin != null)
-                        _cherrySmcbRemotePin.SMCBAuthentifizierungCancel();
+                    if (_cherrySmcbRemotePins.TryGetValue(kartenterminal.KartenterminalId, out var cherrySmcbRemotePin))
+                        cherrySmcbRemotePin.SMCBAuthentifizierungCancel();
                 }
                 else if (kartenterminal.Hersteller == MACAddress.getProviderWorldline())
                 {
-                    if (_orgaSmcbRemotePin != null)
-                        _orgaSmcbRemotePin.SMCBAuthentifizierungCancel();
+                    if (_orgaSmcbRemotePins.TryGetValue(kartenterminal.KartenterminalId, out var orgaSmcbRemotePin))
+                        orgaSmcbRemotePin.SMCBAuthentifizierungCancel();
                 }
             }
             return Json(new { });
@@ -1440,10 +1440,10 @@ namespace TerminalManagementsystem.Controllers
                     KartenterminalProtokoll protokoll = new KartenterminalProtokoll(_context);
                     if (kartenterminal.Hersteller == MACAddress.getProviderCherry())
                     {
-                        details = await _cherrySmcbRemotePin.SetSMCBPin(smcbPin, cancel);
+                        details = await _cherrySmcbRemotePins[kartenterminal.KartenterminalId].SetSMCBPin(smcbPin, cancel);
                         if (details == null)
                         {
-                            errormessage = _cherrySmcbRemotePin.getErrorMessage();
+                            errormessage = _cherrySmcbRemotePins[kartenterminal.KartenterminalId].getErrorMessage();
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
                             errormessage = $"{deviceName}/{ipAddress}: {errormessage}";
                         }
@@ -1459,10 +1459,10 @@ namespace TerminalManagementsystem.Controllers
                     }
                     else if (kartenterminal.Hersteller == MACAddress.getProviderWorldline())
                     {
-                        details = await _orgaSmcbRemotePin.SetSMCBPin(smcbPin, iccsn, cancel);
+                        details = await _orgaSmcbRemotePins[kartenterminal.KartenterminalId].SetSMCBPin(smcbPin, iccsn, cancel);
                         if (details == null)
                         {
-                            errormessage = _orgaSmcbRemotePin.getErrorMessage();
+                            errormessage = _orgaSmcbRemotePins[kartenterminal.KartenterminalId].getErrorMessage();
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
                             errormessage = $"{deviceName}/{ipAddress}: {errormessage}";
                         }
@@ -1475,7 +1475,7 @@ namespace TerminalManagementsystem.Controllers
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, details);
                             details = $"{deviceName}/{ipAddress}: {details}";
                         }
-                        await _orgaSmcbRemotePin.SMCBAuthentifizierungClose();
+                        await _orgaSmcbRemotePins[kartenterminal.KartenterminalId].SMCBAuthentifizierungClose();
                     }
                 }
                 else
@@ -1516,12 +1516,12 @@ namespace TerminalManagementsystem.Controllers
                     KartenterminalProtokoll protokoll = new KartenterminalProtokoll(_context);
                     if (kartenterminal.Hersteller == MACAddress.getProviderCherry())
                     {
-                        _cherryRemotePairing = null;
-                        _cherryRemotePairing = new CherryRemotePairing();
-                        bool ret = await _cherryRemotePairing.PairingOpen(kartenterminal);
+                        var cherryRemotePairing = new CherryRemotePairing();
+                        _cherryRemotePairings[kartenterminal.KartenterminalId] = cherryRemotePairing;
+                        bool ret = await cherryRemotePairing.PairingOpen(kartenterminal);
                         if (ret)
-                            eingabe = await _cherryRemotePairing.PairingRequest(waitingTimeInSecs);
-                        errormessage = _cherryRemotePairing.getErrorMessage();
+                            eingabe = await cherryRemotePairing.PairingRequest(waitingTimeInSecs);
+                        errormessage = cherryRemotePairing.getErrorMessage();
                         if (errormessage != null)
                         {
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
@@ -1535,12 +1535,12 @@ namespace TerminalManagementsystem.Controllers
                     }
                     else if (kartenterminal.Hersteller == MACAddress.getProviderWorldline())
                     {
-                        _orgaRemotePairing = null;
-                        _orgaRemotePairing = new OrgaRemotePairing();
-                        bool ret = await _orgaRemotePairing.PairingOpen(kartenterminal);
+                        var orgaRemotePairing = new OrgaRemotePairing();
+                        _orgaRemotePairings[kartenterminal.KartenterminalId] = orgaRemotePairing;
+                        bool ret = await orgaRemotePairing.PairingOpen(kartenterminal);
                         if (ret)
-                            eingabe = await _orgaRemotePairing.PairingRequest(waitingTimeInSecs);
-                        errormessage = _orgaRemotePairing.getErrorMessage();
+                            eingabe = await orgaRemotePairing.PairingRequest(waitingTimeInSecs);
+                        errormessage = orgaRemotePairing.getErrorMessage();
                         if (errormessage != null)
                         {
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
@@ -1574,13 +1574,13 @@ namespace TerminalManagementsystem.Controllers
             {
                 if (kartenterminal.Hersteller == MACAddress.getProviderCherry())
                 {
-                    if (_cherryRemotePairing != null)
-                        _cherryRemotePairing.ConfirmPairing(true, 30);
+                    if (_cherryRemotePairings.TryGetValue(kartenterminal.KartenterminalId, out var cherryRemotePairing))
+                        cherryRemotePairing.ConfirmPairing(true, 30);
                 }
                 else if (kartenterminal.Hersteller == MACAddress.getProviderWorldline())
                 {
-                    if (_orgaRemotePairing != null)
-                        _orgaRemotePairing.ConfirmPairing(true);
+                    if (_orgaRemotePairings.TryGetValue(kartenterminal.KartenterminalId, out var orgaRemotePairing))
+                        orgaRemotePairing.ConfirmPairing(true);
                 }
             }
             return Json(new { });
@@ -1598,10 +1598,10 @@ namespace TerminalManagementsystem.Controllers
                     KartenterminalProtokoll protokoll = new KartenterminalProtokoll(_context);
                     if (kartenterminal.Hersteller == MACAddress.getProviderCherry())
                     {
-                        details = await _cherryRemotePairing.ConfirmPairing(cancel, 30);
+                        details = await _cherryRemotePairings[kartenterminal.KartenterminalId].ConfirmPairing(cancel, 30);
                         if (details == null)
                         {
-                            errormessage = _cherryRemotePairing.getErrorMessage();
+                            errormessage = _cherryRemotePairings[kartenterminal.KartenterminalId].getErrorMessage();
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
                             errormessage = $"{deviceName}/{ipAddress}: {errormessage}";
                         }
@@ -1613,10 +1613,10 @@ namespace TerminalManagementsystem.Controllers
                     }
                     else if (kartenterminal.Hersteller == MACAddress.getProviderWorldline())
                     {
-                        details = await _orgaRemotePairing.ConfirmPairing(cancel);
+                        details = await _orgaRemotePairings[kartenterminal.KartenterminalId].ConfirmPairing(cancel);
                         if (details == null)
                         {
-                            errormessage = _orgaRemotePairing.getErrorMessage();
+                            errormessage = _orgaRemotePairings[kartenterminal.KartenterminalId].getErrorMessage();
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, errormessage);
                             errormessage = $"{deviceName}/{ipAddress}: {errormessage}";
                         }
@@ -1625,7 +1625,7 @@ namespace TerminalManagementsystem.Controllers
                             await protokoll.Schreibe(kartenterminal.KartenterminalId, User.Identity.Name, details);
                             details = $"{deviceName}/{ipAddress}: {details}";
                         }
-                        await _orgaRemotePairing.PairingClose();
+                        await _orgaRemotePairings[kartenterminal.KartenterminalId].PairingClose();
                     }
                 }
                 else
