@@ -528,7 +528,7 @@ WriteAttributeValue(" ", 9316, ViewBag.sortedSequence, 9317, 23, false);
         if (!dateTimeStr) return { date: '', time: '' };
         var dt = new Date(dateTimeStr);
         return {
-            date: dt.toISOString().split('T')[0], 
+            date: new Date(dt.getTime() - dt.getTimezoneOffset() * 60000).toISOString().split('T')[0], 
             time: dt.toTimeString().split(' ')[0].slice(0, 5) 
         };
     }
