@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -314,6 +315,34 @@ public class TerminalJobTests
         Assert.Contains("übertragen", Text(await t.Kt(true, "SetSMCBPin", ("smcbPin", "1234"), ("iccsn", "80276883110000000001")), "details"));
         Assert.Contains("80276883110000000001, verified", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.CherryId}"));
         Assert.DoesNotContain("80276883110000000002, verified", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.Cherry2Id}"));
+    }
+
+    /// <summary>
+    /// The history page's script in a browser east of UTC (run by node): a range from 00:30 shows
+    /// that day, and the CSV export keeps a cell with '#' whole.
+    /// </summary>
+    [Fact]
+    public async Task HistoryPageScriptKeepsDayAndHashInExport()
+    {
+        await using var t = await TerminalStandIn.StartAsync();
+        var page = await t.Client.GetStringAsync("/KartenterminalHistorie/Index?von=2025-03-10T00:30&bis=2025-03-10T23:00");
+        string Part(string start, string end) { var i = page.IndexOf(start); return page[i..page.IndexOf(end, i)]; }
+        var js = Part("var von =", ";") + ";" + Part("function splitDateTime", "document.addEventListener") + Part("function exportTableToCSV", "var timer") + """
+            var link = { click() {} }, cell = s => ({ innerText: s });
+            var document = { querySelectorAll: s => s == '.table-header th' ? [cell('Aktion')] : [{ querySelectorAll: () => [cell('Karte #2 gesteckt')] }], createElement: () => link, body: { appendChild() {}, removeChild() {} } };
+            console.log(JSON.stringify(splitDateTime(von)));
+            exportTableToCSV();
+            fetch(link.href).then(r => r.text()).then(console.log);
+            """;
+        var info = new ProcessStartInfo("node", "-") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+        info.Environment["TZ"] = "Europe/Berlin";
+        using var node = Process.Start(info)!;
+        await node.StandardInput.WriteAsync(js);
+        node.StandardInput.Close();
+        var output = await node.StandardOutput.ReadToEndAsync();
+        await node.WaitForExitAsync();
+        Assert.Contains("{\"date\":\"2025-03-10\",\"time\":\"00:30\"}", output);
+        Assert.Contains("\"Karte #2 gesteckt\"", output);
     }
 
     [Fact]
