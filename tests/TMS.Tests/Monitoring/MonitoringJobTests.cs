@@ -176,6 +176,39 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         }
     }
 
+    /// <summary>A terminal unreachable for 20 days is reported against the 14-day threshold; one back online is not.</summary>
+    [Fact]
+    public async Task LangeAbgeschaltetesKartenterminalWirdGemeldet()
+    {
+        int gruppeId;
+        await using (var context = S.Db.NewContext())
+        {
+            var subnet = new Subnet { CIDR = "192.0.2.208/29", OwnIpAddress = "127.0.0.1", MandantId = -1, StandardAdminPin = "12345678", Active = false };
+            context.Subnet.Add(subnet);
+            await context.SaveChangesAsync();
+            var aus = new Boarding { SubnetId = subnet.SubnetId, IpAdresse = "192.0.2.210", MacAdresse = "00:1B:B5:00:00:10", SICCTName = "ORS1-0010", FirstOnline = DateTime.Now.AddDays(-30), FirstNotOnline = DateTime.Now.AddDays(-20) };
+            var wieder = new Boarding { SubnetId = subnet.SubnetId, IpAdresse = "192.0.2.211", MacAdresse = "00:1B:B5:00:00:11", SICCTName = "ORS1-0011", FirstOnline = DateTime.Now.AddDays(-1), FirstNotOnline = DateTime.Now.AddDays(-20) };
+            var gruppe = new Gruppe { Gruppenname = "KT-Aus", Gruppentyp = "Kartenterminal", Beschreibung = "" };
+            context.AddRange(aus, wieder, gruppe);
+            await context.SaveChangesAsync();
+            foreach (var b in new[] { aus, wieder })
+            {
+                var kt = new Kartenterminal { BoardingId = b.BoardingId, MandantId = -1, IpAdresse = b.IpAdresse!, MacAdresse = b.MacAdresse!, SICCTName = b.SICCTName!, Hersteller = MACAddress.getProviderCherry(),
+                    Benutzer = "admin", Passwort = "12345678", ActiveInterface = "ethernet", SerialNumber = "", Version = "", ErreichbarkeitStartzeit = DateTime.Now };
+                context.Kartenterminal.Add(kt);
+                await context.SaveChangesAsync();
+                context.KartenterminalGruppe.Add(new KartenterminalGruppe { GruppeId = gruppe.GruppeId, KartenterminalId = kt.KartenterminalId });
+            }
+            await context.SaveChangesAsync();
+            gruppeId = gruppe.GruppeId;
+        }
+        Assert.Contains("erfolgreich erstellt", await S.CreateAsync("Aus", "CardterminalsShutdownTracking", gruppeId));
+        var historie = (await S.WaitForRunAsync("Aus")).Historie;
+        Assert.Equal("NOK", historie.Fehlerstatus);
+        Assert.Contains("ORS1-0010", historie.EreignisergebnisInJson);
+        Assert.DoesNotContain("ORS1-0011", historie.EreignisergebnisInJson);
+    }
+
     /// <summary>A window across midnight (00:01-00:00) keeps the period instead of moving the next run to the next day's start.</summary>
     [Fact]
     public async Task FensterUeberMitternachtBehaeltDiePeriode()

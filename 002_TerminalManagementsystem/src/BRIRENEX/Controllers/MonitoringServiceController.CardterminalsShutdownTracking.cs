@@ -42,10 +42,10 @@ namespace BRIRENEX.Controllers
 					if (ereignisaktion.Parameterwert != null && int.TryParse(ereignisaktion.Parameterwert, out int value))
 						schwellwert = value;
 
-					// Only boardings whose FirstNotOnline lies before FirstOnline count, and the
-					// age from FirstNotOnline (in local time) must exceed schwellwert and be at
-					// most 14 days. Example: schwellwert 3 and FirstNotOnline 5 days ago gives 5 >
-					// 3 and 5 <= 14, so the terminal is reported.
+					// Only boardings that are offline count (FirstOnline not after FirstNotOnline),
+					// and the age from FirstNotOnline (in local time) must exceed schwellwert.
+					// Example: schwellwert 3 and FirstNotOnline 5 days ago gives 5 > 3, so the
+					// terminal is reported.
 					var offlineList = kartenterminals.Join(
 							_dbcontext.Boarding,
 							kt => kt.BoardingId,
@@ -59,9 +59,8 @@ namespace BRIRENEX.Controllers
 							}
 						)
 						.Where(o =>
-							o.FirstNotOnline < o.FirstOnline
+							o.FirstOnline <= o.FirstNotOnline
 							&& DateTime.Now.Subtract(o.FirstNotOnline).TotalDays > schwellwert
-							&& DateTime.Now.Subtract(o.FirstNotOnline).TotalDays <= 14
 						).ToList();
 					if (offlineList.Any())
 					{
