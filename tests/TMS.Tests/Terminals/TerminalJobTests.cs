@@ -59,6 +59,10 @@ public class TerminalJobTests
         // Each run is counted per subnet.
         Assert.Contains("127.0.0.16/28", Text(await t.PostAsync("/Subnet/GetSubnetStatistik"), "content"));
         await t.Client.PostAsync("/Boarding/Service", new FormUrlEncodedContent(new Dictionary<string, string> { ["Switch"] = "false" }));
+        // A link (GET) switches the service nothing back on.
+        await t.Client.GetAsync("/Boarding/Service?Switch=true");
+        await using (var context = t.Db.NewContext())
+            Assert.StartsWith("-", context.Parameter.Single(p => p.Parametername == "BoardingInterval").Parameterwert);
         var index = await t.Client.GetStringAsync("/Boarding/Index");
         Assert.Contains(CherryName, index);
         Assert.Contains(OrgaName, index);

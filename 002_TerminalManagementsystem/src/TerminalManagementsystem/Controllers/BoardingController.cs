@@ -882,8 +882,13 @@ namespace TerminalManagementsystem.Controllers
             }
         }
 
+        [HttpPost]
         public async Task<IActionResult> Service(bool Switch)
         {
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Boarding.Read"))
+                return Forbid();
+
             var interval = await Parameters.GetParameter(_context, "BoardingInterval");
 
             if (Switch == true)
@@ -914,8 +919,13 @@ namespace TerminalManagementsystem.Controllers
             return Ok();
         }
 
+        [HttpPost]
         public async Task<IActionResult> BoardingType(string Switch)
         {
+            var berechtigungen = await getBerechtigungen(User?.Identity?.Name);
+            if (!berechtigungen.Contains("Boarding.Read"))
+                return Forbid();
+
             var value = await Parameters.GetParameter(_context, "BoardingType");
 
             if (Switch == "boardingTypeKonnektor" && value == "Netzwerk")
