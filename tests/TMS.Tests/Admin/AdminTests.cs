@@ -134,6 +134,66 @@ public class AdminTests
         Assert.Equal("32", (await check.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
     }
 
+    /// <summary>A saved text value is shown in the parameter dialog as the text it is.</summary>
+    [Fact]
+    public async Task ParameterDialogShowsTheSavedTextAsText()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await StartLoggedInAsync(db);
+        await using (var context = db.NewContext())
+        {
+            await Parameters.GetParameter(context, "StandardInfoSubjectList", "Standort;Arbeitsplatz;Kontakt", "Standort;Arbeitsplatz;Kontakt");
+        }
+
+        await PostJsonAsync(program, "/Administration/ChangeParameter", new() { ["Parameter"] = "StandardInfoSubjectList", ["Wert"] = "Standort;Raum <EG>;Kontakt" });
+        var dialog = JsonDocument.Parse(await program.Client.GetStringAsync("/Administration/ShowParameter?Parameter=StandardInfoSubjectList")).RootElement;
+
+        Assert.Contains(">Standort;Raum &lt;EG&gt;;Kontakt</textarea>", dialog.GetProperty("showcontent").GetString());
+    }
+
+    /// <summary>Without the right "Administration ändern" a parameter stays as it is.</summary>
+    [Fact]
+    public async Task ChangeParameterNeedsTheChangeRight()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await StartLoggedInAsync(db);
+        await using (var context = db.NewContext())
+        {
+            await Parameters.GetParameter(context, "QueueSizeKTsInConfig", "10", "10");
+            var recht = await context.Berechtigung.SingleAsync(b => b.Funktionsname == "Administration" && b.Funktion == "Change");
+            context.RollenBerechtigung.RemoveRange(context.RollenBerechtigung.Where(r => r.BerechtigungId == recht.BerechtigungId));
+            await context.SaveChangesAsync();
+        }
+
+        var antwort = await PostJsonAsync(program, "/Administration/ChangeParameter", new() { ["Parameter"] = "QueueSizeKTsInConfig", ["Wert"] = "20" });
+
+        Assert.Contains("Administration ändern", antwort.GetProperty("errormessage").GetString());
+        await using var check = db.NewContext();
+        Assert.Equal("10", (await check.Parameter.SingleAsync(p => p.Parametername == "QueueSizeKTsInConfig")).Parameterwert);
+    }
+
+    /// <summary>A Mandant whose card terminals are managed here is not offered for deletion.</summary>
+    [Fact]
+    public async Task MandantWithCardTerminalsIsNotDeleted()
+    {
+        await using var db = await TmsDatabase.CreateAsync();
+        await using var program = await StartLoggedInAsync(db);
+        int mandantId;
+        await using (var context = db.NewContext())
+        {
+            var mandant = new Mandant { Mandantenname = "Praxis Nord", ParentMandantId = 0 };
+            context.Mandant.Add(mandant);
+            await context.SaveChangesAsync();
+            mandantId = mandant.MandantId;
+            context.Kartenterminal.Add(new Kartenterminal { MandantId = mandantId, SICCTName = "KT-Nord", MacAdresse = "00:1B:B5:00:00:09", IpAdresse = "127.0.0.29", SerialNumber = "", ActiveInterface = "ethernet", Benutzer = "admin", Passwort = "12345678", Version = "", Hersteller = "Cherry", ErreichbarkeitStartzeit = DateTime.Now });
+            await context.SaveChangesAsync();
+        }
+
+        var antwort = JsonDocument.Parse(await program.Client.GetStringAsync($"/Mandant/DeleteMandant/{mandantId}")).RootElement;
+
+        Assert.Contains("im KMS verwendet", antwort.GetProperty("errormessage").GetString());
+    }
+
     /// <summary>The licence server stand-in refuses: its error text is what the licence page shows.</summary>
     [Fact]
     public async Task LicenceServerRefusalReachesThePage()

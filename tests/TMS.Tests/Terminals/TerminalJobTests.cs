@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -58,6 +59,10 @@ public class TerminalJobTests
         // Each run is counted per subnet.
         Assert.Contains("127.0.0.16/28", Text(await t.PostAsync("/Subnet/GetSubnetStatistik"), "content"));
         await t.Client.PostAsync("/Boarding/Service", new FormUrlEncodedContent(new Dictionary<string, string> { ["Switch"] = "false" }));
+        // A link (GET) switches the service nothing back on.
+        await t.Client.GetAsync("/Boarding/Service?Switch=true");
+        await using (var context = t.Db.NewContext())
+            Assert.StartsWith("-", context.Parameter.Single(p => p.Parametername == "BoardingInterval").Parameterwert);
         var index = await t.Client.GetStringAsync("/Boarding/Index");
         Assert.Contains(CherryName, index);
         Assert.Contains(OrgaName, index);
@@ -302,6 +307,46 @@ public class TerminalJobTests
         Assert.Contains("Unknown blockId", Text(await t.Kt(false, "DeletePairing", ("blockid", "9"), ("keyid", "1")), "errormessage"));
         await t.Kt(false, "DeletePairing", ("blockid", "0"), ("keyid", "0"));
         Assert.DoesNotContain("Block 1", await t.Client.GetStringAsync($"/KartenterminalDetails/IndexOrga?kartenterminalId={t.OrgaId}"));
+    }
+
+    /// <summary>SMC-B PIN entry started on two Cherry terminals in turn: the PIN goes to the terminal it was entered for.</summary>
+    [Fact]
+    public async Task SmcbPinOfTwoTerminalsAtOnce()
+    {
+        await using var t = await TerminalStandIn.StartAsync(secondCherry: true);
+        Assert.Contains("80276883110000000001", Text(await t.Kt(true, "SMCBAuthentifizierungRequest", ("iccsn", "80276883110000000001")), "eingabe"));
+        Assert.Contains("80276883110000000002", Text(await t.PostAsync("/KartenterminalDetails/SMCBAuthentifizierungRequest", ("ipAddress", Cherry2Ip), ("deviceName", Cherry2Name), ("iccsn", "80276883110000000002")), "eingabe"));
+        Assert.Contains("übertragen", Text(await t.Kt(true, "SetSMCBPin", ("smcbPin", "1234"), ("iccsn", "80276883110000000001")), "details"));
+        Assert.Contains("80276883110000000001, verified", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.CherryId}"));
+        Assert.DoesNotContain("80276883110000000002, verified", await t.Client.GetStringAsync($"/KartenterminalDetails/Index?kartenterminalId={t.Cherry2Id}"));
+    }
+
+    /// <summary>
+    /// The history page's script in a browser east of UTC (run by node): a range from 00:30 shows
+    /// that day, and the CSV export keeps a cell with '#' whole.
+    /// </summary>
+    [Fact]
+    public async Task HistoryPageScriptKeepsDayAndHashInExport()
+    {
+        await using var t = await TerminalStandIn.StartAsync();
+        var page = await t.Client.GetStringAsync("/KartenterminalHistorie/Index?von=2025-03-10T00:30&bis=2025-03-10T23:00");
+        string Part(string start, string end) { var i = page.IndexOf(start); return page[i..page.IndexOf(end, i)]; }
+        var js = Part("var von =", ";") + ";" + Part("function splitDateTime", "document.addEventListener") + Part("function exportTableToCSV", "var timer") + """
+            var link = { click() {} }, cell = s => ({ innerText: s });
+            var document = { querySelectorAll: s => s == '.table-header th' ? [cell('Aktion')] : [{ querySelectorAll: () => [cell('Karte #2 gesteckt')] }], createElement: () => link, body: { appendChild() {}, removeChild() {} } };
+            console.log(JSON.stringify(splitDateTime(von)));
+            exportTableToCSV();
+            fetch(link.href).then(r => r.text()).then(console.log);
+            """;
+        var info = new ProcessStartInfo("node", "-") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+        info.Environment["TZ"] = "Europe/Berlin";
+        using var node = Process.Start(info)!;
+        await node.StandardInput.WriteAsync(js);
+        node.StandardInput.Close();
+        var output = await node.StandardOutput.ReadToEndAsync();
+        await node.WaitForExitAsync();
+        Assert.Contains("{\"date\":\"2025-03-10\",\"time\":\"00:30\"}", output);
+        Assert.Contains("\"Karte #2 gesteckt\"", output);
     }
 
     [Fact]
