@@ -354,6 +354,11 @@ public class ConnectorTests
         using var backup = new MemoryStream();
         await koco.GetDownloadstream()!.CopyToAsync(backup);
         Assert.False(await koco.PruefeImportSicherung(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = "falsch" }, backup.ToArray()));
+        // A backup that does not decrypt (upload answers OK=false) stops the import at step 2.
+        Assert.False(await koco.ImportKonfiguratonsdaten(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = "falsch" }, backup.ToArray()));
+        Assert.StartsWith("Schritt 2", koco.GetReasonPhrase());
+        Assert.Null(await koco.ImportSicherungVorbereiten(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = "falsch" }, backup.ToArray()));
+        Assert.StartsWith("Schritt 2", koco.GetReasonPhrase());
         Assert.True(await koco.PruefeImportSicherung(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = koco.GetPassword() }, backup.ToArray()));
         var prepared = await koco.ImportSicherungVorbereiten(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = koco.GetPassword() }, backup.ToArray());
         Assert.True(prepared.OK);

@@ -801,6 +801,12 @@ public  class CAPIBibliothekKoCo
                         {
                             // AK-Konfigurationsdaten erhalten -> übernehmen
                             CAPIJsonKoCoImportConfigResponse2 response2 = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoImportConfigResponse2>();
+                            if (!response2.OK)
+                            {
+                                message = $"Schritt 2 (Übernahme der AK-Konfigurationsdaten): Nicht übernommen!";
+                                _reasonPhrase = message;
+                                return false;
+                            }
 
                             // Step 3
                             uri = "administration/perform/persist-ak-cfg";
@@ -956,6 +962,12 @@ public  class CAPIBibliothekKoCo
                         {
                             // AK-Konfigurationsdaten erhalten -> übernehmen
                             CAPIJsonKoCoImportConfigResponse2 response2 = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoImportConfigResponse2>();
+                            if (!response2.OK)
+                            {
+                                message = $"Schritt 2 (Übernahme der AK-Konfigurationsdaten): Nicht übernommen!";
+                                _reasonPhrase = message;
+                                return null;
+                            }
 
                             // Step 3
                             uri = "administration/perform/persist-ak-cfg";
