@@ -389,4 +389,18 @@ public class ConnectorTests
             CultureInfo.CurrentCulture = culture;
         }
     }
+
+    /// <summary>KoCo log pages come newest first: a first page of newer entries only does not end the search of an older window.</summary>
+    [Fact]
+    public async Task KoCoLogSearchReadsPastNewerPages()
+    {
+        var koco = new CAPIBibliothekKoCo(KoCo);
+        koco.CreateClient();
+        Assert.True(await koco.Login(User, Password));
+        var to = DateTime.Now;
+        await Task.Delay(10);
+        for (int i = 0; i < 500; i++) Assert.True(await koco.RestartCardActivation());
+        Assert.True(await koco.ProtokollSuchen(to.AddDays(-1), to, "CARD/CONNECTION/DOWN%CtID="));
+        Assert.Equal(1, koco.GetAnzahlEvents());
+    }
 }
