@@ -402,5 +402,7 @@ public class ConnectorTests
         for (int i = 0; i < 500; i++) Assert.True(await koco.RestartCardActivation());
         Assert.True(await koco.ProtokollSuchen(to.AddDays(-1), to, "CARD/CONNECTION/DOWN%CtID="));
         Assert.Equal(1, koco.GetAnzahlEvents());
+        Assert.True(await koco.ProtokollDateiSuchen(to.AddDays(-1), to));
+        Assert.Contains(koco.GetLogEntries(), e => e.TEXT == "CARD/CONNECTION/DOWN");
     }
 }

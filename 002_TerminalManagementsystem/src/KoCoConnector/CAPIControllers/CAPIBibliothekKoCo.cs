@@ -1346,9 +1346,9 @@ public  class CAPIBibliothekKoCo
                         {
                         }
 
-                        if (resRows.Count == 0)
+                        if (protokolleintragResponse.rows == null || protokolleintragResponse.rows.Count == 0)
                         {
-                            // keine Datum-relevanten Rows mehr gefunden => Ende
+                            // keine Rows mehr gefunden => Ende
                             end = true;
                         }
                         else
