@@ -99,6 +99,8 @@ public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
         Assert.Equal("VERIFIED", verifiziert.Text("pinstatus"));
         Assert.Equal("Mandant1", verifiziert.Text("mandantid"));
 
+        var gewechselt = await _p.PostJsonAsync("/KartenVerwaltet/PinChange", ("iccsn", "80276883110000017333"), ("kontext", "Mandant1,CS1,AP1"), ("pintype", "PIN.CH"));
+        Assert.Contains("=> OK", gewechselt.Text("message"));
         var geaendert = await _p.PostJsonAsync("/KartenVerwaltet/TestPin", ("iccsn", "80276883110000017333"), ("kontext", "Mandant1,CS1,AP1"), ("pintype", "PIN.CH"));
         Assert.Null(geaendert.Text("errormessage"));
         var entsperrt = await _p.PostJsonAsync("/KartenVerwaltet/PinUnblock", ("iccsn", "80276883110000017333"), ("pintype", "PIN.QES"));

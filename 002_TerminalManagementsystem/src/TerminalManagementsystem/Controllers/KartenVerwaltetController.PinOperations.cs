@@ -365,12 +365,10 @@ namespace TerminalManagementsystem.Controllers
 
                                 if (konnektorKontext != null)
                                 {
-                                    UnblockPin unblockPin = new UnblockPin()
+                                    ChangePin changePin = new ChangePin()
                                     {
                                         CardHandle = konnektorKarte.CardHandle,
                                         PinTyp = pintyp,
-                                        SetNewPin = true,
-                                        SetNewPinSpecified = true,
                                         Context = new ContextType()
                                         {
                                             MandantId = konnektorKontext.MandantId,
@@ -404,16 +402,16 @@ namespace TerminalManagementsystem.Controllers
                                     try
                                     {
                                         OperatePIN operatePIN = new OperatePIN(_context);
-                                        var unblockPinResponse = await operatePIN.UnblockPin(CardServiceEndpoint, unblockPin, konnCertificate, TMSCertificate, TMSUser, TMSPasswort, 100000);
+                                        var changePinResponse = await operatePIN.ChangePin(CardServiceEndpoint, changePin, konnCertificate, TMSCertificate, TMSUser, TMSPasswort, 100000);
 
-                                        if (unblockPinResponse.Status.Error != null)
+                                        if (changePinResponse.Status.Error != null)
                                         {
                                             errormessage = string.Empty;
-                                            foreach (ErrorTrace t in unblockPinResponse.Status.Error.Trace)
+                                            foreach (ErrorTrace t in changePinResponse.Status.Error.Trace)
                                             {
                                                 errormessage += t.ErrorText;
 
-                                                if (t != unblockPinResponse.Status.Error.Trace.Last())
+                                                if (t != changePinResponse.Status.Error.Trace.Last())
                                                 {
                                                     errormessage += " | ";
                                                 }
@@ -421,8 +419,8 @@ namespace TerminalManagementsystem.Controllers
                                         }
                                         else
                                         {
-                                            var PinResult = unblockPinResponse.PinResult.ToString();
-                                            var LeftTries = unblockPinResponse.LeftTries;
+                                            var PinResult = changePinResponse.PinResult.ToString();
+                                            var LeftTries = changePinResponse.LeftTries;
                                             if (LeftTries != null)
                                             {
                                                 message = $"Ergebnis {konnektorKarte.CardType} {iccsn} => {PinResult}, Anzahl der restlichen Versuche => {LeftTries}";
