@@ -112,6 +112,8 @@ public class HintergrundUndKartenTests : IClassFixture<KonnektorProgramm>
 
         var export = await _p.PostAsync("/KartenVerwaltet/Export");
         Assert.Equal("application/zip", export.Content.Headers.ContentType?.MediaType);
+        using (var zip = new System.IO.Compression.ZipArchive(await export.Content.ReadAsStreamAsync()))
+            Assert.Equal(new byte[] { 0xFF, 0xFE }, new BinaryReader(zip.Entries.Single().Open()).ReadBytes(2));
         var geloescht = await _p.PostJsonAsync("/KartenVerwaltet/DeleteKarte", ("iccsn", "80276883110000017222"));
         Assert.Null(geloescht.Text("errormessage"));
     }

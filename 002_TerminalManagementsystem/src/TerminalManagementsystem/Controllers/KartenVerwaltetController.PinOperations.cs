@@ -823,7 +823,7 @@ namespace TerminalManagementsystem.Controllers
                     string filename = "VerwalteteKarten-Liste-" + DateTime.Now.ToString("yyyy-MM-dd-HHmm") + ".csv";
 
                     // Umwandeln der CSV-Datei in ein Byte-Array
-                    byte[] csvBytes = System.Text.Encoding.Unicode.GetBytes(csvString.ToString());
+                    byte[] csvBytes = System.Text.Encoding.Unicode.GetPreamble().Concat(System.Text.Encoding.Unicode.GetBytes(csvString.ToString())).ToArray();
 
                     using (var memoryStream = new MemoryStream())
                     {
