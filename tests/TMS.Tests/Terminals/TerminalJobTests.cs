@@ -76,6 +76,8 @@ public class TerminalJobTests
 
         var export = await t.Client.PostAsync("/Boarding/Export", new StringContent("[" + cherry + "]", Encoding.UTF8, "application/json"));
         Assert.Equal("application/zip", export.Content.Headers.ContentType!.MediaType);
+        using (var zip = new System.IO.Compression.ZipArchive(await export.Content.ReadAsStreamAsync()))
+            Assert.Equal(new byte[] { 0xFF, 0xFE }, new BinaryReader(zip.Entries.Single().Open()).ReadBytes(2));
 
         await t.PostAsync("/Boarding/Delete", ("BoardingIds", cherry));
         var found = await t.PostAsync("/Boarding/AdressePruefen", ("ipAddress", CherryIp), ("password", "12345678"));

@@ -1042,7 +1042,7 @@ namespace TerminalManagementsystem.Controllers
                     }
 
                     var filename = $"Boarding-Liste-{DateTime.Now:yyyy-MM-dd-HHmm}.csv";
-                    var bytes = Encoding.Unicode.GetBytes(sb.ToString());
+                    var bytes = Encoding.Unicode.GetPreamble().Concat(Encoding.Unicode.GetBytes(sb.ToString())).ToArray();
 
                     // Create a zip archive
                     using (var memoryStream = new MemoryStream())
