@@ -280,6 +280,8 @@ public class MonitoringJobTests(MonitoringFixture fixture) : IClassFixture<Monit
         Assert.Contains("GetSlotsInfo", await json.Content.ReadAsStringAsync());
 
         Assert.Contains("ORS1-0001", await Client.GetStringAsync($"/Monitoring/ReportDownload?id={id}&ZeitVon={DateTime.Today.AddDays(-1):yyyy-MM-dd}&ZeitBis={DateTime.Today.AddDays(1):yyyy-MM-dd}"));
+        // A window that ends yesterday holds none of today's entries.
+        Assert.Equal(HttpStatusCode.Redirect, (await Client.GetAsync($"/Monitoring/ReportDownload?id={id}&ZeitVon={DateTime.Today.AddDays(-7):yyyy-MM-dd}&ZeitBis={DateTime.Today.AddDays(-1):yyyy-MM-dd}")).StatusCode);
         Assert.Contains("ORS1-0001", await Client.GetStringAsync($"/Monitoring/SingleReportDownload?id={id}"));
         Assert.Contains("Bericht", (await JsonAsync(await Client.GetAsync($"/Monitoring/Details?id={id}"))).GetProperty("content").GetString());
         Assert.Contains("GetSlotsInfo", (await JsonAsync(await Client.GetAsync("/Monitoring/ShowAlleEreignisse"))).GetProperty("content").GetString());

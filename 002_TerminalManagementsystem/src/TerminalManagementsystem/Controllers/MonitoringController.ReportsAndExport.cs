@@ -19,10 +19,11 @@ public partial class MonitoringController : Controller
     public async Task<IActionResult> ReportDownload(int id, string ZeitVon, string ZeitBis, string Mandant, string Ereignis)
     {
         DateTime DateFrom = DateTime.Parse(ZeitVon);
-        DateTime DateUntil = DateTime.Parse(ZeitBis);
+        // ZeitBis comes as a date (Monitoring/Index); the report takes that whole day in.
+        DateTime DateUntil = DateTime.Parse(ZeitBis).AddDays(1);
         List<Ereignishistorie> histories = await
             _context.Ereignishistorie
-            .Where(h => h.EreignisaktionId == id )
+            .Where(h => h.EreignisaktionId == id && h.Timestamp >= DateFrom && h.Timestamp < DateUntil)
             .OrderByDescending(h =>h.EreignisaktionId)
             .Include(h => h.Ereignisaktion)
             .ToListAsync();
