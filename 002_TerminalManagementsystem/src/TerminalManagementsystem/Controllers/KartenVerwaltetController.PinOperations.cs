@@ -426,7 +426,7 @@ namespace TerminalManagementsystem.Controllers
                                                 message = $"Ergebnis {konnektorKarte.CardType} {iccsn} => {PinResult}, Anzahl der restlichen Versuche => {LeftTries}";
 
                                                 // Statusänderung in der TMS.Database nachziehen
-                                                konnektorKarte.PinStatus = PinResult == "REJECTED" ? "BLOCKED" : PinResult;
+                                                konnektorKarte.PinStatus = PinResult == "REJECTED" ? $"VERIFIABLE (Versuche={LeftTries})" : PinResult;
 
                                                 // Änderungen in Tabelle KonnektorKarte abspeichern
                                                 _context.KonnektorKarte.Update(konnektorKarte);
