@@ -354,6 +354,11 @@ public class ConnectorTests
         using var backup = new MemoryStream();
         await koco.GetDownloadstream()!.CopyToAsync(backup);
         Assert.False(await koco.PruefeImportSicherung(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = "falsch" }, backup.ToArray()));
+        // A backup that does not decrypt (upload answers OK=false) stops the import at step 2.
+        Assert.False(await koco.ImportKonfiguratonsdaten(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = "falsch" }, backup.ToArray()));
+        Assert.StartsWith("Schritt 2", koco.GetReasonPhrase());
+        Assert.Null(await koco.ImportSicherungVorbereiten(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = "falsch" }, backup.ToArray()));
+        Assert.StartsWith("Schritt 2", koco.GetReasonPhrase());
         Assert.True(await koco.PruefeImportSicherung(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = koco.GetPassword() }, backup.ToArray()));
         var prepared = await koco.ImportSicherungVorbereiten(new CAPIJsonKoCoImportConfigRequest1 { ImportPw = koco.GetPassword() }, backup.ToArray());
         Assert.True(prepared.OK);
@@ -383,5 +388,21 @@ public class ConnectorTests
         {
             CultureInfo.CurrentCulture = culture;
         }
+    }
+
+    /// <summary>KoCo log pages come newest first: a first page of newer entries only does not end the search of an older window.</summary>
+    [Fact]
+    public async Task KoCoLogSearchReadsPastNewerPages()
+    {
+        var koco = new CAPIBibliothekKoCo(KoCo);
+        koco.CreateClient();
+        Assert.True(await koco.Login(User, Password));
+        var to = DateTime.Now;
+        await Task.Delay(10);
+        for (int i = 0; i < 500; i++) Assert.True(await koco.RestartCardActivation());
+        Assert.True(await koco.ProtokollSuchen(to.AddDays(-1), to, "CARD/CONNECTION/DOWN%CtID="));
+        Assert.Equal(1, koco.GetAnzahlEvents());
+        Assert.True(await koco.ProtokollDateiSuchen(to.AddDays(-1), to));
+        Assert.Contains(koco.GetLogEntries(), e => e.TEXT == "CARD/CONNECTION/DOWN");
     }
 }

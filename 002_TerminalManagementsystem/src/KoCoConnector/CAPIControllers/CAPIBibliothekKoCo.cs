@@ -801,6 +801,12 @@ public  class CAPIBibliothekKoCo
                         {
                             // AK-Konfigurationsdaten erhalten -> übernehmen
                             CAPIJsonKoCoImportConfigResponse2 response2 = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoImportConfigResponse2>();
+                            if (!response2.OK)
+                            {
+                                message = $"Schritt 2 (Übernahme der AK-Konfigurationsdaten): Nicht übernommen!";
+                                _reasonPhrase = message;
+                                return false;
+                            }
 
                             // Step 3
                             uri = "administration/perform/persist-ak-cfg";
@@ -956,6 +962,12 @@ public  class CAPIBibliothekKoCo
                         {
                             // AK-Konfigurationsdaten erhalten -> übernehmen
                             CAPIJsonKoCoImportConfigResponse2 response2 = await response.Content.ReadFromJsonAsync<CAPIJsonKoCoImportConfigResponse2>();
+                            if (!response2.OK)
+                            {
+                                message = $"Schritt 2 (Übernahme der AK-Konfigurationsdaten): Nicht übernommen!";
+                                _reasonPhrase = message;
+                                return null;
+                            }
 
                             // Step 3
                             uri = "administration/perform/persist-ak-cfg";
@@ -1232,9 +1244,9 @@ public  class CAPIBibliothekKoCo
                         {
                         }
 
-                        if (resRows.Count == 0)
+                        if (protokolleintragResponse.rows == null || protokolleintragResponse.rows.Count == 0)
                         {
-                            // keine Datum-relevanten Rows mehr gefunden => Ende
+                            // keine Rows mehr gefunden => Ende
                             end = true;
                         }
                         else
@@ -1334,9 +1346,9 @@ public  class CAPIBibliothekKoCo
                         {
                         }
 
-                        if (resRows.Count == 0)
+                        if (protokolleintragResponse.rows == null || protokolleintragResponse.rows.Count == 0)
                         {
-                            // keine Datum-relevanten Rows mehr gefunden => Ende
+                            // keine Rows mehr gefunden => Ende
                             end = true;
                         }
                         else
